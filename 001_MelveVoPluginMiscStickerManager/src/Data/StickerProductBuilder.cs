@@ -1,0 +1,27 @@
+using FluentMigrator.Builders.Create.Table;
+using Nop.Data.Extensions;
+using Nop.Data.Mapping.Builders;
+using MelveVo.Plugin.Misc.StickerManager.Domain;
+
+namespace MelveVo.Plugin.Misc.StickerManager.Data;
+
+/// <summary>
+/// Represents a mapping configuration for a sticker product entity
+/// </summary>
+public class StickerProductBuilder : NopEntityBuilder<StickerProduct>
+{
+    #region Methods
+
+    /// <summary>
+    /// Apply entity configuration
+    /// </summary>
+    /// <param name="table">Create table expression builder</param>
+    public override void MapEntity(CreateTableExpressionBuilder table)
+    {
+        table
+            .WithColumn(nameof(StickerProduct.SettingId)).AsInt32().ForeignKey<StickerRecord>(onDelete: System.Data.Rule.Cascade)
+            .WithColumn(nameof(StickerProduct.ProductId)).AsInt32().Indexed();
+    }
+
+    #endregion
+}

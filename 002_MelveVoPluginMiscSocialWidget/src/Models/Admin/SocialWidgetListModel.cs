@@ -1,0 +1,8 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.SocialWidget.Models.Admin
+{
+    public class SocialWidgetListModel : BaseNopModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelveVo.Plugin.Misc.SmartCampaigns.Domain;
+
+public enum PaymentMethodOperators
+{
+    PaymentProvider = 0
+}

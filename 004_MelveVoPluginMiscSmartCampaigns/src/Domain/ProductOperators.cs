@@ -1,0 +1,8 @@
+namespace MelveVo.Plugin.Misc.SmartCampaigns.Domain;
+
+public enum ProductOperators
+{
+    Category,
+    Manufacturer,
+    Vendor
+}

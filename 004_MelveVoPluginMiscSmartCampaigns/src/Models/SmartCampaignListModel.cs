@@ -1,0 +1,9 @@
+using Nop.Web.Framework.Models;
+using System.ComponentModel.DataAnnotations;
+
+namespace MelveVo.Plugin.Misc.SmartCampaigns.Models
+{
+    public record SmartCampaignListModel : BasePagedListModel<SmartCampaignModel>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.SmartCampaigns.Models;
+
+public record SmartCampaignReportSearchModel : BaseSearchModel
+{
+    public int SmartCampaignId { get; set; }
+}

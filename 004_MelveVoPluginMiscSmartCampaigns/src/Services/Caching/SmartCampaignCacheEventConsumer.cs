@@ -1,0 +1,13 @@
+using Nop.Services.Caching;
+using Nop.Core.Caching;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
+
+namespace MelveVo.Plugin.Misc.SmartCampaigns.Services.Caching;
+public class SmartCampaignCacheEventConsumer : CacheEventConsumer<SmartCampaign>
+{
+    protected override async Task ClearCacheAsync(SmartCampaign entity)
+    {
+        await RemoveByPrefixAsync(SmartCampaignCacheKeys.GetAllSmartCampaignAsyncPrefix);
+    }
+}

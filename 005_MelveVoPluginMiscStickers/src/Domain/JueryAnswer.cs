@@ -1,0 +1,9 @@
+namespace MelveVo.Plugin.Misc.Stickers.Domain
+{
+    public class JueryAnswer
+    {
+        public int id { get; set; }
+
+        public string name { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace MelveVo.Plugin.Misc.Stickers.Domain
+{
+    using Newtonsoft.Json;
+    using Nop.Core;
+
+    public class StickerManufacturer : BaseEntity
+    {
+        public int ManufacturerId { get; set; }
+
+        public int StickerId { get; set; }
+
+        [JsonIgnore]
+        public virtual StickerRecord Sticker { get; set; }
+    }
+}

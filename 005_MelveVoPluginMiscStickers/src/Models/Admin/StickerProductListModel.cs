@@ -1,0 +1,15 @@
+using Nop.Web.Framework.Models;
+
+
+
+namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
+
+{
+
+    public class StickerProductListModel : BasePagedListModel<StickerProductModel>
+
+    {
+
+    }
+
+}

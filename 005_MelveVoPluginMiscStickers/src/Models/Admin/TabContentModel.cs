@@ -1,0 +1,14 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
+{
+    /// <summary>
+    /// 份頁介面用到的容器。
+    /// </summary>
+    public class TabContentModel : BaseSearchModel
+    {
+        public string EntityGroup { get; set; }
+        public int EntityId { get; set; }
+        public string FormId { get; set; }
+    }
+}

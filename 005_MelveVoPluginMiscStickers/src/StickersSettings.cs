@@ -1,0 +1,20 @@
+using Nop.Core.Configuration;
+
+namespace MelveVo.Plugin.Misc.Stickers
+{
+    public class StickersSettings : ISettings
+    {
+        public int PageSize { get; set; }
+
+        public bool AllowCustomersToSelectPageSize { get; set; }
+
+        public string PageSizeOptions { get; set; }
+
+        public int Version { get; set; }
+
+        public bool showDebugInfo { get; set; }
+
+        public string SerialNumber { get; set; }
+
+    }
+}

@@ -1,0 +1,25 @@
+using Nop.Core;
+
+namespace MelveVo.Plugin.Misc.Articles.Domain
+{
+    public class ArticleManufacturer : BaseEntity
+    {
+        /// <summary>
+        /// ArticleId
+        /// </summary>
+        public int ArticleId { get; set; }
+        /// <summary>
+        /// ManufacturerId
+        /// </summary>
+        public int ManufacturerId { get; set; }
+        /// <summary>
+        /// DisplayOrder
+        /// </summary>
+        public int DisplayOrder { get; set; }
+
+        /// <summary>
+        /// Gets the Article
+        /// </summary>
+        public virtual Article Article { get; set; }
+    }
+}

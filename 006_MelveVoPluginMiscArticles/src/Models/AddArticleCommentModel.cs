@@ -1,0 +1,12 @@
+using Nop.Web.Framework.Models;
+using Nop.Web.Framework.Mvc.ModelBinding;
+
+namespace MelveVo.Plugin.Misc.Articles.Models
+{
+    public class AddArticleCommentModel : BaseNopEntityModel
+    {
+        [NopResourceDisplayName("MelveVo.Plugin.Misc.Articles.Comments.CommentText")]
+        public string CommentText { get; set; }
+        public bool DisplayCaptcha { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Nop.Web.Framework.Models;
+using Nop.Web.Framework.Mvc.ModelBinding;
+
+namespace MelveVo.Plugin.Misc.Articles.Models.Admin
+{
+    public class ArticleGroupListModel : BaseNopModel
+    {
+
+        [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.Articles.ArticleGroup.SearchArticleGroupName")]
+        public string SearchArticleGroupName { get; set; }
+
+
+    }
+}

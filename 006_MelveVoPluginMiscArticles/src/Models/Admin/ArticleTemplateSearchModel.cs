@@ -1,0 +1,8 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.Articles.Models.Admin
+{
+    public partial class ArticleTemplateSearchModel : BaseSearchModel
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.Articles.Models
+{
+    public class ArticleTagModel : BaseNopModel
+    {
+        public string Name { get; set; }
+
+        public int ArticleCount { get; set; }
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Linq;
+using Nop.Core;
+using Nop.Core.Caching;
+using Nop.Core.Data;
+using Nop.Services.Events;
+using MelveVo.Plugin.Misc.Articles.Core;
+using MelveVo.Plugin.Misc.Articles.Domain;
+
+/// <summary>
+/// for Nop 4.2
+/// </summary>
+namespace MelveVo.Plugin.Misc.Articles.Services
+{
+    public partial class ArticleService : IArticleService
+    {
+        #region Methods
+
+        /// <summary>
+        /// Gets all articles
+        /// </summary>
+        /// <param name="articleTitle">Article title</param>
+        /// <param name="productId">Product id</param>
+        /// <param name="categoryId">Category id</param>
+        /// <param name="manufacturerId">Manufacturer id</param>
+        /// <param name="pageIndex">Page index</param>
+        /// <param name="pageSize">Page size</param>
+        /// <param name="storeId">Store id</param>
+        /// <param name="showHidden">A value indicating whether to show hidden records</param>
+        /// <returns>Articles</returns>
+        public virtual IPagedList<Article> GetAllArticles(string articleTitle = "", int productId = 0,
+            int categoryId = 0, int manufacturerId = 0,
+            int pageIndex = 0, int pageSize = int.MaxValue - 1,
+            int storeId = 0, bool showHidden = false)
+        {
+            if (pageSize == int.MaxValue)
+            {
+                pageSize = Int32.MaxValue - 1;
+            }
+
+            var query = k.Table;
+
+            if (!showHidden)
+                query = query.Where(m => m.Published);
+            if (!String.IsNullOrWhiteSpace(articleTitle))
+            {
+                query = query.Where(m => m.Title.Contains(articleTitle));
+            }
+            query = query.Where(m => !m.Deleted);
+
+            #region Filter products
+            if (productId > 0)
+            {
+                query = query.SelectMany(
+                    src => src.ArticleProductRecords.Where(tc => tc.ProductId == productId),
+                    (src, tc) => src);
+            }
+
+            if (categoryId > 0)
+            {
+                query = query.SelectMany(
+                          src => src.ArticleCategoryRecords.Where(tc => tc.CategoryId == categoryId),
+                          (src, tc) => src);
+            }
+
+            if (manufacturerId > 0)
+            {
+                query = query.SelectMany(
+                     src => src.ArticleManufacturerRecords.Where(tc => tc.ManufacturerId == manufacturerId),
+                        (src, tc) => src);
+            }
+            #endregion
+
+            #region Filter For storeId.
+
+            if (storeId > 0)
+            {
+                //Store mapping
+                var storeMap = af.GetALLStoreMappingEntityIds("Article", storeId);
+                query = from p in query
+                        where !p.LimitedToStores ||
+                        (storeMap.Contains(p.Id))
+                        select p;
+
+                query = query.GroupBy(a => a.Id).OrderBy(a => a.Key).Select(a => a.FirstOrDefault());
+            }
+
+            #endregion
+
+            query = query.OrderByDescending(m => m.Id);
+
+            var articles = new PagedList<Article>(query.ToList(), pageIndex, pageSize);
+            return articles;
+        }
+
+        /// <summary>
+        /// Inserts an article
+        /// </summary>
+        /// <param name="article">Article</param>
+        public virtual void InsertArticle(Article article)
+        {
+            if (article == null)
+                throw new ArgumentNullException("article");
+
+            k.Insert(article);
+            //cache
+            s.RemoveByPrefix("Nop.article.all.");
+            t.RemoveByPrefix("Nop.article.");
+
+            //event notification
+            r.EntityInserted(article);
+        }
+
+        /// <summary>
+        /// Get article by identifier
+        /// </summary>
+        /// <param name="articleId">article identifier</param>
+        /// <returns>Article</returns>
+        public virtual Article GetArticleById(int articleId)
+        {
+            if (articleId == 0)
+                return null;
+
+            string key = string.Format(b, articleId);
+            return s.Get(key, () => k.Table.FirstOrDefault(m => m.Id == articleId));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Nop.Core;
+using Nop.Core.Caching;
+using Nop.Core.Data;
+using Nop.Core.Domain;
+using MelveVo.Plugin.Misc.Articles.Domain;
+using MelveVo.Plugin.Misc.Articles.Core;
+
+namespace MelveVo.Plugin.Misc.Articles.Services
+{
+    public partial class ArticleService : IArticleService
+    {
+        #region Methods
+
+        public virtual IPagedList<ArticleToGroup> GetArticleToGroupsByArticleGroupId(int articlegroupId,
+            int pageIndex, int pageSize, bool showHidden = false)
+        {
+            if (articlegroupId == 0)
+                return new PagedList<ArticleToGroup>(new List<ArticleToGroup>(), pageIndex, pageSize);
+
+            if (pageSize == int.MaxValue)
+                pageSize--;
+            var query = from c in m.Table
+                        join p in k.Table on c.ArticleId equals p.Id
+                        where c.GroupId == articlegroupId &&
+                              !p.Deleted &&
+                              (showHidden || p.Published)
+                        orderby c.DisplayOrder
+                        select c;
+
+            if (!showHidden)
+            {
+                //Limit to stores (filter out records that don't apply to the current store)
+                var storeId = x.CurrentStore.Id;
+                var storeMap = af.GetALLStoreMappingEntityIds("Product", storeId);
+                query = from pp in query
+                        join p in k.Table on pp.ArticleId equals p.Id
+                        where !p.LimitedToStores || storeMap.Contains(pp.Id)
+                        select pp;
+
+                query = from pp in query
+                        group pp by pp.Id
+                        into ppGroup
+                        orderby ppGroup.Key
+                        select ppGroup.FirstOrDefault();
+                query = query.OrderBy(pr => pr.DisplayOrder);
+            }
+
+            return new PagedList<ArticleToGroup>(query, pageIndex, pageSize);
+        }
+
+        public virtual ArticleGroup GetArticleGroupById(int articlegroupId)
+        {
+            if (articlegroupId == 0)
+                return null;
+
+            string key = string.Format(b, articlegroupId);
+            return s.Get(key, () => GetById(articlegroupId));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,14 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Models
+{
+    public class TabContentModel : BaseNopModel
+    {
+        #region Properties
+
+        public string EntityGroup { get; set; }
+        public int EntityId { get; set; }
+        public string FormId { get; set; }
+        #endregion
+    }
+}

@@ -1,0 +1,23 @@
+using FluentValidation;
+using MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Models;
+using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using Nop.Services.Localization;
+using Nop.Web.Framework.Validators;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Validators;
+
+/// <summary>
+/// Represents attribute model validator
+/// </summary>
+public class RequestTypeAttributeValidator : BaseNopValidator<RequestTypeAttributeModel>
+{
+    public RequestTypeAttributeValidator(ILocalizationService localizationService)
+    {
+        //set validation rules
+        RuleFor(model => model.Name)
+            .NotEmpty()
+            .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.Plugin.Misc.CustomerRequests.Admin.RequestTypeAttribute.Name.Required"));
+
+        SetDatabaseValidationRules<RequestTypeAttribute>();
+    }
+}

@@ -1,0 +1,17 @@
+namespace MelveVo.Plugin.Misc.CustomerRequests.Domain;
+
+public enum ConditionProductAdjustment
+{
+	None = 0,
+	Category = 1,
+	Manufacturer = 2,
+	Price = 3,
+	Quantity = 4,
+	PreOrder = 5,
+	FreeShipping = 6,
+	HasSpecialPrice = 7,
+	ProductAgeDays = 8,
+	HasOldPrice = 9,
+	HasDiscount = 10,
+	CallForPrice = 11
+}

@@ -1,0 +1,8 @@
+namespace MelveVo.Plugin.Misc.CustomerRequests.Domain;
+
+public enum ConditionTypeAdjustment
+{
+	None = 0,
+	Product = 1,
+	ProductSpecification = 2
+}

@@ -1,0 +1,15 @@
+using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using Nop.Services.Caching;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
+
+/// <summary>
+/// Provides cache event consumer for request type category
+/// </summary>
+public class RequestTypeCategoryEventConsumer : CacheEventConsumer<RequestTypeCategory>
+{
+    protected override async Task ClearCacheAsync(RequestTypeCategory entity)
+    {
+        await RemoveByPrefixAsync("melvevo.custrequests:requesttypecategory:");
+    }
+}

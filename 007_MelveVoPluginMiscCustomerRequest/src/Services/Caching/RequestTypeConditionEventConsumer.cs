@@ -1,0 +1,15 @@
+using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using Nop.Services.Caching;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
+
+/// <summary>
+/// Provides cache event consumer for request type condition
+/// </summary>
+public class RequestTypeConditionEventConsumer : CacheEventConsumer<RequestTypeCondition>
+{
+    protected override async Task ClearCacheAsync(RequestTypeCondition entity)
+    {
+        await RemoveByPrefixAsync("melvevo.custrequests:requesttypecondition:");
+    }
+}

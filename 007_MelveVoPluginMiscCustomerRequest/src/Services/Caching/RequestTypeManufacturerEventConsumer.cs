@@ -1,0 +1,15 @@
+using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using Nop.Services.Caching;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
+
+/// <summary>
+/// Provides cache event consumer for request type manufacturer
+/// </summary>
+public class RequestTypeManufacturerEventConsumer : CacheEventConsumer<RequestTypeManufacturer>
+{
+    protected override async Task ClearCacheAsync(RequestTypeManufacturer entity)
+    {
+        await RemoveByPrefixAsync("melvevo.custrequests:requesttypemanufacturer:");
+    }
+}

@@ -1,0 +1,15 @@
+using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using Nop.Services.Caching;
+
+namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
+
+/// <summary>
+/// Provides cache event consumer for request type product
+/// </summary>
+public class RequestTypeProductEventConsumer : CacheEventConsumer<RequestTypeProduct>
+{
+    protected override async Task ClearCacheAsync(RequestTypeProduct entity)
+    {
+        await RemoveByPrefixAsync("melvevo.custrequests:requesttypeproduct:");
+    }
+}

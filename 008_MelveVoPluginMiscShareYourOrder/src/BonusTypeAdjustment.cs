@@ -1,0 +1,17 @@
+namespace MelveVo.Plugin.Misc.ShareYourOrder
+{
+    public enum BonusTypeAdjustment
+    {
+        Percent,
+        Amount,
+        RewardPoints,
+        None
+    }
+
+    public enum PictureTypeAdjustment
+    {
+        Product,
+        Static,
+        None = 3
+    }
+}
