@@ -23,6 +23,8 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder
     {
         #region Fields
 
+        public static string ResourceUri => $"~/Plugins/{PluginLog.Folder}/Locales/Resources.xml";
+
         private readonly IWebHelper _webHelper;
         private readonly ShareYourOrderSettings _shareOrderSettings;
 

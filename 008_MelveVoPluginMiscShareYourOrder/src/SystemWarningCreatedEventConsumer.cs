@@ -6,7 +6,6 @@ using Nop.Core.Domain.Messages;
 using Nop.Services.Configuration;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Infrastructure;
-using Nop.Web.Areas.Admin.Models.Messages;
 
 namespace MelveVo.Plugin.Misc.ShareYourOrder
 {

@@ -110,7 +110,7 @@ namespace MelveVo.Plugin.Misc.SimpleCheckout.TagHelpers
                 //Postfix employing
                 if (!string.IsNullOrWhiteSpace(PostFix))
                 {
-                    output.Content.Append(PostFix);
+                    output.Content.AppendHtml(PostFix);
                 }
 
             }

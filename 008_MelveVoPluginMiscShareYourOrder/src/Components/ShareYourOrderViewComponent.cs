@@ -115,7 +115,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Components
             if (order == null || order.Deleted)
                 return Content("");
 
-            bool canOrderShare = await order.CanOrderShareAsync("ORDER");
+            bool canOrderShare = await order.CanOrderShareAsync(Constants.FACEBOOK_TRACKNETWORK);
             if (!canOrderShare)
                 return Content("");
 

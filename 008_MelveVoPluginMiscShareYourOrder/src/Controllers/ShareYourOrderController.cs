@@ -333,7 +333,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
 
                     description.Append(ClearString(productLine));
 
-                    if (shareYourOrderSettings.PictureType == PictureTypeAdjustment.DynamicImage && string.IsNullOrWhiteSpace(image))
+                    if (shareYourOrderSettings.PictureType == PictureTypeAdjustment.Product && string.IsNullOrWhiteSpace(image))
                     {
                         var pictureSize = 0;
                         var picture = (await pictureService.GetPicturesByProductIdAsync(orderItem.ProductId, 1)).FirstOrDefault();

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
+using MelveVo.Plugin.Misc.ShareYourOrder.Models;
 
 namespace MelveVo.Plugin.Misc.ShareYourOrder.Extentions
 {

@@ -12,6 +12,10 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Models
         #endregion
         #region Properties
 
+        public const string DiscountTextTemplate = "[Network]: {0}/[Order Id]: {1}";
+
+        public const string RewardPointsTextTemplate = DiscountTextTemplate;
+
         public BonusTypeAdjustment BonusType { get; set; }
 
         public int OrderId { get; set; }

@@ -1,0 +1,60 @@
+using System.Xml.Linq;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Infrastructure;
+using Nop.Data;
+using Nop.Services.Localization;
+
+namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
+{
+    /// <summary>
+    /// Adds the plugin's locale resources to every language, and removes them
+    /// </summary>
+    public static class InstallLocaleResources
+    {
+        private static IDictionary<string, string> LoadResources(string resourceUri)
+        {
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+            var document = XDocument.Parse(fileProvider.ReadAllText(fileProvider.MapPath(resourceUri), System.Text.Encoding.UTF8));
+            return document.Root.Elements("Resource").ToDictionary(r => (string)r.Attribute("Name"), r => r.Value);
+        }
+
+        /// <summary>
+        /// Adds the resources, overwriting their texts
+        /// </summary>
+        public static Task InstallAsync() => SaveAsync(true);
+
+        /// <summary>
+        /// Adds the resources that are missing
+        /// </summary>
+        public static Task UpdateAsync() => SaveAsync(false);
+
+        private static async Task SaveAsync(bool overwrite)
+        {
+            var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
+            var languages = await EngineContext.Current.Resolve<ILanguageService>().GetAllLanguagesAsync(true);
+            foreach (var (name, value) in LoadResources(ShareYourOrderPlugin.ResourceUri))
+                foreach (var language in languages)
+                {
+                    var resource = repository.Table.FirstOrDefault(r => r.LanguageId == language.Id && r.ResourceName == name);
+                    if (resource == null)
+                        await repository.InsertAsync(new LocaleStringResource { LanguageId = language.Id, ResourceName = name, ResourceValue = value });
+                    else if (overwrite && resource.ResourceValue != value)
+                    {
+                        resource.ResourceValue = value;
+                        await repository.UpdateAsync(resource);
+                    }
+                }
+        }
+
+        /// <summary>
+        /// Removes every resource the file names
+        /// </summary>
+        public static async Task UnInstallAsync(string resourceUri)
+        {
+            var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
+            var names = LoadResources(resourceUri).Keys.ToList();
+            foreach (var resource in repository.Table.Where(r => names.Contains(r.ResourceName)).ToList())
+                await repository.DeleteAsync(resource);
+        }
+    }
+}

@@ -1,0 +1,76 @@
+// Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope).
+using Microsoft.AspNetCore.Mvc;
+using Nop.Core;
+using Nop.Core.Domain.Customers;
+using Nop.Services.Common;
+using Nop.Services.Events;
+using Nop.Services.Plugins;
+using Nop.Web.Areas.Admin.Models.Common;
+using Nop.Web.Framework;
+using Nop.Web.Framework.Controllers;
+using Nop.Web.Framework.Infrastructure.Extensions;
+
+namespace Nop.Web.Areas.Admin.Controllers
+{
+    public class HomeController : BaseAdminController
+    {
+        public IActionResult Index() => View();
+    }
+
+    public class PluginController : BaseAdminController
+    {
+        public IActionResult List() => View(PluginService.Descriptors);
+
+        private static PluginDescriptor Find(string systemName) =>
+            PluginService.Descriptors.FirstOrDefault(d => d.SystemName == systemName);
+
+        [HttpPost]
+        public async Task<IActionResult> Install(string systemName)
+        {
+            if (Find(systemName) is { Installed: false } descriptor)
+                await NopHostExtensions.InstallPluginAsync(descriptor, HttpContext.RequestServices);
+            return RedirectToAction(nameof(List));
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Uninstall(string systemName)
+        {
+            if (Find(systemName) is { Installed: true } descriptor)
+                await NopHostExtensions.UninstallPluginAsync(descriptor);
+            return RedirectToAction(nameof(List));
+        }
+    }
+
+    public class CommonController : BaseAdminController
+    {
+        private readonly IEventPublisher _eventPublisher;
+
+        public CommonController(IEventPublisher eventPublisher) => _eventPublisher = eventPublisher;
+
+        public async Task<IActionResult> Warnings()
+        {
+            var warnings = new SystemWarningCreatedEvent();
+            await _eventPublisher.PublishAsync(warnings);
+            return View(warnings.SystemWarnings);
+        }
+    }
+
+    public class SettingController : BaseAdminController
+    {
+        private readonly IGenericAttributeService _genericAttributeService;
+        private readonly IWorkContext _workContext;
+
+        public SettingController(IGenericAttributeService genericAttributeService, IWorkContext workContext)
+        {
+            _genericAttributeService = genericAttributeService;
+            _workContext = workContext;
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> ChangeStoreScopeConfiguration(int storeId, string returnUrl = "")
+        {
+            await _genericAttributeService.SaveAttributeAsync<Customer, int>((await _workContext.GetCurrentCustomerAsync()).Id, WebStoreContext.StoreScopeAttribute, storeId);
+            return Url.IsLocalUrl(returnUrl) ? Redirect(returnUrl) : RedirectToAction("Index", "Home");
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// Host stand-in: the host's core types, written from the parts' callers.
+using System.Text.RegularExpressions;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
+
+namespace Nop.Core
+{
+    /// <summary>Base of every stored entity.</summary>
+    public abstract class BaseEntity
+    {
+        public int Id { get; set; }
+    }
+
+    public interface IWebHelper
+    {
+        string GetStoreLocation(bool? useSsl = null);
+        string GetStoreHost(bool useSsl);
+        string GetThisPageUrl(bool includeQueryString, bool? useSsl = null, bool lowercaseUrl = false);
+        bool IsCurrentConnectionSecured();
+    }
+
+    /// <summary>The customer, language and currency of the running request.</summary>
+    public interface IWorkContext
+    {
+        Customer CurrentCustomer { get; }
+        Vendor CurrentVendor { get; }
+        Language WorkingLanguage { get; }
+        Currency WorkingCurrency { get; }
+        Task<Customer> GetCurrentCustomerAsync() => Task.FromResult(CurrentCustomer);
+        Task<Vendor> GetCurrentVendorAsync() => Task.FromResult(CurrentVendor);
+        Task<Language> GetWorkingLanguageAsync() => Task.FromResult(WorkingLanguage);
+        Task<Currency> GetWorkingCurrencyAsync() => Task.FromResult(WorkingCurrency);
+    }
+
+    public interface IStoreContext
+    {
+        Store CurrentStore { get; }
+        int ActiveStoreScopeConfiguration { get; }
+        Task<Store> GetCurrentStoreAsync() => Task.FromResult(CurrentStore);
+        Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
+    }
+
+    public static class CommonHelper
+    {
+        /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
+        public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
+    }
+
+    public interface IPagedList<T> : IList<T>
+    {
+        int PageIndex { get; }
+        int PageSize { get; }
+        int TotalCount { get; }
+        int TotalPages { get; }
+        bool HasPreviousPage { get; }
+        bool HasNextPage { get; }
+    }
+
+    public class PagedList<T> : List<T>, IPagedList<T>
+    {
+        public PagedList(IList<T> source, int pageIndex, int pageSize, int? totalCount = null)
+        {
+            pageSize = Math.Max(pageSize, 1);
+            TotalCount = totalCount ?? source.Count;
+            PageIndex = pageIndex;
+            PageSize = pageSize;
+            AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        public int PageIndex { get; }
+        public int PageSize { get; }
+        public int TotalCount { get; }
+        public int TotalPages => (TotalCount + PageSize - 1) / PageSize;
+        public bool HasPreviousPage => PageIndex > 0;
+        public bool HasNextPage => PageIndex + 1 < TotalPages;
+    }
+}

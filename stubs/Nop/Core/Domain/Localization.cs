@@ -1,0 +1,118 @@
+// Host stand-in: languages, locale resources and localized values, written from the parts' callers.
+namespace Nop.Core.Domain.Localization
+{
+    public class Language : BaseEntity
+    {
+        public string Name { get; set; }
+        public string LanguageCulture { get; set; }
+        public bool Published { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class LocaleStringResource : BaseEntity
+    {
+        public int LanguageId { get; set; }
+        public string ResourceName { get; set; }
+        public string ResourceValue { get; set; }
+    }
+
+    public class LocalizedProperty : BaseEntity
+    {
+        public int EntityId { get; set; }
+        public int LanguageId { get; set; }
+        public string LocaleKeyGroup { get; set; }
+        public string LocaleKey { get; set; }
+        public string LocaleValue { get; set; }
+    }
+
+    /// <summary>Marks an entity whose properties may have a value per language.</summary>
+    public interface ILocalizedEntity { }
+}
+
+namespace Nop.Core.Domain.Configuration
+{
+    public class Setting : BaseEntity
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+        public int StoreId { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Stores
+{
+    public class Store : BaseEntity
+    {
+        public string Name { get; set; }
+        public string Url { get; set; }
+        public bool SslEnabled { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Directory
+{
+    public class Currency : BaseEntity
+    {
+        public string Name { get; set; }
+        public string CurrencyCode { get; set; }
+        public decimal Rate { get; set; }
+        public string DisplayLocale { get; set; }
+        public string CustomFormatting { get; set; }
+        public bool Published { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class CurrencySettings : Nop.Core.Configuration.ISettings
+    {
+        public int PrimaryStoreCurrencyId { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Cms
+{
+    public class WidgetSettings : Nop.Core.Configuration.ISettings
+    {
+        public List<string> ActiveWidgetSystemNames { get; set; } = new();
+    }
+}
+
+namespace Nop.Core.Domain.Seo
+{
+    public class UrlRecord : BaseEntity
+    {
+        public int EntityId { get; set; }
+        public string EntityName { get; set; }
+        public string Slug { get; set; }
+        public bool IsActive { get; set; }
+        public int LanguageId { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Media
+{
+    public class Picture : BaseEntity
+    {
+        public string MimeType { get; set; }
+        public string SeoFilename { get; set; }
+    }
+
+    public class PictureBinary : BaseEntity
+    {
+        public int PictureId { get; set; }
+        public byte[] BinaryData { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Messages
+{
+    /// <summary>An e-mail waiting to be sent; the stand-in sends none.</summary>
+    public class QueuedEmail : BaseEntity
+    {
+        public string From { get; set; }
+        public string To { get; set; }
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+    }
+}

@@ -1,0 +1,186 @@
+// Host stand-in: the data layer, one SQLite file through linq2db, written from the parts' callers.
+using System.Reflection;
+using LinqToDB;
+using LinqToDB.Data;
+using LinqToDB.DataProvider.SQLite;
+using LinqToDB.Mapping;
+using LinqToDB.Metadata;
+using Nop.Core;
+using Nop.Core.Events;
+using Nop.Core.Infrastructure;
+using Nop.Services.Events;
+
+namespace Nop.Data.Mapping
+{
+    /// <summary>A part's table and column names that differ from its class and property names.</summary>
+    public interface INameCompatibility
+    {
+        Dictionary<Type, string> TableNames { get; }
+        Dictionary<(Type, string), string> ColumnName { get; }
+    }
+
+    /// <summary>Which entity properties are stored, and under which table and column names.</summary>
+    public static class NameCompatibilityManager
+    {
+        private static readonly Dictionary<Type, string> _tableNames = new();
+        private static readonly Dictionary<(Type, string), string> _columnNames = new();
+
+        public static void Add(INameCompatibility names)
+        {
+            foreach (var (type, name) in names.TableNames)
+                _tableNames[type] = name;
+            foreach (var (key, name) in names.ColumnName)
+                _columnNames[key] = name;
+        }
+
+        public static string GetTableName(Type type) => _tableNames.TryGetValue(type, out var name) ? name : type.Name;
+
+        public static string GetColumnName(Type type, string propertyName) =>
+            _columnNames.TryGetValue((type, propertyName), out var name) ? name : propertyName;
+
+        /// <summary>Stored: a public read-write property of a plain type, not an enum wrapper of a sibling "...Id".</summary>
+        public static bool IsColumn(PropertyInfo property)
+        {
+            if (property.GetMethod?.IsPublic != true || property.SetMethod?.IsPublic != true || property.GetIndexParameters().Length > 0)
+                return false;
+            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            if (type.IsEnum)
+                return property.DeclaringType?.GetProperty(property.Name + "Id") == null;
+            return type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) ||
+                   type == typeof(Guid) || type == typeof(byte[]) || type == typeof(TimeSpan) || type == typeof(DateTimeOffset);
+        }
+
+        public static IEnumerable<PropertyInfo> GetColumns(Type type) =>
+            type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(IsColumn);
+    }
+
+    /// <summary>Tells linq2db the tables and columns of every entity.</summary>
+    public class NopMetadataReader : IMetadataReader
+    {
+        public MappingAttribute[] GetAttributes(Type type) =>
+            typeof(BaseEntity).IsAssignableFrom(type)
+                ? [new TableAttribute(NameCompatibilityManager.GetTableName(type))]
+                : [];
+
+        public MappingAttribute[] GetAttributes(Type type, MemberInfo memberInfo)
+        {
+            if (!typeof(BaseEntity).IsAssignableFrom(type) || memberInfo is not PropertyInfo property)
+                return [];
+            if (!NameCompatibilityManager.IsColumn(property))
+                return [new NotColumnAttribute()];
+            var column = new ColumnAttribute(NameCompatibilityManager.GetColumnName(type, property.Name));
+            if (property.Name == nameof(BaseEntity.Id))
+                return [column, new PrimaryKeyAttribute(), new IdentityAttribute()];
+            return [column];
+        }
+
+        public MemberInfo[] GetDynamicColumns(Type type) => [];
+
+        public string GetObjectID() => nameof(NopMetadataReader);
+    }
+}
+
+namespace Nop.Data
+{
+    /// <summary>The connection of one scope to the shop's SQLite file.</summary>
+    public class NopDataConnection : DataConnection
+    {
+        private static MappingSchema _mappingSchema;
+
+        public static string ConnectionString { get; set; }
+
+        private static MappingSchema Schema
+        {
+            get
+            {
+                if (_mappingSchema != null)
+                    return _mappingSchema;
+                var schema = new MappingSchema();
+                schema.AddMetadataReader(new Mapping.NopMetadataReader());
+                return _mappingSchema = schema;
+            }
+        }
+
+        public NopDataConnection() : base(new DataOptions()
+            .UseSQLite(ConnectionString, SQLiteProvider.Microsoft)
+            .UseMappingSchema(Schema))
+        {
+        }
+    }
+
+    /// <summary>Async repository of an entity.</summary>
+    public partial interface IRepository<TEntity> where TEntity : BaseEntity
+    {
+        IQueryable<TEntity> Table { get; }
+        Task<TEntity> GetByIdAsync(int? id);
+        Task InsertAsync(TEntity entity, bool publishEvent = true);
+        Task UpdateAsync(TEntity entity, bool publishEvent = true);
+        Task DeleteAsync(TEntity entity, bool publishEvent = true);
+    }
+
+    /// <summary>One repository over linq2db serving both the async and the sync interface.</summary>
+    public partial class EntityRepository<TEntity> : IRepository<TEntity>, Nop.Core.Data.IRepository<TEntity> where TEntity : BaseEntity
+    {
+        private readonly NopDataConnection _connection;
+        private readonly IEventPublisher _eventPublisher;
+
+        public EntityRepository(NopDataConnection connection, IEventPublisher eventPublisher)
+        {
+            _connection = connection;
+            _eventPublisher = eventPublisher;
+        }
+
+        public IQueryable<TEntity> Table => _connection.GetTable<TEntity>();
+
+        public IQueryable<TEntity> TableNoTracking => Table;
+
+        public Task<TEntity> GetByIdAsync(int? id) => Task.FromResult(GetById(id));
+
+        public TEntity GetById(object id) =>
+            id is int key && key > 0 ? Table.FirstOrDefault(e => e.Id == key) : null;
+
+        public async Task InsertAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            entity.Id = _connection.InsertWithInt32Identity(entity);
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityInsertedEvent<TEntity>(entity));
+        }
+
+        public async Task UpdateAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            _connection.Update(entity);
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityUpdatedEvent<TEntity>(entity));
+        }
+
+        public async Task DeleteAsync(TEntity entity, bool publishEvent = true)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+            _connection.Delete(entity);
+            if (publishEvent)
+                await _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(entity));
+        }
+
+        public void Insert(TEntity entity) => InsertAsync(entity).GetAwaiter().GetResult();
+
+        public void Update(TEntity entity) => UpdateAsync(entity).GetAwaiter().GetResult();
+
+        public void Delete(TEntity entity) => DeleteAsync(entity).GetAwaiter().GetResult();
+    }
+}
+
+namespace Nop.Core.Data
+{
+    /// <summary>Sync repository of an entity.</summary>
+    public partial interface IRepository<TEntity> where TEntity : BaseEntity
+    {
+        IQueryable<TEntity> Table { get; }
+        IQueryable<TEntity> TableNoTracking { get; }
+        TEntity GetById(object id);
+        void Insert(TEntity entity);
+        void Update(TEntity entity);
+        void Delete(TEntity entity);
+    }
+}

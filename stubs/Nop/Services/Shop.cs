@@ -1,0 +1,321 @@
+// Host stand-in: the shop's catalog, order, customer, discount, currency, picture and URL services, written from the parts' callers.
+using System.Globalization;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Discounts;
+using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Seo;
+using Nop.Core.Domain.Stores;
+using Nop.Data;
+
+namespace Nop.Services.Catalog
+{
+    public interface IProductService
+    {
+        Task<Product> GetProductByIdAsync(int productId);
+    }
+
+    public class ProductService : IProductService
+    {
+        private readonly IRepository<Product> _productRepository;
+
+        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+
+        public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+    }
+
+    public interface IPriceFormatter
+    {
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+    }
+
+    public class PriceFormatter : IPriceFormatter
+    {
+        private readonly IRepository<Currency> _currencyRepository;
+
+        public PriceFormatter(IRepository<Currency> currencyRepository) => _currencyRepository = currencyRepository;
+
+        public Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax)
+        {
+            var currency = _currencyRepository.Table.FirstOrDefault(c => c.CurrencyCode == currencyCode);
+            var text = currency?.DisplayLocale is { Length: > 0 } locale
+                ? price.ToString("C", new CultureInfo(locale))
+                : price.ToString("N2", CultureInfo.InvariantCulture);
+            if (showCurrency && currency?.DisplayLocale is not { Length: > 0 })
+                text = $"{text} ({currencyCode})";
+            return Task.FromResult(text);
+        }
+    }
+}
+
+namespace Nop.Services.Orders
+{
+    public interface IOrderService
+    {
+        Task<Order> GetOrderByIdAsync(int orderId);
+        Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
+        Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+    }
+
+    public class OrderService : IOrderService
+    {
+        private readonly IRepository<Order> _orderRepository;
+        private readonly IRepository<OrderItem> _orderItemRepository;
+
+        public OrderService(IRepository<Order> orderRepository, IRepository<OrderItem> orderItemRepository)
+        {
+            _orderRepository = orderRepository;
+            _orderItemRepository = orderItemRepository;
+        }
+
+        public Task<Order> GetOrderByIdAsync(int orderId) => _orderRepository.GetByIdAsync(orderId);
+
+        public Task<IList<OrderItem>> GetOrderItemsAsync(int orderId) =>
+            Task.FromResult<IList<OrderItem>>(_orderItemRepository.Table.Where(i => i.OrderId == orderId).OrderBy(i => i.Id).ToList());
+
+        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        {
+            var orders = _orderRepository.Table.Where(o => !o.Deleted &&
+                (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId));
+            return Task.FromResult<IPagedList<Order>>(new PagedList<Order>(orders.OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
+        }
+    }
+
+    public interface IRewardPointService
+    {
+        Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0);
+        Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "");
+    }
+
+    public class RewardPointService : IRewardPointService
+    {
+        private readonly IRepository<RewardPointsHistory> _historyRepository;
+
+        public RewardPointService(IRepository<RewardPointsHistory> historyRepository) => _historyRepository = historyRepository;
+
+        public Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0) =>
+            Task.FromResult<IList<RewardPointsHistory>>(_historyRepository.Table
+                .Where(h => customerId == 0 || h.CustomerId == customerId).OrderByDescending(h => h.Id).ToList());
+
+        public async Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "")
+        {
+            var balance = _historyRepository.Table.Where(h => h.CustomerId == customer.Id && h.StoreId == storeId).Sum(h => h.Points);
+            var entry = new RewardPointsHistory
+            {
+                CustomerId = customer.Id,
+                StoreId = storeId,
+                Points = points,
+                PointsBalance = balance + points,
+                Message = message,
+                CreatedOnUtc = DateTime.UtcNow
+            };
+            await _historyRepository.InsertAsync(entry);
+            return entry.Id;
+        }
+    }
+}
+
+namespace Nop.Services.Customers
+{
+    public interface ICustomerService
+    {
+        Task UpdateCustomerAsync(Customer customer);
+        Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+    }
+
+    public class CustomerService : ICustomerService
+    {
+        private readonly IRepository<Customer> _customerRepository;
+        private readonly IRepository<CustomerRole> _roleRepository;
+        private readonly IRepository<CustomerCustomerRoleMapping> _mappingRepository;
+
+        public CustomerService(IRepository<Customer> customerRepository, IRepository<CustomerRole> roleRepository,
+            IRepository<CustomerCustomerRoleMapping> mappingRepository)
+        {
+            _customerRepository = customerRepository;
+            _roleRepository = roleRepository;
+            _mappingRepository = mappingRepository;
+        }
+
+        public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
+
+        public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
+            Task.FromResult((from m in _mappingRepository.Table
+                             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
+                             where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
+                             select r).Any());
+    }
+}
+
+namespace Nop.Services.Discounts
+{
+    public interface IDiscountService
+    {
+        Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        Task InsertDiscountAsync(Discount discount);
+    }
+
+    public class DiscountService : IDiscountService
+    {
+        private readonly IRepository<Discount> _discountRepository;
+
+        public DiscountService(IRepository<Discount> discountRepository) => _discountRepository = discountRepository;
+
+        public Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null)
+        {
+            var typeId = (int?)discountType;
+            return Task.FromResult<IList<Discount>>(_discountRepository.Table
+                .Where(d => typeId == null || d.DiscountTypeId == typeId).OrderBy(d => d.Id).ToList());
+        }
+
+        public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+    }
+}
+
+namespace Nop.Services.Directory
+{
+    public interface ICurrencyService
+    {
+        Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+    }
+
+    public class CurrencyService : ICurrencyService
+    {
+        private readonly IRepository<Currency> _currencyRepository;
+
+        public CurrencyService(IRepository<Currency> currencyRepository) => _currencyRepository = currencyRepository;
+
+        public Task<Currency> GetCurrencyByIdAsync(int currencyId) => _currencyRepository.GetByIdAsync(currencyId);
+
+        public decimal ConvertCurrency(decimal amount, decimal exchangeRate) => exchangeRate == 0 ? amount : amount * exchangeRate;
+    }
+}
+
+namespace Nop.Services.Media
+{
+    public interface IPictureService
+    {
+        Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
+        Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+    }
+
+    /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
+    public class PictureService : IPictureService
+    {
+        private readonly IRepository<Picture> _pictureRepository;
+        private readonly IRepository<ProductPicture> _productPictureRepository;
+        private readonly IWebHelper _webHelper;
+
+        public PictureService(IRepository<Picture> pictureRepository, IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper)
+        {
+            _pictureRepository = pictureRepository;
+            _productPictureRepository = productPictureRepository;
+            _webHelper = webHelper;
+        }
+
+        public Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0)
+        {
+            var pictures = from pp in _productPictureRepository.Table
+                           join p in _pictureRepository.Table on pp.PictureId equals p.Id
+                           where pp.ProductId == productId
+                           orderby pp.DisplayOrder, pp.Id
+                           select p;
+            return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
+        }
+
+        public async Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true)
+        {
+            var picture = await _pictureRepository.GetByIdAsync(pictureId);
+            return picture == null ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{picture.Id}";
+        }
+    }
+}
+
+namespace Nop.Services.Seo
+{
+    public interface IUrlRecordService
+    {
+        Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity;
+    }
+
+    public class UrlRecordService : IUrlRecordService
+    {
+        private readonly IRepository<UrlRecord> _urlRecordRepository;
+
+        public UrlRecordService(IRepository<UrlRecord> urlRecordRepository) => _urlRecordRepository = urlRecordRepository;
+
+        public Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity
+        {
+            var name = typeof(T).Name;
+            return Task.FromResult(_urlRecordRepository.Table
+                .Where(u => u.EntityId == entity.Id && u.EntityName == name && u.IsActive)
+                .Select(u => u.Slug).FirstOrDefault() ?? string.Empty);
+        }
+    }
+}
+
+namespace Nop.Services.Stores
+{
+    public interface IStoreService
+    {
+        Task<IList<Store>> GetAllStoresAsync();
+    }
+
+    public class StoreService : IStoreService
+    {
+        private readonly IRepository<Store> _storeRepository;
+
+        public StoreService(IRepository<Store> storeRepository) => _storeRepository = storeRepository;
+
+        public Task<IList<Store>> GetAllStoresAsync() =>
+            Task.FromResult<IList<Store>>(_storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList());
+    }
+}
+
+namespace Nop.Services.Common
+{
+    public interface IGenericAttributeService
+    {
+        Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
+        Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+    }
+
+    public class GenericAttributeService : IGenericAttributeService
+    {
+        private readonly IRepository<GenericAttribute> _attributeRepository;
+
+        public GenericAttributeService(IRepository<GenericAttribute> attributeRepository) => _attributeRepository = attributeRepository;
+
+        private GenericAttribute Find<TEntity>(int entityId, string key, int storeId)
+        {
+            var group = typeof(TEntity).Name;
+            return _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entityId && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+        }
+
+        public Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default)
+        {
+            var attribute = Find<TEntity>(entityId, key, storeId);
+            return Task.FromResult(attribute == null
+                ? defaultValue
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
+        }
+
+        public async Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0)
+        {
+            var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
+            var attribute = Find<TEntity>(entityId, key, storeId);
+            if (attribute == null)
+                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = typeof(TEntity).Name, Key = key, Value = text, StoreId = storeId });
+            else
+            {
+                attribute.Value = text;
+                await _attributeRepository.UpdateAsync(attribute);
+            }
+        }
+    }
+}

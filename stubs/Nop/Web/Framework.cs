@@ -1,0 +1,164 @@
+// Host stand-in: the MVC framework the parts build on (models, controllers, filters, view components), written from the parts' callers.
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
+using Nop.Services.Localization;
+using Nop.Services.Security;
+using Nop.Web.Framework.Models;
+
+namespace Nop.Web.Framework
+{
+    public static class AreaNames
+    {
+        public const string Admin = "Admin";
+    }
+}
+
+namespace Nop.Web.Framework.Models
+{
+    public partial record BaseNopModel
+    {
+        public Dictionary<string, string> CustomProperties { get; set; } = new();
+    }
+
+    public partial record BaseNopEntityModel : BaseNopModel
+    {
+        public virtual int Id { get; set; }
+    }
+
+    public interface ISettingsModel
+    {
+        int ActiveStoreScopeConfiguration { get; set; }
+    }
+
+    public interface ILocalizedModel { }
+
+    public interface ILocalizedModel<TLocalizedModel> : ILocalizedModel
+    {
+        IList<TLocalizedModel> Locales { get; set; }
+    }
+
+    public interface ILocalizedLocaleModel
+    {
+        int LanguageId { get; set; }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.ModelBinding
+{
+    /// <summary>Names a model property by a locale resource.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NopResourceDisplayNameAttribute : Attribute
+    {
+        public NopResourceDisplayNameAttribute(string resourceKey) => ResourceKey = resourceKey;
+
+        public string ResourceKey { get; }
+    }
+
+    /// <summary>Gives a property with a resource name its localized display name and keeps the attribute for hints.</summary>
+    public class NopMetadataProvider : IDisplayMetadataProvider
+    {
+        public void CreateDisplayMetadata(DisplayMetadataProviderContext context)
+        {
+            var attribute = context.Attributes.OfType<NopResourceDisplayNameAttribute>().FirstOrDefault();
+            if (attribute == null)
+                return;
+            context.DisplayMetadata.AdditionalValues["DisplayHintAttribute"] = attribute;
+            context.DisplayMetadata.DisplayName = () => EngineContext.Current.Resolve<ILocalizationService>().GetResource(attribute.ResourceKey);
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.Filters
+{
+    /// <summary>Lets only those with access to the admin area in.</summary>
+    public class AuthorizeAdminAttribute : TypeFilterAttribute
+    {
+        public AuthorizeAdminAttribute() : base(typeof(AuthorizeAdminFilter)) { }
+
+        private class AuthorizeAdminFilter : IAsyncAuthorizationFilter
+        {
+            private readonly IPermissionService _permissionService;
+
+            public AuthorizeAdminFilter(IPermissionService permissionService) => _permissionService = permissionService;
+
+            public async Task OnAuthorizationAsync(AuthorizationFilterContext context)
+            {
+                if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.AccessAdminPanel))
+                    context.Result = new ForbidResult();
+            }
+        }
+    }
+
+    /// <summary>Asks for a secured connection; the stand-in serves plain loopback HTTP, so it asks for nothing.</summary>
+    public class HttpsRequirementAttribute : Attribute, IFilterMetadata { }
+}
+
+namespace Nop.Web.Framework.Controllers
+{
+    public abstract class BaseController : Controller
+    {
+        protected virtual IActionResult AccessDeniedView() => Forbid();
+
+        protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
+            IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
+            where TLocalizedModelLocal : ILocalizedLocaleModel, new()
+        {
+            foreach (var language in await languageService.GetAllLanguagesAsync(true))
+            {
+                var locale = new TLocalizedModelLocal { LanguageId = language.Id };
+                if (configure != null)
+                    await configure(locale, locale.LanguageId);
+                locales.Add(locale);
+            }
+        }
+    }
+
+    public abstract class BasePluginController : BaseController { }
+
+    [Area(AreaNames.Admin)]
+    [Nop.Web.Framework.Mvc.Filters.AuthorizeAdmin]
+    public abstract class BaseAdminController : BaseController { }
+}
+
+namespace Nop.Web.Controllers
+{
+    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController { }
+}
+
+namespace Nop.Web.Framework.Components
+{
+    public abstract class NopViewComponent : ViewComponent { }
+}
+
+namespace Nop.Web.Framework.Themes
+{
+    public interface IThemeContext
+    {
+        string WorkingThemeName { get; }
+        Task<string> GetWorkingThemeNameAsync() => Task.FromResult(WorkingThemeName);
+    }
+
+    /// <summary>The stand-in has one theme.</summary>
+    public class ThemeContext : IThemeContext
+    {
+        public string WorkingThemeName => "DefaultClean";
+    }
+}
+
+namespace Nop.Web.Framework.Infrastructure
+{
+    /// <summary>The public widget zones the host's pages render.</summary>
+    public static class PublicWidgetZones
+    {
+        public static string HeadHtmlTag => "head_html_tag";
+        public static string BodyStartHtmlTagAfter => "body_start_html_tag_after";
+        public static string BodyEndHtmlTagBefore => "body_end_html_tag_before";
+        public static string HomepageTop => "home_page_top";
+        public static string CheckoutCompletedTop => "checkout_completed_top";
+        public static string CheckoutCompletedBottom => "checkout_completed_bottom";
+        public static string OrderDetailsPageBottom => "orderdetails_page_bottom";
+    }
+}

@@ -1,0 +1,179 @@
+// Host stand-in: the host's start — container, MVC, database, first-start install of the plugins, routes.
+using System.Reflection;
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.Extensions.Hosting;
+using Nop.Core;
+using Nop.Core.Configuration;
+using Nop.Core.Infrastructure;
+using Nop.Core.Infrastructure.DependencyManagement;
+using Nop.Data;
+using Nop.Data.Mapping;
+using Nop.Data.Migrations;
+using Nop.Services.Catalog;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Customers;
+using Nop.Services.Directory;
+using Nop.Services.Discounts;
+using Nop.Services.Events;
+using Nop.Services.Localization;
+using Nop.Services.Media;
+using Nop.Services.Messages;
+using Nop.Services.Orders;
+using Nop.Services.Plugins;
+using Nop.Services.Security;
+using Nop.Services.Seo;
+using Nop.Services.Stores;
+using Nop.Web.Framework.Mvc.ModelBinding;
+using Nop.Web.Framework.Themes;
+
+namespace Nop.Web.Framework.Infrastructure.Extensions
+{
+    public static class NopHostExtensions
+    {
+        private static ITypeFinder _typeFinder;
+        private static List<INopStartup> _startups;
+
+        /// <summary>Reads the plugins, then sets up the container, MVC and the parts' own services.</summary>
+        public static void AddNopHost(this WebApplicationBuilder builder)
+        {
+            var root = builder.Environment.ContentRootPath;
+            NopFileProvider.Root = root;
+            var dataFile = Path.Combine(root, builder.Configuration["Nop:DataFile"] ?? "App_Data/nop.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(dataFile)!);
+            NopDataConnection.ConnectionString = $"Data Source={dataFile}";
+            PluginService.InstalledPluginsFile = dataFile + ".plugins.json";
+            PluginService.LoadDescriptors(Path.Combine(root, "Plugins"));
+
+            var assemblies = new List<Assembly> { typeof(BaseEntity).Assembly, Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly() };
+            assemblies.AddRange(PluginService.Descriptors.Select(d => d.Assembly));
+            _typeFinder = new AppTypeFinder(assemblies.Distinct().ToList());
+            foreach (var type in _typeFinder.FindClassesOfType<INameCompatibility>())
+                NameCompatibilityManager.Add((INameCompatibility)Activator.CreateInstance(type));
+
+            var services = builder.Services;
+            services.AddHttpContextAccessor();
+            var mvc = services.AddControllersWithViews(options =>
+                {
+                    options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
+                    options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+                })
+                .AddRazorRuntimeCompilation(options => options.FileProviders.Add(new PhysicalFileProvider(root)));
+            foreach (var descriptor in PluginService.Descriptors)
+                mvc.AddApplicationPart(descriptor.Assembly);
+
+            _startups = _typeFinder.FindClassesOfType<INopStartup>().Select(t => (INopStartup)Activator.CreateInstance(t))
+                .OrderBy(s => s.Order).ToList();
+            foreach (var startup in _startups)
+                startup.ConfigureServices(services, builder.Configuration);
+
+            builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
+            builder.Host.ConfigureContainer<ContainerBuilder>(container => Register(container, new NopConfig { DataConnectionString = NopDataConnection.ConnectionString }));
+        }
+
+        private static void Register(ContainerBuilder builder, NopConfig config)
+        {
+            builder.RegisterInstance(_typeFinder).As<ITypeFinder>().SingleInstance();
+            builder.RegisterType<NopFileProvider>().As<INopFileProvider>().SingleInstance();
+            builder.RegisterType<NopDataConnection>().AsSelf().InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(EntityRepository<>)).As(typeof(IRepository<>)).As(typeof(Nop.Core.Data.IRepository<>)).InstancePerLifetimeScope();
+            builder.RegisterType<EventPublisher>().As<IEventPublisher>().SingleInstance();
+            builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
+            builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
+            foreach (var (service, implementation) in new[]
+                     {
+                         (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
+                         (typeof(IWebHelper), typeof(WebHelper)), (typeof(ISettingService), typeof(SettingService)),
+                         (typeof(ILanguageService), typeof(LanguageService)), (typeof(ILocalizationService), typeof(LocalizationService)),
+                         (typeof(IGenericAttributeService), typeof(GenericAttributeService)), (typeof(IStoreService), typeof(StoreService)),
+                         (typeof(ICustomerService), typeof(CustomerService)), (typeof(IPermissionService), typeof(PermissionService)),
+                         (typeof(INotificationService), typeof(NotificationService)), (typeof(IProductService), typeof(ProductService)),
+                         (typeof(IPriceFormatter), typeof(PriceFormatter)), (typeof(IOrderService), typeof(OrderService)),
+                         (typeof(IRewardPointService), typeof(RewardPointService)), (typeof(IDiscountService), typeof(DiscountService)),
+                         (typeof(ICurrencyService), typeof(CurrencyService)), (typeof(IPictureService), typeof(PictureService)),
+                         (typeof(IUrlRecordService), typeof(UrlRecordService))
+                     })
+                builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
+
+            foreach (var type in _typeFinder.FindClassesOfType<ISettings>())
+                builder.Register(c => c.Resolve<ISettingService>().LoadSetting(type, c.Resolve<IStoreContext>().CurrentStore.Id))
+                    .As(type).InstancePerLifetimeScope();
+
+            foreach (var type in _typeFinder.FindClassesOfType(typeof(IConsumer<>)))
+                builder.RegisterType(type).As(type.GetInterfaces()
+                    .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)).ToArray<Type>()).InstancePerLifetimeScope();
+
+            foreach (var registrar in _typeFinder.FindClassesOfType<IDependencyRegistrar>()
+                         .Select(t => (IDependencyRegistrar)Activator.CreateInstance(t)).OrderBy(r => r.Order))
+                registrar.Register(builder, _typeFinder, config);
+        }
+
+        /// <summary>Builds the database, installs (first start) or updates the plugins, runs the start-up tasks, then maps the routes.</summary>
+        public static void UseNopHost(this WebApplication app, Action<IEndpointRouteBuilder> mapHostRoutes)
+        {
+            EngineContext.Current.Root = app.Services;
+            EngineContext.Current.RunInScopeAsync(async provider =>
+            {
+                MigrationRunner.MigrateUp(typeof(BaseEntity).Assembly, provider);
+                var request = app.Urls.FirstOrDefault() ?? "http://localhost:5000";
+                await Nop.Services.Installation.InstallationService.InstallDataAsync(request.TrimEnd('/') + "/");
+            }).GetAwaiter().GetResult();
+
+            var installed = PluginService.LoadInstalled();
+            foreach (var descriptor in PluginService.Descriptors)
+                EngineContext.Current.RunInScopeAsync(provider => installed.TryGetValue(descriptor.SystemName, out var version)
+                    ? UpdatePluginAsync(descriptor, version, provider)
+                    : InstallPluginAsync(descriptor, provider)).GetAwaiter().GetResult();
+
+            EngineContext.Current.RunInScopeAsync(async _ =>
+            {
+                foreach (var task in _typeFinder.FindClassesOfType<IStartupTask>()
+                             .Select(t => (IStartupTask)EngineContext.Current.Resolve(t)).OrderBy(t => t.Order))
+                    await task.ExecuteAsync();
+            }).GetAwaiter().GetResult();
+
+            app.UseStaticFiles(new StaticFileOptions
+            {
+                FileProvider = new PhysicalFileProvider(Path.Combine(app.Environment.ContentRootPath, "Plugins")),
+                RequestPath = "/Plugins"
+            });
+            app.UseRouting();
+            foreach (var startup in _startups)
+                startup.Configure(app);
+            mapHostRoutes(app);
+            app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
+            app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+        }
+
+        /// <summary>Installs a plugin: its migrations, then its own install.</summary>
+        public static async Task InstallPluginAsync(PluginDescriptor descriptor, IServiceProvider provider)
+        {
+            MigrationRunner.MigrateUp(descriptor.Assembly, provider);
+            await descriptor.Instance<IPlugin>().InstallAsync();
+            PluginService.SaveInstalled(descriptor, true);
+        }
+
+        public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
+        {
+            await descriptor.Instance<IPlugin>().UninstallAsync();
+            PluginService.SaveInstalled(descriptor, false);
+        }
+
+        /// <summary>An installed plugin's update path: pending migrations, then its update when its version changed.</summary>
+        private static async Task UpdatePluginAsync(PluginDescriptor descriptor, string installedVersion, IServiceProvider provider)
+        {
+            MigrationRunner.MigrateUp(descriptor.Assembly, provider);
+            if (installedVersion == descriptor.Version)
+                return;
+            await descriptor.Instance<IPlugin>().UpdateAsync(installedVersion, descriptor.Version);
+            PluginService.SaveInstalled(descriptor, true);
+        }
+    }
+}
