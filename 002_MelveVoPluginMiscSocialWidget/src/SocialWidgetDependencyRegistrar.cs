@@ -36,7 +36,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
             builder.RegisterType<SocialWidgetService>().As<ISocialWidgetService>().InstancePerLifetimeScope();
 
             //repositories instead generic
-            builder.RegisterType<EfRepository<SocialWidgetRec>>().As<IRepository<SocialWidgetRec>>().WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_KEY)).InstancePerLifetimeScope();
+            builder.RegisterType<EfRepository<SocialWidgetRec>>().As<Nop.Core.Data.IRepository<SocialWidgetRec>>().WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_KEY)).InstancePerLifetimeScope();
             
             builder.RegisterType<TestDataPlugin>().As<TestDataPlugin>().SingleInstance();
         }

@@ -39,7 +39,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
         #region Methods
         public override string GetConfigurationPageUrl()
         {
-            return _webHelper.GetStoreLocation()+"Admin/SocialWidgetConfig/Configure";
+            return _webHelper.GetStoreLocation()+"Admin/SocialWidgetSettings/Configure";
         }
 
 
@@ -55,7 +55,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
 
         public string GetWidgetViewComponentName(string widgetZone)
         {
-            return "FNSocialMetatags";
+            return "SocialWidget";
         }
 
         public bool HideInWidgetList
@@ -113,7 +113,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
                     Published = true,
                     Widget = "SocialMetatags",
                     WidgetFile = "Widget.cshtml",
-                    SocialSetting = "Facebook_Enable",
+                    SocialSetting = SocialWidgetsButtons.Facebook + "/" + SocialWidgetPatterns.PageSocialTrem,
                     AdminComment = "Facebook social meta tags"
                 });
 
@@ -122,7 +122,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
                     Published = true,
                     Widget = "SocialMetatags",
                     WidgetFile = "Widget.cshtml",
-                    SocialSetting = "Twitter_Enable",
+                    SocialSetting = SocialWidgetsButtons.Twitter + "/" + SocialWidgetPatterns.PageSocialTrem,
                     AdminComment = "Twitter social meta tags"
                 });
             }
@@ -153,7 +153,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
         {
             ILocalizationService _localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
-            var menu = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "DormeFenPosting"); if (menu == null)
+            var menu = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "MelveVo"); if (menu == null)
             {
                 menu = new SiteMapNode()
                 {
@@ -173,6 +173,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
                 Title = _localizationService.GetResource("Nav.SocialWidgetConfig"),
                 ControllerName = "",
                 ActionName = "",
+                Url = "Admin/SocialWidgetAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "SocialWidgetConfig",
@@ -187,7 +188,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget
                     Title = _localizationService.GetResource("Nav.OpenGraphMetaTags"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "Admin/SocialWidgetOpenGraphMT/Configure",
+                    Url = "Admin/SocialWidgetSettings/Configure",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "SocialWidgetOpenGraphMT",

@@ -1,3 +1,4 @@
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Discounts;
 using Nop.Core.Domain.Localization;
@@ -126,7 +127,7 @@ namespace Plugins.Tests
 
             Assert.Equal("I have just ordered Notebook 14 at Your store name", ShopHost.Meta(page, "og:title"));
             Assert.Equal("http://localhost:5000/notebook-14", ShopHost.Meta(page, "og:url"));
-            Assert.EndsWith("/images/1", ShopHost.Meta(page, "og:image"));
+            Assert.EndsWith($"/images/{_host.All<ProductPicture>().Single().PictureId}", ShopHost.Meta(page, "og:image"));
             var description = ShopHost.Meta(page, "og:description");
             Assert.Contains("Notebook 14 ($1,200.00)", description);
             Assert.Contains("Summer Novel ($25.00)", description);

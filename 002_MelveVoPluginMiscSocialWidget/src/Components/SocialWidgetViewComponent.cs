@@ -118,7 +118,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Components
                 model.showtag = true;
             }
 
-            if (controllerVal == "Category" && actiongVal == "Category")
+            if (controllerVal == "Catalog" && actiongVal == "Category")
             {
                 var catid = 0;
                 try
@@ -160,7 +160,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Components
                 model.showtag = true;
             }
 
-            if (controllerVal == "Manufacturer" && actiongVal == "Manufacturer")
+            if (controllerVal == "Catalog" && actiongVal == "Manufacturer")
             {
                 var manid = 0;
                 try
@@ -316,7 +316,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Components
                 }
             }
 
-            if (widgetZone == "opengraphmetatags_body_top")
+            if (widgetZone == "head_html_tag")
             {
                 if (_socialwidgetsettings.EnableOpenGraphMetaTags)
                 {
@@ -345,7 +345,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Components
                 addModel.Pinterest_Pin_URL = _socialwidgetsettings.Pinterest_Pin_URL ?? "";
                 addModel.Pinterest_Board_URL = _socialwidgetsettings.Pinterest_Board_URL ?? "";
 
-                var allows = item.SocialSetting.Split('&');
+                var allows = (item.SocialSetting ?? "").Split('&');
                 foreach (var allow in allows)
                 {
                     var temp = allow.Trim();

@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models
 {
-    public class OpenGraphMetaTagModel : BaseNopModel
+    public record OpenGraphMetaTagModel : BaseNopModel
     {
         public bool showtag { get; set; }
 

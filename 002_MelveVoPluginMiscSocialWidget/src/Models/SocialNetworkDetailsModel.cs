@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models
 {
-    public class SocialNetworkDetailsModel : BaseNopEntityModel
+    public record SocialNetworkDetailsModel : BaseNopEntityModel
     {
         public string WidgetFile { get; set; }
 

@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models
 {
-    public class SocialNetworkSettingModel : BaseNopModel
+    public record SocialNetworkSettingModel : BaseNopModel
     {
         public bool Facebook_Enable { get; set; }
         public string Facebook_appId { get; set; }

@@ -15,6 +15,9 @@ using Microsoft.EntityFrameworkCore;
 using System.Data.Common;
 using System.Data;
 using MelveVo.Plugin.Misc.SocialWidget.Logger;
+using Nop.Core.Infrastructure;
+using Nop.Data.DataProviders;
+using Nop.Services.Stores;
 namespace MelveVo.Plugin.Misc.SocialWidget.Services
 {
     /// <summary>
@@ -24,7 +27,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
     {
         #region Fields
 
-        private readonly IRepository<SocialWidgetRec> _socialWidgetRecRepository;
+        private readonly Nop.Core.Data.IRepository<SocialWidgetRec> _socialWidgetRecRepository;
         private readonly IEventPublisher _eventPublisher;
         private readonly IStaticCacheManager _cacheManagerstatic;
         private readonly IStoreContext _storeContext = null;
@@ -38,7 +41,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
 
         #region Ctor
         public SocialWidgetService(
-            IRepository<SocialWidgetRec> socialWidgetRecmaprepository,
+            Nop.Core.Data.IRepository<SocialWidgetRec> socialWidgetRecmaprepository,
             IEventPublisher eventPublisher,
             IStaticCacheManager cacheManagerStatic,
             IStoreContext storeContext,
@@ -65,6 +68,16 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
         {
             if (debugtofiles)
                 _log.LogMessage(message);
+        }
+
+        /// <summary>
+        /// The records shown in the current store, for providers other than SQL Server
+        /// </summary>
+        private IEnumerable<SocialWidgetRec> VisibleRecords()
+        {
+            var storeMappingService = EngineContext.Current.Resolve<IStoreMappingService>();
+            return _socialWidgetRecRepository.Table.ToList()
+                .Where(r => !r.LimitedToStores || storeMappingService.GetStoresIdsWithAccess(r).Contains(_storeContext.CurrentStore.Id));
         }
 
         #region Methods
@@ -158,58 +171,63 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
                 List<string> result = new List<string>();
 
 
-                var _ctx = (DbContext)_dbContext;
-                var conn = _ctx.Database.GetDbConnection();
-
-                bool _connOpen = conn.State == ConnectionState.Closed;
-
-                try
+                if (EngineContext.Current.Resolve<INopDataProvider>() is MsSqlNopDataProvider)
                 {
-                    if (_connOpen)
-                        conn.Open();
+                    var _ctx = (DbContext)_dbContext;
+                    var conn = _ctx.Database.GetDbConnection();
 
-                    using (DbCommand command = _ctx.Database.GetDbConnection().CreateCommand())
+                    bool _connOpen = conn.State == ConnectionState.Closed;
+
+                    try
                     {
-                        command.CommandText = "Select widgetzone " +
-                                                "from [dbo].[MelveVo_SocialWidget_Rec] where store_id = @storeId Group by widgetzone";
-                        command.CommandType = CommandType.Text;
+                        if (_connOpen)
+                            conn.Open();
 
-                        DbParameter storeIdParameter = command.CreateParameter();
-                        storeIdParameter.ParameterName = "@storeId";
-                        storeIdParameter.Value = _storeContext.CurrentStore.Id;
-                        command.Parameters.Add(storeIdParameter);
-
-                        using (DbDataReader dataReader = command.ExecuteReader())
+                        using (DbCommand command = _ctx.Database.GetDbConnection().CreateCommand())
                         {
-                            while (dataReader.Read())
+                            command.CommandText = "Select widgetzone " +
+                                                    "from [dbo].[MelveVo_SocialWidget_Rec] where store_id = @storeId Group by widgetzone";
+                            command.CommandType = CommandType.Text;
+
+                            DbParameter storeIdParameter = command.CreateParameter();
+                            storeIdParameter.ParameterName = "@storeId";
+                            storeIdParameter.Value = _storeContext.CurrentStore.Id;
+                            command.Parameters.Add(storeIdParameter);
+
+                            using (DbDataReader dataReader = command.ExecuteReader())
                             {
-                                string w = "";
-                                if (!(dataReader["widgetzone"] is DBNull))
+                                while (dataReader.Read())
                                 {
-                                    w = dataReader["widgetzone"].ToString();
+                                    string w = "";
+                                    if (!(dataReader["widgetzone"] is DBNull))
+                                    {
+                                        w = dataReader["widgetzone"].ToString();
+                                    }
+
+                                    if (!string.IsNullOrWhiteSpace(w))
+                                    {
+                                        result.Add(w);
+                                    }
                                 }
 
-                                if (!string.IsNullOrWhiteSpace(w))
-                                {
-                                    result.Add(w);
-                                }
                             }
-
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    result = new List<string>();
+                    catch (Exception ex)
+                    {
+                        result = new List<string>();
 
-                    DebugMsg("Widget Discovery Exception:" + ex.Message);
+                        DebugMsg("Widget Discovery Exception:" + ex.Message);
+                    }
+                    finally
+                    {
+                        if (_connOpen)
+                            if (conn.State == ConnectionState.Open)
+                                conn.Close();
+                    }
                 }
-                finally
-                {
-                    if (_connOpen)
-                        if (conn.State == ConnectionState.Open)
-                            conn.Close();
-                }
+                else
+                    result = VisibleRecords().Select(r => r.Widget).Where(w => !string.IsNullOrWhiteSpace(w)).Distinct().ToList();
 
                 if (result.Any())
                 {
@@ -217,7 +235,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
                     //Twitter or LinkedIn
                     if (_socialWidgetSettings.Twitter_Enable || _socialWidgetSettings.LinkedIn_Enable)
 
-                        result.Add("breadcrumb_after");
+                        result.Add("body_end_html_tag_before");
                 }
 
 
@@ -251,6 +269,8 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Services
             {
 
                 IList<SocialWidgetRec> result;
+                if (!(EngineContext.Current.Resolve<INopDataProvider>() is MsSqlNopDataProvider))
+                    return VisibleRecords().Where(r => r.Widget == widgetZone).ToList();
                 try
                 {
                     string safeWidgetZone = (widgetZone ?? string.Empty).Replace("'", "''");

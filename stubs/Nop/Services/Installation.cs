@@ -57,9 +57,11 @@ namespace Nop.Services.Installation
             foreach (var role in roles.Take(2))
                 await InsertAsync(new CustomerCustomerRoleMapping { CustomerId = admin.Id, CustomerRoleId = role.Id });
 
-            var computers = await InsertAsync(new Category { Name = "Computers", Description = "<p>Desktops and notebooks.</p>", MetaTitle = "Computers", MetaDescription = "Desktops and notebooks", Published = true, DisplayOrder = 1 });
+            var categoryPicture = await InsertAsync(new Picture { MimeType = "image/png", SeoFilename = "computers" });
+            await InsertAsync(new PictureBinary { PictureId = categoryPicture.Id, BinaryData = SamplePicture });
+            var computers = await InsertAsync(new Category { Name = "Computers", Description = "<p>Desktops and notebooks.</p>", MetaTitle = "Computers", MetaDescription = "Desktops and notebooks", PictureId = categoryPicture.Id, Published = true, DisplayOrder = 1 });
             var books = await InsertAsync(new Category { Name = "Books", Description = "<p>Novels and guides.</p>", Published = true, DisplayOrder = 2 });
-            var apple = await InsertAsync(new Manufacturer { Name = "Apple", Description = "<p>Computers and phones.</p>", MetaTitle = "Apple", Published = true, DisplayOrder = 1 });
+            var apple = await InsertAsync(new Manufacturer { Name = "Apple", Description = "<p>Computers and phones.</p>", MetaTitle = "Apple", MetaDescription = "Computers and phones", Published = true, DisplayOrder = 1 });
             var hp = await InsertAsync(new Manufacturer { Name = "HP", Description = "<p>Notebooks.</p>", Published = true, DisplayOrder = 2 });
             await SlugAsync(computers, "computers");
             await SlugAsync(books, "books");

@@ -28,6 +28,34 @@ namespace Nop.Services.Catalog
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
     }
 
+    public interface ICategoryService
+    {
+        Category GetCategoryById(int categoryId);
+    }
+
+    public class CategoryService : ICategoryService
+    {
+        private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
+
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
+
+        public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+    }
+
+    public interface IManufacturerService
+    {
+        Manufacturer GetManufacturerById(int manufacturerId);
+    }
+
+    public class ManufacturerService : IManufacturerService
+    {
+        private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
+
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
+
+        public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+    }
+
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
@@ -201,7 +229,9 @@ namespace Nop.Services.Media
     public interface IPictureService
     {
         Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
-        Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+        string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+        Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
+            Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -228,11 +258,8 @@ namespace Nop.Services.Media
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
         }
 
-        public async Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true)
-        {
-            var picture = await _pictureRepository.GetByIdAsync(pictureId);
-            return picture == null ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{picture.Id}";
-        }
+        public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
+            !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
     }
 }
 
@@ -263,7 +290,8 @@ namespace Nop.Services.Stores
 {
     public interface IStoreService
     {
-        Task<IList<Store>> GetAllStoresAsync();
+        IList<Store> GetAllStores(bool showHidden = false);
+        Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
     }
 
     public class StoreService : IStoreService
@@ -272,8 +300,37 @@ namespace Nop.Services.Stores
 
         public StoreService(IRepository<Store> storeRepository) => _storeRepository = storeRepository;
 
-        public Task<IList<Store>> GetAllStoresAsync() =>
-            Task.FromResult<IList<Store>>(_storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList());
+        public IList<Store> GetAllStores(bool showHidden = false) =>
+            _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+    }
+
+    public interface IStoreMappingService
+    {
+        int[] GetStoresIdsWithAccess<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
+        IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
+        void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
+        void DeleteStoreMapping(StoreMapping storeMapping);
+    }
+
+    public class StoreMappingService : IStoreMappingService
+    {
+        private readonly Nop.Core.Data.IRepository<StoreMapping> _storeMappingRepository;
+
+        public StoreMappingService(Nop.Core.Data.IRepository<StoreMapping> storeMappingRepository) => _storeMappingRepository = storeMappingRepository;
+
+        public IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported
+        {
+            var entityName = typeof(T).Name;
+            return _storeMappingRepository.Table.Where(sm => sm.EntityId == entity.Id && sm.EntityName == entityName).ToList();
+        }
+
+        public int[] GetStoresIdsWithAccess<T>(T entity) where T : BaseEntity, IStoreMappingSupported =>
+            GetStoreMappings(entity).Select(sm => sm.StoreId).ToArray();
+
+        public void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported =>
+            _storeMappingRepository.Insert(new StoreMapping { EntityId = entity.Id, EntityName = typeof(T).Name, StoreId = storeId });
+
+        public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
     }
 }
 

@@ -29,3 +29,24 @@ namespace Nop.Web.Models.Checkout
         public string CustomOrderNumber { get; set; }
     }
 }
+
+namespace Nop.Web.Models.Media
+{
+    public partial record PictureModel : Nop.Web.Framework.Models.BaseNopModel
+    {
+        public string ImageUrl { get; set; }
+        public string FullSizeImageUrl { get; set; }
+        public string Title { get; set; }
+        public string AlternateText { get; set; }
+    }
+}
+
+namespace Nop.Web.Infrastructure.Cache
+{
+    /// <summary>Cache keys of the public models: {0} id, {1} picture size, {2} default picture, {3} language, {4} secured, {5} store.</summary>
+    public static class NopModelCacheDefaults
+    {
+        public static string CategoryPictureModelKey => "Nop.pres.category.picture-{0}-{1}-{2}-{3}-{4}-{5}";
+        public static string ManufacturerPictureModelKey => "Nop.pres.manufacturer.picture-{0}-{1}-{2}-{3}-{4}-{5}";
+    }
+}

@@ -118,9 +118,30 @@ namespace Nop.Web.Framework.Controllers
 
     public abstract class BasePluginController : BaseController { }
 
-    [Area(AreaNames.Admin)]
+    /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
+    public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
+    {
+        private readonly string _formKeyName;
+        private readonly string _actionParameterName;
+
+        public ParameterBasedOnFormNameAttribute(string formKeyName, string actionParameterName)
+        {
+            _formKeyName = formKeyName;
+            _actionParameterName = actionParameterName;
+        }
+
+        public override void OnActionExecuting(ActionExecutingContext context) =>
+            context.ActionArguments[_actionParameterName] = context.HttpContext.Request.HasFormContentType &&
+                                                            context.HttpContext.Request.Form.ContainsKey(_formKeyName);
+    }
+
+}
+
+namespace Nop.Web.Areas.Admin.Controllers
+{
+    [Area(Nop.Web.Framework.AreaNames.Admin)]
     [Nop.Web.Framework.Mvc.Filters.AuthorizeAdmin]
-    public abstract class BaseAdminController : BaseController { }
+    public abstract class BaseAdminController : Nop.Web.Framework.Controllers.BaseController { }
 }
 
 namespace Nop.Web.Controllers

@@ -13,6 +13,14 @@ using Nop.Core;
 using Nop.Core.Configuration;
 using Nop.Core.Infrastructure;
 using Nop.Core.Infrastructure.DependencyManagement;
+using Nop.Core.Infrastructure.Mapper;
+using Nop.Core.Caching;
+using AutoMapper;
+using FluentValidation;
+using FluentValidation.AspNetCore;
+using Nop.Services.Logging;
+using Nop.Services.News;
+using Nop.Services.Blogs;
 using Nop.Data;
 using Nop.Data.Mapping;
 using Nop.Data.Migrations;
@@ -68,6 +76,14 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 .AddRazorRuntimeCompilation(options => options.FileProviders.Add(new PhysicalFileProvider(root)));
             foreach (var descriptor in PluginService.Descriptors)
                 mvc.AddApplicationPart(descriptor.Assembly);
+            services.AddFluentValidationAutoValidation();
+
+            AutoMapperConfiguration.Init(new MapperConfiguration(config =>
+            {
+                foreach (var profile in _typeFinder.FindClassesOfType<IOrderedMapperProfile>()
+                             .Select(t => (IOrderedMapperProfile)Activator.CreateInstance(t)).OrderBy(p => p.Order))
+                    config.AddProfile((Profile)profile);
+            }));
 
             _startups = _typeFinder.FindClassesOfType<INopStartup>().Select(t => (INopStartup)Activator.CreateInstance(t))
                 .OrderBy(s => s.Order).ToList();
@@ -87,6 +103,8 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<EventPublisher>().As<IEventPublisher>().SingleInstance();
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
+            builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
+            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -98,7 +116,11 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(IPriceFormatter), typeof(PriceFormatter)), (typeof(IOrderService), typeof(OrderService)),
                          (typeof(IRewardPointService), typeof(RewardPointService)), (typeof(IDiscountService), typeof(DiscountService)),
                          (typeof(ICurrencyService), typeof(CurrencyService)), (typeof(IPictureService), typeof(PictureService)),
-                         (typeof(IUrlRecordService), typeof(UrlRecordService))
+                         (typeof(IUrlRecordService), typeof(UrlRecordService)), (typeof(IStoreMappingService), typeof(StoreMappingService)),
+                         (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
+                         (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
+                         (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
+                         (typeof(IDbContext), typeof(NopObjectContext))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -109,6 +131,10 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var type in _typeFinder.FindClassesOfType(typeof(IConsumer<>)))
                 builder.RegisterType(type).As(type.GetInterfaces()
                     .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)).ToArray<Type>()).InstancePerLifetimeScope();
+
+            foreach (var type in _typeFinder.FindClassesOfType(typeof(IValidator<>)))
+                builder.RegisterType(type).As(type.GetInterfaces()
+                    .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IValidator<>)).ToArray<Type>()).InstancePerLifetimeScope();
 
             foreach (var registrar in _typeFinder.FindClassesOfType<IDependencyRegistrar>()
                          .Select(t => (IDependencyRegistrar)Activator.CreateInstance(t)).OrderBy(r => r.Order))

@@ -8,20 +8,16 @@ using System.Collections.Generic;
 
 using Nop.Core;
 using Nop.Core.Infrastructure;
-using Nop.Core.Domain;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Customers;
-using Nop.Services;
 using Nop.Services.Customers;
 using Nop.Services.Catalog;
 using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Services.Messages;
 using Nop.Services.Logging;
-using Nop.Services.Helpers;
 using Nop.Services.Security;
 using Nop.Services.Stores;
-using Nop.Services.Authentication;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Services.Configuration;
@@ -144,7 +140,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Controllers.Admin
             {
                 model.AvailableSocialButtons.Add(new SelectListItem
                 {
-                    Value = (pattern + "/" + button).ToLower(),
+                    Value = (button + "/" + pattern).ToLower(),
                     Text = button,
                     Selected = false
                 });
@@ -204,7 +200,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Controllers.Admin
 
             try
             {
-                using (var reader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"..\Presentation\Nop.Web\Widgets\.WidgetPlaceholders\XmlSettings.xml")))
+                using (var reader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath("~/Plugins/MelveVo.Plugin.Misc.SocialWidget/Data/WidgetZones.xml")))
                 {
                     reader.XmlResolver = null;
 

@@ -68,6 +68,10 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Controllers.Admin
         {
             _notificationService.SuccessNotification(message, encode);
         }
+        private string _(string value)
+        {
+            return value;
+        }
         private string _view(string viewname)
         {
             return _("") + viewname + _("");

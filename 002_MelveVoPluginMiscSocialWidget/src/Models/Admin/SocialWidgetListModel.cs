@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models.Admin
 {
-    public class SocialWidgetListModel : BaseNopModel
+    public record SocialWidgetListModel : BaseNopModel
     {
     }
 }

@@ -7,7 +7,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models.Admin
 {
-    public class SocialWidgetRecModel : BaseNopEntityModel
+    public record SocialWidgetRecModel : BaseNopEntityModel
     {
         public SocialWidgetRecModel()
         {

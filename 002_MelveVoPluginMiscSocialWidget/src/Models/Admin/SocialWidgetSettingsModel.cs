@@ -5,7 +5,7 @@ using MelveVo.Plugin.Misc.SocialWidget.Models;
 
 namespace MelveVo.Plugin.Misc.SocialWidget.Models.Admin
 {
-    public class SocialWidgetSettingsModel : BaseNopModel, ISettingsModel
+    public record SocialWidgetSettingsModel : BaseNopModel, ISettingsModel
     {
         public int ActiveStoreScopeConfiguration { get; set; }
 

@@ -41,6 +41,19 @@ namespace Nop.Core.Domain.Configuration
 
 namespace Nop.Core.Domain.Stores
 {
+    /// <summary>An entity that may be shown in some stores only.</summary>
+    public interface IStoreMappingSupported
+    {
+        bool LimitedToStores { get; set; }
+    }
+
+    public class StoreMapping : BaseEntity
+    {
+        public int EntityId { get; set; }
+        public string EntityName { get; set; }
+        public int StoreId { get; set; }
+    }
+
     public class Store : BaseEntity
     {
         public string Name { get; set; }
@@ -114,5 +127,45 @@ namespace Nop.Core.Domain.Messages
         public string Subject { get; set; }
         public string Body { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Logging
+{
+    public class ActivityLog : BaseEntity
+    {
+        public string SystemKeyword { get; set; }
+        public string Comment { get; set; }
+        public int? EntityId { get; set; }
+        public string EntityName { get; set; }
+        public int CustomerId { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+    }
+
+    public class Log : BaseEntity
+    {
+        public string ShortMessage { get; set; }
+        public string FullMessage { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.News
+{
+    public class NewsItem : BaseEntity
+    {
+        public string Title { get; set; }
+        public string MetaTitle { get; set; }
+        public string MetaDescription { get; set; }
+    }
+}
+
+namespace Nop.Core.Domain.Blogs
+{
+    public class BlogPost : BaseEntity
+    {
+        public string Title { get; set; }
+        public string MetaTitle { get; set; }
+        public string MetaDescription { get; set; }
     }
 }

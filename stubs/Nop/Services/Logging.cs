@@ -1,0 +1,130 @@
+// Host stand-in: the activity log, the system log, news, blog and the static cache, written from the parts' callers.
+using System.Collections.Concurrent;
+using Nop.Core;
+using Nop.Core.Domain.Blogs;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Logging;
+using Nop.Core.Domain.News;
+using Nop.Core.Events;
+
+namespace Nop.Services.Logging
+{
+    public interface ICustomerActivityService
+    {
+        ActivityLog InsertActivity(string systemKeyword, string comment, BaseEntity entity = null);
+    }
+
+    public class CustomerActivityService : ICustomerActivityService
+    {
+        private readonly Nop.Core.Data.IRepository<ActivityLog> _activityLogRepository;
+        private readonly IWorkContext _workContext;
+
+        public CustomerActivityService(Nop.Core.Data.IRepository<ActivityLog> activityLogRepository, IWorkContext workContext)
+        {
+            _activityLogRepository = activityLogRepository;
+            _workContext = workContext;
+        }
+
+        public ActivityLog InsertActivity(string systemKeyword, string comment, BaseEntity entity = null)
+        {
+            var activity = new ActivityLog
+            {
+                SystemKeyword = systemKeyword,
+                Comment = comment,
+                EntityId = entity?.Id,
+                EntityName = entity?.GetType().Name,
+                CustomerId = _workContext.CurrentCustomer.Id,
+                CreatedOnUtc = DateTime.UtcNow
+            };
+            _activityLogRepository.Insert(activity);
+            return activity;
+        }
+    }
+
+    public interface ILogger
+    {
+        void Error(string message, Exception exception = null, Customer customer = null);
+    }
+
+    public class DefaultLogger : ILogger
+    {
+        private readonly Nop.Core.Data.IRepository<Log> _logRepository;
+
+        public DefaultLogger(Nop.Core.Data.IRepository<Log> logRepository) => _logRepository = logRepository;
+
+        public void Error(string message, Exception exception = null, Customer customer = null) =>
+            _logRepository.Insert(new Log { ShortMessage = message, FullMessage = exception?.ToString(), CreatedOnUtc = DateTime.UtcNow });
+    }
+}
+
+namespace Nop.Services.News
+{
+    public interface INewsService
+    {
+        NewsItem GetNewsById(int newsId);
+    }
+
+    public class NewsService : INewsService
+    {
+        private readonly Nop.Core.Data.IRepository<NewsItem> _newsRepository;
+
+        public NewsService(Nop.Core.Data.IRepository<NewsItem> newsRepository) => _newsRepository = newsRepository;
+
+        public NewsItem GetNewsById(int newsId) => _newsRepository.GetById(newsId);
+    }
+}
+
+namespace Nop.Services.Blogs
+{
+    public interface IBlogService
+    {
+        BlogPost GetBlogPostById(int blogPostId);
+    }
+
+    public class BlogService : IBlogService
+    {
+        private readonly Nop.Core.Data.IRepository<BlogPost> _blogPostRepository;
+
+        public BlogService(Nop.Core.Data.IRepository<BlogPost> blogPostRepository) => _blogPostRepository = blogPostRepository;
+
+        public BlogPost GetBlogPostById(int blogPostId) => _blogPostRepository.GetById(blogPostId);
+    }
+}
+
+namespace Nop.Services.Events
+{
+    public static class EventPublisherExtensions
+    {
+        public static void EntityInserted<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
+            eventPublisher.Publish(new EntityInsertedEvent<T>(entity));
+
+        public static void EntityUpdated<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
+            eventPublisher.Publish(new EntityUpdatedEvent<T>(entity));
+
+        public static void EntityDeleted<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
+            eventPublisher.Publish(new EntityDeletedEvent<T>(entity));
+    }
+}
+
+namespace Nop.Core.Caching
+{
+    public interface IStaticCacheManager
+    {
+        T Get<T>(string key, Func<T> acquire);
+        void RemoveByPrefix(string prefix);
+    }
+
+    /// <summary>Keeps values in memory for the life of the host.</summary>
+    public class MemoryCacheManager : IStaticCacheManager
+    {
+        private readonly ConcurrentDictionary<string, object> _values = new();
+
+        public T Get<T>(string key, Func<T> acquire) => (T)_values.GetOrAdd(key, _ => acquire());
+
+        public void RemoveByPrefix(string prefix)
+        {
+            foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
+                _values.TryRemove(key, out _);
+        }
+    }
+}

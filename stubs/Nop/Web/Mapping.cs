@@ -1,0 +1,42 @@
+// Host stand-in: model mapping (AutoMapper) and validation (FluentValidation) as the parts use them.
+using AutoMapper;
+using FluentValidation;
+using Nop.Core;
+using Nop.Core.Infrastructure.Mapper;
+using Nop.Web.Framework.Models;
+
+namespace Nop.Core.Infrastructure.Mapper
+{
+    /// <summary>A part's AutoMapper profile, applied in Order.</summary>
+    public interface IOrderedMapperProfile
+    {
+        int Order { get; }
+    }
+
+    public static class AutoMapperConfiguration
+    {
+        public static IMapper Mapper { get; private set; }
+
+        public static void Init(MapperConfiguration config) => Mapper = config.CreateMapper();
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
+{
+    public static class MappingExtensions
+    {
+        public static TModel ToModel<TModel>(this BaseEntity entity) where TModel : BaseNopEntityModel =>
+            AutoMapperConfiguration.Mapper.Map<TModel>(entity ?? throw new ArgumentNullException(nameof(entity)));
+
+        public static TEntity ToEntity<TEntity>(this BaseNopEntityModel model) where TEntity : BaseEntity =>
+            AutoMapperConfiguration.Mapper.Map<TEntity>(model ?? throw new ArgumentNullException(nameof(model)));
+
+        public static TEntity ToEntity<TEntity, TModel>(this TModel model, TEntity entity) where TEntity : BaseEntity where TModel : BaseNopEntityModel =>
+            AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), entity ?? throw new ArgumentNullException(nameof(entity)));
+    }
+}
+
+namespace Nop.Web.Framework.Validators
+{
+    public abstract class BaseNopValidator<TModel> : AbstractValidator<TModel> where TModel : class { }
+}
