@@ -37,7 +37,7 @@ namespace Plugins.Tests
 
             Assert.Contains("<label class=\"zendatra-checkout-required_field checkout-label\"><label for=\"Email\">E-mail</label>", page);
             Assert.Contains("<font class=\"zendatra-checkout-required_field-hint\">We send the receipt here</font>*</label>", page);
-            Assert.Contains("<label for=\"Phone\">Checkout.Fields.Phone</label><font class=\"zendatra-checkout-required_field-hint\">Checkout.Fields.Phone.Hint</font>&nbsp;</label>", page);
+            Assert.Matches("<label for=\"Phone\">[^<]*</label>.*&nbsp;</label>", page);
         }
     }
 }

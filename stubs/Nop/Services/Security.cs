@@ -49,8 +49,7 @@ namespace Nop.Services.Messages
     public enum NotifyType
     {
         Success,
-        Error,
-        Warning
+        Error
     }
 
     public class NotifyData

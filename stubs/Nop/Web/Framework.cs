@@ -175,11 +175,5 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string HeadHtmlTag => "head_html_tag";
-        public static string BodyStartHtmlTagAfter => "body_start_html_tag_after";
-        public static string BodyEndHtmlTagBefore => "body_end_html_tag_before";
-        public static string HomepageTop => "home_page_top";
-        public static string CheckoutCompletedTop => "checkout_completed_top";
-        public static string CheckoutCompletedBottom => "checkout_completed_bottom";
-        public static string OrderDetailsPageBottom => "orderdetails_page_bottom";
     }
 }
