@@ -54,9 +54,6 @@ namespace Nop.Core
         int PageIndex { get; }
         int PageSize { get; }
         int TotalCount { get; }
-        int TotalPages { get; }
-        bool HasPreviousPage { get; }
-        bool HasNextPage { get; }
     }
 
     public class PagedList<T> : List<T>, IPagedList<T>
@@ -73,8 +70,5 @@ namespace Nop.Core
         public int PageIndex { get; }
         public int PageSize { get; }
         public int TotalCount { get; }
-        public int TotalPages => (TotalCount + PageSize - 1) / PageSize;
-        public bool HasPreviousPage => PageIndex > 0;
-        public bool HasNextPage => PageIndex + 1 < TotalPages;
     }
 }

@@ -13,21 +13,12 @@ namespace Nop.Core.Configuration
     public interface ISettings { }
 
     /// <summary>The host's start-up configuration handed to the parts' registrars.</summary>
-    public class NopConfig
-    {
-        public string DataConnectionString { get; set; }
-    }
+    public class NopConfig { }
 }
 
 namespace Nop.Core.Infrastructure
 {
-    public interface IEngine
-    {
-        T Resolve<T>() where T : class;
-        object Resolve(Type type);
-    }
-
-    public class NopEngine : IEngine
+    public class NopEngine
     {
         private static readonly AsyncLocal<IServiceProvider> _scope = new();
 

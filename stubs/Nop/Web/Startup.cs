@@ -91,7 +91,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 startup.ConfigureServices(services, builder.Configuration);
 
             builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
-            builder.Host.ConfigureContainer<ContainerBuilder>(container => Register(container, new NopConfig { DataConnectionString = NopDataConnection.ConnectionString }));
+            builder.Host.ConfigureContainer<ContainerBuilder>(container => Register(container, new NopConfig()));
         }
 
         private static void Register(ContainerBuilder builder, NopConfig config)
