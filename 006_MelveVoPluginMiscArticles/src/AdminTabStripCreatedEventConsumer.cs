@@ -3,7 +3,7 @@ using System.Text;
 using Microsoft.AspNetCore.Html;
 using MelveVo.Plugin.Misc.Articles.Logger;
 using Nop.Core.Infrastructure;
-using Nop.Core.Plugins;
+using Nop.Services.Plugins;
 using Nop.Services.Events;
 using Nop.Services.Localization;
 using Nop.Services.Plugins;
@@ -42,7 +42,7 @@ namespace MelveVo.Plugin.Misc.Articles
             //ProductDetails, CategoryDetails, ManufacturerDetails, CustomerDetails
             var tsName = eventMessage.TabStripName;
             //проверка плагина на установку
-            var plugin = EngineContext.Current.Resolve<IPluginFinder>().GetPluginDescriptorBySystemName(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+            var plugin = EngineContext.Current.Resolve<IPluginService>().GetPluginDescriptorBySystemName<IPlugin>(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
             if (plugin == null || !plugin.Installed)            
                 return;
 

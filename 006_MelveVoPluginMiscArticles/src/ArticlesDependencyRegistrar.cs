@@ -35,31 +35,31 @@ namespace MelveVo.Plugin.Misc.Articles
 			builder.RegisterType<ArticleService>().As<IArticleService>().InstancePerLifetimeScope();
 			builder.RegisterType<ArticleTemplateService>().As<IArticleTemplateService>().InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<Article>>().As<IRepository<Article>>()
+			builder.RegisterType<EfRepository<Article>>().As<Nop.Core.Data.IRepository<Article>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleProduct>>().As<IRepository<ArticleProduct>>()
+			builder.RegisterType<EfRepository<ArticleProduct>>().As<Nop.Core.Data.IRepository<ArticleProduct>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleGroup>>().As<IRepository<ArticleGroup>>()
+			builder.RegisterType<EfRepository<ArticleGroup>>().As<Nop.Core.Data.IRepository<ArticleGroup>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleCategory>>().As<IRepository<ArticleCategory>>()
+			builder.RegisterType<EfRepository<ArticleCategory>>().As<Nop.Core.Data.IRepository<ArticleCategory>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleManufacturer>>().As<IRepository<ArticleManufacturer>>()
+			builder.RegisterType<EfRepository<ArticleManufacturer>>().As<Nop.Core.Data.IRepository<ArticleManufacturer>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleToGroup>>().As<IRepository<ArticleToGroup>>()
+			builder.RegisterType<EfRepository<ArticleToGroup>>().As<Nop.Core.Data.IRepository<ArticleToGroup>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
-			builder.RegisterType<EfRepository<ArticleComment>>().As<IRepository<ArticleComment>>()
+			builder.RegisterType<EfRepository<ArticleComment>>().As<Nop.Core.Data.IRepository<ArticleComment>>()
 			.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 			.InstancePerLifetimeScope();
 
@@ -67,7 +67,7 @@ namespace MelveVo.Plugin.Misc.Articles
 			builder.RegisterType<StoreMappingService2>().As<IStoreMappingService2>().InstancePerLifetimeScope();
 			builder.RegisterType<AclService2>().As<IAclService2>().InstancePerLifetimeScope();
 			
-			builder.RegisterType<EfRepository<ArticleTemplate>>().As<IRepository<ArticleTemplate>>()
+			builder.RegisterType<EfRepository<ArticleTemplate>>().As<Nop.Core.Data.IRepository<ArticleTemplate>>()
 				.WithParameter(ResolvedParameter.ForNamed<IDbContext>(CONTEXT_NAME))
 				.InstancePerLifetimeScope();
 

@@ -67,7 +67,7 @@ namespace MelveVo.Plugin.Misc.Articles
 
         public override string GetConfigurationPageUrl()
         {
-            return _webHelper.GetStoreLocation() + "Admin/ArticleSettings/ArticleSettings";
+            return _webHelper.GetStoreLocation() + "Admin/ArticlesSettings/Configure";
         }
 
         #region IWidgetPlugin methods
@@ -113,7 +113,7 @@ namespace MelveVo.Plugin.Misc.Articles
 
                 //check config settings for the plugin for ADDITIONAL widget zones
                 var _fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
-                var configFile = _fileProvider.MapPath("~/Plugins/MelveVo.Misc.Articles/articles.widgetzones.config");
+                var configFile = _fileProvider.MapPath("~/Plugins/MelveVo.Plugin.Misc.Articles/articles.widgetzones.config");
                 try
                 {
                     using (XmlTextReader reader = new XmlTextReader(configFile))
@@ -150,18 +150,18 @@ namespace MelveVo.Plugin.Misc.Articles
         {
             if (string.IsNullOrWhiteSpace(widgetZone))
             {
-                return "WidgetsArticles";
+                return "Article";
             }
             if (widgetZone.Equals(AdminWidgetZones.ProductDetailsBlock, StringComparison.InvariantCultureIgnoreCase) ||
                 widgetZone.Equals(AdminWidgetZones.CategoryDetailsBlock, StringComparison.InvariantCultureIgnoreCase) ||
                 widgetZone.Equals(AdminWidgetZones.ManufacturerDetailsBlock, StringComparison.InvariantCultureIgnoreCase) ||
                 widgetZone.Equals(AdminWidgetZones.CustomerDetailsBlock, StringComparison.InvariantCultureIgnoreCase))
             {
-                return "WidgetsArticles";
+                return "ArticleAdmin";
             }
             else
             {
-                return "WidgetsArticles";
+                return "Article";
             }
         }
 
@@ -218,7 +218,7 @@ namespace MelveVo.Plugin.Misc.Articles
                 Title = _localizationService.GetResource("Plugins.Misc.Articles.Menu.ArticleSettings"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "/Admin/ArticleSettings/ArticleSettings",
+                Url = "/Admin/ArticlesSettings/Configure",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Articles.Settings",
@@ -244,7 +244,7 @@ namespace MelveVo.Plugin.Misc.Articles
                 Title = _localizationService.GetResource("Plugins.Misc.Articles.Menu.Articles"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "/Admin/Article/List",
+                Url = "/Admin/ArticleAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Articles.List",
@@ -257,7 +257,7 @@ namespace MelveVo.Plugin.Misc.Articles
                 Title = _localizationService.GetResource("Plugins.Misc.Articles.Menu.ArticleComments"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "/Admin/Article/ArticlesComments",
+                Url = "/Admin/ArticleAdmin/Comments",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Articles.Comments",
@@ -372,7 +372,7 @@ namespace MelveVo.Plugin.Misc.Articles
             var eas = EngineContext.Current.Resolve<EmailAccountSettings>();
             var mt = new MessageTemplate()
             {
-                Name = "Articles.ArticleCommentNotification",
+                Name = MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION,
                 IsActive = true,
                 LimitedToStores = false,
                 Subject = "%Store.Name% Article Comment notification",

@@ -186,12 +186,12 @@ namespace MelveVo.Plugin.Misc.Articles
                     //MessageTemplate.OnBlogCommentNotification
                     var _messageTemplateRepository = EngineContext.Current.Resolve<IRepository<MessageTemplate>>();
                     var template = _messageTemplateRepository.TableNoTracking
-                        .FirstOrDefault(tt => tt.Name.Equals("MessageTemplate.OnBlogCommentNotification", StringComparison.InvariantCultureIgnoreCase));
+                        .FirstOrDefault(tt => tt.Name.Equals(MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION, StringComparison.InvariantCultureIgnoreCase));
                     if (template == null)
                     {
                         template = new MessageTemplate
                         {
-                            Name = "MessageTemplate.OnBlogCommentNotification",
+                            Name = MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION,
                             Subject = "%Store.Name%. Новый комментарий к статье",
                             Body = $"<p><a href=\"%Store.URL%\">%Store.Name%</a> <br /><br />На вашем сайте новый комментарий. <br /><br />Login: %Customer.Email%</p>",
                             IsActive = true,

@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Logger
         private void Save()
         {
             var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
-            var document = XDocument.Parse(fileProvider.ReadAllText(fileProvider.MapPath($"~/Plugins/{PluginLog.SystemName}/Locales/Resources.xml"), System.Text.Encoding.UTF8));
+            var document = XDocument.Parse(fileProvider.ReadAllText(fileProvider.MapPath($"~/Plugins/{PluginLog.PluginFolder}/Locales/Resources.xml"), System.Text.Encoding.UTF8));
             var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
             var languages = EngineContext.Current.Resolve<ILanguageService>().GetAllLanguages(true);
             if (languages.Any(l => l.LanguageCulture == _languageCulture))

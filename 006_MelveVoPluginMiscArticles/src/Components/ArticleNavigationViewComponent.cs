@@ -191,7 +191,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
                 ArticleGroups = PrepareArticleGroupNavigationModel(0).ToList()
             });
 
-            var model = (ArticleGroupNavigationModel)navmodel.Clone();
+            var model = (ArticleGroupNavigationModel)((ICloneable)navmodel).Clone();
             model.CurrentArtcileGroupId = articleGroup != null ? articleGroup.Id : 0; ;
             model.CurrentArtcileId = currentArticleId;
             model.UseRootGroupAsAHeader = _articlesSettings.UseRootGroupAsAHeader;

@@ -54,7 +54,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
             if (!_articlesSettings.Enabled)
                 return Content("");
 
-            string key = string.Format(ModelCacheEventConsumer.ARTICLE_TAGS_MODEL_KEY, _workContext.WorkingLanguage.Id, _storeContext.CurrentStore.Id);
+            string key = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLE_TAGS_MODEL_KEY, _workContext.WorkingLanguage.Id, _storeContext.CurrentStore.Id);
             var model = _cacheManager.Get(key, () =>
             {
                 var tagModel = new ArticleTagListModel();

@@ -88,7 +88,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
             var url = Url.RouteUrl
                 (
                     routeName: "ArticleRSS",
-                    routeValues: new { languageId = _workContext.WorkingLanguage.Id },
+                    values: new { languageId = _workContext.WorkingLanguage.Id },
                     protocol: _webHelper.IsCurrentConnectionSecured() ? "https" : "http"
                 );
 
@@ -100,7 +100,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
         public IViewComponentResult MainMenu()
         {
             if (!_articleSettings.ArticleMenuEnabled) return Content("");
-            var cacheKey = string.Format(ModelCacheEventConsumer.ARTICLE_GROUP_MENU_CACHE_KEY, _storeContext.CurrentStore.Id, _workContext.WorkingLanguage.Id);
+            var cacheKey = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_MAIN_MENU, _storeContext.CurrentStore.Id, _workContext.WorkingLanguage.Id);
 
             var cachedModel = _cacheManager.Get(cacheKey, () =>
             {

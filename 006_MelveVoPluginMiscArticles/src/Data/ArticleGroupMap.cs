@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Nop.Data.Mapping;
@@ -27,7 +28,6 @@ namespace MelveVo.Plugin.Misc.Articles.Data
             builder.Property(vendor => vendor.MetaTitle).HasMaxLength(400);
 
             
-            builder.HasOne(vendor => vendor.ParentGroup);
 
             base.Configure(builder);
         }

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Nop.Data.Mapping;

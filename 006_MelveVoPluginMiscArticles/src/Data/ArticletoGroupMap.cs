@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using Nop.Data.Mapping;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;

@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Misc.Articles.Extensions
             languageId = workflowMessageService.EnsureLanguageIsActive(languageId, store.Id);
 
             var messageTemplate = EngineContext.Current.Resolve<IMessageTemplateService>()
-                .GetMessageTemplatesByName("Articles.ArticleCommentStoreOwnerNotification", store.Id).FirstOrDefault();
+                .GetMessageTemplatesByName(MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION, store.Id).FirstOrDefault();
             if (messageTemplate == null || !messageTemplate.IsActive) return 0;
 
             //email account

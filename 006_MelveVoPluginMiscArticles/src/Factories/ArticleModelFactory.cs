@@ -230,7 +230,7 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
 
             var customerRolesIds = _workContext.CurrentCustomer.CustomerRoles
                 .Where(cr => cr.Active).Select(cr => cr.Id).ToList();
-            var cacheKey = string.Format(ArticlesDefaults.ArticleBreadCrumbCacheKey,
+            var cacheKey = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_BREADCRUMB_MODEL_KEY,
                 articleId, articleGroupId,
                 _workContext.WorkingLanguage.Id,
                 string.Join(",", customerRolesIds),
@@ -302,7 +302,7 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
                 throw new ArgumentNullException(nameof(article));
 
             
-            var cacheKey = string.Format(ArticlesDefaults.ArticleTemplateViewPathCacheKey, article.ArticleTemplateId);
+            var cacheKey = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLE_TEMPLATE_MODEL_KEY, article.ArticleTemplateId);
             return _cacheManager.Get(cacheKey, () =>
             {
                 var template = _articleTemplateService.GetArticleTemplateById(article.ArticleTemplateId)
@@ -377,7 +377,7 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
                     pictureSize = 187;
                 }
 
-                var cacheKey = string.Format(ArticlesDefaults.ArticleCategoryModelCacheKey, article.Id, pictureSize);
+                var cacheKey = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PICTURE_BY_ID_KEY, article.Id, pictureSize);
                 model.PictureModel = _cacheManager.Get(cacheKey, () =>
                 {
                     var picture = _pictureService.GetPictureById(article.PictureId);
@@ -437,7 +437,7 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
             if (_seoSettings.OpenGraphMetaTags || _seoSettings.TwitterMetaTags)
             {
                 const int pictureSize = 200;
-                var cacheKey = string.Format(ArticlesDefaults.ArticlePictureModelCacheKey, article.Id, pictureSize);
+                var cacheKey = string.Format(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PICTURE_BY_ID_KEY, article.Id, pictureSize);
                 model.PictureModel = _cacheManager.Get(cacheKey, () =>
                 {
                     var picture = _pictureService.GetPictureById(article.PictureId);

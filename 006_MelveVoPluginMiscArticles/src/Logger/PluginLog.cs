@@ -13,6 +13,7 @@ namespace MelveVo.Plugin.Misc.Articles.Logger
         public const int ReleaseVersion = 302;
 
         public static string SystemName { get { return "MelveVo-Articles"; } }
+        public static string PluginFolder { get { return "MelveVo.Plugin.Misc.Articles"; } }
         public static string SystemName2 { get { return "zGnzs^g_i_mL-i)aA'r|UU^$p8bLy"; } }
         public static string SystemName3 { get { return "zGnzs^g_i_mL-i)aA'r|UU^$p8bLy" + "-SystemSetting"; } }
         public static string SystemName2All { get { return "zFyzx'g_i_mL-i)aA'r|UU^$p8bLy"; } }

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class AddArticleCommentModel : BaseNopEntityModel
+    public record AddArticleCommentModel : BaseNopEntityModel
     {
         [NopResourceDisplayName("MelveVo.Plugin.Misc.Articles.Comments.CommentText")]
         public string CommentText { get; set; }

@@ -5,7 +5,7 @@ using Nop.Web.Models.Media;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleDetailsModel : BaseNopEntityModel
+    public record ArticleDetailsModel : BaseNopEntityModel
     {
         public ArticleDetailsModel()
         {
@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models
         public AddArticleCommentModel AddNewComment { get; set; }
 
         #region Nested classes
-        public class CommentModel : BaseNopEntityModel
+        public record CommentModel : BaseNopEntityModel
             {
                 public int CustomerId { get; set; }
                 public string CustomerName { get; set; }

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleGroupDetailsModel : BaseNopModel
+    public record ArticleGroupDetailsModel : BaseNopModel
     {
         public ArticleGroupDetailsModel()
         {

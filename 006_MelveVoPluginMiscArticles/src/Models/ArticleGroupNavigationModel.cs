@@ -4,7 +4,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleGroupNavigationModel : BaseNopModel, ICloneable
+    public record ArticleGroupNavigationModel : BaseNopModel, ICloneable
     {
         public ArticleGroupNavigationModel()
         {
@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models
 
         public List<ArticleGroupSimpleModel> ArticleGroups { get; set; }
 
-        public object Clone()
+        object ICloneable.Clone()
         {
             var newInstance = (ArticleGroupNavigationModel)MemberwiseClone();
 
@@ -26,7 +26,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models
 
         #region Nested classes
 
-        public class ArticleGroupLineModel : BaseNopModel
+        public record ArticleGroupLineModel : BaseNopModel
         {
             public int CurrentArtcileGroupId { get; set; }
             public int CurrentArtcileId { get; set; }

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleGroupSimpleModel : BaseNopEntityModel
+    public record ArticleGroupSimpleModel : BaseNopEntityModel
     {
         public ArticleGroupSimpleModel()
         {

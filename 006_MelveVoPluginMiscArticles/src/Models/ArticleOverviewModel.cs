@@ -5,7 +5,7 @@ using Nop.Web.Models.Media;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleOverviewModel : BaseNopEntityModel
+    public record ArticleOverviewModel : BaseNopEntityModel
     {
         public string SeName { get; set; }
         public string Title { get; set; }

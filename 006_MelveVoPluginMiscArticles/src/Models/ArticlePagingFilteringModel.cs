@@ -5,7 +5,7 @@ using Nop.Web.Framework.UI.Paging;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticlePagingFilteringModel : BasePageableModel
+    public record ArticlePagingFilteringModel : BasePageableModel
     {
         public ArticlePagingFilteringModel()
         {

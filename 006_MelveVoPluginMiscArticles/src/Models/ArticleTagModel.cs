@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class ArticleTagModel : BaseNopModel
+    public record ArticleTagModel : BaseNopModel
     {
         public string Name { get; set; }
 

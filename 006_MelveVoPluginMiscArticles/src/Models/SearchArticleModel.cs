@@ -5,7 +5,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models
 {
-    public class SearchArticleModel : BaseNopModel
+    public record SearchArticleModel : BaseNopModel
     {
         public SearchArticleModel()
         {

@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             _articleTemplateRepository.Delete(articleTemplate);
 
             _eventPublisher.EntityDeleted(articleTemplate);
-            _cacheManager.RemoveByPrefix(MelveVo.Plugin.Misc.Articles.ModelCacheEventConsumer.ARTICLETEMPLATE_PATTERN_KEY);
+            _cacheManager.RemoveByPrefix(MelveVo.Plugin.Misc.Articles.Infrastructure.Cache.ModelCacheEventConsumer.ARTICLE_TEMPLATE_PATTERN_KEY);
         }
 
         public virtual ArticleTemplate GetArticleTemplateById(int articleTemplateId)
@@ -79,7 +79,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
 
             _eventPublisher.EntityUpdated(articleTemplate);
-            _cacheManager.RemoveByPrefix(MelveVo.Plugin.Misc.Articles.ModelCacheEventConsumer.ARTICLETEMPLATE_PATTERN_KEY);
+            _cacheManager.RemoveByPrefix(MelveVo.Plugin.Misc.Articles.Infrastructure.Cache.ModelCacheEventConsumer.ARTICLE_TEMPLATE_PATTERN_KEY);
         }
 
         #endregion       

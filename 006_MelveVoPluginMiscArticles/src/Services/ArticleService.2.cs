@@ -38,7 +38,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 pageSize = Int32.MaxValue - 1;
             }
 
-            var query = k.Table;
+            var query = _articleRepository.Table;
 
             if (!showHidden)
                 query = query.Where(m => m.Published);
@@ -76,7 +76,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (storeId > 0)
             {
                 //Store mapping
-                var storeMap = af.GetALLStoreMappingEntityIds("Article", storeId);
+                var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("Article", storeId);
                 query = from p in query
                         where !p.LimitedToStores ||
                         (storeMap.Contains(p.Id))
@@ -102,13 +102,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (article == null)
                 throw new ArgumentNullException("article");
 
-            k.Insert(article);
+            _articleRepository.Insert(article);
             //cache
-            s.RemoveByPrefix("Nop.article.all.");
-            t.RemoveByPrefix("Nop.article.");
+            _cacheManager.RemoveByPrefix("MelveVo.Articles.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityInserted(article);
+            _eventPublisher.EntityInserted(article);
         }
 
         /// <summary>
@@ -121,8 +121,8 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleId == 0)
                 return null;
 
-            string key = string.Format(b, articleId);
-            return s.Get(key, () => k.Table.FirstOrDefault(m => m.Id == articleId));
+            string key = string.Format(ArticleByIdKey, articleId);
+            return _cacheManager.Get(key, () => _articleRepository.Table.FirstOrDefault(m => m.Id == articleId));
         }
 
         #endregion

@@ -23,14 +23,14 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (article == null)
                 throw new ArgumentNullException(nameof(article));
 
-            k.Update(article);
+            _articleRepository.Update(article);
 
             //cache
-            s.RemoveByPrefix(b);
-            t.RemoveByPrefix("MelveVo.Articles.");
+            _cacheManager.RemoveByPrefix(ArticlesPatternKey);
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityUpdated(article);
+            _eventPublisher.EntityUpdated(article);
         }
 
         /// <summary>
@@ -42,14 +42,14 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (article == null)
                 throw new ArgumentNullException(nameof(article));
 
-            k.Delete(article);
+            _articleRepository.Delete(article);
 
             //cache
-            s.RemoveByPrefix(b);
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _cacheManager.RemoveByPrefix(ArticlesPatternKey);
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityDeleted(article);
+            _eventPublisher.EntityDeleted(article);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             //paging
             var fetchSize = pageSize == int.MaxValue ? int.MaxValue - 1 : pageSize;
 
-            var query = n.Table.Where(pm => pm.ArticleId == articleId);
+            var query = _articleProductRepository.Table.Where(pm => pm.ArticleId == articleId);
             query = query.OrderBy(pm => pm.Id);
 
             var productArticles = new PagedList<ArticleProduct>(query, pageIndex, fetchSize);
@@ -85,7 +85,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (productarticleId == 0)
                 return null;
 
-            return n.GetById(productarticleId);
+            return _articleProductRepository.GetById(productarticleId);
         }
 
         /// <summary>
@@ -97,13 +97,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleproduct == null)
                 throw new ArgumentNullException(nameof(articleproduct));
 
-            n.Delete(articleproduct);
+            _articleProductRepository.Delete(articleproduct);
 
             //cache
-            t.RemoveByPrefix("Nop.productswithoutdiscounts:");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityDeleted(articleproduct);
+            _eventPublisher.EntityDeleted(articleproduct);
         }
 
         /// <summary>
@@ -115,13 +115,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleproduct == null)
                 throw new ArgumentNullException(nameof(articleproduct));
 
-            n.Insert(articleproduct);
+            _articleProductRepository.Insert(articleproduct);
 
             //cache
-            t.RemoveByPrefix("Nop.productswithoutdiscounts:");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityInserted(articleproduct);
+            _eventPublisher.EntityInserted(articleproduct);
         }
 
         /// <summary>
@@ -133,13 +133,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleproduct == null)
                 throw new ArgumentNullException(nameof(articleproduct));
 
-            n.Update(articleproduct);
+            _articleProductRepository.Update(articleproduct);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityUpdated(articleproduct);
+            _eventPublisher.EntityUpdated(articleproduct);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleId == 0)
                 return new List<ArticleCategory>();
 
-            var query = o.Table.Where(pm => pm.ArticleId == articleId);
+            var query = _articleCategoryRepository.Table.Where(pm => pm.ArticleId == articleId);
 
             return query.ToList();
         }
@@ -168,7 +168,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlecategoryId == 0)
                 return null;
 
-            return o.GetById(articlecategoryId);
+            return _articleCategoryRepository.GetById(articlecategoryId);
         }
 
         /// <summary>
@@ -180,13 +180,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlecategory == null)
                 throw new ArgumentNullException(nameof(articlecategory));
 
-            o.Delete(articlecategory);
+            _articleCategoryRepository.Delete(articlecategory);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityDeleted(articlecategory);
+            _eventPublisher.EntityDeleted(articlecategory);
         }
 
         /// <summary>
@@ -198,13 +198,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlecategory == null)
                 throw new ArgumentNullException(nameof(articlecategory));
 
-            o.Insert(articlecategory);
+            _articleCategoryRepository.Insert(articlecategory);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityInserted(articlecategory);
+            _eventPublisher.EntityInserted(articlecategory);
         }
 
         /// <summary>
@@ -216,13 +216,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlecategory == null)
                 throw new ArgumentNullException(nameof(articlecategory));
 
-            o.Update(articlecategory);
+            _articleCategoryRepository.Update(articlecategory);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityUpdated(articlecategory);
+            _eventPublisher.EntityUpdated(articlecategory);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleId == 0)
                 return new List<ArticleManufacturer>();
 
-            var query = p.Table.Where(pm => pm.ArticleId == articleId);
+            var query = _articleManufacturerRepository.Table.Where(pm => pm.ArticleId == articleId);
 
             return query.ToList();
         }
@@ -251,7 +251,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleManufacturerId == 0)
                 return null;
 
-            return p.GetById(articleManufacturerId);
+            return _articleManufacturerRepository.GetById(articleManufacturerId);
         }
 
         /// <summary>
@@ -263,13 +263,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleManufacturer == null)
                 throw new ArgumentNullException(nameof(articleManufacturer));
 
-            p.Delete(articleManufacturer);
+            _articleManufacturerRepository.Delete(articleManufacturer);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityDeleted(articleManufacturer);
+            _eventPublisher.EntityDeleted(articleManufacturer);
         }
 
         /// <summary>
@@ -281,13 +281,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleManufacturer == null)
                 throw new ArgumentNullException(nameof(articleManufacturer));
 
-            p.Insert(articleManufacturer);
+            _articleManufacturerRepository.Insert(articleManufacturer);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityInserted(articleManufacturer);
+            _eventPublisher.EntityInserted(articleManufacturer);
         }
 
         /// <summary>
@@ -299,13 +299,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articleManufacturer == null)
                 throw new ArgumentNullException(nameof(articleManufacturer));
 
-            p.Update(articleManufacturer);
+            _articleManufacturerRepository.Update(articleManufacturer);
 
             //cache
-            t.RemoveByPrefix("MelveVo.Nop.");
+            _staticCacheManager.RemoveByPrefix("MelveVo.Articles.");
 
             //event notification
-            r.EntityUpdated(articleManufacturer);
+            _eventPublisher.EntityUpdated(articleManufacturer);
         }
 
         #endregion

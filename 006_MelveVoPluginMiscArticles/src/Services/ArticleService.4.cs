@@ -35,8 +35,8 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (pageSize == int.MaxValue)
                 pageSize = int.MaxValue - 1;
 
-            var query = from ptc in _articletogroupRepository.Table
-                        join p in _ArticleRepository.Table on ptc.GroupId equals p.Id
+            var query = from ptc in _articleToGroupRepository.Table
+                        join p in _articleGroupRepository.Table on ptc.GroupId equals p.Id
                         where (ptc.ArticleId == articleId) && !p.Deleted &&
                         (showHidden || p.Published)
                         orderby ptc.DisplayOrder
@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articletogroupId == 0)
                 return null;
 
-            return _articletogroupRepository.GetById(articletogroupId);
+            return _articleToGroupRepository.GetById(articletogroupId);
         }
 
         /// <summary>
@@ -69,11 +69,11 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articletogroup == null)
                 throw new ArgumentNullException(nameof(articletogroup));
 
-            _articletogroupRepository.Delete(articletogroup);
+            _articleToGroupRepository.Delete(articletogroup);
 
-            _cacheManager.RemoveByPrefix(ARTICLE_BY_ID_KEY);
+            _cacheManager.RemoveByPrefix(ArticlesPatternKey);
 
-            _staticCacheManager.RemoveByPrefix(ArticlesDefaults.ArticleGroupPrefixCacheKey);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             _eventPublisher.EntityDeleted(articletogroup);
         }
@@ -87,11 +87,11 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articletogroup == null)
                 throw new ArgumentNullException(nameof(articletogroup));
 
-            _articletogroupRepository.Update(articletogroup);
+            _articleToGroupRepository.Update(articletogroup);
 
-            _cacheManager.RemoveByPrefix(ARTICLE_BY_ID_KEY);
+            _cacheManager.RemoveByPrefix(ArticlesPatternKey);
 
-            _staticCacheManager.RemoveByPrefix(ArticlesDefaults.ArticleGroupPrefixCacheKey);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             _eventPublisher.EntityUpdated(articletogroup);
         }
@@ -105,11 +105,11 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articletogroup == null)
                 throw new ArgumentNullException(nameof(articletogroup));
 
-            _articletogroupRepository.Insert(articletogroup);
+            _articleToGroupRepository.Insert(articletogroup);
 
-            _cacheManager.RemoveByPrefix(ARTICLE_BY_ID_KEY);
+            _cacheManager.RemoveByPrefix(ArticlesPatternKey);
 
-            _staticCacheManager.RemoveByPrefix(ArticlesDefaults.ArticleGroupPrefixCacheKey);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             _eventPublisher.EntityInserted(articletogroup);
         }

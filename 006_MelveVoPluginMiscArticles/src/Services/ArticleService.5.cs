@@ -22,8 +22,8 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
             if (pageSize == int.MaxValue)
                 pageSize--;
-            var query = from c in m.Table
-                        join p in k.Table on c.ArticleId equals p.Id
+            var query = from c in _articleToGroupRepository.Table
+                        join p in _articleRepository.Table on c.ArticleId equals p.Id
                         where c.GroupId == articlegroupId &&
                               !p.Deleted &&
                               (showHidden || p.Published)
@@ -33,10 +33,10 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (!showHidden)
             {
                 //Limit to stores (filter out records that don't apply to the current store)
-                var storeId = x.CurrentStore.Id;
-                var storeMap = af.GetALLStoreMappingEntityIds("Product", storeId);
+                var storeId = _storeContext.CurrentStore.Id;
+                var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("Product", storeId);
                 query = from pp in query
-                        join p in k.Table on pp.ArticleId equals p.Id
+                        join p in _articleRepository.Table on pp.ArticleId equals p.Id
                         where !p.LimitedToStores || storeMap.Contains(pp.Id)
                         select pp;
 
@@ -56,8 +56,8 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlegroupId == 0)
                 return null;
 
-            string key = string.Format(b, articlegroupId);
-            return s.Get(key, () => GetById(articlegroupId));
+            string key = string.Format(ArticleGroupByIdKey, articlegroupId);
+            return _cacheManager.Get(key, () => _articleGroupRepository.GetById(articlegroupId));
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (String.IsNullOrWhiteSpace(articlegroupName))
                 return null;
 
-            var query = l.Table;
+            var query = _articleGroupRepository.Table;
             query = query.Where(c => c.Published);
             query = query.Where(c => c.Name == articlegroupName);
             query = query.Where(c => !c.Deleted);
@@ -34,7 +34,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (storeId > 0)
             {
                 //Store mapping
-                articlegroups = articlegroups.Where(c => af.Authorize(c, storeId)).ToList();
+                articlegroups = articlegroups.Where(c => _storeMappingService.Authorize(c, storeId)).ToList();
             }
 
             var articlegroup = articlegroups.FirstOrDefault();
@@ -51,15 +51,15 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlegroup == null)
                 throw new ArgumentNullException(nameof(articlegroup));
 
-            l.Delete(articlegroup);
+            _articleGroupRepository.Delete(articlegroup);
 
-            s.RemoveByPrefix(b);
+            _cacheManager.RemoveByPrefix(ArticleGroupsPatternKey);
 
             //clear cache
-            t.RemoveByPrefix(ArticlePluginCacheDefaults.ArticleGroupPrefix);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             //event notification
-            r.EntityDeleted(articlegroup);
+            _eventPublisher.EntityDeleted(articlegroup);
         }
 
 
@@ -72,15 +72,15 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlegroup == null)
                 throw new ArgumentNullException(nameof(articlegroup));
 
-            l.Insert(articlegroup);
+            _articleGroupRepository.Insert(articlegroup);
 
-            s.RemoveByPrefix(b);
+            _cacheManager.RemoveByPrefix(ArticleGroupsPatternKey);
 
             //clear cache
-            t.RemoveByPrefix(ArticlePluginCacheDefaults.ArticleGroupPrefix);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             //event notification
-            r.EntityInserted(articlegroup);
+            _eventPublisher.EntityInserted(articlegroup);
         }
 
 
@@ -93,15 +93,15 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (articlegroup == null)
                 throw new ArgumentNullException(nameof(articlegroup));
 
-            l.Update(articlegroup);
+            _articleGroupRepository.Update(articlegroup);
 
-            s.RemoveByPrefix(b);
+            _cacheManager.RemoveByPrefix(ArticleGroupsPatternKey);
 
             //clear cache
-            t.RemoveByPrefix(ArticlePluginCacheDefaults.ArticleGroupPrefix);
+            _staticCacheManager.RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
             //event notification
-            r.EntityUpdated(articlegroup);
+            _eventPublisher.EntityUpdated(articlegroup);
         }
 
 
@@ -120,7 +120,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (pageSize == int.MaxValue)
                 pageSize = int.MaxValue - 1;
 
-                var query = l.Table;
+                var query = _articleGroupRepository.Table;
                 if (!showHidden)
                     query = query.Where(c => c.Published);
 
@@ -133,9 +133,9 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 if (!showHidden)
                 {
                     //Store mapping
-                    var currentStoreId = x.CurrentStore.Id;
+                    var currentStoreId = _storeContext.CurrentStore.Id;
 
-                 var storeMap = af.GetALLStoreMappingEntityIds(ArticlePluginCacheDefaults.ArticleGroupEntityNameCacheKey, currentStoreId);
+                 var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("ArticleGroup", currentStoreId);
 
                  query = query.Where(c => !c.LimitedToStores || storeMap.Contains(c.Id));
 

@@ -130,7 +130,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
             var start = DateTime.Now;
 
-            var key = string.Format(ARTICLEPRODUCT_RELATED_BY_PRODUCT_ID_KEY,
+            var key = string.Format(ArticlesByProductIdKey,
                 productId, _storeContext.CurrentStore.Id);
             var relatedArticles = _cacheManager.Get(key, () =>
             {
@@ -151,15 +151,15 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
                 return query
                 .Where(m => m.Published)
-                .OrderByDescending(m => m.StartDateUtc ?? m.CreatedOnUtc)
+                .OrderByDescending(m => m.DateUtc)
                 .ToList();
 
             });
 
-            if (CanDebug)
+            if (_showDebugInfo)
             {
                 var duration = DateTime.Now - start;
-                Debug(string.Format("ArticleProduct related by product id time: {0}: Product Id= {1}; count = {2}",
+                LogMessage(string.Format("ArticleProduct related by product id time: {0}: Product Id= {1}; count = {2}",
                     duration.ToString(), productId, relatedArticles.Count()));
             }
 

@@ -34,7 +34,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             }
 
             DateTime dt1 = DateTime.Now;
-            var customerRolesList = w.CurrentCustomer.CustomerRoles
+            var customerRolesList = _workContext.CurrentCustomer.CustomerRoles
                 .Where(cr => cr.Active)
                 .Select(cr => cr.Id)
                 .ToList();
@@ -49,38 +49,38 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 }
             }
 
-            var pArticleId = y.GetParameter();
+            var pArticleId = _dataProvider.GetParameter();
 
             pArticleId.ParameterName = "ArticleId";
             pArticleId.Value = articleId;
             pArticleId.DbType = DbType.Int32;
 
-            var pPageSize = y.GetParameter();
+            var pPageSize = _dataProvider.GetParameter();
             pPageSize.ParameterName = "PageSize";
-            pPageSize.Value = v.ArticlePageProductsPerPage;
+            pPageSize.Value = _articlesSettings.ArticlePageProductsPerPage;
             pPageSize.DbType = DbType.Int32;
 
-            var pAllowedCustomerRoleIds = y.GetParameter();
+            var pAllowedCustomerRoleIds = _dataProvider.GetParameter();
             pAllowedCustomerRoleIds.ParameterName = "AllowedCustomerRoleIds";
             pAllowedCustomerRoleIds.Value = commaSeparatedAllowedCustomerRoleIds;
             pAllowedCustomerRoleIds.DbType = DbType.String;
 
-            var pStoreId = y.GetParameter();
+            var pStoreId = _dataProvider.GetParameter();
             pStoreId.ParameterName = "StoreId";
-            pStoreId.Value = x.CurrentStore.Id;
+            pStoreId.Value = _storeContext.CurrentStore.Id;
             pStoreId.DbType = DbType.Int32;
 
 
             //invoke stored procedure
-            var products = z.EntityFromSql<Product>("ArticleProductLoadAllPaged",
+            var products = _dbContext.EntityFromSql<Product>("ArticleProductLoadAllPaged",
                 pArticleId, pAllowedCustomerRoleIds, pPageSize, pStoreId).ToList();
 
 
-            if (ag)
+            if (_showDebugInfo)
             {
                 DateTime dt2 = DateTime.Now;
                 TimeSpan dt = dt2 - dt1;
-                Debug(string.Format("SQL query execution time (ms): {0}; articleId:{1}; totalRecords{2}",
+                LogMessage(string.Format("SQL query execution time (ms): {0}; articleId:{1}; totalRecords{2}",
                     dt.ToString(), articleId, products.Count()));
 
             }
@@ -106,7 +106,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             while (true)
             {
                 IList<Article> articles = null;
-                var customerRolesList = w.CurrentCustomer.CustomerRoles
+                var customerRolesList = _workContext.CurrentCustomer.CustomerRoles
                     .Where(cr => cr.Active)
                     .Select(cr => cr.Id)
                     .ToList(); ;
@@ -123,49 +123,49 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
 #pragma warning disable 219
                 string key = string.Format(
-                    b + "read.all-{0}-{1}-{2}-{3}-{4}-{5}",
+                    ArticlesByArticleGroupIdKey,
                     articleGroupId,
-                    x.CurrentStore.Id,
+                    _storeContext.CurrentStore.Id,
                     pageIndex,
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
 
-                articles = t.Get(key, () =>
+                articles = _staticCacheManager.Get(key, () =>
                 {
                     //prepare the SQL parameters
-                    var pArticleGroupId = y.GetParameter();
+                    var pArticleGroupId = _dataProvider.GetParameter();
                     pArticleGroupId.ParameterName = "ArticleGroupId";
                     pArticleGroupId.Value = articleGroupId;
                     pArticleGroupId.DbType = DbType.Int32;
 
-                    var pPageIndex = y.GetParameter();
+                    var pPageIndex = _dataProvider.GetParameter();
                     pPageIndex.ParameterName = "PageIndex";
                     pPageIndex.Value = pageIndex;
                     pPageIndex.DbType = DbType.Int32;
 
-                    var pPageSize = y.GetParameter();
+                    var pPageSize = _dataProvider.GetParameter();
                     pPageSize.ParameterName = "PageSize";
                     pPageSize.Value = pageSize;
                     pPageSize.DbType = DbType.Int32;
 
-                    var pOrderBy = y.GetParameter();
+                    var pOrderBy = _dataProvider.GetParameter();
                     pOrderBy.ParameterName = "OrderBy";
                     pOrderBy.Value = (int)orderBy;
                     pOrderBy.DbType = DbType.Int32;
 
-                    var pStoreId = y.GetParameter();
+                    var pStoreId = _dataProvider.GetParameter();
                     pStoreId.ParameterName = "StoreId";
-                    pStoreId.Value = x.CurrentStore.Id;
+                    pStoreId.Value = _storeContext.CurrentStore.Id;
                     pStoreId.DbType = DbType.Int32;
 
-                    var pAllowedCustomerRoleIds = y.GetParameter();
+                    var pAllowedCustomerRoleIds = _dataProvider.GetParameter();
                     pAllowedCustomerRoleIds.ParameterName = "AllowedCustomerRoleIds";
                     pAllowedCustomerRoleIds.Value = commaSeparatedAllowedCustomerRoleIds;
                     pAllowedCustomerRoleIds.DbType = DbType.String;
 
 
-                    return objectContext.ExecuteStoredProcedureList<Article>(
+                    return _articleObjectContext.ExecuteStoredProcedureList<Article>(
                         "Nop_ArticleReadLoadAllPaged",
                         pArticleGroupId,
                         pStoreId,
@@ -178,24 +178,24 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 }, 60);
 #pragma warning restore 219
 
-                key = string.Format("Nop.article.allread.totalrecords-{0}-{1}-{2}-{3}-{4}-{5}",
+                key = string.Format(ArticlesByArticleGroupIdTotalKey,
                     articleGroupId,
-                    x.CurrentStore.Id,
+                    _storeContext.CurrentStore.Id,
                     pageIndex,
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
-                totalRecords = t.Get(key, () =>
+                totalRecords = _staticCacheManager.Get(key, () =>
                 {
-                    return objectContext.ExecuteFunction<int>("Nop_ArticleReadLoadAllTotalRecords",
+                    return _articleObjectContext.ExecuteFunction<int>("Nop_ArticleReadLoadAllTotalRecords",
                         articleGroupId);
                 }, 60);
 
-                if (ag)
+                if (_showDebugInfo)
                 {
                     DateTime dt2 = DateTime.Now;
                     TimeSpan dt = dt2 - dt1;
-                    Debug(string.Format("SQL query execution time (ms): {0}; articleGroupId:{1}; totalRecords{2}",
+                    LogMessage(string.Format("SQL query execution time (ms): {0}; articleGroupId:{1}; totalRecords{2}",
                         dt.ToString(), articleGroupId, articles.Count()));
                 }
 
@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             while (true)
             {
                 IList<Article> articles = null;
-                var customerRolesList = w.CurrentCustomer.CustomerRoles
+                var customerRolesList = _workContext.CurrentCustomer.CustomerRoles
                     .Where(cr => cr.Active)
                     .Select(cr => cr.Id)
                     .ToList(); ;
@@ -239,44 +239,44 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 }
 
 #pragma warning disable 219
-                string key = string.Format(b + "home.page.all-{0}-{1}-{2}-{3}-{4}",
-                    x.CurrentStore.Id,
+                string key = string.Format(ArticlesHomepageKey,
+                    _storeContext.CurrentStore.Id,
                     pageIndex,
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
 
-                articles = t.Get(key, () =>
+                articles = _staticCacheManager.Get(key, () =>
                 {
                     //prepare the SQL parameters
-                    var pStoreId = y.GetParameter();
+                    var pStoreId = _dataProvider.GetParameter();
                     pStoreId.ParameterName = "StoreId";
-                    pStoreId.Value = x.CurrentStore.Id;
+                    pStoreId.Value = _storeContext.CurrentStore.Id;
                     pStoreId.DbType = DbType.Int32;
 
-                    var pPageIndex = y.GetParameter();
+                    var pPageIndex = _dataProvider.GetParameter();
                     pPageIndex.ParameterName = "PageIndex";
                     pPageIndex.Value = pageIndex;
                     pPageIndex.DbType = DbType.Int32;
 
-                    var pPageSize = y.GetParameter();
+                    var pPageSize = _dataProvider.GetParameter();
                     pPageSize.ParameterName = "PageSize";
                     pPageSize.Value = pageSize;
                     pPageSize.DbType = DbType.Int32;
 
-                    var pOrderBy = y.GetParameter();
+                    var pOrderBy = _dataProvider.GetParameter();
                     pOrderBy.ParameterName = "OrderBy";
                     pOrderBy.Value = (int)orderBy;
                     pOrderBy.DbType = DbType.Int32;
 
-                    var pAllowedCustomerRoleIds = y.GetParameter();
+                    var pAllowedCustomerRoleIds = _dataProvider.GetParameter();
                     pAllowedCustomerRoleIds.ParameterName = "AllowedCustomerRoleIds";
                     pAllowedCustomerRoleIds.Value = commaSeparatedAllowedCustomerRoleIds;
                     pAllowedCustomerRoleIds.DbType = DbType.String;
 
 
 
-                    return objectContext.ExecuteStoredProcedureList<Article>(
+                    return _articleObjectContext.ExecuteStoredProcedureList<Article>(
                         "Nop_ArticleDisplayedOnHomePageLoadAllPaged",
                         pStoreId,
                         pAllowedCustomerRoleIds,
@@ -288,22 +288,22 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 }, 60);
 #pragma warning restore 219
 
-                key = string.Format("Nop.article.homepage.totalrecords-{0}-{1}-{2}-{3}-{4}",
-                    x.CurrentStore.Id,
+                key = string.Format(ArticlesHomepageTotalKey,
+                    _storeContext.CurrentStore.Id,
                     pageIndex,
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
-                totalRecords = t.Get(key, () =>
+                totalRecords = _staticCacheManager.Get(key, () =>
                 {
-                    return objectContext.ExecuteFunction<int>("Nop_ArticleDisplayedOnHomePageLoadAllTotalRecords", x.CurrentStore.Id);
+                    return _articleObjectContext.ExecuteFunction<int>("Nop_ArticleDisplayedOnHomePageLoadAllTotalRecords", _storeContext.CurrentStore.Id);
                 }, 60);
 
-                if (ag)
+                if (_showDebugInfo)
                 {
                     DateTime dt2 = DateTime.Now;
                     TimeSpan dt = dt2 - dt1;
-                    Debug(string.Format("SQL query execution time (ms): {0}; articles:{1}; totalRecords{2}",
+                    LogMessage(string.Format("SQL query execution time (ms): {0}; articles:{1}; totalRecords{2}",
                         dt.ToString(), articles.Count(), totalRecords));
                 }
 
@@ -320,7 +320,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
         public virtual IList<ArticleGroupNavigation> GetArticleGroupNavigation()
         {
             DateTime dt1 = DateTime.Now;
-            var customerRolesList = w.CurrentCustomer.CustomerRoles
+            var customerRolesList = _workContext.CurrentCustomer.CustomerRoles
                 .Where(cr => cr.Active)
                 .Select(cr => cr.Id)
                 .ToList();
@@ -336,60 +336,20 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             }
 
 #pragma warning disable 219
-            string key = string.Format(b + "navigation-{0}-{1}-{2}",
-                x.CurrentStore.Id,
-                w.WorkingLanguage.Id,
+            string key = string.Format(ArticleGroupNavigationKey,
+                _storeContext.CurrentStore.Id,
+                _workContext.WorkingLanguage.Id,
                 commaSeparatedAllowedCustomerRoleIds);
 
-            var rez = t.Get(key, () =>
-            {
-                //prepare the SQL parameters
-                var pStoreId = y.GetParameter();
-                pStoreId.ParameterName = "StoreId";
-                pStoreId.Value = x.CurrentStore.Id;
-                pStoreId.DbType = DbType.Int32;
-
-                var pLanguageId = y.GetParameter();
-                pLanguageId.ParameterName = "LanguageId";
-                pLanguageId.Value = w.WorkingLanguage.Id;
-                pLanguageId.DbType = DbType.Int32;
-
-                var pAllowedCustomerRoleIds = y.GetParameter();
-                pAllowedCustomerRoleIds.ParameterName = "AllowedCustomerRoleIds";
-                pAllowedCustomerRoleIds.Value = commaSeparatedAllowedCustomerRoleIds;
-                pAllowedCustomerRoleIds.DbType = DbType.String;
-
-
-                var ids = objectContext.ExecuteStoredProcedureList<ArticleNavigationStoredProcedureIds>(
-                    "Nop_ArticleGroupNavigationLoadAll",
-                    pStoreId,
-                    pLanguageId,
-                    pAllowedCustomerRoleIds).ToList();
-
-                //load and cache them 
-                var result = new List<ArticleGroupNavigation>();
-                foreach (var navigationIds in ids)
-                {
-                    var navigation = new ArticleGroupNavigation()
-                    {
-                        ArticleGroup = (from an in ArticleGroupService.AllowedArticleGroupsQuery
-                                        where an.Id == navigationIds.ArticleGroupId
-                                        select an).FirstOrDefault(),
-                        NumberOfArticles = navigationIds.NumberOfArticles
-                    };
-
-                    result.Add(navigation);
-                }
-                return result;
-            });
+            var rez = _staticCacheManager.Get(key, () => GetArticleNavigation(commaSeparatedAllowedCustomerRoleIds));
 #pragma warning restore 219
 
-            if (ag)
+            if (_showDebugInfo)
             {
                 DateTime dt2 = DateTime.Now;
                 TimeSpan dt = dt2 - dt1;
-                Debug(string.Format("SQL query execution time for ArticleGroupNavigationLoadAll (ms): {0}; storeContext.CurrentStore.Id:{1}; workContext.WorkingLanguage:{2}; commaSeparatedAllowedCustomerRoleIds:{3}, Count:{4}",
-                    dt.ToString(), x.CurrentStore.Id, w.WorkingLanguage.Id, commaSeparatedAllowedCustomerRoleIds, rez.Count()));
+                LogMessage(string.Format("SQL query execution time for ArticleGroupNavigationLoadAll (ms): {0}; storeContext.CurrentStore.Id:{1}; workContext.WorkingLanguage:{2}; commaSeparatedAllowedCustomerRoleIds:{3}, Count:{4}",
+                    dt.ToString(), _storeContext.CurrentStore.Id, _workContext.WorkingLanguage.Id, commaSeparatedAllowedCustomerRoleIds, rez.Count()));
             }
 
 

@@ -52,7 +52,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             DateTime? searchStartTime = DateTime.Now;
 
             List<int> searchedArticleGroupIds = new List<int>();
-            foreach (int _cr in this.w.CurrentCustomer.CustomerRoles.Where(cr => cr.Active).Select(cr => cr.Id).ToList())
+            foreach (int _cr in _workContext.CurrentCustomer.CustomerRoles.Where(cr => cr.Active).Select(cr => cr.Id).ToList())
             {
                 int roleId = _cr;
                 searchedArticleGroupIds.Add(roleId);
@@ -85,75 +85,75 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 else
                     //ensure that we have at least two published languages
                     searchLocalizedValue =
-                        ac.GetAllLanguages(storeId: x.CurrentStore.Id).Count >= 2;
+                        _languageService.GetAllLanguages(storeId: _storeContext.CurrentStore.Id).Count >= 2;
             }
 
             if (pageSize == int.MaxValue)
                 pageSize--;
             //prepare parameters
-            var pCommaSeparatedArticleGroupIds = y.GetParameter();
+            var pCommaSeparatedArticleGroupIds = _dataProvider.GetParameter();
             pCommaSeparatedArticleGroupIds.ParameterName = "CommaSeparatedArticleGroupIds";
             pCommaSeparatedArticleGroupIds.Value = commaSeparatedArticleGroupIds == null ? (object)DBNull.Value : (object)commaSeparatedArticleGroupIds;
             pCommaSeparatedArticleGroupIds.DbType = DbType.String;
 
-            var pPageIndex = y.GetParameter();
+            var pPageIndex = _dataProvider.GetParameter();
             pPageIndex.ParameterName = "PageIndex";
             pPageIndex.Value = pageIndex;
             pPageIndex.DbType = DbType.Int32;
 
-            var pPageSize = y.GetParameter();
+            var pPageSize = _dataProvider.GetParameter();
             pPageSize.ParameterName = "PageSize";
             pPageSize.Value = pageSize;
             pPageSize.DbType = DbType.Int32;
 
-            var pCommaSeparatedAllowedCustomerRoleIds = y.GetParameter();
+            var pCommaSeparatedAllowedCustomerRoleIds = _dataProvider.GetParameter();
             pCommaSeparatedAllowedCustomerRoleIds.ParameterName = "CommaSeparatedAllowedCustomerRoleIds";
             pCommaSeparatedAllowedCustomerRoleIds.Value = roleIdsCsv;
             pCommaSeparatedAllowedCustomerRoleIds.DbType = DbType.String;
 
-            var pStoreID = y.GetParameter();
+            var pStoreID = _dataProvider.GetParameter();
             pStoreID.ParameterName = "StoreId";
-            pStoreID.Value = x.CurrentStore.Id;
+            pStoreID.Value = _storeContext.CurrentStore.Id;
             pStoreID.DbType = DbType.Int32;
 
-            var pKeywords = y.GetParameter();
+            var pKeywords = _dataProvider.GetParameter();
             pKeywords.ParameterName = "Keywords";
             pKeywords.Value = keywords == null ? (object)DBNull.Value : keywords;
             pKeywords.DbType = DbType.String;
 
-            var pSearchDescriptions = y.GetParameter();
+            var pSearchDescriptions = _dataProvider.GetParameter();
             pSearchDescriptions.ParameterName = "SearchDescriptions";
             pSearchDescriptions.Value = searchDescriptions;
             pSearchDescriptions.DbType = DbType.Boolean;
 
-            var pUseFullTextSearch = y.GetParameter();
+            var pUseFullTextSearch = _dataProvider.GetParameter();
             pUseFullTextSearch.ParameterName = "UseFullTextSearch";
-            pUseFullTextSearch.Value = ad.UseFullTextSearch;
+            pUseFullTextSearch.Value = _commonSettings.UseFullTextSearch;
             pUseFullTextSearch.DbType = DbType.Boolean;
 
-            var pFullTextMode = y.GetParameter();
+            var pFullTextMode = _dataProvider.GetParameter();
             pFullTextMode.ParameterName = "FullTextMode";
-            pFullTextMode.Value = (int)ad.FullTextMode;
+            pFullTextMode.Value = (int)_commonSettings.FullTextMode;
             pFullTextMode.DbType = DbType.Int32;
 
-            var pLanguageId = this.y.GetParameter();
+            var pLanguageId = _dataProvider.GetParameter();
             pLanguageId.ParameterName = "LanguageId";
             pLanguageId.Value = searchLocalizedValue ? languageId : 0;
             pLanguageId.DbType = DbType.Int32;
 
-            var pOrderBy = this.y.GetParameter();
+            var pOrderBy = _dataProvider.GetParameter();
             pOrderBy.ParameterName = "OrderBy";
             pOrderBy.Value = (int)orderBy;
             pOrderBy.DbType = DbType.Int32;
 
-            var pShowHidden = y.GetParameter();
+            var pShowHidden = _dataProvider.GetParameter();
             pShowHidden.ParameterName = "ShowHidden";
             pShowHidden.Value = showHidden;
             pShowHidden.DbType = DbType.Boolean;
 
-            var pTotalRecords = y.GetOutputInt32Parameter("TotalRecords");
+            var pTotalRecords = _dataProvider.GetOutputInt32Parameter("TotalRecords");
 
-            var articles = aa.EntityFromSql<Article>("ArticleLoadAllPaged",
+            var articles = _articleObjectContext.EntityFromSql<Article>("ArticleLoadAllPaged",
                 pCommaSeparatedArticleGroupIds,
                 pPageIndex,
                 pPageSize,
@@ -171,7 +171,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             int totalRecords = (pTotalRecords.Value != DBNull.Value) ? Convert.ToInt32(pTotalRecords.Value) : 0;
 
             //log article search event
-            if (ag)
+            if (_showDebugInfo)
             {
                 //stop measuring
                 DateTime? searchEndTime = DateTime.Now;
@@ -182,7 +182,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 //log it
                 var logMessage = string.Format("Articles were searched. PageIndex: {0}, PageSize: {1}, AllowedArticleGroupIdsCsv: {2}, AllowedStoreIds: {3}, Keywords: {4}, SearchDescriptions: {5}, LanguageId: {6}, OrderBy: {7}, ShowHidden: {8}, Elapsed: {9}, TotalRecords: {10}",
                     pageIndex, pageSize, commaSeparatedArticleGroupIds, storeId, keywords, searchDescriptions, languageId, (int)orderBy, showHidden, elapsed.ToString(), articles.Count());
-                a(logMessage);
+                LogMessage(logMessage);
             }
 
             return new PagedList<Article>(articles, pageIndex, pageSize, totalRecords);

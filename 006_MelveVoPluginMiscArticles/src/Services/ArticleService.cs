@@ -91,19 +91,19 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
         #region Fields
 
-        private readonly IRepository<Domain.Article> _articleRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.Article> _articleRepository;
 
-        private readonly IRepository<Domain.ArticleGroup> _articleGroupRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleGroup> _articleGroupRepository;
 
-        private readonly IRepository<Domain.ArticleToGroup> _articleToGroupRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleToGroup> _articleToGroupRepository;
 
-        private readonly IRepository<Domain.ArticleProduct> _articleProductRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleProduct> _articleProductRepository;
 
-        private readonly IRepository<Domain.ArticleCategory> _articleCategoryRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleCategory> _articleCategoryRepository;
 
-        private readonly IRepository<Domain.ArticleManufacturer> _articleManufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleManufacturer> _articleManufacturerRepository;
 
-        private readonly IRepository<Domain.ArticleComment> _articleCommentRepository;
+        private readonly Nop.Core.Data.IRepository<Domain.ArticleComment> _articleCommentRepository;
 
         private readonly IEventPublisher _eventPublisher;
 
@@ -174,13 +174,13 @@ namespace MelveVo.Plugin.Misc.Articles.Services
         /// <param name="articleCategoryRepository"></param>
         /// <param name="articleManufacturerRepository"></param>
         public ArticleService(
-            IRepository<Domain.Article> articleRepository,
-            IRepository<Domain.ArticleProduct> articleProductRepository,
-            IRepository<Domain.ArticleToGroup> articleToGroupRepository,
-            IRepository<Domain.ArticleGroup> articleGroupRepository,
-            IRepository<Domain.ArticleComment> articleCommentRepository,
-            IRepository<Domain.ArticleCategory> articleCategoryRepository,
-            IRepository<Domain.ArticleManufacturer> articleManufacturerRepository,
+            Nop.Core.Data.IRepository<Domain.Article> articleRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleProduct> articleProductRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleToGroup> articleToGroupRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleGroup> articleGroupRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleComment> articleCommentRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleCategory> articleCategoryRepository,
+            Nop.Core.Data.IRepository<Domain.ArticleManufacturer> articleManufacturerRepository,
             IEventPublisher eventPublisher,
             ICacheManager cacheManager,
             IStaticCacheManager staticCacheManager,

@@ -20,6 +20,7 @@ namespace Nop.Core
         string GetStoreHost(bool useSsl);
         string GetThisPageUrl(bool includeQueryString, bool? useSsl = null, bool lowercaseUrl = false);
         bool IsCurrentConnectionSecured();
+        string ModifyQueryString(string url, string queryStringModification, string anchor);
     }
 
     /// <summary>The customer, language and currency of the running request.</summary>
@@ -27,7 +28,7 @@ namespace Nop.Core
     {
         Customer CurrentCustomer { get; }
         Vendor CurrentVendor { get; }
-        Language WorkingLanguage { get; }
+        Language WorkingLanguage { get; set; }
         Currency WorkingCurrency { get; }
         Task<Customer> GetCurrentCustomerAsync() => Task.FromResult(CurrentCustomer);
         Task<Vendor> GetCurrentVendorAsync() => Task.FromResult(CurrentVendor);
@@ -41,6 +42,17 @@ namespace Nop.Core
         int ActiveStoreScopeConfiguration { get; }
         Task<Store> GetCurrentStoreAsync() => Task.FromResult(CurrentStore);
         Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
+    }
+
+    public static class NopVersion
+    {
+        public const string CurrentVersion = "4.20";
+    }
+
+    public static class MimeTypes
+    {
+        public const string TextHtml = "text/html";
+        public const string ImageJpeg = "image/jpeg";
     }
 
     public static class CommonHelper
@@ -58,6 +70,15 @@ namespace Nop.Core
 
     public class PagedList<T> : List<T>, IPagedList<T>
     {
+        public PagedList(IQueryable<T> source, int pageIndex, int pageSize)
+        {
+            pageSize = Math.Max(pageSize, 1);
+            TotalCount = source.Count();
+            PageIndex = pageIndex;
+            PageSize = pageSize;
+            AddRange(source.Skip(pageIndex * pageSize).Take(pageSize).ToList());
+        }
+
         public PagedList(IList<T> source, int pageIndex, int pageSize, int? totalCount = null)
         {
             pageSize = Math.Max(pageSize, 1);

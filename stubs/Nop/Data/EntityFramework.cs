@@ -12,6 +12,8 @@ namespace Nop.Data
         DbSet<TEntity> Set<TEntity>() where TEntity : BaseEntity;
         int SaveChanges();
         int ExecuteSqlCommand(string sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters);
+        IQueryable<TEntity> EntityFromSql<TEntity>(string sql, params object[] parameters) where TEntity : BaseEntity =>
+            Set<TEntity>().FromSqlRaw(sql, parameters);
     }
 
     /// <summary>The host's default context; the host's own tables are reached through the repositories.</summary>
@@ -60,13 +62,13 @@ namespace Nop.Data
     public interface INopDataProvider { }
 
     /// <summary>The stand-in's provider: one SQLite file.</summary>
-    public class SqLiteNopDataProvider : INopDataProvider { }
+    public class SqLiteNopDataProvider : INopDataProvider, IDataProvider { }
 }
 
 namespace Nop.Data.DataProviders
 {
     /// <summary>SQL Server, which the stand-in doesn't run; code checks for it to choose its T-SQL paths.</summary>
-    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider { }
+    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider, Nop.Data.IDataProvider { }
 }
 
 namespace Nop.Data.Mapping
@@ -114,5 +116,29 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         /// <summary>The stand-in's database is the shop's SQLite file, with lazy loading of virtual navigations.</summary>
         public static void UseSqlServerWithLazyLoading(this DbContextOptionsBuilder optionsBuilder, IServiceCollection services) =>
             optionsBuilder.UseLazyLoadingProxies().UseSqlite(Nop.Data.NopDataConnection.ConnectionString);
+    }
+}
+
+namespace Nop.Data
+{
+    /// <summary>The sync-era data provider: makes the parameters of stored-procedure calls.</summary>
+    public interface IDataProvider
+    {
+        System.Data.Common.DbParameter GetParameter() => new Microsoft.Data.Sqlite.SqliteParameter();
+    }
+}
+
+namespace Nop.Core.Data.Extensions
+{
+    public static class DataProviderExtensions
+    {
+        public static System.Data.Common.DbParameter GetOutputInt32Parameter(this Nop.Data.IDataProvider dataProvider, string parameterName)
+        {
+            var parameter = dataProvider.GetParameter();
+            parameter.ParameterName = parameterName;
+            parameter.Direction = System.Data.ParameterDirection.Output;
+            parameter.DbType = System.Data.DbType.Int32;
+            return parameter;
+        }
     }
 }

@@ -14,6 +14,7 @@ namespace Nop.Services.Localization
         IList<Language> GetAllLanguages(bool showHidden = false, int storeId = 0);
         Task<IList<Language>> GetAllLanguagesAsync(bool showHidden = false, int storeId = 0) => Task.FromResult(GetAllLanguages(showHidden, storeId));
         Language GetLanguageById(int languageId);
+        Language GetLanguageById(int languageId, bool loadCacheableCopy) => GetLanguageById(languageId);
         Task<Language> GetLanguageByIdAsync(int languageId) => Task.FromResult(GetLanguageById(languageId));
     }
 

@@ -103,6 +103,9 @@ namespace Nop.Services.Events
 
         public static void EntityDeleted<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
             eventPublisher.Publish(new EntityDeletedEvent<T>(entity));
+
+        public static void MessageTokensAdded<TToken>(this IEventPublisher eventPublisher, Nop.Core.Domain.Messages.MessageTemplate message, IList<TToken> tokens) =>
+            eventPublisher.Publish(new Nop.Services.Messages.MessageTokensAddedEvent<TToken>(message, tokens));
     }
 }
 
@@ -111,6 +114,7 @@ namespace Nop.Core.Caching
     public interface IStaticCacheManager
     {
         T Get<T>(string key, Func<T> acquire);
+        T Get<T>(string key, Func<T> acquire, int? cacheTime) => Get(key, acquire);
         void RemoveByPrefix(string prefix);
     }
 

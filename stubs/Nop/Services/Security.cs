@@ -19,12 +19,19 @@ namespace Nop.Services.Security
     {
         public static readonly PermissionRecord AccessAdminPanel = new() { Name = "Access admin area", SystemName = "AccessAdminPanel", Category = "Standard" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
+        public static readonly PermissionRecord ManageCustomers = new() { Name = "Manage customers", SystemName = "ManageCustomers", Category = "Customers" };
+        public static readonly PermissionRecord ManageCategories = new() { Name = "Manage categories", SystemName = "ManageCategories", Category = "Catalog" };
     }
 
     public interface IPermissionService
     {
         Task<bool> AuthorizeAsync(PermissionRecord permission);
         bool Authorize(PermissionRecord permission) => AuthorizeAsync(permission).GetAwaiter().GetResult();
+
+        /// <summary>A part's permissions: the stand-in grants every permission to the administrators, the defaults the parts name.</summary>
+        void InstallPermissions(IPermissionProvider permissionProvider) { }
+
+        void UninstallPermissions(IPermissionProvider permissionProvider) { }
     }
 
     /// <summary>Grants every permission to the administrators and none to anyone else.</summary>

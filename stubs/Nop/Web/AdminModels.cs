@@ -50,3 +50,72 @@ namespace Nop.Web.Infrastructure.Cache
         public static string ManufacturerPictureModelKey => "Nop.pres.manufacturer.picture-{0}-{1}-{2}-{3}-{4}-{5}";
     }
 }
+
+namespace Nop.Web.Areas.Admin.Models.Catalog
+{
+    public partial record ProductModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string Sku { get; set; }
+        public bool Published { get; set; }
+    }
+
+    public partial record CategoryModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ManufacturerModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Models.Customers
+{
+    public partial record CustomerModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Email { get; set; }
+    }
+}
+
+namespace Nop.Web.Models.Catalog
+{
+    public partial record ProductDetailsModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string SeName { get; set; }
+    }
+
+    public partial record ProductOverviewModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string ShortDescription { get; set; }
+        public string SeName { get; set; }
+        public Nop.Web.Models.Media.PictureModel DefaultPictureModel { get; set; } = new();
+    }
+}
+
+namespace Nop.Web.Models.Common
+{
+    public partial record LogoModel : Nop.Web.Framework.Models.BaseNopModel
+    {
+        public string StoreName { get; set; }
+        public string LogoPath { get; set; }
+    }
+}
+
+namespace Nop.Web.Factories
+{
+    public interface IProductModelFactory
+    {
+        IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
+            bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
+            bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false);
+    }
+
+    public interface ICommonModelFactory
+    {
+        Nop.Web.Models.Common.LogoModel PrepareLogoModel();
+    }
+}

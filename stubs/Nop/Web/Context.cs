@@ -46,8 +46,11 @@ namespace Nop.Web.Framework
 
         public Vendor CurrentVendor => null;
 
-        public Language WorkingLanguage => _language ??= _languageRepository.Table.Where(l => l.Published)
-            .OrderBy(l => l.DisplayOrder).ThenBy(l => l.Id).First();
+        public Language WorkingLanguage
+        {
+            get => _language ??= _languageRepository.Table.Where(l => l.Published).OrderBy(l => l.DisplayOrder).ThenBy(l => l.Id).First();
+            set => _language = value;
+        }
 
         public Currency WorkingCurrency => _currency ??= _currencyRepository.GetByIdAsync(_settingService.LoadSetting<CurrencySettings>().PrimaryStoreCurrencyId).Result ??
                                                          _currencyRepository.Table.OrderBy(c => c.DisplayOrder).First();
@@ -112,5 +115,20 @@ namespace Nop.Web.Framework
         }
 
         public bool IsCurrentConnectionSecured() => Request?.IsHttps == true;
+
+        /// <summary>Sets the "key=value" pairs of the modification in the URL's query string.</summary>
+        public string ModifyQueryString(string url, string queryStringModification, string anchor)
+        {
+            var parts = (url ?? string.Empty).Split('?', 2);
+            var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(parts.Length > 1 ? parts[1] : string.Empty)
+                .ToDictionary(p => p.Key, p => p.Value.ToString(), StringComparer.InvariantCultureIgnoreCase);
+            foreach (var pair in (queryStringModification ?? string.Empty).Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var keyValue = pair.Split('=', 2);
+                query[keyValue[0]] = keyValue.Length > 1 ? keyValue[1] : string.Empty;
+            }
+            var result = Microsoft.AspNetCore.WebUtilities.QueryHelpers.AddQueryString(parts[0], query.ToDictionary(p => p.Key, p => (string)p.Value));
+            return string.IsNullOrEmpty(anchor) ? result : result + "#" + anchor;
+        }
     }
 }

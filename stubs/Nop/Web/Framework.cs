@@ -57,6 +57,13 @@ namespace Nop.Web.Framework.Mvc.ModelBinding
         public string ResourceKey { get; }
     }
 
+    public static class ModelStateExtensions
+    {
+        /// <summary>The model's errors by field name.</summary>
+        public static Dictionary<string, string[]> SerializeErrors(this Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary modelState) =>
+            modelState.Where(e => e.Value.Errors.Count > 0).ToDictionary(e => e.Key, e => e.Value.Errors.Select(x => x.ErrorMessage).ToArray());
+    }
+
     /// <summary>Gives a property with a resource name its localized display name and keeps the attribute for hints.</summary>
     public class NopMetadataProvider : IDisplayMetadataProvider
     {
@@ -93,7 +100,12 @@ namespace Nop.Web.Framework.Mvc.Filters
     }
 
     /// <summary>Asks for a secured connection; the stand-in serves plain loopback HTTP, so it asks for nothing.</summary>
-    public class HttpsRequirementAttribute : Attribute, IFilterMetadata { }
+    public class HttpsRequirementAttribute : Attribute, IFilterMetadata
+    {
+        public HttpsRequirementAttribute() { }
+
+        public HttpsRequirementAttribute(Nop.Web.Framework.Security.SslRequirement sslRequirement) { }
+    }
 }
 
 namespace Nop.Web.Framework.Controllers
@@ -101,6 +113,37 @@ namespace Nop.Web.Framework.Controllers
     public abstract class BaseController : Controller
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
+
+        protected JsonResult AccessDeniedDataTablesJson() => ErrorJson(EngineContext.Current.Resolve<ILocalizationService>().GetResource("Admin.AccessDenied.Description"));
+
+        protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
+
+        /// <summary>Shows the admin an edit link on the public page (kept for the layout).</summary>
+        protected virtual void DisplayEditLink(string editPageUrl) => HttpContext.Items["nop.EditPageUrl"] = editPageUrl;
+
+        protected virtual string RenderPartialViewToString(string viewName, object model)
+        {
+            var viewEngine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
+            var result = viewName.EndsWith(".cshtml") ? viewEngine.GetView(null, viewName, false) : viewEngine.FindView(ControllerContext, viewName, false);
+            if (!result.Success)
+                throw new InvalidOperationException($"View {viewName} not found");
+            ViewData.Model = model;
+            using var writer = new StringWriter();
+            var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer, new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
+            result.View.RenderAsync(context).GetAwaiter().GetResult();
+            return writer.ToString();
+        }
+
+        protected virtual void AddLocales<TLocalizedModelLocal>(ILanguageService languageService, IList<TLocalizedModelLocal> locales,
+            Action<TLocalizedModelLocal, int> configure = null) where TLocalizedModelLocal : ILocalizedLocaleModel, new()
+        {
+            foreach (var language in languageService.GetAllLanguages(true))
+            {
+                var locale = new TLocalizedModelLocal { LanguageId = language.Id };
+                configure?.Invoke(locale, locale.LanguageId);
+                locales.Add(locale);
+            }
+        }
 
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
             IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
@@ -146,7 +189,10 @@ namespace Nop.Web.Areas.Admin.Controllers
 
 namespace Nop.Web.Controllers
 {
-    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController { }
+    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController
+    {
+        protected virtual IActionResult InvokeHttp404() => NotFound();
+    }
 }
 
 namespace Nop.Web.Framework.Components

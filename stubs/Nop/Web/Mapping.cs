@@ -21,6 +21,17 @@ namespace Nop.Core.Infrastructure.Mapper
     }
 }
 
+namespace Nop.Web.Areas.Admin.Infrastructure.Mapper
+{
+    /// <summary>The host's own maps that parts use.</summary>
+    public class AdminMapperConfiguration : Profile, IOrderedMapperProfile
+    {
+        public AdminMapperConfiguration() => CreateMap<Nop.Core.Domain.Catalog.Product, Nop.Web.Areas.Admin.Models.Catalog.ProductModel>();
+
+        public int Order => 0;
+    }
+}
+
 namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
 {
     public static class MappingExtensions
@@ -33,6 +44,12 @@ namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
 
         public static TEntity ToEntity<TEntity, TModel>(this TModel model, TEntity entity) where TEntity : BaseEntity where TModel : BaseNopEntityModel =>
             AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), entity ?? throw new ArgumentNullException(nameof(entity)));
+
+        public static TModel ToSettingsModel<TModel>(this Nop.Core.Configuration.ISettings settings) where TModel : BaseNopModel, ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map<TModel>(settings ?? throw new ArgumentNullException(nameof(settings)));
+
+        public static TSettings ToSettings<TSettings, TModel>(this TModel model, TSettings settings) where TSettings : class, Nop.Core.Configuration.ISettings where TModel : BaseNopModel, ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), settings ?? throw new ArgumentNullException(nameof(settings)));
     }
 }
 

@@ -104,7 +104,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
-            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
+            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -120,7 +120,15 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(ICacheManager), typeof(PerRequestCacheManager)),
+                         (typeof(IAclService), typeof(AclService)), (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
+                         (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
+                         (typeof(Nop.Services.Topics.ITopicService), typeof(Nop.Services.Topics.TopicService)),
+                         (typeof(Nop.Services.Topics.ITopicTemplateService), typeof(Nop.Services.Topics.TopicTemplateService)),
+                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
+                         (typeof(IWorkflowMessageService), typeof(WorkflowMessageService)), (typeof(IMessageTemplateService), typeof(MessageTemplateService)),
+                         (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 

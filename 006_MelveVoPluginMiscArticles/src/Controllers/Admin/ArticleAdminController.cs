@@ -16,7 +16,6 @@ using Nop.Services;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Customers;
-using Nop.Services.ExportImport;
 using Nop.Services.Directory;
 using Nop.Services.Discounts;
 using Nop.Services.Events;
@@ -50,6 +49,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Collections.Generic;
 using System.Linq;
 using Nop.Web.Framework.Controllers;
+using Nop.Web.Framework.Extensions;
 using Nop.Core.Domain.Media;
 using Nop.Services.Catalog;
 using MelveVo.Plugin.Misc.Articles.Models.Admin;
@@ -457,7 +457,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
                         {
                             for (var i = 0; i < storeMappings.Count; i++)
                             {
-                                articleModel.Stores += storeMappings[i].Store.Name;
+                                articleModel.Stores += _storeService.GetStoreById(storeMappings[i].StoreId).Name;
                                 if (i != storeMappings.Count - 1)
                                     articleModel.Stores += ", ";
                             }
@@ -1291,7 +1291,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
                         {
                             for (var i = 0; i < storeMappings.Count; i++)
                             {
-                                articleModel.Stores += storeMappings[i].Store.Name;
+                                articleModel.Stores += _storeService.GetStoreById(storeMappings[i].StoreId).Name;
                                 if (i != storeMappings.Count - 1)
                                     articleModel.Stores += ", ";
                             }

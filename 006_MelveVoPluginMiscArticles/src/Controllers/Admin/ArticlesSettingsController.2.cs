@@ -11,7 +11,6 @@ using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Services.Seo;
 using Nop.Web.Framework.Controllers;
 using MelveVo.Plugin.Misc.Articles.Logger;
-using Nop.Web.Areas.Admin.Models.Settings;
 
 namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
 {
@@ -25,13 +24,13 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
         public IActionResult Configure()
         {
 
-            if (!k.Authorize(ArticlePermissionProvider.AccessManageArticle))
+            if (!permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
                 return AccessDeniedView();
 
             new InstallLocaleResources("", false).Update();
 
-            int storeScope = o.ActiveStoreScopeConfiguration;
-            ArticlesSettings articlesSettings = sw
+            int storeScope = storeContext.ActiveStoreScopeConfiguration;
+            ArticlesSettings articlesSettings = settingService
              .LoadSetting<ArticlesSettings>(storeScope);
 
             var model = articlesSettings.ToSettingsModel<ArticlesSettingsModel>();
@@ -54,87 +53,87 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             if (storeScope > 0)
             {
                 ////displaying.
-                model.Enabled_OverrideForStore = sw.SettingExists<ArticlesSettings, bool>(articlesSettings, x => x.Enabled, storeScope);
-                model.ArticleMenuEnabled_OverrideForStore = sw.SettingExists<ArticlesSettings, bool>(articlesSettings, x => x.ArticleMenuEnabled, storeScope);
-                model.ShowArticleOnHomePage_OverrideForStore = sw.SettingExists<ArticlesSettings, bool>(articlesSettings, 
+                model.Enabled_OverrideForStore = settingService.SettingExists<ArticlesSettings, bool>(articlesSettings, x => x.Enabled, storeScope);
+                model.ArticleMenuEnabled_OverrideForStore = settingService.SettingExists<ArticlesSettings, bool>(articlesSettings, x => x.ArticleMenuEnabled, storeScope);
+                model.ShowArticleOnHomePage_OverrideForStore = settingService.SettingExists<ArticlesSettings, bool>(articlesSettings, 
                     x => x.ShowArticleOnHomePage, storeScope);
-                model.HomePageArticlesPerPage_OverrideForStore = sw.SettingExists(articlesSettings, x => x.HomePageArticlesPerPage, storeScope);
-                model.ArticleThumbPictureSize_OverrideForStore = sw
+                model.HomePageArticlesPerPage_OverrideForStore = settingService.SettingExists(articlesSettings, x => x.HomePageArticlesPerPage, storeScope);
+                model.ArticleThumbPictureSize_OverrideForStore = settingService
                     .SettingExists(articlesSettings, x => x.ArticleThumbPictureSize, storeScope);
-                model.CharsInSmallDescription_OverrideForStore = sw
+                model.CharsInSmallDescription_OverrideForStore = settingService
                     .SettingExists(articlesSettings, x => x.CharsInSmallDescription, storeScope);
 
                 ////navigation.
-                model.ShowArticleGroupArticleNumber_OverrideForStore = sw
+                model.ShowArticleGroupArticleNumber_OverrideForStore = settingService
                     .SettingExists(articlesSettings, x => x.ShowArticleGroupArticleNumber, storeScope);
-                model.ShowGroupArticleNumberIncludingSubgroups_OverrideForStore = sw
+                model.ShowGroupArticleNumberIncludingSubgroups_OverrideForStore = settingService
                     .SettingExists(articlesSettings, x => x.ShowGroupArticleNumberIncludingSubgroups, storeScope);
                 model.ArticlePageProductsPerPage_OverrideForStore =
-                    sw.SettingExists(articlesSettings, x => x.ArticlePageProductsPerPage, storeScope);
+                    settingService.SettingExists(articlesSettings, x => x.ArticlePageProductsPerPage, storeScope);
 
                 ////sorting
                 model.ProductPageArticlesPerPage_OverrideForStore =
-                    sw.SettingExists(articlesSettings, s => s.ProductPageArticlesPerPage, storeScope);
+                    settingService.SettingExists(articlesSettings, s => s.ProductPageArticlesPerPage, storeScope);
                 model.AllowArticleSorting_OverrideForStore =
-                   sw.SettingExists(articlesSettings, x => x.AllowArticleSorting, storeScope);
+                   settingService.SettingExists(articlesSettings, x => x.AllowArticleSorting, storeScope);
 
                 ////search.
-                model.ArticleSearchTermMinimumLength_OverrideForStore = sw.SettingExists(articlesSettings, x => x.ArticleSearchTermMinimumLength, storeScope);
-                model.SearchInArticleBodyByDefault_OverrideForStore = sw.SettingExists(articlesSettings, x => x.SearchInArticleBodyByDefault, storeScope);
-                model.PageSize_OverrideForStore = sw.SettingExists(articlesSettings, x => x.PageSize, storeScope);
-                model.SearchPageArticlesPerPage_OverrideForStore = sw.SettingExists(articlesSettings, x => x.SearchPageArticlesPerPage, storeScope);
-                model.EnablePagerOfArticlesOnHomePage_OverrideForStore = sw.SettingExists(articlesSettings, s => s.EnablePagerOfArticlesOnHomePage, storeScope);
+                model.ArticleSearchTermMinimumLength_OverrideForStore = settingService.SettingExists(articlesSettings, x => x.ArticleSearchTermMinimumLength, storeScope);
+                model.SearchInArticleBodyByDefault_OverrideForStore = settingService.SettingExists(articlesSettings, x => x.SearchInArticleBodyByDefault, storeScope);
+                model.PageSize_OverrideForStore = settingService.SettingExists(articlesSettings, x => x.PageSize, storeScope);
+                model.SearchPageArticlesPerPage_OverrideForStore = settingService.SettingExists(articlesSettings, x => x.SearchPageArticlesPerPage, storeScope);
+                model.EnablePagerOfArticlesOnHomePage_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.EnablePagerOfArticlesOnHomePage, storeScope);
 
                 ////meta Tags.
-                model.OpenGraphMetaTags_OverrideForStore = sw.SettingExists(articlesSettings, s => s.OpenGraphMetaTags, storeScope);
+                model.OpenGraphMetaTags_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.OpenGraphMetaTags, storeScope);
                
-                model.OpenGraphMetaTags_Facebook_appId_OverrideForStore = sw
+                model.OpenGraphMetaTags_Facebook_appId_OverrideForStore = settingService
                    .SettingExists(articlesSettings, s => s.OpenGraphMetaTags_Facebook_appId, storeScope);
                 
-                model.OpenGraphMetaTags_Facebook_admins_OverrideForStore = sw
+                model.OpenGraphMetaTags_Facebook_admins_OverrideForStore = settingService
                    .SettingExists(articlesSettings, s => s.OpenGraphMetaTags_Facebook_admins, storeScope);
                 
-                model.OpenGraphMetaTags_Vk_appId_OverrideForStore = sw
+                model.OpenGraphMetaTags_Vk_appId_OverrideForStore = settingService
                    .SettingExists(articlesSettings, s => s.OpenGraphMetaTags_Vk_appId, storeScope);
                 
-                model.TwitterMetaTags_OverrideForStore = sw
+                model.TwitterMetaTags_OverrideForStore = settingService
                    .SettingExists(articlesSettings, s => s.TwitterMetaTags, storeScope);
 
                 ////view configuration
-                model.BreadcrumbEnabled_OverrideForStore = sw.SettingExists(articlesSettings, s => s.BreadcrumbEnabled, storeScope);
-                model.ShowArticlesInArticleGroupNavigation_OverrideForStore = sw.SettingExists(articlesSettings, s => s.ShowArticlesInArticleGroupNavigation, storeScope);
+                model.BreadcrumbEnabled_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.BreadcrumbEnabled, storeScope);
+                model.ShowArticlesInArticleGroupNavigation_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.ShowArticlesInArticleGroupNavigation, storeScope);
 
                 ////news line configuration
-                model.Newsline_Enable_OverrideForStore = sw.SettingExists(articlesSettings, s => s.Newsline_Enable, storeScope);
-                model.Newsline_WidgetZone_OverrideForStore = sw.SettingExists(articlesSettings, s => s.Newsline_WidgetZone, storeScope);
-                model.Newsline_PageSize_OverrideForStore = sw.SettingExists(articlesSettings, s => s.Newsline_PageSize, storeScope);
-                model.Newsline_CharsInSmallDescription_OverrideForStore = sw
+                model.Newsline_Enable_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.Newsline_Enable, storeScope);
+                model.Newsline_WidgetZone_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.Newsline_WidgetZone, storeScope);
+                model.Newsline_PageSize_OverrideForStore = settingService.SettingExists(articlesSettings, s => s.Newsline_PageSize, storeScope);
+                model.Newsline_CharsInSmallDescription_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.Newsline_CharsInSmallDescription, storeScope);
-                model.Newsline_ArticleThumbPictureSize_OverrideForStore = sw
+                model.Newsline_ArticleThumbPictureSize_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.Newsline_ArticleThumbPictureSize, storeScope);
 
                 ////other configurations.
-                model.EachRootCategoryHasPersonalTree_OverrideForStore = sw
+                model.EachRootCategoryHasPersonalTree_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.EachRootCategoryHasPersonalTree, storeScope);
-                model.UseRootGroupAsAHeader_OverrideForStore = sw
+                model.UseRootGroupAsAHeader_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.UseRootGroupAsAHeader, storeScope);
-                model.ShowHeaderRssUrl_OverrideForStore = sw
+                model.ShowHeaderRssUrl_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.ShowHeaderRssUrl, storeScope);
-                model.NumberOfTags_OverrideForStore = sw
+                model.NumberOfTags_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.NumberOfTags, storeScope);
 
                 ////oher configurations.
-                model.AllowNotRegisteredUsersToLeaveComments_OverrideForStore = sw
+                model.AllowNotRegisteredUsersToLeaveComments_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.AllowNotRegisteredUsersToLeaveComments, storeScope);
-                model.NotifyAboutNewBlogComments_OverrideForStore = sw
+                model.NotifyAboutNewBlogComments_OverrideForStore = settingService
                     .SettingExists(articlesSettings, s => s.NotifyAboutNewBlogComments, storeScope);
             }
-            model.IsRegisted = p.IsRegisted;
-            model.StoreUrl = p.StoreUrl;
+            model.IsRegisted = vsn.IsRegisted;
+            model.StoreUrl = vsn.StoreUrl;
 
-            SetViewData();
+            CheckTrialStatus();
 
-            return View(GetPluginViewPath("Configure"), model);
+            return View(GetViewFilePath("Configure"), model);
         }
         
        #endregion Public

@@ -13,17 +13,13 @@ using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Services.Common;
 using Microsoft.AspNetCore.Hosting;
-using Nop.Web.Framework.Kendoui;
 using Nop.Web.Framework.Mvc;
 using Nop.Web.Framework.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Http;
 
 using MelveVo.Plugin.Misc.Articles.Services;
-using MelveVo.Plugin.Misc.Articles.Domains;
 using MelveVo.Plugin.Misc.Articles.Security;
-using MelveVo.Plugin.Misc.Articles.Domains.ExportImport;
 using Microsoft.AspNetCore.StaticFiles;
-using MelveVo.Plugin.Misc.Articles.Services.Html;
 using Nop.Web.Framework.Controllers;
 using MelveVo.Plugin.Misc.Articles.Models.Admin;
 using MelveVo.Plugin.Misc.Articles.Logger;
@@ -37,13 +33,13 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
         [HttpPost]
         public IActionResult Configure(ArticlesSettingsModel model)
         {
-            if (!k.Authorize(ArticlePermissionProvider.AccessManageArticle))
+            if (!permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
                 return AccessDeniedView();
             if (ModelState.IsValid)
             {
                 //load settings for a chosen store scope
-                var storeScope = o.ActiveStoreScopeConfiguration;
-                var articlesSettings = sw.LoadSetting<ArticlesSettings>(storeScope);
+                var storeScope = storeContext.ActiveStoreScopeConfiguration;
+                var articlesSettings = settingService.LoadSetting<ArticlesSettings>(storeScope);
                 articlesSettings = model.ToSettings(articlesSettings);
 
                 if (articlesSettings.PageSize <= 0)
@@ -93,60 +89,60 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
                     articlesSettings.Newsline_ArticleThumbPictureSize = 60;
                 }
 
-                sw.SaveSetting(articlesSettings,
+                settingService.SaveSetting(articlesSettings,
                     x => x.showDebugInfo, 0, false);
 
-                sw.SaveSetting(articlesSettings,
+                settingService.SaveSetting(articlesSettings,
                     x => x.SerialNumber, 0, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Enabled, model.Enabled_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleMenuEnabled, model.ArticleMenuEnabled_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticleOnHomePage, model.ShowArticleOnHomePage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.HomePageArticlesPerPage, model.HomePageArticlesPerPage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.SearchPageArticlesPerPage, model.SearchPageArticlesPerPage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleThumbPictureSize, model.ArticleThumbPictureSize_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.CharsInSmallDescription, model.CharsInSmallDescription_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticleGroupArticleNumber, model.ShowArticleGroupArticleNumber_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowGroupArticleNumberIncludingSubgroups, model.ShowGroupArticleNumberIncludingSubgroups_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticlePageProductsPerPage, model.ArticlePageProductsPerPage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ProductPageArticlesPerPage, model.ProductPageArticlesPerPage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.AllowArticleSorting, model.AllowArticleSorting_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleSearchTermMinimumLength, model.ArticleSearchTermMinimumLength_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.SearchInArticleBodyByDefault, model.SearchInArticleBodyByDefault_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.PageSize, model.PageSize_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Enabled, model.Enabled_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleMenuEnabled, model.ArticleMenuEnabled_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticleOnHomePage, model.ShowArticleOnHomePage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.HomePageArticlesPerPage, model.HomePageArticlesPerPage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.SearchPageArticlesPerPage, model.SearchPageArticlesPerPage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleThumbPictureSize, model.ArticleThumbPictureSize_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.CharsInSmallDescription, model.CharsInSmallDescription_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticleGroupArticleNumber, model.ShowArticleGroupArticleNumber_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowGroupArticleNumberIncludingSubgroups, model.ShowGroupArticleNumberIncludingSubgroups_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticlePageProductsPerPage, model.ArticlePageProductsPerPage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ProductPageArticlesPerPage, model.ProductPageArticlesPerPage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.AllowArticleSorting, model.AllowArticleSorting_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ArticleSearchTermMinimumLength, model.ArticleSearchTermMinimumLength_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.SearchInArticleBodyByDefault, model.SearchInArticleBodyByDefault_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.PageSize, model.PageSize_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.EnablePagerOfArticlesOnHomePage, model.EnablePagerOfArticlesOnHomePage_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags, model.OpenGraphMetaTags_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Facebook_appId, model.OpenGraphMetaTags_Facebook_appId_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Facebook_admins, model.OpenGraphMetaTags_Facebook_admins_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Vk_appId, model.OpenGraphMetaTags_Vk_appId_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.EnablePagerOfArticlesOnHomePage, model.EnablePagerOfArticlesOnHomePage_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags, model.OpenGraphMetaTags_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Facebook_appId, model.OpenGraphMetaTags_Facebook_appId_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Facebook_admins, model.OpenGraphMetaTags_Facebook_admins_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.OpenGraphMetaTags_Vk_appId, model.OpenGraphMetaTags_Vk_appId_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.TwitterMetaTags, model.TwitterMetaTags_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.BreadcrumbEnabled, model.BreadcrumbEnabled_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.TwitterMetaTags, model.TwitterMetaTags_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.BreadcrumbEnabled, model.BreadcrumbEnabled_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticlesInArticleGroupNavigation, model.ShowArticlesInArticleGroupNavigation_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowArticlesInArticleGroupNavigation, model.ShowArticlesInArticleGroupNavigation_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_Enable, model.Newsline_Enable_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_WidgetZone, model.Newsline_WidgetZone_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_PageSize, model.Newsline_PageSize_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_CharsInSmallDescription, model.Newsline_CharsInSmallDescription_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_ArticleThumbPictureSize, model.Newsline_ArticleThumbPictureSize_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_Enable, model.Newsline_Enable_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_WidgetZone, model.Newsline_WidgetZone_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_PageSize, model.Newsline_PageSize_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_CharsInSmallDescription, model.Newsline_CharsInSmallDescription_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.Newsline_ArticleThumbPictureSize, model.Newsline_ArticleThumbPictureSize_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.EachRootCategoryHasPersonalTree, model.EachRootCategoryHasPersonalTree_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.EachRootCategoryHasPersonalTree, model.EachRootCategoryHasPersonalTree_OverrideForStore, storeScope, false);
 
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowHeaderRssUrl, model.ShowHeaderRssUrl_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.NumberOfTags, model.NumberOfTags_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.AllowNotRegisteredUsersToLeaveComments, model.AllowNotRegisteredUsersToLeaveComments_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.NotifyAboutNewBlogComments, model.NotifyAboutNewBlogComments_OverrideForStore, storeScope, false);
-                sw.SaveSettingOverridablePerStore(articlesSettings, x => x.UseRootGroupAsAHeader, model.UseRootGroupAsAHeader_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.ShowHeaderRssUrl, model.ShowHeaderRssUrl_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.NumberOfTags, model.NumberOfTags_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.AllowNotRegisteredUsersToLeaveComments, model.AllowNotRegisteredUsersToLeaveComments_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.NotifyAboutNewBlogComments, model.NotifyAboutNewBlogComments_OverrideForStore, storeScope, false);
+                settingService.SaveSettingOverridablePerStore(articlesSettings, x => x.UseRootGroupAsAHeader, model.UseRootGroupAsAHeader_OverrideForStore, storeScope, false);
 
                 //now clear settings cache
-                sw.ClearCache();
+                settingService.ClearCache();
 
                 //clear article groups cache
-                EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefix(ModelCacheEventConsumer.ARTICLE_GROUP_PREFIX);
+                EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
-                p.RefreshRegister();
+                vsn.RefreshRegister();
             }
             else
             {
@@ -154,12 +150,12 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
                 {
                     foreach (var error in modelState.Errors)
                     {
-                        ErrorNotification(error.ErrorMessage);
+                        ShowErrorMessage(error.ErrorMessage);
                     }
                 }
             }
 
-            SuccessNotification(i.GetResource("Plugins.Misc.Articles.Settings.SettingsUpdateSuccesfully"));
+            ShowSuccessMessage(localizationService.GetResource("Plugins.Misc.Articles.Settings.SettingsUpdateSuccesfully"));
 
             return Configure();
         }

@@ -14,26 +14,26 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
     {
         public IActionResult ClearLogFile()
         {
-            if (!k.Authorize(ArticlePermissionProvider.AccessManageArticle))
+            if (!permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
                 return AccessDeniedView();
 
-            r.ClearLogFile();
-            return RedirectToAction("Configure", "Home", new { area = "Admin" });
+            loginfo.ClearLogFile();
+            return RedirectToAction("Configure");
         }
 
         public IActionResult GetLogFile()
         {
-            if (!k.Authorize(ArticlePermissionProvider.AccessManageArticle))
+            if (!permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
                 return AccessDeniedView();
 
-            var filePath = r.GetLogFilePath();
+            var filePath = loginfo.GetLogFilePath();
             if (System.IO.File.Exists(filePath))
             {
                 byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
                 return File(fileBytes, MimeTypes.TextHtml, Path.GetFileName(filePath));
             }
 
-            return RedirectToAction("Configure", "Home", new { area = "Admin" });
+            return RedirectToAction("Configure");
         }
     }
 }

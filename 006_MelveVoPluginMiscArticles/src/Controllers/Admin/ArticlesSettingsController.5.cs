@@ -4,11 +4,6 @@ using System.IO;
 using System.Linq;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Security;
-using MelveVo.Plugin.Misc.Articles.Services.Setting;
-using MelveVo.Plugin.Misc.Articles.Services.Articles;
-using MelveVo.Plugin.Misc.Articles.Services.ArticleGroups;
-using MelveVo.Plugin.Misc.Articles.Services.ArticleCategories;
-using MelveVo.Plugin.Misc.Articles.Services.ArticleTemplates;
 using MelveVo.Plugin.Misc.Articles.Validators;
 using MelveVo.Plugin.Misc.Articles.Models;
 using Microsoft.AspNetCore.Mvc;
@@ -37,14 +32,14 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
 	{
 		public IActionResult CreateSampleData()
 		{
-            if (!_permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
+            if (!permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
             {
                 return AccessDeniedView();
             }
-            var defaultArticleTemplate = _articleTemplateRepository.Table.FirstOrDefault();
+            var defaultArticleTemplate = articleTemplateRepository.Table.FirstOrDefault();
 
             //get ids of products displayed on the home page
-            var productsOnHomepage = _productService.GetAllProductsDisplayedOnHomepage();
+            var productsOnHomepage = productService.GetAllProductsDisplayedOnHomepage();
 
             var firstProductId = 0;
             var secondProductId = 0;
@@ -88,7 +83,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             //if we don't find products in the home page
             if (firstProductId == 0 || secondProductId == 0 || thirdProductId == 0 || fourProductId == 0)
             {
-                var allproducts = _productService.SearchProducts(pageIndex: 0, pageSize: int.MaxValue);
+                var allproducts = productService.SearchProducts(pageIndex: 0, pageSize: int.MaxValue);
                 foreach (var product in allproducts)
                 {
                     if (product != null && !product.Deleted && product.Published)
@@ -126,7 +121,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             //get category ids for sample data, we need 2 ids
             var firstCategoryId = 0;
             var secondCategoryId = 0;
-            var categories = _categoryService.GetAllCategories();
+            var categories = categoryService.GetAllCategories();
             foreach (var category in categories)
             {
                 if (category != null && !category.Deleted && category.Published)
@@ -166,7 +161,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup1);
             //repository
-            _articleGroupRepository.Insert(articleGroup1);
+            articleGroupRepository.Insert(articleGroup1);
             var articleGroup2 = new ArticleGroup
             {
                 Name = "Groupe 2",
@@ -181,7 +176,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup2);
             //repository
-            _articleGroupRepository.Insert(articleGroup2);
+            articleGroupRepository.Insert(articleGroup2);
             var articleGroup3 = new ArticleGroup
             {
                 Name = "Blog 1",
@@ -196,7 +191,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup3);
             //repository
-            _articleGroupRepository.Insert(articleGroup3);
+            articleGroupRepository.Insert(articleGroup3);
             var articleGroup4 = new ArticleGroup
             {
                 Name = "Blog 2",
@@ -211,7 +206,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup4);
             //repository
-            _articleGroupRepository.Insert(articleGroup4);
+            articleGroupRepository.Insert(articleGroup4);
             var articleGroup10 = new ArticleGroup
             {
                 Name = "Blog 3",
@@ -226,7 +221,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup10);
             //repository
-            _articleGroupRepository.Insert(articleGroup10);
+            articleGroupRepository.Insert(articleGroup10);
             var articleGroup5 = new ArticleGroup
             {
                 Name = "Groupe 1-1",
@@ -241,7 +236,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup5);
             //repository
-            _articleGroupRepository.Insert(articleGroup5);
+            articleGroupRepository.Insert(articleGroup5);
             var articleGroup6 = new ArticleGroup
             {
                 Name = "Groupe 1-2",
@@ -256,7 +251,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup6);
             //repository
-            _articleGroupRepository.Insert(articleGroup6);
+            articleGroupRepository.Insert(articleGroup6);
             var articleGroup11 = new ArticleGroup
             {
                 Name = "Groupe 1-3",
@@ -271,7 +266,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup11);
             //repository
-            _articleGroupRepository.Insert(articleGroup11);
+            articleGroupRepository.Insert(articleGroup11);
             var articleGroup7 = new ArticleGroup
             {
                 Name = "Groupe 1-2-1",
@@ -286,7 +281,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup7);
             //repository
-            _articleGroupRepository.Insert(articleGroup7);
+            articleGroupRepository.Insert(articleGroup7);
             var articleGroup8 = new ArticleGroup
             {
                 Name = "Groupe 1-2-1-1",
@@ -301,7 +296,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup8);
             //repository
-            _articleGroupRepository.Insert(articleGroup8);
+            articleGroupRepository.Insert(articleGroup8);
             var articleGroup9 = new ArticleGroup
             {
                 Name = "Groupe 1-2-1-1-1",
@@ -316,17 +311,17 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             };
             articleGroupes.Add(articleGroup9);
             //repository
-            _articleGroupRepository.Insert(articleGroup9);
+            articleGroupRepository.Insert(articleGroup9);
 
             foreach (var ag in articleGroupes)
             {
-                _urlRecordRepository.Insert(new UrlRecord
+                urlRecordRepository.Insert(new UrlRecord
                 {
                     EntityId = ag.Id,
                     EntityName = "ArticleGroup",
                     LanguageId = 0,
                     IsActive = true,
-                    Slug = _urlRecordService.ValidateSeName(ag, "", ag.Name, true)
+                    Slug = urlRecordService.ValidateSeName(ag, "", ag.Name, true)
                 });
             }
 
@@ -340,7 +335,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             try
             {
                 //the images should be in the following format ({image name}.extension)
-                pictureId = pictureService.InsertPicture(File.ReadAllBytes(sampleImagesPath + "article.jpg"), MimeTypes.ImageJpeg,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(sampleImagesPath + "article.jpg"), MimeTypes.ImageJpeg,
                     pictureService.GetPictureSeName("articleName")).Id;
             }
             catch { pictureId = 0; }
@@ -399,11 +394,11 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             });
 
             //repository
-            _articleRepository.Insert(article1);
+            articleRepository.Insert(article1);
 
             try
             {
-                pictureId = pictureService.InsertPicture(File.ReadAllBytes(sampleImagesPath + "article2.jpg"), MimeTypes.ImageJpeg,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(sampleImagesPath + "article2.jpg"), MimeTypes.ImageJpeg,
                     pictureService.GetPictureSeName("articleName")).Id;
             }
             catch { pictureId = 0; }
@@ -456,11 +451,11 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             });
 
             //repository
-            _articleRepository.Insert(article2);
+            articleRepository.Insert(article2);
 
             try
             {
-                pictureId = pictureService.InsertPicture(File.ReadAllBytes(sampleImagesPath + "article3.jpg"), MimeTypes.ImageJpeg,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(sampleImagesPath + "article3.jpg"), MimeTypes.ImageJpeg,
                     pictureService.GetPictureSeName("articleName")).Id;
             }
             catch { pictureId = 0; }
@@ -503,24 +498,24 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             });
 
             //repository
-            _articleRepository.Insert(article3);
+            articleRepository.Insert(article3);
 
             foreach (var a in articles)
             {
-                _urlRecordRepository.Insert(new UrlRecord
+                urlRecordRepository.Insert(new UrlRecord
                 {
                     EntityId = a.Id,
                     EntityName = "Article",
                     LanguageId = 0,
                     IsActive = true,
-                    Slug = _urlRecordService.ValidateSeName(a, "", a.Title, true)
+                    Slug = urlRecordService.ValidateSeName(a, "", a.Title, true)
                 });
             }
 
             //clear cache
-            EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefix(ModelCacheEventConsumer.ARTICLES_PATTERN_KEY);
+            EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefix(Infrastructure.Cache.ModelCacheEventConsumer.ARTICLEREAD_PATTERN_KEY);
 
-            return RedirectToAction("List");
+            return RedirectToAction("List", "ArticleAdmin");
         }
 	}
 }

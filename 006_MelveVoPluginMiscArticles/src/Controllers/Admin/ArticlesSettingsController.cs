@@ -1,12 +1,8 @@
-using MelveVo.Plugin.Misc.Articles.Attributes;
 using MelveVo.Plugin.Misc.Articles.Components;
-using MelveVo.Plugin.Misc.Articles.Defaults;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Factories;
 using MelveVo.Plugin.Misc.Articles.Logger;
 using MelveVo.Plugin.Misc.Articles.Models.Admin;
-using MelveVo.Plugin.Misc.Articles.Models.Shared;
-using Newtonsoft.Json;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Data;

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public class ArticleGroupListModel : BaseNopModel
+    public record ArticleGroupListModel : BaseNopModel
     {
 
         [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.Articles.ArticleGroup.SearchArticleGroupName")]

@@ -6,7 +6,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public class ArticleGroupModel : BaseNopEntityModel, ILocalizedModel<ArticleGroupLocalizedModel>
+    public record ArticleGroupModel : BaseNopEntityModel, ILocalizedModel<ArticleGroupLocalizedModel>
     {
         public ArticleGroupModel()
         {
@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 
         #region Nested Classes
 
-        public class GroupArticleModel : BaseNopEntityModel
+        public record GroupArticleModel : BaseNopEntityModel
         {
             public int GroupId { get; set; }
 
@@ -92,7 +92,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
             [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.Articles.DisplayOrder")]
             public int DisplayOrder1 { get; set; }
         }
-        public class AddGroupArticleModel : BaseNopModel
+        public record AddGroupArticleModel : BaseNopModel
         {
             [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.Articles.List.SearchArticleTitle")]
             public string SearchArticleTitle { get; set; }

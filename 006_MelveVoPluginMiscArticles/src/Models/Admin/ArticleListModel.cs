@@ -5,7 +5,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public class ArticleListModel : BaseNopModel
+    public record ArticleListModel : BaseNopModel
     {
         public ArticleListModel()
         {

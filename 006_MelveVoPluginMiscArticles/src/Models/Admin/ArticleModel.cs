@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
     /// <summary>
     /// Represents an article model
     /// </summary>
-    public class ArticleModel : BaseNopEntityModel, ILocalizedModel<ArticleLocalizedModel>
+    public record ArticleModel : BaseNopEntityModel, ILocalizedModel<ArticleLocalizedModel>
     {
         #region Ctor
 
@@ -144,7 +144,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
         /// <summary>
         /// One row in the grid of products linked to an article, keyed by ArticleId and ProductId.
         /// </summary>
-        public class ArticleProductModel : BaseNopEntityModel
+        public record ArticleProductModel : BaseNopEntityModel
         {
             public int ArticleId { get; set; }
 
@@ -167,7 +167,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
         /// Search form for the pop-up that picks products to link; every list starts empty so the
         /// filters can render before they are filled.
         /// </summary>
-        public class AddArticleProductModel : BaseNopModel
+        public record AddArticleProductModel : BaseNopModel
         {
             public AddArticleProductModel()
             {
@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
         /// Search form for the pop-up that picks articles to attach to another entity, which
         /// EntityGroup and EntityId name.
         /// </summary>
-        public class AddArticleModel : BaseNopModel
+        public record AddArticleModel : BaseNopModel
         {
             public AddArticleModel()
             {
@@ -248,7 +248,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
             public int[] SelectedArticleIds { get; set; }
         }
 
-        public class ArticleCategoryModel : BaseNopEntityModel
+        public record ArticleCategoryModel : BaseNopEntityModel
         {
             public int CategoryId { get; set; }
 
@@ -265,7 +265,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
             public bool Published { get; set; }
         }
 
-        public class ArticleManufacturerModel : BaseNopEntityModel
+        public record ArticleManufacturerModel : BaseNopEntityModel
         {
             public int ManufacturerId { get; set; }
 
@@ -282,7 +282,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
             public bool Published { get; set; }
         }
 
-        public class ArticleGroupModel : BaseNopEntityModel
+        public record ArticleGroupModel : BaseNopEntityModel
         {
             public int ArticleId { get; set; }
 
@@ -299,7 +299,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
             public int DisplayOrder { set; get; }
         }
 
-        public class ArticleCommentModel : BaseNopEntityModel
+        public record ArticleCommentModel : BaseNopEntityModel
         {
             [NopResourceDisplayName("Admin.MelveVo.Plugin.Misc.Articles.Comments.Fields.Article")]
             public int ArticleId { get; set; }

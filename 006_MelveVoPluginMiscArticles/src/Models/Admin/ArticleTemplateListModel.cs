@@ -1,6 +1,6 @@
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public partial class ArticleTemplateListModel : Nop.Web.Framework.Models.BasePagedListModel<ArticleTemplateModel>
+    public partial record ArticleTemplateListModel : Nop.Web.Framework.Models.BasePagedListModel<ArticleTemplateModel>
     {
     }
 }

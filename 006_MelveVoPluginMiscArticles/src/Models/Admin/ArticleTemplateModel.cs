@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public partial class ArticleTemplateModel : BaseNopEntityModel
+    public partial record ArticleTemplateModel : BaseNopEntityModel
     {
         /// <summary>
         /// Display name of a template in the admin template grid.

@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public partial class ArticleTemplateSearchModel : BaseSearchModel
+    public partial record ArticleTemplateSearchModel : BaseSearchModel
     {
     }
 }

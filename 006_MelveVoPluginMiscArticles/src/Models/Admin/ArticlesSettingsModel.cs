@@ -9,7 +9,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
     /// nopCommerce convention: the flag marks whether the value is saved for the selected store or
     /// inherited from all stores.
     /// </summary>
-    public class ArticlesSettingsModel : BaseNopModel, ISettingsModel
+    public record ArticlesSettingsModel : BaseNopModel, ISettingsModel
     {
         #region Common
         /// <summary>

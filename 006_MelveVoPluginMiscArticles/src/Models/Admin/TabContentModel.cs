@@ -5,7 +5,7 @@ namespace MelveVo.Plugin.Misc.Articles.Models.Admin
     /// <summary>
     /// Identifies the entity whose tab content is being rendered on an admin page.
     /// </summary>
-    public class TabContentModel : BaseNopModel
+    public record TabContentModel : BaseNopModel
     {
         public string EntityGroup { get; set; }
         public int EntityId { get; set; }

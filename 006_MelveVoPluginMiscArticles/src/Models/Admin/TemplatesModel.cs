@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.Articles.Models.Admin
 {
-    public partial class TemplatesModel : BaseNopModel
+    public partial record TemplatesModel : BaseNopModel
     {
 
         /// <summary>

@@ -1,8 +1,18 @@
 // Host stand-in: catalog, order and discount entities, written from the parts' callers.
 namespace Nop.Core.Domain.Catalog
 {
-    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+    public enum ProductType
     {
+        SimpleProduct = 5,
+        GroupedProduct = 10
+    }
+
+    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity, Nop.Core.Domain.Security.IAclSupported, Nop.Core.Domain.Stores.IStoreMappingSupported
+    {
+        public bool SubjectToAcl { get; set; }
+        public bool LimitedToStores { get; set; }
+        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
+        public int VendorId { get; set; }
         public string Name { get; set; }
         public string ShortDescription { get; set; }
         public string FullDescription { get; set; }

@@ -11,6 +11,10 @@ namespace Nop.Core.Domain.Customers
         public bool Active { get; set; }
         public bool Deleted { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+
+        /// <summary>The customer's roles, read from the role mappings.</summary>
+        public IList<CustomerRole> CustomerRoles =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Services.Customers.ICustomerService>().GetCustomerRoles(this);
     }
 
     public class CustomerRole : BaseEntity
@@ -41,6 +45,7 @@ namespace Nop.Core.Domain.Customers
         public static string AdministratorsRoleName => "Administrators";
         public static string RegisteredRoleName => "Registered";
         public static string GuestsRoleName => "Guests";
+        public static string AvatarPictureIdAttribute => "AvatarPictureId";
     }
 }
 

@@ -127,6 +127,14 @@ namespace Nop.Core.Domain.Messages
         public string Subject { get; set; }
         public string Body { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+        public QueuedEmailPriority Priority { get; set; }
+        public string FromName { get; set; }
+        public string ToName { get; set; }
+        public string CC { get; set; }
+        public string Bcc { get; set; }
+        public string AttachmentFilePath { get; set; }
+        public string AttachmentFileName { get; set; }
+        public int EmailAccountId { get; set; }
     }
 }
 

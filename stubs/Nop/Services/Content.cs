@@ -1,0 +1,380 @@
+// Host stand-in: the sync-era services of ACL, localized values, topics, messages, vendors, dates, caching and sitemaps, written from the parts' callers.
+using System.Linq.Expressions;
+using System.Reflection;
+using Nop.Core;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Security;
+using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Topics;
+using Nop.Core.Domain.Vendors;
+using Nop.Core.Infrastructure;
+using Nop.Services.Customers;
+
+namespace Nop.Core.Caching
+{
+    /// <summary>The per-request cache; the stand-in keeps its entries in the shared memory cache.</summary>
+    public interface ICacheManager
+    {
+        T Get<T>(string key, Func<T> acquire, int? cacheTime = null);
+        void RemoveByPrefix(string prefix);
+    }
+
+    public class PerRequestCacheManager : ICacheManager
+    {
+        private readonly IStaticCacheManager _staticCacheManager;
+
+        public PerRequestCacheManager(IStaticCacheManager staticCacheManager) => _staticCacheManager = staticCacheManager;
+
+        public T Get<T>(string key, Func<T> acquire, int? cacheTime = null) => _staticCacheManager.Get(key, acquire, cacheTime);
+
+        public void RemoveByPrefix(string prefix) => _staticCacheManager.RemoveByPrefix(prefix);
+    }
+}
+
+namespace Nop.Services.Security
+{
+    public interface IAclService
+    {
+        IList<AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, IAclSupported;
+        void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, IAclSupported;
+        void DeleteAclRecord(AclRecord aclRecord);
+        int[] GetCustomerRoleIdsWithAccess<T>(T entity) where T : BaseEntity, IAclSupported;
+        bool Authorize<T>(T entity) where T : BaseEntity, IAclSupported;
+    }
+
+    /// <summary>An entity limited by ACL is shown to the roles it names.</summary>
+    public class AclService : IAclService
+    {
+        private readonly Nop.Core.Data.IRepository<AclRecord> _aclRecordRepository;
+        private readonly IWorkContext _workContext;
+
+        public AclService(Nop.Core.Data.IRepository<AclRecord> aclRecordRepository, IWorkContext workContext)
+        {
+            _aclRecordRepository = aclRecordRepository;
+            _workContext = workContext;
+        }
+
+        public IList<AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, IAclSupported
+        {
+            var name = typeof(T).Name;
+            return _aclRecordRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == name).ToList();
+        }
+
+        public void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, IAclSupported =>
+            _aclRecordRepository.Insert(new AclRecord { EntityId = entity.Id, EntityName = typeof(T).Name, CustomerRoleId = customerRoleId });
+
+        public void DeleteAclRecord(AclRecord aclRecord) => _aclRecordRepository.Delete(aclRecord);
+
+        public int[] GetCustomerRoleIdsWithAccess<T>(T entity) where T : BaseEntity, IAclSupported =>
+            GetAclRecords(entity).Select(a => a.CustomerRoleId).ToArray();
+
+        public bool Authorize<T>(T entity) where T : BaseEntity, IAclSupported
+        {
+            if (entity == null)
+                return false;
+            if (!entity.SubjectToAcl)
+                return true;
+            var roles = GetCustomerRoleIdsWithAccess(entity);
+            return _workContext.CurrentCustomer.CustomerRoles.Any(r => r.Active && roles.Contains(r.Id));
+        }
+    }
+
+    /// <summary>A part's permissions, granted at install to the roles named in its defaults.</summary>
+    public interface IPermissionProvider
+    {
+        IEnumerable<PermissionRecord> GetPermissions();
+        HashSet<(string systemRoleName, PermissionRecord[] permissions)> GetDefaultPermissions();
+    }
+}
+
+namespace Nop.Services.Customers
+{
+    public static class CustomerExtensions
+    {
+        public static bool IsInCustomerRole(this Customer customer, string roleSystemName) =>
+            customer.CustomerRoles.Any(r => r.Active && r.SystemName == roleSystemName);
+
+        public static bool IsGuest(this Customer customer) => customer.IsInCustomerRole(NopCustomerDefaults.GuestsRoleName);
+
+        public static bool IsRegistered(this Customer customer) => customer.IsInCustomerRole(NopCustomerDefaults.RegisteredRoleName);
+    }
+}
+
+namespace Nop.Services.Localization
+{
+    public interface ILocalizedEntityService
+    {
+        void SaveLocalizedValue<T, TPropType>(T entity, Expression<Func<T, TPropType>> keySelector, TPropType localeValue, int languageId)
+            where T : BaseEntity, ILocalizedEntity;
+    }
+
+    public class LocalizedEntityService : ILocalizedEntityService
+    {
+        private readonly Nop.Core.Data.IRepository<LocalizedProperty> _localizedPropertyRepository;
+
+        public LocalizedEntityService(Nop.Core.Data.IRepository<LocalizedProperty> localizedPropertyRepository) =>
+            _localizedPropertyRepository = localizedPropertyRepository;
+
+        public void SaveLocalizedValue<T, TPropType>(T entity, Expression<Func<T, TPropType>> keySelector, TPropType localeValue, int languageId)
+            where T : BaseEntity, ILocalizedEntity
+        {
+            var key = ((PropertyInfo)((MemberExpression)keySelector.Body).Member).Name;
+            var group = typeof(T).Name;
+            var value = localeValue == null ? string.Empty : System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(localeValue);
+            var property = _localizedPropertyRepository.Table.FirstOrDefault(lp =>
+                lp.EntityId == entity.Id && lp.LanguageId == languageId && lp.LocaleKeyGroup == group && lp.LocaleKey == key);
+            if (property == null)
+            {
+                if (!string.IsNullOrEmpty(value))
+                    _localizedPropertyRepository.Insert(new LocalizedProperty { EntityId = entity.Id, LanguageId = languageId, LocaleKeyGroup = group, LocaleKey = key, LocaleValue = value });
+            }
+            else if (string.IsNullOrEmpty(value))
+                _localizedPropertyRepository.Delete(property);
+            else
+            {
+                property.LocaleValue = value;
+                _localizedPropertyRepository.Update(property);
+            }
+        }
+    }
+}
+
+namespace Nop.Services.Helpers
+{
+    public interface IDateTimeHelper
+    {
+        DateTime ConvertToUserTime(DateTime dt, DateTimeKind sourceDateTimeKind);
+    }
+
+    /// <summary>Every user's time zone is UTC in the stand-in.</summary>
+    public class DateTimeHelper : IDateTimeHelper
+    {
+        public DateTime ConvertToUserTime(DateTime dt, DateTimeKind sourceDateTimeKind) => DateTime.SpecifyKind(dt, DateTimeKind.Utc);
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(string name = "", bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(string name = "", bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
+    }
+}
+
+namespace Nop.Services.Topics
+{
+    public interface ITopicService
+    {
+        Topic GetTopicBySystemName(string systemName, int storeId = 0, bool showHidden = false);
+        void InsertTopic(Topic topic);
+        void DeleteTopic(Topic topic);
+    }
+
+    public class TopicService : ITopicService
+    {
+        private readonly Nop.Core.Data.IRepository<Topic> _topicRepository;
+
+        public TopicService(Nop.Core.Data.IRepository<Topic> topicRepository) => _topicRepository = topicRepository;
+
+        public Topic GetTopicBySystemName(string systemName, int storeId = 0, bool showHidden = false) =>
+            _topicRepository.Table.FirstOrDefault(t => t.SystemName == systemName && (showHidden || t.Published));
+
+        public void InsertTopic(Topic topic) => _topicRepository.Insert(topic);
+
+        public void DeleteTopic(Topic topic) => _topicRepository.Delete(topic);
+    }
+
+    public interface ITopicTemplateService
+    {
+        IList<TopicTemplate> GetAllTopicTemplates();
+    }
+
+    public class TopicTemplateService : ITopicTemplateService
+    {
+        private readonly Nop.Core.Data.IRepository<TopicTemplate> _topicTemplateRepository;
+
+        public TopicTemplateService(Nop.Core.Data.IRepository<TopicTemplate> topicTemplateRepository) => _topicTemplateRepository = topicTemplateRepository;
+
+        public IList<TopicTemplate> GetAllTopicTemplates() => _topicTemplateRepository.Table.OrderBy(t => t.DisplayOrder).ToList();
+    }
+}
+
+namespace Nop.Services.Messages
+{
+    /// <summary>Raised when a message's tokens are ready; consumers may add their own.</summary>
+    public class MessageTokensAddedEvent<TToken>
+    {
+        public MessageTokensAddedEvent(MessageTemplate message, IList<TToken> tokens)
+        {
+            Message = message;
+            Tokens = tokens;
+        }
+
+        public MessageTemplate Message { get; }
+        public IList<TToken> Tokens { get; }
+    }
+
+    public sealed class Token
+    {
+        public Token(string key, object value) : this(key, value, false) { }
+
+        public Token(string key, object value, bool neverHtmlEncoded)
+        {
+            Key = key;
+            Value = value;
+            NeverHtmlEncoded = neverHtmlEncoded;
+        }
+
+        public string Key { get; }
+        public object Value { get; }
+        public bool NeverHtmlEncoded { get; }
+    }
+
+    public interface ITokenizer
+    {
+        string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode);
+    }
+
+    /// <summary>Replaces each %Key% of the template by the token's value.</summary>
+    public class Tokenizer : ITokenizer
+    {
+        public string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode)
+        {
+            foreach (var token in tokens)
+            {
+                var value = token.Value?.ToString() ?? string.Empty;
+                if (htmlEncode && !token.NeverHtmlEncoded)
+                    value = System.Net.WebUtility.HtmlEncode(value);
+                template = (template ?? string.Empty).Replace($"%{token.Key}%", value, StringComparison.InvariantCultureIgnoreCase);
+            }
+            return template;
+        }
+    }
+
+    public interface IMessageTokenProvider
+    {
+        void AddStoreTokens(IList<Token> tokens, Store store, EmailAccount emailAccount);
+        void AddCustomerTokens(IList<Token> tokens, Customer customer);
+    }
+
+    public class MessageTokenProvider : IMessageTokenProvider
+    {
+        public void AddStoreTokens(IList<Token> tokens, Store store, EmailAccount emailAccount)
+        {
+            tokens.Add(new Token("Store.Name", store.Name));
+            tokens.Add(new Token("Store.URL", store.Url, true));
+            tokens.Add(new Token("Store.Email", emailAccount?.Email));
+        }
+
+        public void AddCustomerTokens(IList<Token> tokens, Customer customer)
+        {
+            tokens.Add(new Token("Customer.Email", customer.Email));
+            tokens.Add(new Token("Customer.Username", customer.Username));
+            tokens.Add(new Token("Customer.FullName", $"{customer.FirstName} {customer.LastName}".Trim()));
+        }
+    }
+
+    /// <summary>The host's message sender; parts extend it.</summary>
+    public interface IWorkflowMessageService { }
+
+    public class WorkflowMessageService : IWorkflowMessageService { }
+
+    public interface IMessageTemplateService
+    {
+        IList<MessageTemplate> GetMessageTemplatesByName(string messageTemplateName, int? storeId = null);
+        void InsertMessageTemplate(MessageTemplate messageTemplate);
+        void DeleteMessageTemplate(MessageTemplate messageTemplate);
+    }
+
+    public class MessageTemplateService : IMessageTemplateService
+    {
+        private readonly Nop.Core.Data.IRepository<MessageTemplate> _messageTemplateRepository;
+
+        public MessageTemplateService(Nop.Core.Data.IRepository<MessageTemplate> messageTemplateRepository) => _messageTemplateRepository = messageTemplateRepository;
+
+        public IList<MessageTemplate> GetMessageTemplatesByName(string messageTemplateName, int? storeId = null) =>
+            _messageTemplateRepository.Table.Where(t => t.Name == messageTemplateName).ToList();
+
+        public void InsertMessageTemplate(MessageTemplate messageTemplate) => _messageTemplateRepository.Insert(messageTemplate);
+
+        public void DeleteMessageTemplate(MessageTemplate messageTemplate) => _messageTemplateRepository.Delete(messageTemplate);
+    }
+
+    public interface IEmailAccountService
+    {
+        EmailAccount GetEmailAccountById(int emailAccountId);
+        IList<EmailAccount> GetAllEmailAccounts();
+    }
+
+    public class EmailAccountService : IEmailAccountService
+    {
+        private readonly Nop.Core.Data.IRepository<EmailAccount> _emailAccountRepository;
+
+        public EmailAccountService(Nop.Core.Data.IRepository<EmailAccount> emailAccountRepository) => _emailAccountRepository = emailAccountRepository;
+
+        public EmailAccount GetEmailAccountById(int emailAccountId) => _emailAccountRepository.GetById(emailAccountId);
+
+        public IList<EmailAccount> GetAllEmailAccounts() => _emailAccountRepository.Table.OrderBy(e => e.Id).ToList();
+    }
+
+    public interface IQueuedEmailService
+    {
+        void InsertQueuedEmail(QueuedEmail queuedEmail);
+    }
+
+    public class QueuedEmailService : IQueuedEmailService
+    {
+        private readonly Nop.Core.Data.IRepository<QueuedEmail> _queuedEmailRepository;
+
+        public QueuedEmailService(Nop.Core.Data.IRepository<QueuedEmail> queuedEmailRepository) => _queuedEmailRepository = queuedEmailRepository;
+
+        public void InsertQueuedEmail(QueuedEmail queuedEmail) => _queuedEmailRepository.Insert(queuedEmail);
+    }
+}
+
+namespace Nop.Services.Seo
+{
+    /// <summary>Writes the shop's sitemap.xml.</summary>
+    public interface ISitemapGenerator
+    {
+        string Generate(int? id);
+    }
+
+    /// <summary>The home page and each catalog page (product, category, manufacturer) by its active slug.</summary>
+    public class SitemapGenerator : ISitemapGenerator
+    {
+        private static readonly string[] _catalogEntities = { "Product", "Category", "Manufacturer" };
+
+        protected readonly IWebHelper WebHelper;
+        private readonly Nop.Core.Data.IRepository<Nop.Core.Domain.Seo.UrlRecord> _urlRecordRepository;
+
+        public SitemapGenerator(IWebHelper webHelper, Nop.Core.Data.IRepository<Nop.Core.Domain.Seo.UrlRecord> urlRecordRepository)
+        {
+            WebHelper = webHelper;
+            _urlRecordRepository = urlRecordRepository;
+        }
+
+        protected virtual IList<string> GetUrls() =>
+            new[] { WebHelper.GetStoreLocation() }.Concat(_urlRecordRepository.Table
+                .Where(u => u.IsActive && u.LanguageId == 0 && _catalogEntities.Contains(u.EntityName))
+                .OrderBy(u => u.Id).Select(u => u.Slug).ToList().Select(slug => WebHelper.GetStoreLocation() + slug)).ToList();
+
+        public virtual string Generate(int? id)
+        {
+            System.Xml.Linq.XNamespace ns = "http://www.sitemaps.org/schemas/sitemap/0.9";
+            return new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement(ns + "urlset",
+                GetUrls().Select(url => new System.Xml.Linq.XElement(ns + "url", new System.Xml.Linq.XElement(ns + "loc", url))))).ToString();
+        }
+    }
+}
