@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Misc.PriceManager
         }
         public override string GetConfigurationPageUrl()
         {
-            return string.Format("{0}Admin/PriceImportExport/Congigure", _webHelper.GetStoreLocation());
+            return string.Format("{0}Admin/PriceManagerSettings/Configure", _webHelper.GetStoreLocation());
         }
         public void ManageSiteMap(SiteMapNode rootNode)
         {
@@ -53,7 +53,7 @@ namespace MelveVo.Plugin.Misc.PriceManager
                 Title = localizationService.GetResource("Admin.PriceManager"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/PriceImportExport/Congigure",
+                Url = "Admin/PriceManagerSettings/Configure",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "Price Manager",

@@ -542,7 +542,18 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
                 "    FROM[dbo].[Product] Pr" +
                 "    LEFT JOIN[dbo].[TierPrice] Pri ON Pr.Id = Pri.ProductId" +
                 "    WHERE Pri.Id IS NULL) AND p.HasTierPrices = 1)";
+            if (EngineContext.Current.Resolve<INopDataProvider>() is Nop.Data.DataProviders.MsSqlNopDataProvider)
                 EngineContext.Current.Resolve<IDbContext>().ExecuteSqlCommand(commandText);
+            else
+            {
+                var productRepository = EngineContext.Current.Resolve<Nop.Core.Data.IRepository<Product>>();
+                var tierPriceRepository = EngineContext.Current.Resolve<Nop.Core.Data.IRepository<TierPrice>>();
+                foreach (var product in productRepository.Table.Where(p => p.HasTierPrices && !tierPriceRepository.Table.Any(t => t.ProductId == p.Id)).ToList())
+                {
+                    product.HasTierPrices = false;
+                    productRepository.Update(product);
+                }
+            }
 
             return RedirectToAction("Configure", "PriceManagerSettings", new { area = AreaNames.Admin });
         }
@@ -574,7 +585,15 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
                 "WHERE tp.quantity > 0" +
                 "GROUP BY tp.Productid, tp.Quantity, tp.StoreId, tp.CustomerRoleId" +
                 ")";
-            EngineContext.Current.Resolve<IDbContext>().ExecuteSqlCommand(commandText);
+            if (EngineContext.Current.Resolve<INopDataProvider>() is Nop.Data.DataProviders.MsSqlNopDataProvider)
+                EngineContext.Current.Resolve<IDbContext>().ExecuteSqlCommand(commandText);
+            else
+            {
+                var tierPriceRepository = EngineContext.Current.Resolve<Nop.Core.Data.IRepository<TierPrice>>();
+                foreach (var duplicates in tierPriceRepository.Table.ToList().GroupBy(t => new { t.ProductId, t.Quantity, t.StoreId, t.CustomerRoleId }))
+                    foreach (var tierPrice in duplicates.OrderBy(t => t.Id).Skip(1))
+                        tierPriceRepository.Delete(tierPrice);
+            }
 
             return RedirectToAction("Configure", "PriceManagerSettings", new { area = AreaNames.Admin });
         }

@@ -7,7 +7,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace MelveVo.Plugin.Misc.PriceManager.Models
 {
-    public class PriceManagerSettingsModel : BaseNopModel
+    public record PriceManagerSettingsModel : BaseNopModel
     {
         public PriceManagerSettingsModel()
         {

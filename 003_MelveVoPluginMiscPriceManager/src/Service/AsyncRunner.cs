@@ -28,7 +28,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
         {
 
 
-            var dirName = Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/Misc.PriceManager"), "Result");
+            var dirName = Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/MelveVo.PriceManager"), "Result");
             var filename = Path.Combine(dirName, "result.txt");
             try
             {
@@ -63,15 +63,13 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
 
         private void RunTaskAsync(string typetask, NameValueCollection postData)
         {
-            var url = $"{GetHost()}/plugins/MelveVo.PriceManager/RunTask/";
+            var url = $"{GetHost().TrimEnd('/')}/plugins/MelveVo.PriceManager/RunTask/";
             postData.Add("typetask", typetask);
 
             try
             {
-                using (var client = new WebClient())
-                {
-                    client.UploadValuesAsync(new Uri(url), postData);
-                }
+                var client = EngineContext.Current.Resolve<System.Net.Http.IHttpClientFactory>().CreateClient();
+                client.PostAsync(new Uri(url), new System.Net.Http.FormUrlEncodedContent(postData.AllKeys.ToDictionary(k => k, k => postData[k])));
             }
             catch (Exception ex)
             {
@@ -127,7 +125,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
         {
 
             string filecontent = "";
-            var filename = Path.Combine(Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/Misc.PriceManager"), @"Result"), @"result.txt");
+            var filename = Path.Combine(Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/MelveVo.PriceManager"), @"Result"), @"result.txt");
 
             try
             {
@@ -163,7 +161,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
             string filecontent = "";
             if (!typeimport.Equals("Update", StringComparison.InvariantCultureIgnoreCase))
             {
-                var filename = Path.Combine(Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/Misc.PriceManager"), "Archive"), "archive.xlsx");
+                var filename = Path.Combine(Path.Combine(EngineContext.Current.Resolve<INopFileProvider>().MapPath(@"Plugins/MelveVo.PriceManager"), "Result"), "result.txt");
                 try
                 {
                     filecontent = File.ReadAllText(filename);

@@ -10,7 +10,6 @@ using Nop.Core.Data;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Infrastructure;
-using Nop.Core.Plugins;
 using Nop.Services.Catalog;
 using Nop.Services.Customers;
 using Nop.Services.Stores;
@@ -312,7 +311,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                 if (exportCondition.CreateHeaderLine)
                 {
                     var headerline = new CsvRow();
-                    if ((int) exportCondition.ExportProductKey == (int) ProductKey.ProductId)
+                    if ((int) exportCondition.ExportProductKey == (int) ProductKey.Id)
                         headerline.Add("ProductId");
                     else if (exportCondition.ExportProductKey == ProductKey.Sku)
                         headerline.Add("ProductSku");
@@ -429,7 +428,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
 
                     // Check if any value 
                     var value = "";
-                    if ((int) exportCondition.ExportProductKey == (int) ProductKey.ProductId)
+                    if ((int) exportCondition.ExportProductKey == (int) ProductKey.Id)
                     {
                         var iValue = product.Id;
                         value = iValue.ToString();
@@ -532,7 +531,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
 
                     //Product Attribute
                     if (exportCondition.ExportProductCombinationPrice
-                        && (int)exportCondition.ExportProductKey != (int)ProductKey.ProductId)
+                        && (int)exportCondition.ExportProductKey != (int)ProductKey.Id)
                     {
                         var productAttributeCombinations = _productAttributeService.GetAllProductAttributeCombinations(product.Id);
                         if (productAttributeCombinations.Any())
@@ -698,7 +697,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                 product = null;
 
 
-                if ((int)importCondition.ImportProductKey == (int)ProductKey.ProductId)
+                if ((int)importCondition.ImportProductKey == (int)ProductKey.Id)
                 {
                     int productId = 0;
                     if (!int.TryParse(row.ProductKey,out productId))
@@ -727,7 +726,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                 if (product == null)
                 {
                     ProductAttributeCombination productAttributeCombination = null;
-                    if ((int)importCondition.ImportProductKey != (int)ProductKey.ProductId)
+                    if ((int)importCondition.ImportProductKey != (int)ProductKey.Id)
                     {
                         if (importCondition.ImportProductKey == ProductKey.Sku)
                             productAttributeCombination = _productAttributeService.GetProductAttributeCombinationBySku(row.ProductKey);
@@ -1137,7 +1136,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
 
                 product = null;
 
-                if ((int)importCondition.ImportProductKey == (int)ProductKey.ProductId)
+                if ((int)importCondition.ImportProductKey == (int)ProductKey.Id)
                 {
                     int productId = 0;
                     if (!int.TryParse(row.Key, out productId))
@@ -1169,7 +1168,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                     Log($"Simple import - Product with key {row.Key} not found and value {row.Value}.");
 
                     ProductAttributeCombination productAttributeCombination = null;
-                    if ((int)importCondition.ImportProductKey != (int)ProductKey.ProductId)
+                    if ((int)importCondition.ImportProductKey != (int)ProductKey.Id)
                     {
                         if (importCondition.ImportProductKey == ProductKey.Sku)
                             productAttributeCombination = _productAttributeService.GetProductAttributeCombinationBySku(row.Key);
@@ -1640,7 +1639,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                             //Create only if configure so in the UI, like that the source product always have tiers and target product not
                             //can exist also
 
-                            product.TierPrices.Add(new TierPrice
+                            _productService.InsertTierPrice(new TierPrice
                             {
                                 Quantity = massUpdateCondition.MassUpdateToTierQuantity,
                                 Price = targetprice,

@@ -43,6 +43,12 @@ namespace Nop.Core
         Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
     }
 
+    public static class MimeTypes
+    {
+        public const string TextPlain = "text/plain";
+        public const string TextXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+    }
+
     public static class CommonHelper
     {
         /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>

@@ -112,6 +112,7 @@ namespace Nop.Core.Caching
     {
         T Get<T>(string key, Func<T> acquire);
         void RemoveByPrefix(string prefix);
+        void Clear();
     }
 
     /// <summary>Keeps values in memory for the life of the host.</summary>
@@ -125,6 +126,38 @@ namespace Nop.Core.Caching
         {
             foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
                 _values.TryRemove(key, out _);
+        }
+
+        public void Clear() => _values.Clear();
+    }
+
+    public interface ILocker
+    {
+        /// <summary>Runs the action unless another holds the resource's lock; false when it didn't run.</summary>
+        bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action);
+    }
+
+    /// <summary>Locks held in memory for the life of the host; a lock older than its expiration time is free again.</summary>
+    public class MemoryLocker : ILocker
+    {
+        private readonly ConcurrentDictionary<string, DateTime> _locks = new();
+
+        public bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action)
+        {
+            var now = DateTime.UtcNow;
+            if (_locks.TryGetValue(resource, out var expires) && expires > now)
+                return false;
+            if (!_locks.TryAdd(resource, now + expirationTime) && !_locks.TryUpdate(resource, now + expirationTime, expires))
+                return false;
+            try
+            {
+                action();
+                return true;
+            }
+            finally
+            {
+                _locks.TryRemove(resource, out _);
+            }
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Nop.Services.Security
     {
         public static readonly PermissionRecord AccessAdminPanel = new() { Name = "Access admin area", SystemName = "AccessAdminPanel", Category = "Standard" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
+        public static readonly PermissionRecord ManageProducts = new() { Name = "Manage products", SystemName = "ManageProducts", Category = "Catalog" };
     }
 
     public interface IPermissionService

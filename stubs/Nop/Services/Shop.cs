@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,20 +18,141 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Product GetProductById(int productId);
+        Product GetProductBySku(string sku);
+        void UpdateProduct(Product product);
+        int GetTotalStockQuantity(Product product);
+
+        /// <summary>Products not deleted, published unless showHidden; 0 (or a category list of 0 only) means no filter.</summary>
+        IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false);
+
+        void InsertTierPrice(TierPrice tierPrice);
+        void UpdateTierPrice(TierPrice tierPrice);
+        void DeleteTierPrice(TierPrice tierPrice);
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<StoreMapping> _storeMappingRepository;
+        private readonly IRepository<TierPrice> _tierPriceRepository;
 
-        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
+            IRepository<TierPrice> tierPriceRepository)
+        {
+            _productRepository = productRepository;
+            _productCategoryRepository = productCategoryRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+            _storeMappingRepository = storeMappingRepository;
+            _tierPriceRepository = tierPriceRepository;
+        }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
+
+        public Product GetProductBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim());
+
+        public void UpdateProduct(Product product) => _productRepository.UpdateAsync(product).GetAwaiter().GetResult();
+
+        public int GetTotalStockQuantity(Product product) => product.StockQuantity;
+
+        public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false)
+        {
+            var categories = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
+            var typeId = (int?)productType;
+            var products = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published) &&
+                (vendorId == 0 || p.VendorId == vendorId) && (typeId == null || p.ProductTypeId == typeId) &&
+                (string.IsNullOrEmpty(keywords) || p.Name.Contains(keywords)) &&
+                (categories.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId))) &&
+                (manufacturerId == 0 || _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId)) &&
+                (storeId == 0 || !p.LimitedToStores || _storeMappingRepository.Table.Any(sm => sm.EntityName == "Product" && sm.EntityId == p.Id && sm.StoreId == storeId)));
+            return new PagedList<Product>(products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
+        }
+
+        public void InsertTierPrice(TierPrice tierPrice) => _tierPriceRepository.InsertAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void UpdateTierPrice(TierPrice tierPrice) => _tierPriceRepository.UpdateAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void DeleteTierPrice(TierPrice tierPrice) => _tierPriceRepository.DeleteAsync(tierPrice).GetAwaiter().GetResult();
+    }
+
+    public interface IProductAttributeService
+    {
+        IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId);
+        void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue);
+        IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId);
+        ProductAttributeCombination GetProductAttributeCombinationBySku(string sku);
+        void UpdateProductAttributeCombination(ProductAttributeCombination combination);
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValue> _valueRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeCombination> _combinationRepository;
+
+        public ProductAttributeService(Nop.Core.Data.IRepository<ProductAttributeMapping> mappingRepository,
+            Nop.Core.Data.IRepository<ProductAttributeValue> valueRepository, Nop.Core.Data.IRepository<ProductAttributeCombination> combinationRepository)
+        {
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _combinationRepository = combinationRepository;
+        }
+
+        public IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId) =>
+            _mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList();
+
+        public void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue) => _valueRepository.Update(productAttributeValue);
+
+        public IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId) =>
+            _combinationRepository.Table.Where(c => c.ProductId == productId).OrderBy(c => c.Id).ToList();
+
+        public ProductAttributeCombination GetProductAttributeCombinationBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim());
+
+        public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IList<SpecificationAttribute> GetSpecificationAttributes();
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+        }
+
+        public IList<SpecificationAttribute> GetSpecificationAttributes() =>
+            _attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList();
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
+
+        /// <summary>The category's path from the top, names joined by the separator.</summary>
+        string GetFormattedBreadCrumb(Category category, string separator = ">>");
     }
 
     public class CategoryService : ICategoryService
@@ -40,11 +162,26 @@ namespace Nop.Services.Catalog
         public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+
+        public IList<Category> GetAllCategories(bool showHidden = false) =>
+            _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        public IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false) =>
+            GetAllCategories(showHidden).Where(c => c.ParentCategoryId == parentCategoryId).ToList();
+
+        public string GetFormattedBreadCrumb(Category category, string separator = ">>")
+        {
+            var names = new List<string>();
+            for (var c = category; c != null && names.Count < 100; c = c.ParentCategoryId > 0 ? GetCategoryById(c.ParentCategoryId) : null)
+                names.Insert(0, c.Name);
+            return string.Join($" {separator} ", names);
+        }
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
@@ -54,6 +191,9 @@ namespace Nop.Services.Catalog
         public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+
+        public IList<Manufacturer> GetAllManufacturers(bool showHidden = false) =>
+            _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList();
     }
 
     public interface IPriceFormatter
@@ -153,6 +293,8 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
+        CustomerRole GetCustomerRoleBySystemName(string systemName);
     }
 
     public class CustomerService : ICustomerService
@@ -176,6 +318,12 @@ namespace Nop.Services.Customers
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
                              select r).Any());
+
+        public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
+            _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
+
+        public CustomerRole GetCustomerRoleBySystemName(string systemName) =>
+            string.IsNullOrWhiteSpace(systemName) ? null : _roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName);
     }
 }
 
@@ -209,6 +357,7 @@ namespace Nop.Services.Directory
     public interface ICurrencyService
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        Currency GetCurrencyById(int currencyId, bool loadCacheable = true) => GetCurrencyByIdAsync(currencyId).Result;
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
     }
 
@@ -291,6 +440,7 @@ namespace Nop.Services.Stores
     public interface IStoreService
     {
         IList<Store> GetAllStores(bool showHidden = false);
+        Store GetStoreById(int storeId);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
     }
 
@@ -302,6 +452,8 @@ namespace Nop.Services.Stores
 
         public IList<Store> GetAllStores(bool showHidden = false) =>
             _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+
+        public Store GetStoreById(int storeId) => _storeRepository.GetByIdAsync(storeId).Result;
     }
 
     public interface IStoreMappingService
@@ -374,5 +526,22 @@ namespace Nop.Services.Common
                 await _attributeRepository.UpdateAsync(attribute);
             }
         }
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }

@@ -118,6 +118,23 @@ namespace Nop.Web.Framework.Controllers
 
     public abstract class BasePluginController : BaseController { }
 
+    /// <summary>Chooses the action only for a posted form holding a field of one of the given names (the button pressed).</summary>
+    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(Microsoft.AspNetCore.Routing.RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.ContainsKey(name));
+        }
+    }
+
+    /// <summary>Asks an admin form post for the antiforgery token the form tag helper writes.</summary>
+    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute { }
+
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
     {

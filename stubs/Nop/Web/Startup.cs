@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddHttpClient();
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -104,6 +105,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
+            builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
@@ -120,7 +122,10 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -174,6 +179,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
+            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
+                routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }

@@ -12,6 +12,132 @@ namespace Nop.Core.Domain.Catalog
         public bool Published { get; set; }
         public bool Deleted { get; set; }
         public int DisplayOrder { get; set; }
+        public string Sku { get; set; }
+        public string Gtin { get; set; }
+        public string ManufacturerPartNumber { get; set; }
+        public decimal OldPrice { get; set; }
+        public decimal ProductCost { get; set; }
+        public bool HasTierPrices { get; set; }
+        public int ProductTypeId { get; set; }
+        public int VendorId { get; set; }
+        public bool LimitedToStores { get; set; }
+        public int ManageInventoryMethodId { get; set; }
+        public int BackorderModeId { get; set; }
+        public int StockQuantity { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+        public DateTime UpdatedOnUtc { get; set; }
+
+        public ProductType ProductType
+        {
+            get => (ProductType)ProductTypeId;
+            set => ProductTypeId = (int)value;
+        }
+
+        public ManageInventoryMethod ManageInventoryMethod
+        {
+            get => (ManageInventoryMethod)ManageInventoryMethodId;
+            set => ManageInventoryMethodId = (int)value;
+        }
+
+        public BackorderMode BackorderMode
+        {
+            get => (BackorderMode)BackorderModeId;
+            set => BackorderModeId = (int)value;
+        }
+
+        /// <summary>The product's tier prices, read from their table on each access.</summary>
+        public virtual ICollection<TierPrice> TierPrices => Related.Of<TierPrice>(t => t.ProductId == Id);
+
+        /// <summary>The product's specification attributes, read from their table on each access.</summary>
+        public virtual ICollection<ProductSpecificationAttribute> ProductSpecificationAttributes =>
+            Related.Of<ProductSpecificationAttribute>(a => a.ProductId == Id);
+    }
+
+    public enum ProductType
+    {
+        SimpleProduct = 5,
+        GroupedProduct = 10
+    }
+
+    public enum ManageInventoryMethod
+    {
+        DontManageStock = 0,
+        ManageStock = 1,
+        ManageStockByAttributes = 2
+    }
+
+    public enum BackorderMode
+    {
+        NoBackorders = 0,
+        AllowQtyBelow0 = 1,
+        AllowQtyBelow0AndNotifyCustomer = 2
+    }
+
+    public class TierPrice : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int StoreId { get; set; }
+        public int? CustomerRoleId { get; set; }
+        public int Quantity { get; set; }
+        public decimal Price { get; set; }
+        public DateTime? StartDateTimeUtc { get; set; }
+        public DateTime? EndDateTimeUtc { get; set; }
+    }
+
+    public class ProductAttributeMapping : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int ProductAttributeId { get; set; }
+
+        /// <summary>The mapping's values, read from their table on each access.</summary>
+        public virtual ICollection<ProductAttributeValue> ProductAttributeValues =>
+            Related.Of<ProductAttributeValue>(v => v.ProductAttributeMappingId == Id);
+    }
+
+    public class ProductAttributeValue : BaseEntity
+    {
+        public int ProductAttributeMappingId { get; set; }
+        public string Name { get; set; }
+        public decimal PriceAdjustment { get; set; }
+    }
+
+    public class ProductAttributeCombination : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public string Sku { get; set; }
+        public string Gtin { get; set; }
+        public string ManufacturerPartNumber { get; set; }
+        public decimal? OverriddenPrice { get; set; }
+    }
+
+    public class SpecificationAttribute : BaseEntity
+    {
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class SpecificationAttributeOption : BaseEntity
+    {
+        public int SpecificationAttributeId { get; set; }
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class ProductSpecificationAttribute : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int SpecificationAttributeOptionId { get; set; }
+
+        /// <summary>The option, read from its table.</summary>
+        public virtual SpecificationAttributeOption SpecificationAttributeOption =>
+            Related.Of<SpecificationAttributeOption>(o => o.Id == SpecificationAttributeOptionId).FirstOrDefault();
+    }
+
+    /// <summary>Reads an entity's related rows (the navigation properties) from the shop's tables.</summary>
+    internal static class Related
+    {
+        public static List<T> Of<T>(System.Linq.Expressions.Expression<Func<T, bool>> predicate) where T : BaseEntity =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<T>>().Table.Where(predicate).ToList();
     }
 
     public class Category : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
@@ -21,6 +147,7 @@ namespace Nop.Core.Domain.Catalog
         public string MetaTitle { get; set; }
         public string MetaDescription { get; set; }
         public int PictureId { get; set; }
+        public int ParentCategoryId { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
         public int DisplayOrder { get; set; }

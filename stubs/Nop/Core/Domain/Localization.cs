@@ -82,6 +82,14 @@ namespace Nop.Core.Domain.Directory
     }
 }
 
+namespace Nop.Core.Domain.Security
+{
+    public class SecuritySettings : Nop.Core.Configuration.ISettings
+    {
+        public bool ForceSslForAllPages { get; set; }
+    }
+}
+
 namespace Nop.Core.Domain.Cms
 {
     public class WidgetSettings : Nop.Core.Configuration.ISettings
