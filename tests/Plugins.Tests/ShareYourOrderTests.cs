@@ -84,10 +84,14 @@ namespace Plugins.Tests
             var client = _host.CreateClient();
             await _host.PostAsync("/Admin/Setting/ChangeStoreScopeConfiguration", new Dictionary<string, string> { ["storeId"] = second.Id.ToString() }, client);
 
-            var form = Form(("CouponPrefix", "STORE2-"), ("CouponPrefix_OverrideForStore", "true"), ("CouponSufix", "-X"));
+            var form = Form(("CouponPrefix", "STORE2-"), ("CouponPrefix_OverrideForStore", "true"), ("CouponSufix", "-X"),
+                ("WidgetZone", "home_page_top"), ("WidgetZone_OverrideForStore", "true"));
             var page = await _host.PostAsync(Configure, form, client);
 
             Assert.Contains("CouponPrefix_OverrideForStore", page);
+            Assert.Contains("value=\"home_page_top\"", await _host.GetAsync(Configure, client));
+            Assert.Equal("home_page_top", _host.Setting("shareyourordersettings.widgetzone", second.Id));
+            Assert.Equal("orderdetails_page_bottom", _host.Setting("shareyourordersettings.widgetzone"));
             Assert.Equal("STORE2-", _host.Setting("shareyourordersettings.couponprefix", second.Id));
             Assert.Equal("", _host.Setting("shareyourordersettings.couponprefix"));
             Assert.Null(_host.Setting("shareyourordersettings.couponsufix", second.Id));
@@ -116,6 +120,11 @@ namespace Plugins.Tests
 
             Assert.Contains("/ShareYourOrder/ShareOrderIFrame?orderId=1", await _host.GetAsync("/checkout/completed/1"));
             Assert.Contains("/ShareYourOrder/ShareOrderIFrame?orderId=1", await _host.GetAsync("/orderdetails/1"));
+
+            await SaveAsync(("WidgetZone", "checkout_completed_top"), ("ShowOnComplitedPage", "false"));
+            Assert.Contains("value=\"checkout_completed_top\"", await _host.GetAsync(Configure));
+            Assert.Contains("/ShareYourOrder/ShareOrderIFrame?orderId=1", await _host.GetAsync("/checkout/completed/1"));
+            Assert.DoesNotContain("ShareOrderIFrame", await _host.GetAsync("/orderdetails/1"));
         }
 
         [Fact]

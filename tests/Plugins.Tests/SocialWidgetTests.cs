@@ -126,7 +126,9 @@ namespace Plugins.Tests
         [Fact]
         public async Task CreateRefusesAnEmptyZoneAndTheTwentySixthRecordWhileUnregistered()
         {
-            Assert.Contains("Choose a widget zone.", await CreateAsync(("Widget", "")));
+            var refusedZone = await CreateAsync(("Widget", ""), ("CheckedSocialButtons", "pk_pocket/page"));
+            Assert.Contains("Choose a widget zone.", refusedZone);
+            Assert.Contains("value=\"pk_pocket/page\" checked=\"checked\"", refusedZone);
 
             _host.Use(s =>
             {
@@ -147,6 +149,8 @@ namespace Plugins.Tests
         {
             _host.Insert(new Store { Name = "Second store", Url = "http://second/", DisplayOrder = 2 });
             await CreateAsync(("Widget", "home_page_top"), ("CheckedSocialButtons", "fb_facebook/video"), ("CheckedSocialButtons", "tw_twitter/photo"));
+            await CreateAsync(("Widget", "home_page_top"), ("CheckedSocialButtons", "yt_youtube/page"), ("CheckedSocialButtons", "pk_pocket/page"),
+                ("CheckedSocialButtons", "em_email/page"));
             await CreateAsync(("Widget", "home_page_top"), ("CheckedSocialButtons", "fb_like/other"),
                 ("SelectedStoreIds", _host.All<Store>().Single(s => s.Name == "Second store").Id.ToString()));
             Assert.DoesNotContain("social-buttons", await _host.GetAsync("/"));
@@ -157,6 +161,9 @@ namespace Plugins.Tests
             Assert.Contains("class=\"social-button fb_facebook/video\" href=\"https://www.facebook.com/sharer/sharer.php", home);
             Assert.Contains("via=shop\">Twitter</a>", home);
             Assert.DoesNotContain("fb_like/other", home);
+            Assert.Contains("class=\"social-button yt_youtube/page\"", home);
+            Assert.Contains("class=\"social-button pk_pocket/page\" href=\"https://getpocket.com/save?url=", home);
+            Assert.Contains("class=\"social-button em_email/page\" href=\"mailto:?body=", home);
             Assert.Contains("sdk.js#xfbml=1&version=v19.0&appId=4711", home);
             Assert.Contains("platform.twitter.com/widgets.js", home);
             Assert.DoesNotContain("og:title", home);

@@ -374,6 +374,11 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Components
                     {
                         addModel.CustomProperties.Add(temp, temp);
                     }
+                    //buttons of networks that have no setting of their own
+                    if (temp.Length > 0 && !new[] { "fb_", "vk_", "tw_", "ln_", "pi_", "ig_" }.Any(n => temp.StartsWith(n, StringComparison.InvariantCultureIgnoreCase)))
+                    {
+                        addModel.CustomProperties.Add(temp, temp);
+                    }
                 }
                 model.Add(addModel);
             }

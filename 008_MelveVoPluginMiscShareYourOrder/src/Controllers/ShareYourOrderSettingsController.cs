@@ -134,6 +134,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
             model.showDebugInfo = shareYourOrderSettings.showDebugInfo;
             model.Title = shareYourOrderSettings.Title;
             model.SolicitationMessage= shareYourOrderSettings.SolicitationMessage;
+            model.WidgetZone = shareYourOrderSettings.WidgetZone;
             await AddLocalesAsync(_languageService, model.Locales, async (locale, languageId) =>
             {
                 locale.Title = await _localizationService.GetLocalizedSettingAsync(shareYourOrderSettings, x => x.Title, languageId, 0, false, false);
@@ -161,6 +162,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
                 model.ShowForPaidOrder_OverrideForStore = await _settingService.SettingExistsAsync(shareYourOrderSettings, x => x.ShowForPaidOrder, storeScope);
                 model.Title_OverrideForStore = await _settingService.SettingExistsAsync(shareYourOrderSettings, x => x.Title, storeScope);
                 model.SolicitationMessage_OverrideForStore = await _settingService.SettingExistsAsync(shareYourOrderSettings, x => x.SolicitationMessage, storeScope);
+                model.WidgetZone_OverrideForStore = await _settingService.SettingExistsAsync(shareYourOrderSettings, x => x.WidgetZone, storeScope);
 
             }
             model.IsRegisted = _testDataPlugin.IsRegisted;
@@ -204,6 +206,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
             shareYourOrderSettings.SendFullDescription = model.SendFullDescription;
             shareYourOrderSettings.Title = model.Title;
             shareYourOrderSettings.SolicitationMessage = model.SolicitationMessage;
+            shareYourOrderSettings.WidgetZone = model.WidgetZone;
             shareYourOrderSettings.showDebugInfo=model.showDebugInfo;
             shareYourOrderSettings.SerialNumber= string.IsNullOrEmpty(model.SerialNumber)?"":model.SerialNumber.Trim();
             await _settingService.SaveSettingAsync(shareYourOrderSettings, x => x.showDebugInfo, 0, false);
@@ -228,6 +231,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
             await _settingService.SaveSettingOverridablePerStoreAsync(shareYourOrderSettings, x => x.SendFullDescription, model.SendFullDescription_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(shareYourOrderSettings, x => x.Title, model.Title_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(shareYourOrderSettings, x => x.SolicitationMessage, model.SolicitationMessage_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(shareYourOrderSettings, x => x.WidgetZone, model.WidgetZone_OverrideForStore, storeScope, false);
             // localization. no multi-store support for localization yet.
             foreach (var localized in model.Locales)
             {

@@ -170,6 +170,9 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Controllers.Admin
             AddPatternSocialButtons(model, SocialWidgetPatterns.Other,
                 new string[] { SocialWidgetsButtons.Like });
 
+            if (model.CheckedSocialButtons != null)
+                model.SocialSetting = String.Join("&", model.CheckedSocialButtons);
+
             if (!String.IsNullOrEmpty(model.SocialSetting))
             {
                 var lines = model.SocialSetting.Split('&');
