@@ -1,3 +1,9 @@
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Localization;
 
 namespace Plugins.Tests
@@ -6,9 +12,64 @@ namespace Plugins.Tests
     public class PriceManagerTests : IDisposable
     {
         private const string Configure = "/Admin/PriceManagerSettings/Configure";
-        private readonly ShopHost _host = new();
+        private readonly PriceHost _host = new();
+        private readonly HttpClient _client;
+
+        /// <summary>The host whose own HTTP client reaches it in-process, so the background self-call runs.</summary>
+        private class PriceHost : ShopHost
+        {
+            protected override void ConfigureWebHost(IWebHostBuilder builder)
+            {
+                base.ConfigureWebHost(builder);
+                builder.ConfigureServices(s => s.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => Server.CreateHandler()));
+            }
+        }
+
+        public PriceManagerTests() => _client = _host.CreateClient();
 
         public void Dispose() => _host.Dispose();
+
+        private Product Product(string name) => _host.All<Product>().Single(p => p.Name == name);
+
+        private void Update<T>(T entity) where T : Nop.Core.BaseEntity =>
+            _host.Use(s => { s.GetRequiredService<Nop.Core.Data.IRepository<T>>().Update(entity); return 0; });
+
+        private void SetSkus()
+        {
+            foreach (var (name, sku) in new[] { ("Notebook 14", "NB-14"), ("Smart Phone", "PH-1"), ("Summer Novel", "BK-1") })
+            {
+                var product = Product(name);
+                product.Sku = sku;
+                Update(product);
+            }
+        }
+
+        /// <summary>Posts a form of the configure page with its antiforgery token; a file goes up as the named upload.</summary>
+        private async Task<HttpResponseMessage> PostAsync(string action, Dictionary<string, string> form, (string Field, string Csv)? file = null)
+        {
+            var page = await _host.GetAsync(Configure, _client);
+            form["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            HttpContent content = new FormUrlEncodedContent(form);
+            if (file is var (field, csv))
+            {
+                var multipart = new MultipartFormDataContent();
+                foreach (var (key, value) in form)
+                    multipart.Add(new StringContent(value), key);
+                multipart.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(csv)), field, "prices.csv");
+                content = multipart;
+            }
+            var response = await _client.PostAsync($"/Admin/PriceManagerSettings/{action}", content);
+            response.EnsureSuccessStatusCode();
+            return response;
+        }
+
+        /// <summary>Waits for the background task to give the expected state.</summary>
+        private static async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 100 && !done(); i++)
+                await Task.Delay(100);
+            Assert.True(done());
+        }
 
         [Fact]
         public async Task InstallSavesDefaultsAndResourcesAndUninstallDeletesTheSettings()
@@ -34,6 +95,61 @@ namespace Plugins.Tests
             Assert.Contains("The settings have been saved.", page);
             Assert.Contains("Price manager runs as a trial version.", page);
             Assert.Contains("<h1>Price manager</h1>", page);
+        }
+
+        [Fact]
+        public async Task ExportWritesTheFilteredProductsWithTheirTierPrices()
+        {
+            SetSkus();
+            var notebook = Product("Notebook 14");
+            notebook.HasTierPrices = true;
+            Update(notebook);
+            _host.Insert(new TierPrice { ProductId = notebook.Id, Quantity = 5, Price = 1100m, StartDateTimeUtc = new DateTime(2026, 3, 1) });
+            _host.Insert(new TierPrice { ProductId = notebook.Id, Quantity = 10, Price = 1000m, StoreId = 1 });
+            var computers = _host.All<Category>().Single(c => c.Name == "Computers").Id.ToString();
+
+            var oneColumn = await PostAsync("ExportPriceToFile", new Dictionary<string, string>
+            {
+                ["ExportProductKey"] = "Sku", ["ExportPrice"] = "true", ["ExportTierPrices"] = "true", ["ExportTierPricesFormatId"] = "0",
+                ["CreateHeaderLine"] = "true", ["ExportExtraParameters"] = "true", ["SearchCategoryId"] = computers
+            });
+            var rowPerTier = await PostAsync("ExportPriceToFile", new Dictionary<string, string>
+            {
+                ["ExportProductKey"] = "Id", ["ExportPriceCost"] = "true", ["ExportTierPrices"] = "true", ["ExportTierPricesFormatId"] = "1",
+                ["SearchProductName"] = "Notebook"
+            });
+
+            Assert.Equal(new[]
+            {
+                "ProductSku,ProductPrice,TierPrices,ProductName,Url,ProductSku,ProductGtin,ManufacturerPartNumber",
+                "NB-14,1200,[5:1100:0:0:1/3/2026:;10:1000:0:1::;],Notebook 14,http://localhost:5000/ProductDetails.aspx?ProductId=1,NB-14,,",
+                "PH-1,650,,Smart Phone,http://localhost:5000/ProductDetails.aspx?ProductId=3,PH-1,,"
+            }, (await oneColumn.Content.ReadAsStringAsync()).TrimStart('\uFEFF').TrimEnd().Split(Environment.NewLine));
+            Assert.Equal(new[] { $"{notebook.Id},0,5,1100,0,0,1/3/2026,", $"{notebook.Id},0,10,1000,0,1,," },
+                (await rowPerTier.Content.ReadAsStringAsync()).TrimStart('\uFEFF').TrimEnd().Split(Environment.NewLine));
+            Assert.Equal("False", _host.Setting("pricemanagersettings.createheaderline"));
+        }
+    
+
+        [Fact]
+        public async Task ImportRunsInTheBackgroundOnProductsAndCombinationsBySku()
+        {
+            SetSkus();
+            var notebook = Product("Notebook 14");
+            _host.Insert(new ProductAttributeCombination { ProductId = notebook.Id, Sku = "NB-14-RED", OverriddenPrice = 1250m });
+
+            var response = await PostAsync("ImportPriceFromFile", new Dictionary<string, string>
+            {
+                ["ImportProductKey"] = "Sku", ["SkipHeaderLine"] = "true", ["UpdatePrice"] = "true", ["UpdateOldPrice"] = "true", ["UpdateTiersPrice"] = "true"
+            }, ("importcsvfile", "ProductSku,Price,Cost,OldPrice,TierPrices\nNB-14,1150.5,0,1300,[5:1100;10:1050:3]\nNB-14-RED,1275,0,0,\nNO-SUCH,1,0,1,\n"));
+
+            Assert.Contains("The import has started.", await response.Content.ReadAsStringAsync());
+            await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice == 1275m);
+            notebook = Product("Notebook 14");
+            Assert.Equal((1150.5m, 1300m, true), (notebook.Price, notebook.OldPrice, notebook.HasTierPrices));
+            Assert.Equal(new[] { (5, 1100m, (int?)null), (10, 1050m, 3) },
+                _host.All<TierPrice>().Select(t => (t.Quantity, t.Price, t.CustomerRoleId)).OrderBy(t => t.Quantity));
+            Assert.Equal(new[] { 650m, 25m }, new[] { Product("Smart Phone").Price, Product("Summer Novel").Price });
         }
     }
 }
