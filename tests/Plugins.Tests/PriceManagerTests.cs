@@ -143,13 +143,109 @@ namespace Plugins.Tests
                 ["ImportProductKey"] = "Sku", ["SkipHeaderLine"] = "true", ["UpdatePrice"] = "true", ["UpdateOldPrice"] = "true", ["UpdateTiersPrice"] = "true"
             }, ("importcsvfile", "ProductSku,Price,Cost,OldPrice,TierPrices\nNB-14,1150.5,0,1300,[5:1100;10:1050:3]\nNB-14-RED,1275,0,0,\nNO-SUCH,1,0,1,\n"));
 
-            Assert.Contains("The import has started.", await response.Content.ReadAsStringAsync());
+            Assert.Contains("The import has started", await response.Content.ReadAsStringAsync());
             await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice == 1275m);
             notebook = Product("Notebook 14");
             Assert.Equal((1150.5m, 1300m, true), (notebook.Price, notebook.OldPrice, notebook.HasTierPrices));
             Assert.Equal(new[] { (5, 1100m, (int?)null), (10, 1050m, 3) },
                 _host.All<TierPrice>().Select(t => (t.Quantity, t.Price, t.CustomerRoleId)).OrderBy(t => t.Quantity));
             Assert.Equal(new[] { 650m, 25m }, new[] { Product("Smart Phone").Price, Product("Summer Novel").Price });
+        }
+    
+
+        [Fact]
+        public async Task SimpleImportAddsTierPricesRowByRow()
+        {
+            var (notebook, phone) = (Product("Notebook 14"), Product("Smart Phone"));
+            var registered = _host.All<Nop.Core.Domain.Customers.CustomerRole>().Single(r => r.SystemName == "Registered").Id;
+
+            await PostAsync("SimpleImportPriceFromFile", new Dictionary<string, string>
+            {
+                ["SimpleImportProductKey"] = "Id", ["SimpleImportPriceKey"] = "TiersPrice", ["SimpleImportSkipHeaderLine"] = "true"
+            }, ("simpleimportcsvfile", $"Id,Price,Quantity,Role\n{notebook.Id},1100,5\n{notebook.Id},1000,10,Registered\n\"{phone.Id}\",600,2\n"));
+
+            await Until(() => Product("Smart Phone").HasTierPrices);
+            Assert.True(Product("Notebook 14").HasTierPrices);
+            Assert.Equal(new[] { (notebook.Id, 5, 1100m, (int?)null), (notebook.Id, 10, 1000m, registered), (phone.Id, 2, 600m, null) },
+                _host.All<TierPrice>().Select(t => (t.ProductId, t.Quantity, t.Price, t.CustomerRoleId)).OrderBy(t => t.ProductId).ThenBy(t => t.Quantity));
+        }
+
+        [Fact]
+        public async Task MassUpdateTakesAPercentageOffTheFilteredProductsWithRounding()
+        {
+            await PostAsync("MassUpdate", new Dictionary<string, string>
+            {
+                ["SearchCategoryId"] = _host.All<Category>().Single(c => c.Name == "Computers").Id.ToString(), ["MassUpdateToPriceKey"] = "Price",
+                ["UsePercentage"] = "true", ["PricePercentage"] = "12.5", ["RoundingXNumberOfDigits"] = "1"
+            });
+
+            await Until(() => Product("Smart Phone").Price != 650m);
+            Assert.Equal(new[] { 1050m, 568.8m, 25m }, new[] { Product("Notebook 14").Price, Product("Smart Phone").Price, Product("Summer Novel").Price });
+            Assert.Equal(("True", "12.5"), (_host.Setting("pricemanagersettings.usepercentage"), _host.Setting("pricemanagersettings.pricepercentage")));
+        }
+
+        [Fact]
+        public async Task MassUpdateCreatesTierPricesAndUpdatesCombinationsAndAttributeValues()
+        {
+            var notebook = Product("Notebook 14");
+            _host.Insert(new ProductAttributeCombination { ProductId = notebook.Id, Sku = "NB-14-RED", OverriddenPrice = 1250m });
+            var mapping = new ProductAttributeMapping { ProductId = notebook.Id, ProductAttributeId = 1 };
+            _host.Insert(mapping);
+            _host.Insert(new ProductAttributeValue { ProductAttributeMappingId = mapping.Id, Name = "16 GB", PriceAdjustment = 80m });
+            _host.Insert(new ProductAttributeValue { ProductAttributeMappingId = mapping.Id, Name = "8 GB" });
+            var form = new Dictionary<string, string> { ["SearchProductName"] = "Notebook", ["UsePercentage"] = "true", ["PricePercentage"] = "10", ["RoundingXNumberOfDigits"] = "2" };
+
+            await PostAsync("MassUpdate", new Dictionary<string, string>(form)
+            {
+                ["AnotherSourcePricing"] = "true", ["MassUpdateFromPriceKey"] = "Price", ["MassUpdateToPriceKey"] = "TiersPrice", ["MassUpdateToTierQuantity"] = "3",
+                ["MassUpdateTierCreateIfNoExists"] = "true", ["AddInThe99Cents"] = "true"
+            });
+            await Until(() => _host.All<TierPrice>().Any());
+            await PostAsync("MassUpdate", new Dictionary<string, string>(form) { ["MassUpdateToPriceKey"] = "AttributeCombination" });
+            await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice != 1250m);
+            await PostAsync("MassUpdate", new Dictionary<string, string>(form) { ["MassUpdateToPriceKey"] = "ProductAttribute" });
+            await Until(() => _host.All<ProductAttributeValue>().Any(v => v.PriceAdjustment != 80m && v.PriceAdjustment > 0));
+
+            Assert.Equal((notebook.Id, 3, 1079.99m), _host.All<TierPrice>().Select(t => (t.ProductId, t.Quantity, t.Price)).Single());
+            Assert.True(Product("Notebook 14").HasTierPrices);
+            Assert.Equal(1125m, _host.All<ProductAttributeCombination>().Single().OverriddenPrice);
+            Assert.Equal(new[] { 72m, 0m }, _host.All<ProductAttributeValue>().OrderBy(v => v.Id).Select(v => v.PriceAdjustment));
+            Assert.Equal(1200m, Product("Notebook 14").Price);
+        }
+
+        [Fact]
+        public async Task MaintenanceButtonsClearStaleTierPriceFlagsAndRemoveDuplicates()
+        {
+            var (notebook, novel) = (Product("Notebook 14"), Product("Summer Novel"));
+            notebook.HasTierPrices = novel.HasTierPrices = true;
+            Update(notebook);
+            Update(novel);
+            foreach (var (quantity, price) in new[] { (5, 1100m), (5, 1090m), (10, 1000m) })
+                _host.Insert(new TierPrice { ProductId = notebook.Id, Quantity = quantity, Price = price });
+
+            await _host.PostAsync(Configure, new Dictionary<string, string> { ["updatehastierprices"] = "" });
+            await _host.PostAsync(Configure, new Dictionary<string, string> { ["removeduplicatetierprices"] = "" });
+
+            Assert.Equal((true, false), (Product("Notebook 14").HasTierPrices, Product("Summer Novel").HasTierPrices));
+            Assert.Equal(new[] { 1100m, 1000m }, _host.All<TierPrice>().OrderBy(t => t.Id).Select(t => t.Price));
+        }
+
+        [Fact]
+        public async Task DebugLogIsDownloadedAndCleared()
+        {
+            var log = Path.Combine(AppContext.BaseDirectory, "Plugins/MelveVo.PriceManager/_log.txt");
+            File.Delete(log);
+            await _host.PostAsync(Configure, new Dictionary<string, string> { ["showDebugInfo"] = "true", ["save"] = "" });
+            await PostAsync("ExportPriceToFile", new Dictionary<string, string> { ["ExportPrice"] = "true" });
+
+            var download = await _client.GetAsync("/Admin/PriceManagerSettings/GetLogFile");
+            Assert.Equal("text/plain", download.Content.Headers.ContentType?.MediaType);
+            Assert.Contains("Export - 3 row(s) exported.", await download.Content.ReadAsStringAsync());
+
+            await _host.GetAsync("/Admin/PriceManagerSettings/ClearLogFile");
+
+            Assert.False(File.Exists(log));
+            Assert.Contains("<h1>Price manager</h1>", await _host.GetAsync("/Admin/PriceManagerSettings/GetLogFile"));
         }
     }
 }
