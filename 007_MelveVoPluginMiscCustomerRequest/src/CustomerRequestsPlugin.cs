@@ -22,7 +22,6 @@ using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Services.Plugins;
-using Nop.Services.ScheduleTasks;
 using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Models.Common;
 using Nop.Web.Framework.Infrastructure;
@@ -66,7 +65,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/CustomerRequest/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/CustomerRequestSettings/Configure";
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
                     Title = await localizationService.GetResourceAsync("Plugins.WelviNor.CustomerRequests.CustomerRequestHistory"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/CustomerRequest/List",
+                    Url = "/Admin/CustomerRequestAdmin/List",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "WelviNor.CustomerRequests.History",
@@ -173,7 +172,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
                     Title = await localizationService.GetResourceAsync("Plugins.WelviNor.CustomerRequests.RequestType"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/CustomerRequest/RequestTypes",
+                    Url = "/Admin/RequestType/List",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "WelviNor.CustomerRequests.RequestTypes",
@@ -187,7 +186,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
                     Title = await localizationService.GetResourceAsync("Plugins.WelviNor.CustomerRequests.Configuration"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "/Admin/CustomerRequest/Configure",
+                    Url = "/Admin/CustomerRequestSettings/Configure",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "WelviNor.CustomerRequests.Configuration",
@@ -207,7 +206,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
                         Title = await localizationService.GetResourceAsync("Plugins.WelviNor.CustomerRequests.CustomerRequestHistory"),
                         ControllerName = "",
                         ActionName = "",
-                        Url = "/Admin/CustomerRequest/List",
+                        Url = "/Admin/CustomerRequestAdmin/List",
                         Visible = true,
                         RouteValues = new RouteValueDictionary() { { "area", null } },
                         SystemName = "WelviNor.CustomerRequests.History",

@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
             }
 
             var settingService = EngineContext.Current.Resolve<ISettingService>();
-            var objContext = EngineContext.Current.Resolve<CustomerRequestsObjectContext>();
+            var objContext = EngineContext.Current.Resolve<CustomerRequestsDataProvider>();
             var settings = EngineContext.Current.Resolve<CustomerRequestsSettings>();
 
             if (settings.Version >= 209)
@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
             settings.Version = 209;
             settingService.SaveSetting(settings);
 
-            objContext.UpdateInstallationScript(settings.Version);
+            objContext.Update(settings.Version);
         }
 
         public int Order => 100;

@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder
     {
         #region Fields
 
-        public static string ResourceUri => $"~/Plugins/{PluginLog.Folder}/Locales/Resources.xml";
+        public static string ResourceUri => PluginLog.ResourceUri;
 
         private readonly IWebHelper _webHelper;
         private readonly ShareYourOrderSettings _shareOrderSettings;

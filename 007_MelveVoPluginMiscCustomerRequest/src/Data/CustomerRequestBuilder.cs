@@ -12,7 +12,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Data
         public override void MapEntity(CreateTableExpressionBuilder table)
         {
             table
-                .WithColumn(nameof(CustomerRequest.AdminComment)).AsString(39).Nullable()
+                .WithColumn(nameof(CustomerRequest.CustomerIp)).AsString(39).Nullable()
                 .WithColumn(nameof(CustomerRequest.CustomerName)).AsString(100).Nullable()
                 .WithColumn(nameof(CustomerRequest.CustomerPhone)).AsString(100).Nullable()
                 .WithColumn(nameof(CustomerRequest.CustomerEmail)).AsString(100).Nullable();

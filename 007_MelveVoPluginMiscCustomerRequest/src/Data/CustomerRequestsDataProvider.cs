@@ -2,6 +2,7 @@ using System.Text;
 
 using Nop.Core.Infrastructure;
 using Nop.Data;
+using Nop.Data.DataProviders;
 
 using MelveVo.Plugin.Misc.CustomerRequests.Logger;
 

@@ -13,12 +13,11 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Data
             
             table
                 .WithColumn(nameof(RequestType.Name)).AsString(100).NotNullable()
-                .WithColumn(nameof(RequestType.EmailFromAddress)).AsString(400).Nullable()
-                .WithColumn(nameof(RequestType.EmailToAddress)).AsString(400).Nullable()
-                .WithColumn(nameof(RequestType.TextPreDisplayCustomer)).AsString(100).Nullable()
-                .WithColumn(nameof(RequestType.TextPostDisplayCustomer)).AsString(100).Nullable()
-                .WithColumn(nameof(RequestType.TextPreDisplayAdmin)).AsString(100).Nullable()
-                .WithColumn(nameof(RequestType.TextPostDisplayAdmin)).AsString(100).Nullable();
+                .WithColumn(nameof(RequestType.Widget)).AsString(100).Nullable()
+                .WithColumn(nameof(RequestType.CssClass)).AsString(100).Nullable()
+                .WithColumn(nameof(RequestType.ButtonCaption)).AsString(100).Nullable()
+                .WithColumn(nameof(RequestType.PageTitle)).AsString(400).Nullable()
+                .WithColumn(nameof(RequestType.ButtonSendCaption)).AsString(100).Nullable();
         }
 
         #endregion;

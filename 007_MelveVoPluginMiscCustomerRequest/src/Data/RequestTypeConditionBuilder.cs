@@ -14,7 +14,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Data
         {
             table
                 .WithColumn(nameof(RequestTypeCondition.RequestTypeId)).AsInt32().ForeignKey<RequestType>(onDelete: Rule.Cascade)
-                .WithColumn(nameof(RequestTypeCondition.StockStateTypeString)).AsString(1000).Nullable();
+                .WithColumn(nameof(RequestTypeCondition.ConditionValue)).AsString(1000).Nullable();
         }
 
         #endregion;

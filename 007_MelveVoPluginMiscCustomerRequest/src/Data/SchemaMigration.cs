@@ -33,29 +33,12 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Data
         /// </summary>
         private void DeleteExistingTables()
         {
-            if (Schema.Table(nameof(RequestTypeProduct)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeProduct));
-
-            if (Schema.Table(nameof(RequestTypeCategory)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeCategory));
-
-            if (Schema.Table(nameof(RequestTypeManufacturer)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeManufacturer));
-
-            if (Schema.Table(nameof(RequestTypeCondition)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeCondition));
-
-            if (Schema.Table(nameof(RequestTypeAttribute)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeAttribute));
-
-            if (Schema.Table(nameof(RequestTypeAttributeValue)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestTypeAttributeValue));
-
-            if (Schema.Table(nameof(CustomerRequest)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(CustomerRequest));
-
-            if (Schema.Table(nameof(RequestType)).Column(nameof(RequestType.Name)).Exists())
-                Delete.Table(nameof(RequestType));
+            foreach (var table in new[] { nameof(CustomerRequest), nameof(RequestTypeAttributeValue), nameof(RequestTypeAttribute),
+                         nameof(RequestTypeCondition), nameof(RequestTypeManufacturer), nameof(RequestTypeCategory), nameof(RequestTypeProduct), nameof(RequestType) })
+            {
+                if (Schema.Table(table).Exists())
+                    Delete.Table(table);
+            }
         }
     }
 }

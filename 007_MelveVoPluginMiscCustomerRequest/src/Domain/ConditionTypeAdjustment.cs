@@ -4,5 +4,7 @@ public enum ConditionTypeAdjustment
 {
 	None = 0,
 	Product = 1,
-	ProductSpecification = 2
+	ProductSpecification = 2,
+	ProductAttribute = Product,
+	SpecificationAttribute = ProductSpecification
 }

@@ -31,7 +31,6 @@ using Nop.Web.Framework.Factories;
 using Nop.Web.Framework.Models.Extensions;
 using Nop.Web.Infrastructure.Cache;
 using Nop.Web.Models.Catalog;
-using Nop.Web.Models.Common;
 using Nop.Web.Models.Customer;
 using Nop.Services.Stores;
 using Nop.Web.Models.Media;
@@ -495,7 +494,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories
             var customerRequests = await _customerRequestService.SearchCustomerRequestsAsync
                     (
                         storeId: (await _storeContext.GetCurrentStoreAsync()).Id,
-                        requestId: 0,
+                        vendorId: 0,
                         customerId: (await _workContext.GetCurrentCustomerAsync()).Id,
                         pageIndex: 0,
                         pageSize: int.MaxValue

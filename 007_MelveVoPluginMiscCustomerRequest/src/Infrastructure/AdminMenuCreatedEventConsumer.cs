@@ -67,7 +67,7 @@ public class AdminMenuCreatedEventConsumer(
         var mainPageMenuItem = new AdminMenuItem
         {
             Title = await localizationService.GetResourceAsync("Plugins.MelveVo.CustomerRequests.Menu.CustomerRequests"),
-            Url = "/Admin/CustomerRequests/List",
+            Url = "/Admin/CustomerRequestAdmin/List",
             Visible = true,
             SystemName = "CustomerRequests.List",
             IconClass = "far fa-dot-circle"
@@ -93,7 +93,7 @@ public class AdminMenuCreatedEventConsumer(
         var settingsPageMenuItem = new AdminMenuItem
         {
             Title = await localizationService.GetResourceAsync("Plugins.MelveVo.CustomerRequests.Menu.Settings"),
-            Url = "/Admin/CustomerRequests/Configure",
+            Url = "/Admin/CustomerRequestSettings/Configure",
             Visible = true,
             SystemName = "CustomerRequests.Settings",
             IconClass = "far fa-dot-circle"
@@ -112,7 +112,7 @@ public class AdminMenuCreatedEventConsumer(
                 myRequestsChildren.Add(new AdminMenuItem
                 {
                     Title = await localizationService.GetResourceAsync("Plugins.MelveVo.CustomerRequests.Menu.CustomerRequests"),
-                    Url = "/Admin/CustomerRequests/List",
+                    Url = "/Admin/CustomerRequestAdmin/List",
                     Visible = true,
                     SystemName = "CustomerRequests.List",
                     IconClass = "far fa-dot-circle"

@@ -27,6 +27,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Infrastructure
             services.AddScoped<ICustomerRequestPublicModelFactory, CustomerRequestPublicModelFactory>();
             services.AddScoped<IRequestTypeAttributeParser, RequestTypeAttributeParser>();
             services.AddScoped<IRequestTypeAttributeFormatter, RequestTypeAttributeFormatter>();
+            services.AddScoped<Data.CustomerRequestsDataProvider>();
 
             //validators
             services.AddTransient<IValidator<RequestTypeModel>, RequestTypeValidator>();

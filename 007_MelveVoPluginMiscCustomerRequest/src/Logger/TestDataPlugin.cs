@@ -20,6 +20,8 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Logger
         public bool IsExpired;            //true - истек срок действия
         public string ErrorMessage = "";
 
+        public static string CompanyMenuSystemName => "WelviNor";
+
         public TestDataPlugin()
         {
             //читаем код

@@ -7,10 +7,22 @@ using Nop.Services.Localization;
 namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
 {
     /// <summary>
-    /// Adds the plugin's locale resources to every language, and removes them
+    /// Adds the plugin's locale resources (the file PluginLog.ResourceUri names) to every language, and removes them
     /// </summary>
-    public static class InstallLocaleResources
+    public class InstallLocaleResources
     {
+        private readonly bool _updateresources;
+
+        /// <summary>
+        /// The instance form older callers use; the resources are always the part's own file
+        /// </summary>
+        public InstallLocaleResources(string resourcesPath, bool updateresources) => _updateresources = updateresources;
+
+        /// <summary>
+        /// Adds the missing resources; overwrites the others' texts when updateresources
+        /// </summary>
+        public void Update() => SaveAsync(_updateresources).GetAwaiter().GetResult();
+
         private static IDictionary<string, string> LoadResources(string resourceUri)
         {
             var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
@@ -32,7 +44,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
         {
             var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
             var languages = await EngineContext.Current.Resolve<ILanguageService>().GetAllLanguagesAsync(true);
-            foreach (var (name, value) in LoadResources(ShareYourOrderPlugin.ResourceUri))
+            foreach (var (name, value) in LoadResources(PluginLog.ResourceUri))
                 foreach (var language in languages)
                 {
                     var resource = repository.Table.FirstOrDefault(r => r.LanguageId == language.Id && r.ResourceName == name);
@@ -47,12 +59,12 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
         }
 
         /// <summary>
-        /// Removes every resource the file names
+        /// Removes every resource the part's file names (the callers' argument names the same resources)
         /// </summary>
-        public static async Task UnInstallAsync(string resourceUri)
+        public static async Task UnInstallAsync(string resources)
         {
             var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
-            var names = LoadResources(resourceUri).Keys.ToList();
+            var names = LoadResources(PluginLog.ResourceUri).Keys.ToList();
             foreach (var resource in repository.Table.Where(r => names.Contains(r.ResourceName)).ToList())
                 await repository.DeleteAsync(resource);
         }

@@ -8,6 +8,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
         public static string SystemName3 => "shareyourordersettings.serialnumber";
 
         public static string Folder => "Misc.ShareYourOrder";
+        public static string ResourceUri => $"~/Plugins/{Folder}/Locales/Resources.xml";
         public static string AdminUrl => "Admin/ShareYourOrderSettings/Configure";
 
         public static DateTime NopCommerceReleaseDate => new DateTime(2024, 4, 26);

@@ -112,7 +112,9 @@ namespace Nop.Data
     public partial interface IRepository<TEntity> where TEntity : BaseEntity
     {
         IQueryable<TEntity> Table { get; }
-        Task<TEntity> GetByIdAsync(int? id);
+        Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null);
+        Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            (func?.Invoke(Table) ?? Table).ToPagedListAsync(pageIndex, pageSize);
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
@@ -134,7 +136,7 @@ namespace Nop.Data
 
         public IQueryable<TEntity> TableNoTracking => Table;
 
-        public Task<TEntity> GetByIdAsync(int? id) => Task.FromResult(GetById(id));
+        public Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null) => Task.FromResult(GetById(id));
 
         public TEntity GetById(object id) =>
             id is int key && key > 0 ? Table.FirstOrDefault(e => e.Id == key) : null;
@@ -182,5 +184,30 @@ namespace Nop.Core.Data
         void Insert(TEntity entity);
         void Update(TEntity entity);
         void Delete(TEntity entity);
+    }
+}
+
+namespace System.Linq
+{
+    using Nop.Core;
+
+    /// <summary>The async queries and the awaited projection the parts' services use.</summary>
+    public static class AsyncIQueryableExtensions
+    {
+        public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToList());
+
+        public static Task<IPagedList<T>> ToPagedListAsync<T>(this IQueryable<T> source, int pageIndex, int pageSize)
+        {
+            pageSize = Math.Max(Math.Min(pageSize, int.MaxValue - 1), 1);
+            var count = source.Count();
+            var page = source.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+            return Task.FromResult<IPagedList<T>>(new PagedList<T>(page, pageIndex, pageSize, count));
+        }
+
+        public static async IAsyncEnumerable<TResult> SelectAwait<TSource, TResult>(this IEnumerable<TSource> source, Func<TSource, ValueTask<TResult>> selector)
+        {
+            foreach (var item in source)
+                yield return await selector(item);
+        }
     }
 }

@@ -66,7 +66,15 @@ namespace Nop.Data
 namespace Nop.Data.DataProviders
 {
     /// <summary>SQL Server, which the stand-in doesn't run; code checks for it to choose its T-SQL paths.</summary>
-    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider { }
+    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider
+    {
+        public void ExecuteSqlScript(string sql) => throw new NotSupportedException("The stand-in's database is SQLite.");
+    }
+
+    public class MySqlNopDataProvider : Nop.Data.INopDataProvider
+    {
+        public void ExecuteSqlScript(string sql) => throw new NotSupportedException("The stand-in's database is SQLite.");
+    }
 }
 
 namespace Nop.Data.Mapping

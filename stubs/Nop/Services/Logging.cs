@@ -112,6 +112,32 @@ namespace Nop.Core.Caching
     {
         T Get<T>(string key, Func<T> acquire);
         void RemoveByPrefix(string prefix);
+
+        CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
+            new(string.Format(cacheKey.Key, cacheKeyParameters.Select(p => p is BaseEntity entity ? entity.Id : p).ToArray()), cacheKey.Prefixes.ToArray());
+
+        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Task.FromResult(Get(key.Key, () => acquire().GetAwaiter().GetResult()));
+
+        Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+
+        Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
+        {
+            RemoveByPrefix(prefixParameters.Length > 0 ? string.Format(prefix, prefixParameters) : prefix);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>A cache key with the prefixes that clear it.</summary>
+    public class CacheKey
+    {
+        public CacheKey(string key, params string[] prefixes)
+        {
+            Key = key;
+            Prefixes.AddRange(prefixes.Where(p => !string.IsNullOrEmpty(p)));
+        }
+
+        public string Key { get; protected set; }
+        public List<string> Prefixes { get; } = new();
     }
 
     /// <summary>Keeps values in memory for the life of the host.</summary>
@@ -126,5 +152,27 @@ namespace Nop.Core.Caching
             foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
                 _values.TryRemove(key, out _);
         }
+    }
+}
+
+namespace Nop.Services.Caching
+{
+    using Nop.Core.Caching;
+    using Nop.Services.Events;
+
+    /// <summary>Clears an entity's cached data when it is inserted, updated or deleted.</summary>
+    public abstract class CacheEventConsumer<TEntity> : IConsumer<EntityInsertedEvent<TEntity>>, IConsumer<EntityUpdatedEvent<TEntity>>,
+        IConsumer<EntityDeletedEvent<TEntity>> where TEntity : BaseEntity
+    {
+        protected virtual Task ClearCacheAsync(TEntity entity) => Task.CompletedTask;
+
+        protected Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefixAsync(prefix, prefixParameters);
+
+        public Task HandleEventAsync(EntityInsertedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
+
+        public Task HandleEventAsync(EntityUpdatedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
+
+        public Task HandleEventAsync(EntityDeletedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
     }
 }

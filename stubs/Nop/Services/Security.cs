@@ -18,6 +18,8 @@ namespace Nop.Services.Security
     public static class StandardPermissionProvider
     {
         public static readonly PermissionRecord AccessAdminPanel = new() { Name = "Access admin area", SystemName = "AccessAdminPanel", Category = "Standard" };
+        public static readonly PermissionRecord DisplayPrices = new() { Name = "Display prices", SystemName = "DisplayPrices", Category = "PublicStore" };
+        public static readonly PermissionRecord ManageOrders = new() { Name = "Manage orders", SystemName = "ManageOrders", Category = "Orders" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
     }
 

@@ -17,48 +17,127 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
+        Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
+        Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<TierPrice> _tierPriceRepository;
 
-        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+        public ProductService(IRepository<Product> productRepository, IRepository<TierPrice> tierPriceRepository)
+        {
+            _productRepository = productRepository;
+            _tierPriceRepository = tierPriceRepository;
+        }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
+            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList());
+
+        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            Task.FromResult<IPagedList<Product>>(new PagedList<Product>(_productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published))
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize));
+
+        public Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store) =>
+            Task.FromResult<IList<TierPrice>>(!product.HasTierPrices ? new List<TierPrice>() : _tierPriceRepository.Table
+                .Where(tp => tp.ProductId == product.Id && (tp.StoreId == 0 || tp.StoreId == store.Id)).OrderBy(tp => tp.Quantity).ToList());
+
+        public Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0) =>
+            Task.FromResult(product.StockQuantity);
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
+        Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
+        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
+        Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class CategoryService : ICategoryService
     {
         private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
+        private readonly Nop.Core.Data.IRepository<ProductCategory> _productCategoryRepository;
 
-        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, Nop.Core.Data.IRepository<ProductCategory> productCategoryRepository)
+        {
+            _categoryRepository = categoryRepository;
+            _productCategoryRepository = productCategoryRepository;
+        }
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+
+        public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
+                .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+
+        public Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0)
+        {
+            var names = new List<string>();
+            var seen = new HashSet<int>();
+            while (category != null && seen.Add(category.Id))
+            {
+                names.Insert(0, category.Name);
+                var parentId = category.ParentCategoryId;
+                category = allCategories?.FirstOrDefault(c => c.Id == parentId) ?? (parentId == 0 ? null : GetCategoryById(parentId));
+            }
+            return Task.FromResult(string.Join($" {separator} ", names));
+        }
+
+        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductCategory>>((from pc in _productCategoryRepository.Table
+                                                     join c in _categoryRepository.Table on pc.CategoryId equals c.Id
+                                                     where pc.ProductId == productId && !c.Deleted && (showHidden || c.Published)
+                                                     orderby pc.DisplayOrder, pc.Id
+                                                     select pc).ToList());
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
+        Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
+        Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
     {
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository,
+            Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
+        {
+            _manufacturerRepository = manufacturerRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+        }
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+
+        public Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Manufacturer>>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published) &&
+                (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName))).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
+
+        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductManufacturer>>((from pm in _productManufacturerRepository.Table
+                                                         join m in _manufacturerRepository.Table on pm.ManufacturerId equals m.Id
+                                                         where pm.ProductId == productId && !m.Deleted && (showHidden || m.Published)
+                                                         orderby pm.DisplayOrder, pm.Id
+                                                         select pm).ToList());
     }
 
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
+            FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -153,6 +232,9 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        Task<Customer> GetCustomerByIdAsync(int customerId);
+        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
+        Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
     }
 
     public class CustomerService : ICustomerService
@@ -170,6 +252,14 @@ namespace Nop.Services.Customers
         }
 
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
+
+        public Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
+
+        public Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false) =>
+            Task.FromResult((from m in _mappingRepository.Table
+                             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
+                             where m.CustomerId == customer.Id && (showHidden || r.Active)
+                             select r.Id).ToArray());
 
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
@@ -210,6 +300,8 @@ namespace Nop.Services.Directory
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
+            Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
     }
 
     public class CurrencyService : ICurrencyService
@@ -232,6 +324,9 @@ namespace Nop.Services.Media
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
+        Task<Picture> GetPictureByIdAsync(int pictureId);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -257,6 +352,8 @@ namespace Nop.Services.Media
                            select p;
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
         }
+
+        public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
@@ -292,6 +389,7 @@ namespace Nop.Services.Stores
     {
         IList<Store> GetAllStores(bool showHidden = false);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
+        Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
 
     public class StoreService : IStoreService
@@ -310,6 +408,7 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -331,6 +430,15 @@ namespace Nop.Services.Stores
             _storeMappingRepository.Insert(new StoreMapping { EntityId = entity.Id, EntityName = typeof(T).Name, StoreId = storeId });
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
+
+        public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
+        {
+            if (storeId == 0)
+                return Task.FromResult(query);
+            var name = typeof(TEntity).Name;
+            var allowed = _storeMappingRepository.Table.Where(sm => sm.EntityName == name && sm.StoreId == storeId).Select(sm => sm.EntityId).ToList();
+            return Task.FromResult(query.Where(e => !e.LimitedToStores || allowed.Contains(e.Id)));
+        }
     }
 }
 

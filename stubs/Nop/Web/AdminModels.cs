@@ -46,6 +46,9 @@ namespace Nop.Web.Infrastructure.Cache
     /// <summary>Cache keys of the public models: {0} id, {1} picture size, {2} default picture, {3} language, {4} secured, {5} store.</summary>
     public static class NopModelCacheDefaults
     {
+        public static Nop.Core.Caching.CacheKey ProductAttributeImageSquarePictureModelKey => new("Nop.pres.productattribute.imagesquare.picture-{0}-{1}-{2}");
+        public static string ProductDetailsPicturesPrefixCacheKey => "Nop.pres.product.detailspictures";
+        public static string ProductDetailsPicturesPrefixCacheKeyById => "Nop.pres.product.detailspictures-{0}-";
         public static string CategoryPictureModelKey => "Nop.pres.category.picture-{0}-{1}-{2}-{3}-{4}-{5}";
         public static string ManufacturerPictureModelKey => "Nop.pres.manufacturer.picture-{0}-{1}-{2}-{3}-{4}-{5}";
     }

@@ -102,6 +102,9 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        protected virtual Task<IActionResult> AccessDeniedDataTablesJson() =>
+            Task.FromResult<IActionResult>(Json(new { error = "You do not have permission to perform the selected operation." }));
+
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
             IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
             where TLocalizedModelLocal : ILocalizedLocaleModel, new()

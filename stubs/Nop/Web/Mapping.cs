@@ -31,6 +31,13 @@ namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
         public static TEntity ToEntity<TEntity>(this BaseNopEntityModel model) where TEntity : BaseEntity =>
             AutoMapperConfiguration.Mapper.Map<TEntity>(model ?? throw new ArgumentNullException(nameof(model)));
 
+        public static TModel ToSettingsModel<TModel>(this Nop.Core.Configuration.ISettings settings) where TModel : ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map<TModel>(settings ?? throw new ArgumentNullException(nameof(settings)));
+
+        public static TSettings ToSettings<TSettings, TModel>(this TModel model, TSettings settings)
+            where TSettings : class, Nop.Core.Configuration.ISettings, new() where TModel : ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), settings);
+
         public static TEntity ToEntity<TEntity, TModel>(this TModel model, TEntity entity) where TEntity : BaseEntity where TModel : BaseNopEntityModel =>
             AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), entity ?? throw new ArgumentNullException(nameof(entity)));
     }
@@ -38,5 +45,15 @@ namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
 
 namespace Nop.Web.Framework.Validators
 {
-    public abstract class BaseNopValidator<TModel> : AbstractValidator<TModel> where TModel : class { }
+    public abstract class BaseNopValidator<TModel> : AbstractValidator<TModel> where TModel : class
+    {
+        /// <summary>Limits the model's string properties to the lengths of the entity's columns; the stand-in's columns are unbounded.</summary>
+        protected virtual void SetDatabaseValidationRules<TEntity>() where TEntity : BaseEntity { }
+    }
+
+    public static class ValidatorExtensions
+    {
+        public static IRuleBuilderOptions<T, TProperty> WithMessageAwait<T, TProperty>(this IRuleBuilderOptions<T, TProperty> rule, Task<string> errorMessage) =>
+            rule.WithMessage(errorMessage.GetAwaiter().GetResult());
+    }
 }

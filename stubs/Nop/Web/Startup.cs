@@ -120,7 +120,22 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)),
+                         (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService)),
+                         (typeof(IDownloadService), typeof(DownloadService)), (typeof(ICountryService), typeof(CountryService)),
+                         (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
+                         (typeof(Nop.Services.Html.IHtmlFormatter), typeof(Nop.Services.Html.HtmlFormatter)),
+                         (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.StoreMappingSupportedModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
+                         (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -174,6 +189,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
+            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(r => r.Priority))
+                routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }

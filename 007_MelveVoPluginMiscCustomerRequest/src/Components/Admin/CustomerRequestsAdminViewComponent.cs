@@ -22,7 +22,7 @@ public class CustomerRequestsAdminViewComponent : NopViewComponent
 
 	private string GetAdminViewComponentPath(string viewComponentName)
 	{
-		return $"~/Plugins/{CustomerRequestsDefaults.SystemName}/Areas/Admin/Views/Shared/Components/{viewComponentName}/Default.cshtml";
+		return $"~/Plugins/{CustomerRequestDefaults.SystemName}/Areas/Admin/Views/Shared/Components/{viewComponentName}/Default.cshtml";
 	}
 
 	public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData = null)

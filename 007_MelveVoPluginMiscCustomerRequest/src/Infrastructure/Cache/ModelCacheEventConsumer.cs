@@ -13,6 +13,11 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache
         public const string CustomerRequests_Pattern_PrefixCacheKey = "MelveVo.CustomerRequests.";
 
 
+        public const string Conditions_CachePattern = "MelveVo.CustomerRequests.conditions";
+        public const string Manufacturers_CachePattern = "MelveVo.CustomerRequests.manufacturers";
+        public const string Categories_CachePattern = "MelveVo.CustomerRequests.categories";
+        public const string Products_CachePattern = "MelveVo.CustomerRequests.products";
+
         public static CacheKey THEMES_PATH_CacheKey => new CacheKey("MelveVo.CustomerRequests.theme.path");
 
         /// <summary>

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache;
 using Nop.Services.Caching;
 
 namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
@@ -10,6 +11,6 @@ public class RequestTypeCategoryEventConsumer : CacheEventConsumer<RequestTypeCa
 {
     protected override async Task ClearCacheAsync(RequestTypeCategory entity)
     {
-        await RemoveByPrefixAsync("melvevo.custrequests:requesttypecategory:");
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.Categories_CachePattern);
     }
 }

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache;
 using Nop.Services.Caching;
 
 namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
@@ -10,6 +11,6 @@ public class RequestTypeConditionEventConsumer : CacheEventConsumer<RequestTypeC
 {
     protected override async Task ClearCacheAsync(RequestTypeCondition entity)
     {
-        await RemoveByPrefixAsync("melvevo.custrequests:requesttypecondition:");
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.Conditions_CachePattern);
     }
 }

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache;
 using Nop.Services.Caching;
 using Nop.Web.Framework.Models.Cms;
 
@@ -11,7 +12,7 @@ public class RequestTypeEventConsumer : CacheEventConsumer<RequestType>
 {
     protected override async Task ClearCacheAsync(RequestType entity)
     {
-        await RemoveByPrefixAsync("melvevo.custrequests:requesttype:");
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.CustomerRequests_Pattern_PrefixCacheKey);
         await RemoveByPrefixAsync(WidgetModelDefaults.WidgetPrefixCacheKey);
     }
 }

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.CustomerRequests.Domain;
+using MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache;
 using Nop.Services.Caching;
 
 namespace MelveVo.Plugin.Misc.CustomerRequests.Services.Caching;
@@ -10,6 +11,6 @@ public class RequestTypeManufacturerEventConsumer : CacheEventConsumer<RequestTy
 {
     protected override async Task ClearCacheAsync(RequestTypeManufacturer entity)
     {
-        await RemoveByPrefixAsync("melvevo.custrequests:requesttypemanufacturer:");
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.Manufacturers_CachePattern);
     }
 }

@@ -8,6 +8,18 @@ namespace Nop.Core.Domain.Catalog
         public string FullDescription { get; set; }
         public decimal Price { get; set; }
         public bool CallForPrice { get; set; }
+        public decimal OldPrice { get; set; }
+        public int ProductTypeId { get; set; }
+        public ProductType ProductType { get => (ProductType)ProductTypeId; set => ProductTypeId = (int)value; }
+        public int ManageInventoryMethodId { get; set; }
+        public ManageInventoryMethod ManageInventoryMethod { get => (ManageInventoryMethod)ManageInventoryMethodId; set => ManageInventoryMethodId = (int)value; }
+        public int StockQuantity { get; set; }
+        public bool IsFreeShipping { get; set; }
+        public bool AvailableForPreOrder { get; set; }
+        public bool HasTierPrices { get; set; }
+        public bool IsRental { get; set; }
+        public int VendorId { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
         public bool ShowOnHomepage { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
@@ -17,6 +29,7 @@ namespace Nop.Core.Domain.Catalog
     public class Category : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
     {
         public string Name { get; set; }
+        public int ParentCategoryId { get; set; }
         public string Description { get; set; }
         public string MetaTitle { get; set; }
         public string MetaDescription { get; set; }

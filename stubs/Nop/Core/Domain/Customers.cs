@@ -8,6 +8,9 @@ namespace Nop.Core.Domain.Customers
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
+        public string Phone { get; set; }
+        public int CountryId { get; set; }
+        public int StateProvinceId { get; set; }
         public bool Active { get; set; }
         public bool Deleted { get; set; }
         public DateTime CreatedOnUtc { get; set; }

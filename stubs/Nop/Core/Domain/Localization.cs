@@ -108,6 +108,8 @@ namespace Nop.Core.Domain.Media
     {
         public string MimeType { get; set; }
         public string SeoFilename { get; set; }
+        public string AltAttribute { get; set; }
+        public string TitleAttribute { get; set; }
     }
 
     public class PictureBinary : BaseEntity
@@ -122,8 +124,13 @@ namespace Nop.Core.Domain.Messages
     /// <summary>An e-mail waiting to be sent; the stand-in sends none.</summary>
     public class QueuedEmail : BaseEntity
     {
+        public int PriorityId { get; set; }
+        public QueuedEmailPriority Priority { get => (QueuedEmailPriority)PriorityId; set => PriorityId = (int)value; }
         public string From { get; set; }
+        public string FromName { get; set; }
         public string To { get; set; }
+        public string ToName { get; set; }
+        public int EmailAccountId { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public DateTime CreatedOnUtc { get; set; }

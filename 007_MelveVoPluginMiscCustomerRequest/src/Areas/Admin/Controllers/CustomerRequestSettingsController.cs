@@ -1,5 +1,4 @@
 using MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Models;
-using MelveVo.Plugin.Misc.CustomerRequests.Added;
 using MelveVo.Plugin.Misc.CustomerRequests.Logger;
 using MelveVo.Plugin.Misc.CustomerRequests.Services;
 using Microsoft.AspNetCore.Mvc;

@@ -7,7 +7,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Models
     /// <summary>
     /// Represents a condition model
     /// </summary>
-    public class ConditionModel : BaseNopEntityModel
+    public record ConditionModel : BaseNopEntityModel
     {
         #region Ctor
 

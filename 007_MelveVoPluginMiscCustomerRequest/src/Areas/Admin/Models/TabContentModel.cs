@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Misc.CustomerRequests.Areas.Admin.Models
 {
-    public class TabContentModel : BaseNopModel
+    public record TabContentModel : BaseNopModel
     {
         #region Properties
 

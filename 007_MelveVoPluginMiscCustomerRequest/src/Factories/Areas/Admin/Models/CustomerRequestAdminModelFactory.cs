@@ -8,12 +8,12 @@ using MelveVo.Plugin.Misc.CustomerRequests.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;
+using Nop.Services;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Vendors;
 using Nop.Services.Customers;
-using Nop.Services.Extensions;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Stores;
@@ -153,11 +153,11 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
 
             var customerRequests = await _customerRequestService.SearchCustomerRequestsAsync(storeId: searchModel.SearchStoreId,
                 vendorId: searchVendorId,
-                fromCustomerId: 0,
-                requestStatusFromUtc: searchStartDateUtc,
-                requestStatusToUtc: searchEndDateUtc,
-                searchRequestStatusIds: searchRequestStatusIds,
-                searchCustomerEmail: searchModel.SearchCustomerEmail,
+                customerId: 0,
+                createdFromUtc: searchStartDateUtc,
+                createdToUtc: searchEndDateUtc,
+                rsIds: searchRequestStatusIds,
+                customerEmail: searchModel.SearchCustomerEmail,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
             

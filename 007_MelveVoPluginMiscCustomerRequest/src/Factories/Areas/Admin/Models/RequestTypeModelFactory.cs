@@ -206,7 +206,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
 
             //get request types
             var requestTypes = await _customerRequestService.GetAllRequestTypesAsync(
-                page: searchModel.Page - 1,
+                pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize,
                 showHidden: true);
 
@@ -333,7 +333,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
         {
             //get request type products
             var requestTypeProducts = await _customerRequestService.GetRequestTypeProductByRequestTypeIdAsync(requestTypeId: searchModel.RequestTypeId,
-                page: searchModel.Page - 1,
+                pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
 
             //prepare list model
@@ -502,7 +502,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
                 model.RequestTypeAttributeValueSearchModel.RequestTypeAttributeId = model.Id;
 
                 //prepare localized models
-                model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync(
+                model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync<RequestTypeAttributeLocalizedModel>(
                     async (locale, languageId) =>
                     {
                         locale.Name = await _localizationService.GetLocalizedAsync(requestTypeAttribute, x => x.Name, languageId, false, false);
@@ -516,7 +516,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
                 var requestTypeAttributes = (await _customerRequestService.GetRequestTypeAttributesByRequestTypeIdAsync(model.RequestTypeId))
                     .Where(attribute => attribute.Id != requestTypeAttribute.Id && attribute.CanBeUsedAsCondition());
 
-                model.ConditionModel = new RequestTypeConditionModel
+                model.ConditionModel = new ConditionModel
                 {
                     EnableCondition = !string.IsNullOrEmpty(conditionAttributeXml),
                     SelectedAttributeId = selectedAttribute?.Id ?? 0,
@@ -610,7 +610,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
             if (requestTypeAttributeValue != null)
             {
                 //prepare localized models
-                model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync(
+                model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync<RequestTypeAttributeValueLocalizedModel>(
                     async (locale, languageId) =>
                         locale.Name = await _localizationService.GetLocalizedAsync(requestTypeAttributeValue, x => x.Name, languageId, false, false));
 
@@ -775,20 +775,19 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
                 {
                     case (int)ConditionProductAdjustment.Category:
                     case (int)ConditionProductAdjustment.Manufacturer:
-                    case (int)ConditionProductAdjustment.IsNew:
-                    case (int)ConditionProductAdjustment.ShipEnabled:
-                    case (int)ConditionProductAdjustment.TaxExempt:
+                    case (int)ConditionProductAdjustment.PreOrder:
                     case (int)ConditionProductAdjustment.FreeShipping:
-                    case (int)ConditionProductAdjustment.IsTaxExempt:
+                    case (int)ConditionProductAdjustment.HasSpecialPrice:
+                    case (int)ConditionProductAdjustment.HasOldPrice:
+                    case (int)ConditionProductAdjustment.CallForPrice:
                         availableOperators.Add(ConditionOperatorAdjustment.EqualTo);
                         availableOperators.Add(ConditionOperatorAdjustment.NotEqualTo);
                         break;
 
                     case (int)ConditionProductAdjustment.Price:
-                    case (int)ConditionProductAdjustment.Weight:
-                    case (int)ConditionProductAdjustment.Length:
-                    case (int)ConditionProductAdjustment.StockQuantity:
-                    case (int)ConditionProductAdjustment.MinimumStockQuantity:
+                    case (int)ConditionProductAdjustment.Quantity:
+                    case (int)ConditionProductAdjustment.ProductAgeDays:
+                    case (int)ConditionProductAdjustment.HasDiscount:
                         availableOperators.Add(ConditionOperatorAdjustment.EqualTo);
                         availableOperators.Add(ConditionOperatorAdjustment.NotEqualTo);
                         availableOperators.Add(ConditionOperatorAdjustment.LessThan);
@@ -848,30 +847,29 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
                         break;
 
                     case (int)ConditionProductAdjustment.Price:
-                    case (int)ConditionProductAdjustment.Weight:
-                    case (int)ConditionProductAdjustment.Length:
-                    case (int)ConditionProductAdjustment.StockQuantity:
-                    case (int)ConditionProductAdjustment.MinimumStockQuantity:
+                    case (int)ConditionProductAdjustment.Quantity:
+                    case (int)ConditionProductAdjustment.ProductAgeDays:
+                    case (int)ConditionProductAdjustment.HasDiscount:
                         model.ConditionValueComboBox = false;
                         break;
 
-                    case (int)ConditionProductAdjustment.IsNew:
-                    case (int)ConditionProductAdjustment.ShipEnabled:
-                    case (int)ConditionProductAdjustment.TaxExempt:
+                    case (int)ConditionProductAdjustment.PreOrder:
                     case (int)ConditionProductAdjustment.FreeShipping:
-                    case (int)ConditionProductAdjustment.IsTaxExempt:
+                    case (int)ConditionProductAdjustment.HasSpecialPrice:
+                    case (int)ConditionProductAdjustment.HasOldPrice:
+                    case (int)ConditionProductAdjustment.CallForPrice:
 
                         model.AvailableConditionValues.Add(new SelectListItem
                         {
                             Text = "0",
                             Value = "0",
-                            Selected = (model.ConditionOperatorId == 0)
+                            Selected = (model.ConditionValueId == 0)
                         });
                         model.AvailableConditionValues.Add(new SelectListItem
                         {
                             Text = "1",
                             Value = "1",
-                            Selected = (1 == model.ConditionOperatorId)
+                            Selected = (1 == model.ConditionValueId)
                         });
                         model.ConditionValueComboBox = true;
                         break;
@@ -933,32 +931,32 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
             if (searchModel == null)
                 throw new ArgumentNullException(nameof(searchModel));
 
-            var storeId = 0;
-            var customerRoleId = 0;
+            var categoryId = 0;
+            var manufacturerId = 0;
             var entityId = 0;
-            if (searchModel.EntityGroup.Equals("Stores", StringComparison.InvariantCultureIgnoreCase))
+            if (searchModel.EntityGroup.Equals(CustomerRequestDefaults.CategoryEntityGroup, StringComparison.InvariantCultureIgnoreCase))
             {
-                storeId = searchModel.EntityId;
+                categoryId = searchModel.EntityId;
             }
-            if (searchModel.EntityGroup.Equals("CustomerRoles", StringComparison.InvariantCultureIgnoreCase))
+            if (searchModel.EntityGroup.Equals(CustomerRequestDefaults.ManufacturerEntityGroup, StringComparison.InvariantCultureIgnoreCase))
             {
-                customerRoleId = searchModel.EntityId;
+                manufacturerId = searchModel.EntityId;
             }
-            if (searchModel.EntityGroup.Equals("Products", StringComparison.InvariantCultureIgnoreCase))
+            if (searchModel.EntityGroup.Equals(CustomerRequestDefaults.ProductEntityGroup, StringComparison.InvariantCultureIgnoreCase))
             {
                 entityId = searchModel.EntityId;
             }
 
-            if(storeId == 0 && customerRoleId == 0 && entityId == 0)
+            if(categoryId == 0 && manufacturerId == 0 && entityId == 0)
             {
                 return new RequestTypeListModel();
             }
             //get request types
             var requestTypes = await _customerRequestService.GetAllRequestTypesAsync(
-                storeId: storeId,
-                customerRoleId: customerRoleId,
-                entityId: entityId,
-                page: searchModel.Page - 1,
+                categoryId: categoryId,
+                manufacturerId: manufacturerId,
+                productId: entityId,
+                pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize,
                 showHidden: true);
 

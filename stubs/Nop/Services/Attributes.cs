@@ -1,0 +1,315 @@
+// Host stand-in: product and specification attributes, prices and tax, the cart, ACL, e-mail accounts and the queue,
+// downloads, countries, dates and HTML, written from the parts' callers.
+using System.Net;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Security;
+using Nop.Core.Domain.Stores;
+using Nop.Data;
+
+namespace Nop.Services.Catalog
+{
+    public interface IProductAttributeService
+    {
+        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId);
+        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly IRepository<ProductAttribute> _attributeRepository;
+        private readonly IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly IRepository<ProductAttributeValue> _valueRepository;
+        private readonly IRepository<ProductAttributeValuePicture> _valuePictureRepository;
+
+        public ProductAttributeService(IRepository<ProductAttribute> attributeRepository, IRepository<ProductAttributeMapping> mappingRepository,
+            IRepository<ProductAttributeValue> valueRepository, IRepository<ProductAttributeValuePicture> valuePictureRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _valuePictureRepository = valuePictureRepository;
+        }
+
+        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => _attributeRepository.GetByIdAsync(productAttributeId);
+
+        public Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+            Task.FromResult<IList<ProductAttributeMapping>>(_mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
+
+        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId).OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
+
+        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
+            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync();
+        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
+        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId);
+        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly IRepository<SpecificationAttributeOption> _optionRepository;
+        private readonly IRepository<ProductSpecificationAttribute> _productAttributeRepository;
+
+        public SpecificationAttributeService(IRepository<SpecificationAttribute> attributeRepository,
+            IRepository<SpecificationAttributeOption> optionRepository, IRepository<ProductSpecificationAttribute> productAttributeRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+            _productAttributeRepository = productAttributeRepository;
+        }
+
+        public Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() =>
+            Task.FromResult<IList<SpecificationAttribute>>(_attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList());
+
+        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
+            _optionRepository.GetByIdAsync(specificationAttributeOptionId);
+
+        public Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
+            Task.FromResult<IList<SpecificationAttributeOption>>(_optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId)
+                .OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList());
+
+        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
+            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
+    }
+
+    public interface IPriceCalculationService
+    {
+        Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
+    }
+
+    public class PriceCalculationService : IPriceCalculationService
+    {
+        public Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1) =>
+            Task.FromResult(value.PriceAdjustment);
+    }
+}
+
+namespace Nop.Services.Tax
+{
+    public interface ITaxService
+    {
+        Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price);
+    }
+
+    /// <summary>Prices are shown as they are stored: no tax is added.</summary>
+    public class TaxService : ITaxService
+    {
+        public Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price) => Task.FromResult((price, 0m));
+    }
+}
+
+namespace Nop.Services.Orders
+{
+    public interface IShoppingCartService
+    {
+        Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0);
+    }
+
+    public class ShoppingCartService : IShoppingCartService
+    {
+        private readonly IRepository<ShoppingCartItem> _itemRepository;
+
+        public ShoppingCartService(IRepository<ShoppingCartItem> itemRepository) => _itemRepository = itemRepository;
+
+        public Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0)
+        {
+            var typeId = (int?)shoppingCartType;
+            return Task.FromResult<IList<ShoppingCartItem>>(_itemRepository.Table.Where(i => i.CustomerId == customer.Id &&
+                (typeId == null || i.ShoppingCartTypeId == typeId) && (storeId == 0 || i.StoreId == storeId)).ToList());
+        }
+    }
+}
+
+namespace Nop.Services.Security
+{
+    public interface IAclService
+    {
+        Task<IQueryable<TEntity>> ApplyAcl<TEntity>(IQueryable<TEntity> query, Customer customer) where TEntity : BaseEntity, IAclSupported;
+        Task<int[]> GetCustomerRoleIdsWithAccessAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported;
+        Task InsertAclRecordAsync<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported;
+        Task<IList<AclRecord>> GetAclRecordsAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported;
+        Task DeleteAclRecordAsync(AclRecord aclRecord);
+    }
+
+    public class AclService : IAclService
+    {
+        private readonly IRepository<AclRecord> _aclRepository;
+        private readonly IRepository<CustomerCustomerRoleMapping> _roleMappingRepository;
+
+        public AclService(IRepository<AclRecord> aclRepository, IRepository<CustomerCustomerRoleMapping> roleMappingRepository)
+        {
+            _aclRepository = aclRepository;
+            _roleMappingRepository = roleMappingRepository;
+        }
+
+        public Task<IQueryable<TEntity>> ApplyAcl<TEntity>(IQueryable<TEntity> query, Customer customer) where TEntity : BaseEntity, IAclSupported
+        {
+            var name = typeof(TEntity).Name;
+            var roleIds = _roleMappingRepository.Table.Where(m => m.CustomerId == customer.Id).Select(m => m.CustomerRoleId).ToList();
+            var allowed = _aclRepository.Table.Where(a => a.EntityName == name && roleIds.Contains(a.CustomerRoleId)).Select(a => a.EntityId).ToList();
+            return Task.FromResult(query.Where(e => !e.SubjectToAcl || allowed.Contains(e.Id)));
+        }
+
+        public async Task<IList<AclRecord>> GetAclRecordsAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported
+        {
+            var name = typeof(TEntity).Name;
+            return await Task.FromResult(_aclRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == name).ToList());
+        }
+
+        public async Task<int[]> GetCustomerRoleIdsWithAccessAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported =>
+            (await GetAclRecordsAsync(entity)).Select(a => a.CustomerRoleId).ToArray();
+
+        public Task InsertAclRecordAsync<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported =>
+            _aclRepository.InsertAsync(new AclRecord { EntityId = entity.Id, EntityName = typeof(TEntity).Name, CustomerRoleId = customerRoleId });
+
+        public Task DeleteAclRecordAsync(AclRecord aclRecord) => _aclRepository.DeleteAsync(aclRecord);
+    }
+}
+
+namespace Nop.Services.Messages
+{
+    public interface IEmailAccountService
+    {
+        Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId);
+        Task<IList<EmailAccount>> GetAllEmailAccountsAsync();
+    }
+
+    public class EmailAccountService : IEmailAccountService
+    {
+        private readonly IRepository<EmailAccount> _emailAccountRepository;
+
+        public EmailAccountService(IRepository<EmailAccount> emailAccountRepository) => _emailAccountRepository = emailAccountRepository;
+
+        public Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId) => _emailAccountRepository.GetByIdAsync(emailAccountId);
+
+        public Task<IList<EmailAccount>> GetAllEmailAccountsAsync() =>
+            Task.FromResult<IList<EmailAccount>>(_emailAccountRepository.Table.OrderBy(a => a.Id).ToList());
+    }
+
+    public interface IQueuedEmailService
+    {
+        Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
+    }
+
+    public class QueuedEmailService : IQueuedEmailService
+    {
+        private readonly IRepository<QueuedEmail> _queuedEmailRepository;
+
+        public QueuedEmailService(IRepository<QueuedEmail> queuedEmailRepository) => _queuedEmailRepository = queuedEmailRepository;
+
+        public Task InsertQueuedEmailAsync(QueuedEmail queuedEmail) => _queuedEmailRepository.InsertAsync(queuedEmail);
+    }
+}
+
+namespace Nop.Services.Media
+{
+    public interface IDownloadService
+    {
+        Task<Download> GetDownloadByGuidAsync(Guid downloadGuid);
+        Task InsertDownloadAsync(Download download);
+    }
+
+    public class DownloadService : IDownloadService
+    {
+        private readonly IRepository<Download> _downloadRepository;
+
+        public DownloadService(IRepository<Download> downloadRepository) => _downloadRepository = downloadRepository;
+
+        public Task<Download> GetDownloadByGuidAsync(Guid downloadGuid) =>
+            Task.FromResult(downloadGuid == Guid.Empty ? null : _downloadRepository.Table.FirstOrDefault(d => d.DownloadGuid == downloadGuid));
+
+        public Task InsertDownloadAsync(Download download) => _downloadRepository.InsertAsync(download);
+    }
+}
+
+namespace Nop.Services.Directory
+{
+    public interface ICountryService
+    {
+        Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
+    }
+
+    public class CountryService : ICountryService
+    {
+        private readonly IRepository<Country> _countryRepository;
+
+        public CountryService(IRepository<Country> countryRepository) => _countryRepository = countryRepository;
+
+        public Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Country>>(_countryRepository.Table.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Name).ToList());
+    }
+
+    public interface IStateProvinceService
+    {
+        Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false);
+    }
+
+    public class StateProvinceService : IStateProvinceService
+    {
+        private readonly IRepository<StateProvince> _stateProvinceRepository;
+
+        public StateProvinceService(IRepository<StateProvince> stateProvinceRepository) => _stateProvinceRepository = stateProvinceRepository;
+
+        public Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<StateProvince>>(_stateProvinceRepository.Table.Where(s => s.CountryId == countryId && (showHidden || s.Published))
+                .OrderBy(s => s.DisplayOrder).ThenBy(s => s.Name).ToList());
+    }
+}
+
+namespace Nop.Services.Helpers
+{
+    public interface IDateTimeHelper
+    {
+        Task<TimeZoneInfo> GetCurrentTimeZoneAsync();
+        DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone);
+        Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind);
+    }
+
+    /// <summary>Every customer's time zone is the machine's.</summary>
+    public class DateTimeHelper : IDateTimeHelper
+    {
+        public Task<TimeZoneInfo> GetCurrentTimeZoneAsync() => Task.FromResult(TimeZoneInfo.Local);
+
+        public DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone) =>
+            TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dt, DateTimeKind.Unspecified), sourceTimeZone);
+
+        public Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind) =>
+            Task.FromResult(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dt, sourceDateTimeKind), TimeZoneInfo.Local));
+    }
+}
+
+namespace Nop.Services.Html
+{
+    public interface IHtmlFormatter
+    {
+        string FormatText(string text, bool stripTags, bool convertPlainTextToHtml, bool allowHtml, bool allowBBCode, bool resolveLinks, bool addNoFollowTag);
+    }
+
+    public class HtmlFormatter : IHtmlFormatter
+    {
+        public string FormatText(string text, bool stripTags, bool convertPlainTextToHtml, bool allowHtml, bool allowBBCode, bool resolveLinks, bool addNoFollowTag)
+        {
+            if (string.IsNullOrEmpty(text))
+                return string.Empty;
+            if (!allowHtml)
+                text = WebUtility.HtmlEncode(text);
+            if (convertPlainTextToHtml)
+                text = text.Replace("\r\n", "<br />").Replace("\n", "<br />");
+            return text;
+        }
+    }
+}

@@ -1,0 +1,451 @@
+// Host stand-in: grids (search and list models), model factories, events, routes and public models the parts use,
+// written from the parts' callers.
+using System.Reflection;
+using Microsoft.AspNetCore.Html;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.ActionConstraints;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Routing;
+using Nop.Core;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Security;
+using Nop.Core.Domain.Stores;
+using Nop.Data;
+using Nop.Services.Localization;
+using Nop.Services.Security;
+using Nop.Services.Stores;
+using Nop.Web.Framework.Models;
+
+namespace Nop.Web.Framework.Models
+{
+    public partial record BaseSearchModel : BaseNopModel
+    {
+        public int Page => Length > 0 ? Start / Length + 1 : 1;
+        public int PageSize => Length;
+        public int Draw { get; set; }
+        public int Start { get; set; }
+        public int Length { get; set; }
+        public string AvailablePageSizes { get; set; }
+
+        public void SetGridPageSize(int pageSize = 15, string availablePageSizes = null)
+        {
+            if (Length <= 0)
+                Length = pageSize;
+            AvailablePageSizes = availablePageSizes ?? "7, 15, 20, 50, 100";
+        }
+    }
+
+    public abstract partial record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
+    {
+        public IEnumerable<T> Data { get; set; }
+        public int Draw { get; set; }
+        public int RecordsFiltered { get; set; }
+        public int RecordsTotal { get; set; }
+    }
+
+    public interface IAclSupportedModel
+    {
+        IList<int> SelectedCustomerRoleIds { get; set; }
+        IList<SelectListItem> AvailableCustomerRoles { get; set; }
+    }
+
+    public interface IStoreMappingSupportedModel
+    {
+        IList<int> SelectedStoreIds { get; set; }
+        IList<SelectListItem> AvailableStores { get; set; }
+    }
+}
+
+namespace Nop.Web.Framework.Models.Extensions
+{
+    public static class PagedListModelExtensions
+    {
+        public static IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
+            new PagedList<T>(list, searchModel.Page - 1, searchModel.PageSize);
+
+        public static TListModel PrepareToGrid<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
+            IPagedList<TObject> objectList, Func<IEnumerable<TModel>> dataFillFunction)
+            where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
+        {
+            listModel.Data = dataFillFunction().ToList();
+            listModel.Draw = searchModel.Draw;
+            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
+            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
+            return listModel;
+        }
+
+        public static async Task<TListModel> PrepareToGridAsync<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
+            IPagedList<TObject> objectList, Func<IAsyncEnumerable<TModel>> dataFillFunction)
+            where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
+        {
+            listModel.Data = await dataFillFunction().ToListAsync();
+            listModel.Draw = searchModel.Draw;
+            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
+            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
+            return listModel;
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Models.Cms
+{
+    public static class WidgetModelDefaults
+    {
+        public static string WidgetPrefixCacheKey => "Nop.pres.widget";
+    }
+}
+
+namespace Nop.Web.Framework.Extensions
+{
+    public static class SelectListItemExtensions
+    {
+        /// <summary>Whether the list leaves nothing to choose: at most one item besides the "all" item</summary>
+        public static bool SelectionIsNotPossible(this IList<SelectListItem> items, bool ignoreZeroValue = true) =>
+            items == null || items.Count(i => !ignoreZeroValue || !int.TryParse(i.Value, out var v) || v != 0) < 2;
+    }
+}
+
+namespace Nop.Services
+{
+    public static class EnumExtensions
+    {
+        public static async Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true,
+            int[] valuesToExclude = null, bool useLocalization = true) where TEnum : struct
+        {
+            var localizationService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<ILocalizationService>();
+            var items = new List<SelectListItem>();
+            foreach (var value in Enum.GetValues(typeof(TEnum)).Cast<TEnum>().DistinctBy(v => Convert.ToInt32(v)))
+            {
+                var id = Convert.ToInt32(value);
+                if (valuesToExclude?.Contains(id) == true)
+                    continue;
+                items.Add(new SelectListItem
+                {
+                    Value = id.ToString(),
+                    Text = useLocalization ? await localizationService.GetLocalizedEnumAsync(value) : CommonHelper.ConvertEnum(value.ToString())
+                });
+            }
+            return new SelectList(items, "Value", "Text", markCurrentAsSelected ? Convert.ToInt32(enumObj).ToString() : null);
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Factories
+{
+    public interface ILocalizedModelFactory
+    {
+        Task<IList<T>> PrepareLocalizedModelsAsync<T>(Func<T, int, Task> configure = null) where T : ILocalizedLocaleModel, new();
+    }
+
+    public class LocalizedModelFactory : ILocalizedModelFactory
+    {
+        private readonly ILanguageService _languageService;
+
+        public LocalizedModelFactory(ILanguageService languageService) => _languageService = languageService;
+
+        public async Task<IList<T>> PrepareLocalizedModelsAsync<T>(Func<T, int, Task> configure = null) where T : ILocalizedLocaleModel, new()
+        {
+            var locales = new List<T>();
+            foreach (var language in await _languageService.GetAllLanguagesAsync(true))
+            {
+                var locale = new T { LanguageId = language.Id };
+                if (configure != null)
+                    await configure(locale, language.Id);
+                locales.Add(locale);
+            }
+            return locales;
+        }
+    }
+
+    public interface IAclSupportedModelFactory
+    {
+        Task PrepareModelCustomerRolesAsync<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
+            where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported;
+    }
+
+    public class AclSupportedModelFactory : IAclSupportedModelFactory
+    {
+        private readonly IAclService _aclService;
+        private readonly IRepository<CustomerRole> _roleRepository;
+
+        public AclSupportedModelFactory(IAclService aclService, IRepository<CustomerRole> roleRepository)
+        {
+            _aclService = aclService;
+            _roleRepository = roleRepository;
+        }
+
+        public async Task PrepareModelCustomerRolesAsync<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
+            where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported
+        {
+            if (!ignoreAclMappings && entity != null)
+                model.SelectedCustomerRoleIds = (await _aclService.GetCustomerRoleIdsWithAccessAsync(entity)).ToList();
+            foreach (var role in _roleRepository.Table.Where(r => r.Active).OrderBy(r => r.Name).ToList())
+                model.AvailableCustomerRoles.Add(new SelectListItem
+                {
+                    Text = role.Name,
+                    Value = role.Id.ToString(),
+                    Selected = model.SelectedCustomerRoleIds.Contains(role.Id)
+                });
+        }
+    }
+
+    public interface IStoreMappingSupportedModelFactory
+    {
+        Task PrepareModelStoresAsync<TModel, TEntity>(TModel model, TEntity entity, bool ignoreStoreMappings)
+            where TModel : IStoreMappingSupportedModel where TEntity : BaseEntity, IStoreMappingSupported;
+    }
+
+    public class StoreMappingSupportedModelFactory : IStoreMappingSupportedModelFactory
+    {
+        private readonly IStoreService _storeService;
+        private readonly IStoreMappingService _storeMappingService;
+
+        public StoreMappingSupportedModelFactory(IStoreService storeService, IStoreMappingService storeMappingService)
+        {
+            _storeService = storeService;
+            _storeMappingService = storeMappingService;
+        }
+
+        public async Task PrepareModelStoresAsync<TModel, TEntity>(TModel model, TEntity entity, bool ignoreStoreMappings)
+            where TModel : IStoreMappingSupportedModel where TEntity : BaseEntity, IStoreMappingSupported
+        {
+            if (!ignoreStoreMappings && entity != null)
+                model.SelectedStoreIds = _storeMappingService.GetStoresIdsWithAccess(entity).ToList();
+            foreach (var store in await _storeService.GetAllStoresAsync())
+                model.AvailableStores.Add(new SelectListItem
+                {
+                    Text = store.Name,
+                    Value = store.Id.ToString(),
+                    Selected = model.SelectedStoreIds.Contains(store.Id)
+                });
+        }
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Factories
+{
+    public interface IBaseAdminModelFactory
+    {
+        Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null);
+    }
+
+    public class BaseAdminModelFactory : IBaseAdminModelFactory
+    {
+        private readonly IStoreService _storeService;
+
+        public BaseAdminModelFactory(IStoreService storeService) => _storeService = storeService;
+
+        public async Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null)
+        {
+            foreach (var store in await _storeService.GetAllStoresAsync())
+                items.Add(new SelectListItem { Value = store.Id.ToString(), Text = store.Name });
+            if (withSpecialDefaultItem)
+                items.Insert(0, new SelectListItem { Value = "0", Text = defaultItemText ?? "All" });
+        }
+    }
+}
+
+namespace Nop.Web.Models.Customer
+{
+    public enum CustomerNavigationEnum
+    {
+        Info = 0,
+        Orders = 20
+    }
+
+    public partial record CustomerNavigationModel : BaseNopModel
+    {
+        public int SelectedTab { get; set; }
+    }
+}
+
+namespace Nop.Web.Factories
+{
+    using Nop.Web.Models.Customer;
+
+    public interface ICustomerModelFactory
+    {
+        Task<CustomerNavigationModel> PrepareCustomerNavigationModelAsync(CustomerNavigationEnum selectedTabId = 0);
+    }
+
+    public class CustomerModelFactory : ICustomerModelFactory
+    {
+        public Task<CustomerNavigationModel> PrepareCustomerNavigationModelAsync(CustomerNavigationEnum selectedTabId = 0) =>
+            Task.FromResult(new CustomerNavigationModel { SelectedTab = (int)selectedTabId });
+    }
+}
+
+namespace Nop.Web.Models.Catalog
+{
+    public partial record ProductOverviewModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ProductDetailsModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+
+        public partial record ProductAttributeModel : BaseNopEntityModel
+        {
+            public ProductAttributeModel() => Values = new List<ProductAttributeValueModel>();
+
+            public int ProductId { get; set; }
+            public int ProductAttributeId { get; set; }
+            public string Name { get; set; }
+            public string Description { get; set; }
+            public string TextPrompt { get; set; }
+            public bool IsRequired { get; set; }
+            public string DefaultValue { get; set; }
+            public int? SelectedDay { get; set; }
+            public int? SelectedMonth { get; set; }
+            public int? SelectedYear { get; set; }
+            public bool HasCondition { get; set; }
+            public IList<string> AllowedFileExtensions { get; set; } = new List<string>();
+            public Nop.Core.Domain.Catalog.AttributeControlType AttributeControlType { get; set; }
+            public IList<ProductAttributeValueModel> Values { get; set; }
+        }
+
+        public partial record ProductAttributeValueModel : BaseNopEntityModel
+        {
+            public ProductAttributeValueModel() => ImageSquaresPictureModel = new Nop.Web.Models.Media.PictureModel();
+
+            public string Name { get; set; }
+            public string ColorSquaresRgb { get; set; }
+            public Nop.Web.Models.Media.PictureModel ImageSquaresPictureModel { get; set; }
+            public string PriceAdjustment { get; set; }
+            public bool PriceAdjustmentUsePercentage { get; set; }
+            public decimal PriceAdjustmentValue { get; set; }
+            public bool IsPreSelected { get; set; }
+            public int PictureId { get; set; }
+            public bool CustomerEntersQty { get; set; }
+            public int Quantity { get; set; }
+        }
+    }
+
+    public partial record CategoryModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ManufacturerModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Models.Catalog
+{
+    public partial record ProductModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record CategoryModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ManufacturerModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+}
+
+namespace Nop.Web.Framework.Infrastructure
+{
+    public static class AdminWidgetZones
+    {
+        public static string ProductDetailsBlock => "admin_product_details_block";
+        public static string CategoryDetailsBlock => "admin_category_details_block";
+        public static string ManufacturerDetailsBlock => "admin_manufacturer_details_block";
+    }
+}
+
+namespace Nop.Web.Framework.Events
+{
+    public class AdminTabStripCreated
+    {
+        public AdminTabStripCreated(IHtmlHelper helper, string tabStripName)
+        {
+            Helper = helper;
+            TabStripName = tabStripName;
+            BlocksToRender = new List<IHtmlContent>();
+        }
+
+        public IHtmlHelper Helper { get; }
+        public string TabStripName { get; }
+        public IList<IHtmlContent> BlocksToRender { get; set; }
+    }
+
+    public class AdminMenuCreatedEvent
+    {
+        public AdminMenuCreatedEvent(Nop.Web.Framework.Menu.AdminMenuItem rootMenuItem) => RootMenuItem = rootMenuItem;
+
+        public Nop.Web.Framework.Menu.AdminMenuItem RootMenuItem { get; }
+    }
+}
+
+namespace Nop.Web.Framework.Menu
+{
+    public class AdminMenuItem
+    {
+        public string SystemName { get; set; }
+        public string Title { get; set; }
+        public string Url { get; set; }
+        public string IconClass { get; set; }
+        public bool Visible { get; set; } = true;
+        public IList<AdminMenuItem> ChildNodes { get; set; } = new List<AdminMenuItem>();
+    }
+}
+
+namespace Nop.Web.Framework.Mvc.Routing
+{
+    public interface IRouteProvider
+    {
+        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder);
+        int Priority { get; }
+    }
+
+    public abstract class BaseRouteProvider
+    {
+        /// <summary>The language part of the URL; the stand-in has no SEO-friendly language URLs</summary>
+        protected string GetLanguageRoutePattern() => string.Empty;
+    }
+}
+
+namespace Nop.Web.Framework.Controllers
+{
+    /// <summary>Selects the action when the posted form has one of the named fields</summary>
+    public class FormValueRequiredAttribute : ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(RouteContext routeContext, ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.HasFormContentType && _submitButtonNames.Any(name =>
+                request.Form.Keys.Any(key => key.Equals(name, StringComparison.InvariantCultureIgnoreCase)));
+        }
+    }
+}
+
+namespace Nop.Core.Plugins
+{
+    using Nop.Services.Plugins;
+
+    public interface IPluginFinder
+    {
+        PluginDescriptor GetPluginDescriptorBySystemName(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly);
+    }
+
+    public class PluginFinder : IPluginFinder
+    {
+        public PluginDescriptor GetPluginDescriptorBySystemName(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) =>
+            PluginService.Descriptors.FirstOrDefault(d => d.SystemName.Equals(systemName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                          (loadMode != LoadPluginsMode.InstalledOnly || d.Installed));
+    }
+}
