@@ -14,78 +14,6 @@ using Nop.Data;
 
 namespace Nop.Services.Catalog
 {
-    public interface IProductAttributeService
-    {
-        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
-        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId);
-        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
-        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
-    }
-
-    public class ProductAttributeService : IProductAttributeService
-    {
-        private readonly IRepository<ProductAttribute> _attributeRepository;
-        private readonly IRepository<ProductAttributeMapping> _mappingRepository;
-        private readonly IRepository<ProductAttributeValue> _valueRepository;
-        private readonly IRepository<ProductAttributeValuePicture> _valuePictureRepository;
-
-        public ProductAttributeService(IRepository<ProductAttribute> attributeRepository, IRepository<ProductAttributeMapping> mappingRepository,
-            IRepository<ProductAttributeValue> valueRepository, IRepository<ProductAttributeValuePicture> valuePictureRepository)
-        {
-            _attributeRepository = attributeRepository;
-            _mappingRepository = mappingRepository;
-            _valueRepository = valueRepository;
-            _valuePictureRepository = valuePictureRepository;
-        }
-
-        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => _attributeRepository.GetByIdAsync(productAttributeId);
-
-        public Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
-            Task.FromResult<IList<ProductAttributeMapping>>(_mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
-
-        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
-            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId).OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
-
-        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
-            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
-    }
-
-    public interface ISpecificationAttributeService
-    {
-        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync();
-        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
-        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId);
-        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
-    }
-
-    public class SpecificationAttributeService : ISpecificationAttributeService
-    {
-        private readonly IRepository<SpecificationAttribute> _attributeRepository;
-        private readonly IRepository<SpecificationAttributeOption> _optionRepository;
-        private readonly IRepository<ProductSpecificationAttribute> _productAttributeRepository;
-
-        public SpecificationAttributeService(IRepository<SpecificationAttribute> attributeRepository,
-            IRepository<SpecificationAttributeOption> optionRepository, IRepository<ProductSpecificationAttribute> productAttributeRepository)
-        {
-            _attributeRepository = attributeRepository;
-            _optionRepository = optionRepository;
-            _productAttributeRepository = productAttributeRepository;
-        }
-
-        public Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() =>
-            Task.FromResult<IList<SpecificationAttribute>>(_attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList());
-
-        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
-            _optionRepository.GetByIdAsync(specificationAttributeOptionId);
-
-        public Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
-            Task.FromResult<IList<SpecificationAttributeOption>>(_optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId)
-                .OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList());
-
-        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
-            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
-    }
-
     public interface IPriceCalculationService
     {
         Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
@@ -267,28 +195,6 @@ namespace Nop.Services.Directory
         public Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false) =>
             Task.FromResult<IList<StateProvince>>(_stateProvinceRepository.Table.Where(s => s.CountryId == countryId && (showHidden || s.Published))
                 .OrderBy(s => s.DisplayOrder).ThenBy(s => s.Name).ToList());
-    }
-}
-
-namespace Nop.Services.Helpers
-{
-    public interface IDateTimeHelper
-    {
-        Task<TimeZoneInfo> GetCurrentTimeZoneAsync();
-        DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone);
-        Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind);
-    }
-
-    /// <summary>Every customer's time zone is the machine's.</summary>
-    public class DateTimeHelper : IDateTimeHelper
-    {
-        public Task<TimeZoneInfo> GetCurrentTimeZoneAsync() => Task.FromResult(TimeZoneInfo.Local);
-
-        public DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone) =>
-            TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dt, DateTimeKind.Unspecified), sourceTimeZone);
-
-        public Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind) =>
-            Task.FromResult(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dt, sourceDateTimeKind), TimeZoneInfo.Local));
     }
 }
 

@@ -21,6 +21,7 @@ namespace Nop.Services.Security
         public static readonly PermissionRecord DisplayPrices = new() { Name = "Display prices", SystemName = "DisplayPrices", Category = "PublicStore" };
         public static readonly PermissionRecord ManageOrders = new() { Name = "Manage orders", SystemName = "ManageOrders", Category = "Orders" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
+        public static readonly PermissionRecord ManageProducts = new() { Name = "Manage products", SystemName = "ManageProducts", Category = "Catalog" };
     }
 
     public interface IPermissionService

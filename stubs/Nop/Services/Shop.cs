@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,6 +18,18 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Product GetProductById(int productId);
+        Product GetProductBySku(string sku);
+        void UpdateProduct(Product product);
+        int GetTotalStockQuantity(Product product);
+
+        /// <summary>Products not deleted, published unless showHidden; 0 (or a category list of 0 only) means no filter.</summary>
+        IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false);
+
+        void InsertTierPrice(TierPrice tierPrice);
+        void UpdateTierPrice(TierPrice tierPrice);
+        void DeleteTierPrice(TierPrice tierPrice);
         Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
@@ -26,15 +39,52 @@ namespace Nop.Services.Catalog
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<StoreMapping> _storeMappingRepository;
         private readonly IRepository<TierPrice> _tierPriceRepository;
 
-        public ProductService(IRepository<Product> productRepository, IRepository<TierPrice> tierPriceRepository)
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
+            IRepository<TierPrice> tierPriceRepository)
         {
             _productRepository = productRepository;
+            _productCategoryRepository = productCategoryRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+            _storeMappingRepository = storeMappingRepository;
             _tierPriceRepository = tierPriceRepository;
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
+
+        public Product GetProductBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim());
+
+        public void UpdateProduct(Product product) => _productRepository.UpdateAsync(product).GetAwaiter().GetResult();
+
+        public int GetTotalStockQuantity(Product product) => product.StockQuantity;
+
+        public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false)
+        {
+            var categories = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
+            var typeId = (int?)productType;
+            var products = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published) &&
+                (vendorId == 0 || p.VendorId == vendorId) && (typeId == null || p.ProductTypeId == typeId) &&
+                (string.IsNullOrEmpty(keywords) || p.Name.Contains(keywords)) &&
+                (categories.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId))) &&
+                (manufacturerId == 0 || _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId)) &&
+                (storeId == 0 || !p.LimitedToStores || _storeMappingRepository.Table.Any(sm => sm.EntityName == "Product" && sm.EntityId == p.Id && sm.StoreId == storeId)));
+            return new PagedList<Product>(products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
+        }
+
+        public void InsertTierPrice(TierPrice tierPrice) => _tierPriceRepository.InsertAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void UpdateTierPrice(TierPrice tierPrice) => _tierPriceRepository.UpdateAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void DeleteTierPrice(TierPrice tierPrice) => _tierPriceRepository.DeleteAsync(tierPrice).GetAwaiter().GetResult();
 
         public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
             Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
@@ -52,9 +102,109 @@ namespace Nop.Services.Catalog
             Task.FromResult(product.StockQuantity);
     }
 
+    public interface IProductAttributeService
+    {
+        IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId);
+        void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue);
+        IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId);
+        ProductAttributeCombination GetProductAttributeCombinationBySku(string sku);
+        void UpdateProductAttributeCombination(ProductAttributeCombination combination);
+        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+            Task.FromResult(GetProductAttributeMappingsByProductId(productId));
+        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValue> _valueRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValuePicture> _valuePictureRepository;
+
+        public ProductAttributeService(Nop.Core.Data.IRepository<ProductAttributeMapping> mappingRepository,
+            Nop.Core.Data.IRepository<ProductAttributeValue> valueRepository, Nop.Core.Data.IRepository<ProductAttributeCombination> combinationRepository,
+            Nop.Core.Data.IRepository<ProductAttribute> attributeRepository, Nop.Core.Data.IRepository<ProductAttributeValuePicture> valuePictureRepository)
+        {
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _combinationRepository = combinationRepository;
+            _attributeRepository = attributeRepository;
+            _valuePictureRepository = valuePictureRepository;
+        }
+
+        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => Task.FromResult(_attributeRepository.GetById(productAttributeId));
+
+        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId)
+                .OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
+
+        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
+            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
+
+        public IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId) =>
+            _mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList();
+
+        public void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue) => _valueRepository.Update(productAttributeValue);
+
+        public IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId) =>
+            _combinationRepository.Table.Where(c => c.ProductId == productId).OrderBy(c => c.Id).ToList();
+
+        public ProductAttributeCombination GetProductAttributeCombinationBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim());
+
+        public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IList<SpecificationAttribute> GetSpecificationAttributes();
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() => Task.FromResult(GetSpecificationAttributes());
+        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
+        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
+        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+        private readonly Nop.Core.Data.IRepository<ProductSpecificationAttribute> _productAttributeRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository,
+            Nop.Core.Data.IRepository<ProductSpecificationAttribute> productAttributeRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+            _productAttributeRepository = productAttributeRepository;
+        }
+
+        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
+            Task.FromResult(_optionRepository.GetById(specificationAttributeOptionId));
+
+        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
+            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
+
+        public IList<SpecificationAttribute> GetSpecificationAttributes() =>
+            _attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList();
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
+    }
+
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
+
+        /// <summary>The category's path from the top, names joined by the separator.</summary>
+        string GetFormattedBreadCrumb(Category category, string separator = ">>");
         Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
         Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
         Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
@@ -74,6 +224,19 @@ namespace Nop.Services.Catalog
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
 
+        public IList<Category> GetAllCategories(bool showHidden = false) =>
+            _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        public IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false) =>
+            GetAllCategories(showHidden).Where(c => c.ParentCategoryId == parentCategoryId).ToList();
+
+        public string GetFormattedBreadCrumb(Category category, string separator = ">>")
+        {
+            var names = new List<string>();
+            for (var c = category; c != null && names.Count < 100; c = c.ParentCategoryId > 0 ? GetCategoryById(c.ParentCategoryId) : null)
+                names.Insert(0, c.Name);
+            return string.Join($" {separator} ", names);
+        }
         public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
             Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
                 .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
@@ -102,6 +265,7 @@ namespace Nop.Services.Catalog
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
         Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
@@ -121,6 +285,8 @@ namespace Nop.Services.Catalog
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
 
+        public IList<Manufacturer> GetAllManufacturers(bool showHidden = false) =>
+            _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList();
         public Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false) =>
             Task.FromResult<IList<Manufacturer>>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published) &&
                 (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName))).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
@@ -232,6 +398,8 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
+        CustomerRole GetCustomerRoleBySystemName(string systemName);
         Task<Customer> GetCustomerByIdAsync(int customerId);
         Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
@@ -266,6 +434,12 @@ namespace Nop.Services.Customers
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
                              select r).Any());
+
+        public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
+            _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
+
+        public CustomerRole GetCustomerRoleBySystemName(string systemName) =>
+            string.IsNullOrWhiteSpace(systemName) ? null : _roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName);
     }
 }
 
@@ -299,6 +473,7 @@ namespace Nop.Services.Directory
     public interface ICurrencyService
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        Currency GetCurrencyById(int currencyId, bool loadCacheable = true) => GetCurrencyByIdAsync(currencyId).Result;
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
         Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
             Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
@@ -388,6 +563,7 @@ namespace Nop.Services.Stores
     public interface IStoreService
     {
         IList<Store> GetAllStores(bool showHidden = false);
+        Store GetStoreById(int storeId);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
         Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
@@ -400,6 +576,8 @@ namespace Nop.Services.Stores
 
         public IList<Store> GetAllStores(bool showHidden = false) =>
             _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+
+        public Store GetStoreById(int storeId) => _storeRepository.GetByIdAsync(storeId).Result;
     }
 
     public interface IStoreMappingService
@@ -482,5 +660,22 @@ namespace Nop.Services.Common
                 await _attributeRepository.UpdateAsync(attribute);
             }
         }
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }

@@ -106,31 +106,6 @@ namespace Nop.Web.Framework.Extensions
     }
 }
 
-namespace Nop.Services
-{
-    public static class EnumExtensions
-    {
-        public static async Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true,
-            int[] valuesToExclude = null, bool useLocalization = true) where TEnum : struct
-        {
-            var localizationService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<ILocalizationService>();
-            var items = new List<SelectListItem>();
-            foreach (var value in Enum.GetValues(typeof(TEnum)).Cast<TEnum>().DistinctBy(v => Convert.ToInt32(v)))
-            {
-                var id = Convert.ToInt32(value);
-                if (valuesToExclude?.Contains(id) == true)
-                    continue;
-                items.Add(new SelectListItem
-                {
-                    Value = id.ToString(),
-                    Text = useLocalization ? await localizationService.GetLocalizedEnumAsync(value) : CommonHelper.ConvertEnum(value.ToString())
-                });
-            }
-            return new SelectList(items, "Value", "Text", markCurrentAsSelected ? Convert.ToInt32(enumObj).ToString() : null);
-        }
-    }
-}
-
 namespace Nop.Web.Framework.Factories
 {
     public interface ILocalizedModelFactory
@@ -402,34 +377,10 @@ namespace Nop.Web.Framework.Menu
 
 namespace Nop.Web.Framework.Mvc.Routing
 {
-    public interface IRouteProvider
-    {
-        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder);
-        int Priority { get; }
-    }
-
     public abstract class BaseRouteProvider
     {
         /// <summary>The language part of the URL; the stand-in has no SEO-friendly language URLs</summary>
         protected string GetLanguageRoutePattern() => string.Empty;
-    }
-}
-
-namespace Nop.Web.Framework.Controllers
-{
-    /// <summary>Selects the action when the posted form has one of the named fields</summary>
-    public class FormValueRequiredAttribute : ActionMethodSelectorAttribute
-    {
-        private readonly string[] _submitButtonNames;
-
-        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
-
-        public override bool IsValidForRequest(RouteContext routeContext, ActionDescriptor action)
-        {
-            var request = routeContext.HttpContext.Request;
-            return request.HasFormContentType && _submitButtonNames.Any(name =>
-                request.Form.Keys.Any(key => key.Equals(name, StringComparison.InvariantCultureIgnoreCase)));
-        }
     }
 }
 

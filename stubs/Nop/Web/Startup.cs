@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddHttpClient();
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -104,6 +105,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
+            builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
@@ -120,15 +122,15 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext)),
-                         (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
                          (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
                          (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
                          (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IAclService), typeof(AclService)),
                          (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService)),
                          (typeof(IDownloadService), typeof(DownloadService)), (typeof(ICountryService), typeof(CountryService)),
                          (typeof(IStateProvinceService), typeof(StateProvinceService)),
-                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
                          (typeof(Nop.Services.Html.IHtmlFormatter), typeof(Nop.Services.Html.HtmlFormatter)),
                          (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
                          (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
@@ -190,7 +192,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                 startup.Configure(app);
             mapHostRoutes(app);
             foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
-                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(r => r.Priority))
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
                 routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");

@@ -2,19 +2,6 @@
 // countries and the cart, written from the parts' callers.
 namespace Nop.Core.Domain.Catalog
 {
-    public enum ProductType
-    {
-        SimpleProduct = 5,
-        GroupedProduct = 10
-    }
-
-    public enum ManageInventoryMethod
-    {
-        DontManageStock = 0,
-        ManageStock = 1,
-        ManageStockByAttributes = 2
-    }
-
     public enum AttributeControlType
     {
         DropdownList = 1,
@@ -35,65 +22,10 @@ namespace Nop.Core.Domain.Catalog
         public string Description { get; set; }
     }
 
-    public class ProductAttributeMapping : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
-    {
-        public int ProductId { get; set; }
-        public int ProductAttributeId { get; set; }
-        public string TextPrompt { get; set; }
-        public bool IsRequired { get; set; }
-        public int AttributeControlTypeId { get; set; }
-        public AttributeControlType AttributeControlType { get => (AttributeControlType)AttributeControlTypeId; set => AttributeControlTypeId = (int)value; }
-        public int DisplayOrder { get; set; }
-        public string ValidationFileAllowedExtensions { get; set; }
-        public string DefaultValue { get; set; }
-        public string ConditionAttributeXml { get; set; }
-    }
-
-    public class ProductAttributeValue : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
-    {
-        public int ProductAttributeMappingId { get; set; }
-        public string Name { get; set; }
-        public string ColorSquaresRgb { get; set; }
-        public int ImageSquaresPictureId { get; set; }
-        public decimal PriceAdjustment { get; set; }
-        public bool IsPreSelected { get; set; }
-        public int DisplayOrder { get; set; }
-    }
-
     public class ProductAttributeValuePicture : BaseEntity
     {
         public int ProductAttributeValueId { get; set; }
         public int PictureId { get; set; }
-    }
-
-    public class TierPrice : BaseEntity
-    {
-        public int ProductId { get; set; }
-        public int StoreId { get; set; }
-        public int? CustomerRoleId { get; set; }
-        public int Quantity { get; set; }
-        public decimal Price { get; set; }
-    }
-
-    public class SpecificationAttribute : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
-    {
-        public string Name { get; set; }
-        public int DisplayOrder { get; set; }
-    }
-
-    public class SpecificationAttributeOption : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
-    {
-        public int SpecificationAttributeId { get; set; }
-        public string Name { get; set; }
-        public int DisplayOrder { get; set; }
-    }
-
-    public class ProductSpecificationAttribute : BaseEntity
-    {
-        public int ProductId { get; set; }
-        public int SpecificationAttributeOptionId { get; set; }
-        public bool AllowFiltering { get; set; }
-        public bool ShowOnProductPage { get; set; }
     }
 
     public class CatalogSettings : Nop.Core.Configuration.ISettings
