@@ -10,6 +10,9 @@ namespace Nop.Services.Helpers
         /// <summary>The time zone the admin's dates are entered in: the machine's.</summary>
         TimeZoneInfo CurrentTimeZone { get; }
         DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone);
+        Task<TimeZoneInfo> GetCurrentTimeZoneAsync() => Task.FromResult(CurrentTimeZone);
+        Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind) =>
+            Task.FromResult(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dt, sourceDateTimeKind), CurrentTimeZone));
     }
 
     public class DateTimeHelper : IDateTimeHelper
@@ -31,6 +34,14 @@ namespace Nop.Services
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
             var values = Enum.GetValues<TEnum>().Select(e => new { Id = Convert.ToInt32(e), Name = localizationService.GetLocalizedEnum(e) });
             return new SelectList(values, "Id", "Name", markCurrentAsSelected ? Convert.ToInt32(enumObj) : null);
+        }
+
+        /// <summary>The same list; values sharing a number are listed once.</summary>
+        public static Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true) where TEnum : struct, Enum
+        {
+            var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
+            var values = Enum.GetValues<TEnum>().DistinctBy(e => Convert.ToInt32(e)).Select(e => new { Id = Convert.ToInt32(e), Name = localizationService.GetLocalizedEnum(e) });
+            return Task.FromResult(new SelectList(values, "Id", "Name", markCurrentAsSelected ? Convert.ToInt32(enumObj) : null));
         }
     }
 }

@@ -125,7 +125,19 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
                          (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
                          (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
-                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper))
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService)),
+                         (typeof(IDownloadService), typeof(DownloadService)), (typeof(ICountryService), typeof(CountryService)),
+                         (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(Nop.Services.Html.IHtmlFormatter), typeof(Nop.Services.Html.HtmlFormatter)),
+                         (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.StoreMappingSupportedModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
+                         (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 

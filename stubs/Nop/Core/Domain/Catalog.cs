@@ -8,6 +8,9 @@ namespace Nop.Core.Domain.Catalog
         public string FullDescription { get; set; }
         public decimal Price { get; set; }
         public bool CallForPrice { get; set; }
+        public bool IsFreeShipping { get; set; }
+        public bool AvailableForPreOrder { get; set; }
+        public bool IsRental { get; set; }
         public bool ShowOnHomepage { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
@@ -88,6 +91,14 @@ namespace Nop.Core.Domain.Catalog
     {
         public int ProductId { get; set; }
         public int ProductAttributeId { get; set; }
+        public string TextPrompt { get; set; }
+        public bool IsRequired { get; set; }
+        public int AttributeControlTypeId { get; set; }
+        public AttributeControlType AttributeControlType { get => (AttributeControlType)AttributeControlTypeId; set => AttributeControlTypeId = (int)value; }
+        public int DisplayOrder { get; set; }
+        public string ValidationFileAllowedExtensions { get; set; }
+        public string DefaultValue { get; set; }
+        public string ConditionAttributeXml { get; set; }
 
         /// <summary>The mapping's values, read from their table on each access.</summary>
         public virtual ICollection<ProductAttributeValue> ProductAttributeValues =>
@@ -99,6 +110,10 @@ namespace Nop.Core.Domain.Catalog
         public int ProductAttributeMappingId { get; set; }
         public string Name { get; set; }
         public decimal PriceAdjustment { get; set; }
+        public string ColorSquaresRgb { get; set; }
+        public int ImageSquaresPictureId { get; set; }
+        public bool IsPreSelected { get; set; }
+        public int DisplayOrder { get; set; }
     }
 
     public class ProductAttributeCombination : BaseEntity
