@@ -154,6 +154,24 @@ namespace Plugins.Tests
     
 
         [Fact]
+        public async Task AdvancedImportByGtinTakesAPercentageOffTheSourcePriceWithRounding()
+        {
+            var phone = Product("Smart Phone");
+            phone.Gtin = "4006381333931";
+            Update(phone);
+            _host.Insert(new ProductAttributeCombination { ProductId = phone.Id, Gtin = "4006381333948", OverriddenPrice = 700m });
+
+            await PostAsync("ImportPriceFromFile", new Dictionary<string, string>
+            {
+                ["ImportProductKey"] = "Gtin", ["UpdatePrice"] = "true", ["AdvancedUpdating"] = "true", ["ImportFromPriceKey"] = "Price",
+                ["ImportToPriceKey"] = "OldPrice", ["ImportUsePercentage"] = "true", ["ImportPricePercentage"] = "20", ["ImportRoundingXNumberOfDigits"] = "0"
+            }, ("importcsvfile", "4006381333931,999\n4006381333948,710\n"));
+
+            await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice == 710m);
+            Assert.Equal((650m, 799m), (Product("Smart Phone").Price, Product("Smart Phone").OldPrice));
+        }
+
+        [Fact]
         public async Task SimpleImportAddsTierPricesRowByRow()
         {
             var (notebook, phone) = (Product("Notebook 14"), Product("Smart Phone"));
