@@ -4,6 +4,7 @@ using Nop.Core.Domain.Discounts;
 using Nop.Core.Events;
 using Nop.Core.Infrastructure;
 using Nop.Services.Events;
+using MelveVo.Plugin.Misc.Stickers.Infrastructure.Cache;
 using MelveVo.Plugin.Misc.Stickers.Services;
 
 namespace MelveVo.Plugin.Misc.Stickers
@@ -30,7 +31,7 @@ namespace MelveVo.Plugin.Misc.Stickers
             if (product == null)
                 return;
 
-            var prefix = string.Format("Nop.plugins.misc.stickers.product-{0}", product.Id);
+            var prefix = string.Format(ModelCacheEventConsumer.STICKERS_BYPRODUCTID_KEY, product.Id);
             _cacheManager.RemoveByPrefix(prefix);
         }
 
@@ -84,7 +85,7 @@ namespace MelveVo.Plugin.Misc.Stickers
             if (stockQuantityHistory == null)
                 return;
 
-            var prefix = string.Format("Nop.plugins.misc.stickers.product-{0}", stockQuantityHistory.ProductId);
+            var prefix = string.Format(ModelCacheEventConsumer.STICKERS_BYPRODUCTID_KEY, stockQuantityHistory.ProductId);
             _cacheManager.RemoveByPrefix(prefix);
         }
     }

@@ -24,23 +24,23 @@ namespace MelveVo.Plugin.Misc.Stickers
             builder.RegisterType<StickerModelFactory>().As<IStickerModelFactory>().InstancePerLifetimeScope();
             builder.RegisterType<StickerService>().As<IStickerService>().InstancePerLifetimeScope();
 
-            builder.RegisterType<EfRepository<StickerRecord>>().As<IRepository<StickerRecord>>()
+            builder.RegisterType<EfRepository<StickerRecord>>().As<Nop.Core.Data.IRepository<StickerRecord>>()
                 .WithParameter(ResolvedParameter.ForNamed<IDbContext>(STICKERS_CONTEXT_NAME))
                 .InstancePerLifetimeScope();
 
-            builder.RegisterType<EfRepository<StickerProduct>>().As<IRepository<StickerProduct>>()
+            builder.RegisterType<EfRepository<StickerProduct>>().As<Nop.Core.Data.IRepository<StickerProduct>>()
                 .WithParameter(ResolvedParameter.ForNamed<IDbContext>(STICKERS_CONTEXT_NAME))
                 .InstancePerLifetimeScope();
 
-            builder.RegisterType<EfRepository<StickerCategory>>().As<IRepository<StickerCategory>>()
+            builder.RegisterType<EfRepository<StickerCategory>>().As<Nop.Core.Data.IRepository<StickerCategory>>()
                 .WithParameter(ResolvedParameter.ForNamed<IDbContext>(STICKERS_CONTEXT_NAME))
                 .InstancePerLifetimeScope();
 
-            builder.RegisterType<EfRepository<StickerManufacturer>>().As<IRepository<StickerManufacturer>>()
+            builder.RegisterType<EfRepository<StickerManufacturer>>().As<Nop.Core.Data.IRepository<StickerManufacturer>>()
                 .WithParameter(ResolvedParameter.ForNamed<IDbContext>(STICKERS_CONTEXT_NAME))
                 .InstancePerLifetimeScope();
 
-            builder.RegisterType<EfRepository<StickerCondition>>().As<IRepository<StickerCondition>>()
+            builder.RegisterType<EfRepository<StickerCondition>>().As<Nop.Core.Data.IRepository<StickerCondition>>()
                 .WithParameter(ResolvedParameter.ForNamed<IDbContext>(STICKERS_CONTEXT_NAME))
                 .InstancePerLifetimeScope();
 

@@ -21,7 +21,6 @@ using Nop.Services.Plugins;
 using Nop.Services.Security;
 using Nop.Web.Framework.Infrastructure;
 using Nop.Web.Framework.Menu;
-using MelveVo.Plugin.Misc.Stickers.Areas.Admin.Models;
 using MelveVo.Plugin.Misc.Stickers.Data;
 using MelveVo.Plugin.Misc.Stickers.Domain;
 using MelveVo.Plugin.Misc.Stickers.Logger;
@@ -62,7 +61,7 @@ namespace MelveVo.Plugin.Misc.Stickers
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/Sticker/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/StickersSettings/Configure";
         }
 
         #region Methods
@@ -81,7 +80,7 @@ namespace MelveVo.Plugin.Misc.Stickers
                 var zones = new List<string> { "" };
                 try
                 {
-                    using (var reader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath("~/Plugins/MelveVo.Stickers/Data/WidgetZones.xml")))
+                    using (var reader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath("~/Plugins/Misc.Stickers/Data/WidgetZones.xml")))
                     {
                         reader.XmlResolver = null;
                         while (reader.Read())
@@ -183,7 +182,7 @@ namespace MelveVo.Plugin.Misc.Stickers
                 Title = localizationService.GetResource("Plugins.Misc.Stickers.Records"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/StickerRecords/List",
+                Url = "Admin/StickersAdmin/List",
 
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
@@ -198,7 +197,7 @@ namespace MelveVo.Plugin.Misc.Stickers
                 Title = localizationService.GetResource("Plugins.Misc.Stickers.DataRecords"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/StickerDataRecords/List",
+                Url = "Admin/StickersSettings/Configure",
 
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },

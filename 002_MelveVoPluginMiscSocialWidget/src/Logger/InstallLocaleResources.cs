@@ -15,7 +15,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Logger
         private readonly string _languageCulture;
         private readonly bool _updateresources;
 
-        public InstallLocaleResources(string languageCulture, bool updateresources)
+        public InstallLocaleResources(string languageCulture, bool updateresources = false, bool resetCache = false)
         {
             _languageCulture = languageCulture;
             _updateresources = updateresources;

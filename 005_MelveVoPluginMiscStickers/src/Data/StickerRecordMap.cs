@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.Stickers.Domain;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Nop.Data.Mapping;
 

@@ -91,7 +91,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Data
         /// <returns>An IQueryable representing the raw SQL query</returns>
         public virtual IQueryable<TQuery> QueryFromSql<TQuery>(string sql, params object[] parameters) where TQuery : class
         {
-            return this.Query<TQuery>().FromSql(CreateSqlWithParameters(sql, parameters), parameters);
+            return Database.SqlQueryRaw<TQuery>(CreateSqlWithParameters(sql, parameters), parameters);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Data
         /// <returns>An IQueryable representing the raw SQL query</returns>
         public virtual IQueryable<TEntity> EntityFromSql<TEntity>(string sql, params object[] parameters) where TEntity : BaseEntity
         {
-            return this.Set<TEntity>().FromSql(CreateSqlWithParameters(sql, parameters), parameters);
+            return this.Set<TEntity>().FromSqlRaw(CreateSqlWithParameters(sql, parameters), parameters);
         }
 
         /// <summary>
@@ -111,12 +111,12 @@ namespace MelveVo.Plugin.Misc.Stickers.Data
         /// <param name="sql">The SQL to execute</param>
         /// <param name="parameters">Parameters to use with the SQL</param>
         /// <returns>The number of rows affected</returns>
-        public virtual int ExecuteSqlCommand(RawSqlString sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters)
+        public virtual int ExecuteSqlCommand(string sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters)
         {
             //use with transaction
             using (var transaction = Database.BeginTransaction())
             {
-                var result = Database.ExecuteSqlCommand(sql, parameters);
+                var result = Database.ExecuteSqlRaw(sql, parameters);
                 transaction.Commit();
                 return result;
             }
@@ -162,6 +162,13 @@ namespace MelveVo.Plugin.Misc.Stickers.Data
         private void UninstallData()
         {
             var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+            if (!(EngineContext.Current.Resolve<INopDataProvider>() is Nop.Data.DataProviders.MsSqlNopDataProvider))
+            {
+                //the script is T-SQL: other providers drop the plugin's tables
+                foreach (var entityType in Model.GetEntityTypes().OrderBy(e => e.ClrType == typeof(StickerRecord)))
+                    this.ExecuteSqlCommand($"DROP TABLE IF EXISTS \"{entityType.GetTableName()}\"");
+                return;
+            }
             this.ExecuteSqlScriptFromFile(fileProvider.MapPath("~/Plugins/Misc.Stickers/Install/SQL/UninstallDataScript.sql"));
         }
 
@@ -170,7 +177,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Data
         /// </summary>
         public void UpdateInstallationScript(int version)
         {
-            var localeResourcesProvider = new Logger.InstallLocaleResources(DormeFenDefaults.PluginSystemName, resetCache: false);
+            var localeResourcesProvider = new InstallLocaleResources(DormeFenDefaults.PluginSystemName, resetCache: false);
             localeResourcesProvider.Update();
 
             var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();

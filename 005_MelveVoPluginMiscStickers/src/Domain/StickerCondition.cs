@@ -32,7 +32,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Domain
             get => 
                 ((ConditionTypeAdjustment) this.ConditionTypeId);
             set => 
-                (this.ConditionTypeId = (int) value);
+                this.ConditionTypeId = (int) value;
         }
 
         public ConditionOperatorAdjustment ConditionOperator
@@ -40,7 +40,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Domain
             get => 
                 ((ConditionOperatorAdjustment) this.ConditionOperatorId);
             set => 
-                (this.ConditionOperatorId = (int) value);
+                this.ConditionOperatorId = (int) value;
         }
     }
 }

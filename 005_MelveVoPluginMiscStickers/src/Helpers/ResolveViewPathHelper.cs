@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Helpers
     {
         public static string GetPluginFolder()
         {
-            return "Plugins/MelveVo.Misc.Stickers";
+            return "~/Plugins/Misc.Stickers";
         }
 
         public static string GetThemesCSSPath(string file)

@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models
 
 {
 
-    public class CarouselModel : BaseNopModel
+    public record CarouselModel : BaseNopModel
 
     {
 

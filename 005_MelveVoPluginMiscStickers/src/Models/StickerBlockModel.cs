@@ -12,7 +12,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models
 
 {
 
-    public class StickerBlockModel : BaseNopModel
+    public record StickerBlockModel : BaseNopModel
 
     {
 
@@ -50,7 +50,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models
 
 
 
-        public class StickerModel : BaseNopEntityModel
+        public record StickerModel : BaseNopEntityModel
 
         {
 

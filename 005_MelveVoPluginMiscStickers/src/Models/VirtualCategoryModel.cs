@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models
 
 {
 
-    public class VirtualCategoryModel : BaseNopEntityModel
+    public record VirtualCategoryModel : BaseNopEntityModel
 
     {
 

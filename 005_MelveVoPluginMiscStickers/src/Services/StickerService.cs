@@ -55,13 +55,13 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
 
         #region fields
         /// repositories
-        private readonly IRepository<StickerRecord> _stickerRepository;
-        private readonly IRepository<StickerProduct> _stickerProductRepository;
-        private readonly IRepository<StickerCategory> _stickerCategoryRepository;
-        private readonly IRepository<StickerManufacturer> _stickerManufacturerRepository;
-        private readonly IRepository<StickerCondition> _stickerConditionRepository;
-        private readonly IRepository<Nop.Core.Domain.Security.AclRecord> _aclRepository;
-        private readonly IRepository<StoreMapping> _storeMappingRepository;
+        private readonly Nop.Core.Data.IRepository<StickerRecord> _stickerRepository;
+        private readonly Nop.Core.Data.IRepository<StickerProduct> _stickerProductRepository;
+        private readonly Nop.Core.Data.IRepository<StickerCategory> _stickerCategoryRepository;
+        private readonly Nop.Core.Data.IRepository<StickerManufacturer> _stickerManufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<StickerCondition> _stickerConditionRepository;
+        private readonly Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> _aclRepository;
+        private readonly Nop.Core.Data.IRepository<StoreMapping> _storeMappingRepository;
         /// services
         private readonly IProductService _productService;
         private readonly ICategoryService _categoryService;
@@ -80,13 +80,13 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
 
         #region ctor
 
-        public StickerService(IRepository<StickerRecord> stickermaprepository,
-            IRepository<StickerProduct> stickerProductmaprepository,
-            IRepository<StickerCategory> stickerCategoryMapRepository,
-            IRepository<StickerManufacturer> stickerManufacturerMapRepository,
-            IRepository<StickerCondition> stickerConditionMapRepository,
-            IRepository<Nop.Core.Domain.Security.AclRecord> aclRepository,
-            IRepository<StoreMapping> storeMappingRepository,
+        public StickerService(Nop.Core.Data.IRepository<StickerRecord> stickermaprepository,
+            Nop.Core.Data.IRepository<StickerProduct> stickerProductmaprepository,
+            Nop.Core.Data.IRepository<StickerCategory> stickerCategoryMapRepository,
+            Nop.Core.Data.IRepository<StickerManufacturer> stickerManufacturerMapRepository,
+            Nop.Core.Data.IRepository<StickerCondition> stickerConditionMapRepository,
+            Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> aclRepository,
+            Nop.Core.Data.IRepository<StoreMapping> storeMappingRepository,
             IProductService productService,
             ICategoryService categoryService,
             IManufacturerService manufacturerService,
@@ -371,7 +371,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerCategoryRepository.Delete(stickerCategory);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityDeleted(stickerCategory);
@@ -392,7 +392,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerCategoryRepository.Insert(stickerCategory);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityInserted(stickerCategory);
@@ -412,7 +412,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerCategoryRepository.Update(stickerCategory);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityUpdated(stickerCategory);
@@ -555,7 +555,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerConditionRepository.Delete(stickerCondition);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityDeleted(stickerCondition);
@@ -575,7 +575,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerConditionRepository.Insert(stickerCondition);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityInserted(stickerCondition);
@@ -594,7 +594,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             _stickerConditionRepository.Update(stickerCondition);
 
             //cache
-            _cacheManager.RemoveByPrefix(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY);
+            _cacheManager.RemoveByPrefix(STICKERS_PATTERN_KEY);
 
             //event notification
             _eventPublisher.EntityUpdated(stickerCondition);
@@ -619,6 +619,9 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             }
             if (pageSize == int.MaxValue)
                 pageSize = 2147483646;
+
+            if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
+                return LoadAllProductsBySticker(systemName, storeId, orderBy, customerRoleIds, pageIndex, pageSize);
 
             //prepare parameters
             var pSystemName = _dataProvider.GetParameter();
@@ -706,7 +709,9 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
 
                 try
                 {
-                    stickerProductRecord = dbContext.EntityFromSql<StickerRecord>("ProductFilterByStickers", pProductId, pStoreId, pCustomerRoleIds).ToList();
+                    stickerProductRecord = _dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider
+                        ? dbContext.EntityFromSql<StickerRecord>("ProductFilterByStickers", pProductId, pStoreId, pCustomerRoleIds).ToList()
+                        : FilterStickersByProduct(productId, storeId, customerRoleIds);
                 }
                 catch (Exception ex)
                 {
@@ -773,7 +778,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
                                             valid = true;
                                             break;
                                         }
-                                        else if (condition.ConditionOperatorId == 1 && isOnSale != yes)
+                                        else if (condition.ConditionOperatorId == 1 && isOnSale == yes)
                                         {
                                             valid = true;
                                             break;
@@ -789,7 +794,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
                                             valid = true;
                                             break;
                                         }
-                                        else if (condition.ConditionOperatorId == 1 && isOnSale1 != yes1)
+                                        else if (condition.ConditionOperatorId == 1 && isOnSale1 == yes1)
                                         {
                                             valid = true;
                                             break;

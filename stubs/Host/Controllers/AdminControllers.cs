@@ -1,7 +1,10 @@
 // Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope).
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
+using Nop.Data;
+using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Events;
 using Nop.Services.Plugins;
@@ -39,6 +42,31 @@ namespace Nop.Web.Areas.Admin.Controllers
                 await NopHostExtensions.UninstallPluginAsync(descriptor);
             return RedirectToAction(nameof(List));
         }
+    }
+
+    /// <summary>The edit pages of products, categories and manufacturers, as far as they render the admin widget zones and tab strip.</summary>
+    public class ProductController : BaseAdminController
+    {
+        public IActionResult Edit(int id, [FromServices] IRepository<Product> repository) =>
+            repository.Table.FirstOrDefault(p => p.Id == id) is { } product
+                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ProductModel { Id = product.Id, Name = product.Name, Price = product.Price, Published = product.Published })
+                : NotFound();
+    }
+
+    public class CategoryController : BaseAdminController
+    {
+        public IActionResult Edit(int id, [FromServices] IRepository<Category> repository) =>
+            repository.Table.FirstOrDefault(c => c.Id == id) is { } category
+                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new CategoryModel { Id = category.Id, Name = category.Name })
+                : NotFound();
+    }
+
+    public class ManufacturerController : BaseAdminController
+    {
+        public IActionResult Edit(int id, [FromServices] IRepository<Manufacturer> repository) =>
+            repository.Table.FirstOrDefault(m => m.Id == id) is { } manufacturer
+                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ManufacturerModel { Id = manufacturer.Id, Name = manufacturer.Name })
+                : NotFound();
     }
 
     public class CommonController : BaseAdminController

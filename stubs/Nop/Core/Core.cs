@@ -49,6 +49,12 @@ namespace Nop.Core
         public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
     }
 
+    public static class MimeTypes
+    {
+        public const string ImagePng = "image/png";
+        public const string TextPlain = "text/plain";
+    }
+
     public interface IPagedList<T> : IList<T>
     {
         int PageIndex { get; }
@@ -65,6 +71,17 @@ namespace Nop.Core
             PageIndex = pageIndex;
             PageSize = pageSize;
             AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        /// <summary>A page of a query; with getOnlyTotalCount only the count is read.</summary>
+        public PagedList(IQueryable<T> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false)
+        {
+            pageSize = Math.Max(pageSize, 1);
+            TotalCount = source.Count();
+            PageIndex = pageIndex;
+            PageSize = pageSize;
+            if (!getOnlyTotalCount)
+                AddRange(source.Skip(pageIndex * pageSize).Take(pageSize).ToList());
         }
 
         public int PageIndex { get; }

@@ -12,6 +12,7 @@ namespace Nop.Data
         DbSet<TEntity> Set<TEntity>() where TEntity : BaseEntity;
         int SaveChanges();
         int ExecuteSqlCommand(string sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters);
+        IQueryable<TEntity> EntityFromSql<TEntity>(string sql, params object[] parameters) where TEntity : BaseEntity;
     }
 
     /// <summary>The host's default context; the host's own tables are reached through the repositories.</summary>
@@ -23,6 +24,9 @@ namespace Nop.Data
 
         public int ExecuteSqlCommand(string sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters) =>
             Database.ExecuteSqlRaw(sql, parameters);
+
+        public IQueryable<TEntity> EntityFromSql<TEntity>(string sql, params object[] parameters) where TEntity : BaseEntity =>
+            Set<TEntity>().FromSqlRaw(sql, parameters);
     }
 
     /// <summary>Sync repository over a part's own context; the part's services publish the entity events.</summary>
@@ -59,8 +63,17 @@ namespace Nop.Data
 
     public interface INopDataProvider { }
 
+    /// <summary>The sync-era data provider: makes the parameters of a part's raw SQL.</summary>
+    public interface IDataProvider
+    {
+        System.Data.Common.DbParameter GetParameter();
+    }
+
     /// <summary>The stand-in's provider: one SQLite file.</summary>
-    public class SqLiteNopDataProvider : INopDataProvider { }
+    public class SqLiteNopDataProvider : INopDataProvider, IDataProvider
+    {
+        public System.Data.Common.DbParameter GetParameter() => new Microsoft.Data.Sqlite.SqliteParameter();
+    }
 }
 
 namespace Nop.Data.DataProviders

@@ -57,6 +57,39 @@ namespace Nop.Services.Localization
             int languageId, string value) where TSettings : ISettings, new();
     }
 
+    public interface ILocalizedEntityService
+    {
+        void SaveLocalizedValue<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity;
+    }
+
+    /// <summary>Stores an entity's value for a language; an empty value removes it.</summary>
+    public class LocalizedEntityService : ILocalizedEntityService
+    {
+        private readonly Nop.Core.Data.IRepository<LocalizedProperty> _localizedPropertyRepository;
+
+        public LocalizedEntityService(Nop.Core.Data.IRepository<LocalizedProperty> localizedPropertyRepository) => _localizedPropertyRepository = localizedPropertyRepository;
+
+        public void SaveLocalizedValue<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity
+        {
+            var keyGroup = typeof(T).Name;
+            var key = ((MemberExpression)keySelector.Body).Member.Name;
+            var property = _localizedPropertyRepository.Table.FirstOrDefault(lp =>
+                lp.EntityId == entity.Id && lp.LocaleKeyGroup == keyGroup && lp.LocaleKey == key && lp.LanguageId == languageId);
+            if (property == null)
+            {
+                if (!string.IsNullOrEmpty(localeValue))
+                    _localizedPropertyRepository.Insert(new LocalizedProperty { EntityId = entity.Id, LocaleKeyGroup = keyGroup, LocaleKey = key, LanguageId = languageId, LocaleValue = localeValue });
+            }
+            else if (string.IsNullOrEmpty(localeValue))
+                _localizedPropertyRepository.Delete(property);
+            else
+            {
+                property.LocaleValue = localeValue;
+                _localizedPropertyRepository.Update(property);
+            }
+        }
+    }
+
     /// <summary>Reads resources and localized values from the database, without a cache.</summary>
     public class LocalizationService : ILocalizationService
     {
@@ -172,6 +205,24 @@ namespace Nop.Services.Localization
                 property.LocaleValue = value;
                 await _localizedPropertyRepository.UpdateAsync(property);
             }
+        }
+    }
+}
+
+namespace Nop.Services
+{
+    public static class EnumExtensions
+    {
+        /// <summary>The enum's values as list items named by their localized names.</summary>
+        public static IEnumerable<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> ToSelectList<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true) where TEnum : struct
+        {
+            var localizationService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Services.Localization.ILocalizationService>();
+            return Enum.GetValues(typeof(TEnum)).Cast<TEnum>().Select(value => new Microsoft.AspNetCore.Mvc.Rendering.SelectListItem
+            {
+                Text = localizationService.GetLocalizedEnum(value),
+                Value = Convert.ToInt32(value).ToString(),
+                Selected = markCurrentAsSelected && value.Equals(enumObj)
+            }).ToList();
         }
     }
 }

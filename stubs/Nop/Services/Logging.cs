@@ -111,6 +111,8 @@ namespace Nop.Core.Caching
     public interface IStaticCacheManager
     {
         T Get<T>(string key, Func<T> acquire);
+        T Get<T>(string key, Func<T> acquire, int? cacheTime) => Get(key, acquire);
+        bool IsSet(string key);
         void RemoveByPrefix(string prefix);
     }
 
@@ -120,6 +122,8 @@ namespace Nop.Core.Caching
         private readonly ConcurrentDictionary<string, object> _values = new();
 
         public T Get<T>(string key, Func<T> acquire) => (T)_values.GetOrAdd(key, _ => acquire());
+
+        public bool IsSet(string key) => _values.ContainsKey(key);
 
         public void RemoveByPrefix(string prefix)
         {

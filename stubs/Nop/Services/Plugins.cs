@@ -172,3 +172,22 @@ namespace Nop.Services.Cms
         }
     }
 }
+
+namespace Nop.Core.Plugins
+{
+    /// <summary>The older name of the plugin service, as older parts call it.</summary>
+    public interface IPluginFinder
+    {
+        Nop.Services.Plugins.PluginDescriptor GetPluginDescriptorBySystemName(string systemName, Nop.Services.Plugins.LoadPluginsMode loadMode = Nop.Services.Plugins.LoadPluginsMode.InstalledOnly);
+    }
+
+    public class PluginFinder : IPluginFinder
+    {
+        private readonly Nop.Services.Plugins.IPluginService _pluginService;
+
+        public PluginFinder(Nop.Services.Plugins.IPluginService pluginService) => _pluginService = pluginService;
+
+        public Nop.Services.Plugins.PluginDescriptor GetPluginDescriptorBySystemName(string systemName, Nop.Services.Plugins.LoadPluginsMode loadMode = Nop.Services.Plugins.LoadPluginsMode.InstalledOnly) =>
+            _pluginService.GetPluginDescriptorBySystemName<Nop.Services.Plugins.IPlugin>(systemName, loadMode);
+    }
+}

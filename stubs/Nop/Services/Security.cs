@@ -44,6 +44,34 @@ namespace Nop.Services.Security
     }
 }
 
+namespace Nop.Services.Security
+{
+    public interface IAclService
+    {
+        IList<Nop.Core.Domain.Security.AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported;
+        void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported;
+        void DeleteAclRecord(Nop.Core.Domain.Security.AclRecord aclRecord);
+    }
+
+    public class AclService : IAclService
+    {
+        private readonly Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> _aclRepository;
+
+        public AclService(Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> aclRepository) => _aclRepository = aclRepository;
+
+        public IList<Nop.Core.Domain.Security.AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported
+        {
+            var entityName = typeof(T).Name;
+            return _aclRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == entityName).ToList();
+        }
+
+        public void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported =>
+            _aclRepository.Insert(new Nop.Core.Domain.Security.AclRecord { EntityId = entity.Id, EntityName = typeof(T).Name, CustomerRoleId = customerRoleId });
+
+        public void DeleteAclRecord(Nop.Core.Domain.Security.AclRecord aclRecord) => _aclRepository.Delete(aclRecord);
+    }
+}
+
 namespace Nop.Services.Messages
 {
     public enum NotifyType

@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,20 +18,53 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Product GetProductById(int productId);
+        int GetTotalStockQuantity(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        IList<Product> GetAllProductsDisplayedOnHomepage();
+        IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null, int manufacturerId = 0,
+            int storeId = 0, string keywords = null, bool showHidden = false);
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
 
-        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository)
+        {
+            _productRepository = productRepository;
+            _productCategoryRepository = productCategoryRepository;
+        }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Product GetProductById(int productId) => _productRepository.GetByIdAsync(productId).Result;
+
+        public int GetTotalStockQuantity(Product product, bool useReservedQuantity = true, int warehouseId = 0) => product.StockQuantity;
+
+        public IList<Product> GetAllProductsDisplayedOnHomepage() =>
+            _productRepository.Table.Where(p => p.ShowOnHomepage && p.Published && !p.Deleted).OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList();
+
+        /// <summary>Published products, by category, manufacturer and name words; the stand-in has one store and no ACL on products.</summary>
+        public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null, int manufacturerId = 0,
+            int storeId = 0, string keywords = null, bool showHidden = false)
+        {
+            var query = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published));
+            if (categoryIds?.Any(id => id > 0) == true)
+                query = query.Where(p => _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categoryIds.Contains(pc.CategoryId)));
+            if (manufacturerId > 0)
+                query = query.Where(p => EngineContext.Current.Resolve<IRepository<ProductManufacturer>>().Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId));
+            if (!string.IsNullOrWhiteSpace(keywords))
+                query = query.Where(p => p.Name.Contains(keywords));
+            return new PagedList<Product>(query.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
+        }
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        IList<Category> GetAllCategories(int storeId = 0, bool showHidden = false, bool loadCacheableCopy = true);
+        string GetFormattedBreadCrumb(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
     }
 
     public class CategoryService : ICategoryService
@@ -40,11 +74,19 @@ namespace Nop.Services.Catalog
         public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+
+        public IList<Category> GetAllCategories(int storeId = 0, bool showHidden = false, bool loadCacheableCopy = true) =>
+            _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        /// <summary>The stand-in's categories have no parents: the crumb is the name.</summary>
+        public string GetFormattedBreadCrumb(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0) =>
+            category?.Name ?? string.Empty;
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
@@ -54,6 +96,58 @@ namespace Nop.Services.Catalog
         public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+
+        public IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            new PagedList<Manufacturer>(_manufacturerRepository.Table
+                .Where(m => !m.Deleted && (showHidden || m.Published) && (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName)))
+                .OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList(), pageIndex, pageSize);
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex = 0, int pageSize = int.MaxValue);
+        SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOption);
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+        }
+
+        public IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex = 0, int pageSize = int.MaxValue) =>
+            new PagedList<SpecificationAttribute>(_attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList(), pageIndex, pageSize);
+
+        public SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOption) =>
+            _optionRepository.GetById(specificationAttributeOption);
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
+    }
+
+    public static class TierPriceExtensions
+    {
+        public static IEnumerable<TierPrice> FilterByStore(this IEnumerable<TierPrice> source, int storeId) =>
+            source.Where(tp => tp.StoreId == 0 || tp.StoreId == storeId);
+
+        public static IEnumerable<TierPrice> FilterForCustomer(this IEnumerable<TierPrice> source, Customer customer)
+        {
+            var roleIds = customer?.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList() ?? new List<int>();
+            return source.Where(tp => !tp.CustomerRoleId.HasValue || roleIds.Contains(tp.CustomerRoleId.Value));
+        }
+
+        public static IEnumerable<TierPrice> FilterByDate(this IEnumerable<TierPrice> source, DateTime? date = null)
+        {
+            var now = date ?? DateTime.UtcNow;
+            return source.Where(tp => (!tp.StartDateTimeUtc.HasValue || tp.StartDateTimeUtc <= now) && (!tp.EndDateTimeUtc.HasValue || tp.EndDateTimeUtc >= now));
+        }
     }
 
     public interface IPriceFormatter
@@ -151,6 +245,7 @@ namespace Nop.Services.Customers
 {
     public interface ICustomerService
     {
+        IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
     }
@@ -169,6 +264,9 @@ namespace Nop.Services.Customers
             _mappingRepository = mappingRepository;
         }
 
+        public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
+            _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
+
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
 
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
@@ -184,7 +282,16 @@ namespace Nop.Services.Discounts
     public interface IDiscountService
     {
         Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        IList<Discount> GetAllDiscounts(DiscountType? discountType = null, string couponCode = null, string discountName = null, bool showHidden = false) =>
+            GetAllDiscountsAsync(discountType).Result;
         Task InsertDiscountAsync(Discount discount);
+        Discount GetDiscountById(int discountId);
+        DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+    }
+
+    public class DiscountValidationResult
+    {
+        public bool IsValid { get; set; }
     }
 
     public class DiscountService : IDiscountService
@@ -201,6 +308,19 @@ namespace Nop.Services.Discounts
         }
 
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+
+        public Discount GetDiscountById(int discountId) => _discountRepository.GetByIdAsync(discountId).Result;
+
+        /// <summary>Valid within its dates; the stand-in has no coupon codes and no other requirements.</summary>
+        public DiscountValidationResult ValidateDiscount(Discount discount, Customer customer)
+        {
+            var now = DateTime.UtcNow;
+            return new DiscountValidationResult
+            {
+                IsValid = discount != null && !discount.RequiresCouponCode &&
+                          (!discount.StartDateUtc.HasValue || discount.StartDateUtc <= now) && (!discount.EndDateUtc.HasValue || discount.EndDateUtc >= now)
+            };
+        }
     }
 }
 
@@ -230,6 +350,13 @@ namespace Nop.Services.Media
     {
         Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        Picture GetPictureById(int pictureId);
+        void DeletePicture(Picture picture);
+        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true);
+        string GetPictureSeName(string name);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
     }
@@ -257,6 +384,29 @@ namespace Nop.Services.Media
                            select p;
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
         }
+
+        public Picture GetPictureById(int pictureId) => _pictureRepository.GetByIdAsync(pictureId).Result;
+
+        public void DeletePicture(Picture picture)
+        {
+            var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
+            foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
+                binaries.DeleteAsync(binary).GetAwaiter().GetResult();
+            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
+        }
+
+        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true)
+        {
+            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
+            _pictureRepository.InsertAsync(picture).GetAwaiter().GetResult();
+            EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
+            return picture;
+        }
+
+        /// <summary>A file-name-safe lower-case form of the name.</summary>
+        public string GetPictureSeName(string name) =>
+            System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";

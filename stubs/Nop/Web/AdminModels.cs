@@ -50,3 +50,72 @@ namespace Nop.Web.Infrastructure.Cache
         public static string ManufacturerPictureModelKey => "Nop.pres.manufacturer.picture-{0}-{1}-{2}-{3}-{4}-{5}";
     }
 }
+
+namespace Nop.Web.Areas.Admin.Models.Catalog
+{
+    public partial record ProductModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public decimal Price { get; set; }
+        public bool Published { get; set; }
+    }
+
+    public partial record CategoryModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ManufacturerModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record AddProductToCategorySearchModel : Nop.Web.Framework.Models.BaseSearchModel
+    {
+        public string SearchProductName { get; set; }
+        public int SearchCategoryId { get; set; }
+        public int SearchManufacturerId { get; set; }
+    }
+
+    public partial record AddProductToCategoryListModel : Nop.Web.Framework.Models.BasePagedListModel<ProductModel> { }
+
+    public partial record AddProductToCategoryModel : Nop.Web.Framework.Models.BaseNopModel
+    {
+        public int CategoryId { get; set; }
+        public IList<int> SelectedProductIds { get; set; } = new List<int>();
+    }
+}
+
+namespace Nop.Web.Models.Catalog
+{
+    public partial record ProductOverviewModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string SeName { get; set; }
+        public string ShortDescription { get; set; }
+        public decimal Price { get; set; }
+    }
+
+    public partial record ProductDetailsModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    /// <summary>The paging of a product list.</summary>
+    public partial record CatalogPagingFilteringModel : Nop.Web.Framework.Models.BaseNopModel
+    {
+        public int PageNumber { get; set; } = 1;
+        public int PageSize { get; set; }
+        public int TotalItems { get; set; }
+        public int TotalPages { get; set; }
+        public IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> PageSizeOptions { get; set; } = new List<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem>();
+
+        public void LoadPagedList<T>(Nop.Core.IPagedList<T> pagedList)
+        {
+            PageNumber = pagedList.PageIndex + 1;
+            PageSize = pagedList.PageSize;
+            TotalItems = pagedList.TotalCount;
+            TotalPages = (pagedList.TotalCount + pagedList.PageSize - 1) / Math.Max(pagedList.PageSize, 1);
+        }
+    }
+}

@@ -1,11 +1,13 @@
 // Host stand-in: the MVC framework the parts build on (models, controllers, filters, view components), written from the parts' callers.
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
 using Nop.Services.Localization;
 using Nop.Services.Security;
+using Nop.Core;
 using Nop.Web.Framework.Models;
 
 namespace Nop.Web.Framework
@@ -28,6 +30,45 @@ namespace Nop.Web.Framework.Models
         public virtual int Id { get; set; }
     }
 
+    /// <summary>A grid's request: DataTables posts draw, start and length.</summary>
+    public partial record BaseSearchModel : BaseNopModel
+    {
+        public string Draw { get; set; }
+        public int Start { get; set; }
+        public int Length { get; set; } = 10;
+        public int Page => Length > 0 ? Start / Length + 1 : 1;
+        public int PageSize => Length > 0 ? Length : 10;
+        public string AvailablePageSizes { get; set; }
+
+        public void SetGridPageSize(int pageSize = 10, string availablePageSizes = "10, 15, 20, 50, 100")
+        {
+            Start = 0;
+            Length = pageSize;
+            AvailablePageSizes = availablePageSizes;
+        }
+    }
+
+    /// <summary>A grid's answer in the DataTables shape.</summary>
+    public abstract partial record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
+    {
+        public IEnumerable<T> Data { get; set; } = new List<T>();
+        public string Draw { get; set; }
+        public int RecordsFiltered { get; set; }
+        public int RecordsTotal { get; set; }
+    }
+
+    public interface IAclSupportedModel
+    {
+        IList<int> SelectedCustomerRoleIds { get; set; }
+        IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableCustomerRoles { get; set; }
+    }
+
+    public interface IStoreMappingSupportedModel
+    {
+        IList<int> SelectedStoreIds { get; set; }
+        IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableStores { get; set; }
+    }
+
     public interface ISettingsModel
     {
         int ActiveStoreScopeConfiguration { get; set; }
@@ -43,6 +84,36 @@ namespace Nop.Web.Framework.Models
     public interface ILocalizedLocaleModel
     {
         int LanguageId { get; set; }
+    }
+}
+
+namespace Nop.Web.Framework.Models.Extensions
+{
+    public static class PagedListExtensions
+    {
+        public static IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
+            new Nop.Core.PagedList<T>(list, searchModel.Page - 1, searchModel.PageSize);
+
+        /// <summary>Fills a grid's answer from a page of entities.</summary>
+        public static TListModel PrepareToGrid<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
+            IPagedList<TObject> objectList, Func<IEnumerable<TModel>> dataFillFunction)
+            where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
+        {
+            listModel.Data = dataFillFunction?.Invoke().ToList();
+            listModel.Draw = searchModel?.Draw;
+            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
+            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
+            return listModel;
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Mvc
+{
+    /// <summary>An empty JSON answer.</summary>
+    public class NullJsonResult : JsonResult
+    {
+        public NullJsonResult() : base(null) { }
     }
 }
 
@@ -102,6 +173,22 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        protected virtual JsonResult AccessDeniedDataTablesJson() => Json(new { error = "You do not have permission to perform the selected operation." });
+
+        /// <summary>Renders a view without its layout to text.</summary>
+        protected virtual string RenderPartialViewToString(string viewName, object model)
+        {
+            ViewData.Model = model;
+            var engine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
+            var result = engine.GetView(null, viewName, false);
+            if (!result.Success)
+                result = engine.FindView(ControllerContext, viewName, false);
+            using var writer = new StringWriter();
+            var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer, new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
+            result.View.RenderAsync(context).GetAwaiter().GetResult();
+            return writer.ToString();
+        }
+
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
             IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
             where TLocalizedModelLocal : ILocalizedLocaleModel, new()
@@ -117,6 +204,21 @@ namespace Nop.Web.Framework.Controllers
     }
 
     public abstract class BasePluginController : BaseController { }
+
+    /// <summary>Picks the action only when the posted form has one of the named buttons.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.Method == "POST" && request.HasFormContentType && _submitButtonNames.Any(request.Form.ContainsKey);
+        }
+    }
 
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
@@ -175,5 +277,13 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string HeadHtmlTag => "head_html_tag";
+    }
+
+    /// <summary>The admin widget zones the host's pages render.</summary>
+    public static class AdminWidgetZones
+    {
+        public static string ProductDetailsBlock => "admin_product_details_block";
+        public static string CategoryDetailsBlock => "admin_category_details_block";
+        public static string ManufacturerDetailsBlock => "admin_manufacturer_details_block";
     }
 }

@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -104,7 +105,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
-            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
+            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -120,7 +121,13 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)), (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -174,6 +181,14 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
+            var routes = new Nop.Web.Framework.Mvc.Routing.RouteCollector(app);
+            foreach (var provider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
+            {
+                provider.RegisterRoutes(routes);
+                provider.RegisterRoutes(app);
+            }
+            routes.MapTo(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }

@@ -897,7 +897,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
 
             var model = new List<JueryAnswer>();
 
-            if (conditionTypeId == (int)ConditionProductAdjustment.PriceQ)
+            if (conditionTypeId == (int)ConditionTypeAdjustment.Product)
             {
                 foreach (var x in Enum.GetValues(typeof(ConditionProductAdjustment)))
                 {
@@ -905,7 +905,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
                 }
             }
 
-            if (conditionTypeId == (int)ConditionProperty.AttributeQ)
+            if (conditionTypeId == (int)ConditionTypeAdjustment.ProductSpecification)
             {
                 //Атрибут
                 var speattr = _specificationAttributeService.GetSpecificationAttributes(0, int.MaxValue);

@@ -18,6 +18,7 @@ using Nop.Core.Domain.Cms;
 using Nop.Services.Media;
 using Nop.Core.Domain.Media;
 using Nop.Core;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Services.Seo;
 
@@ -130,7 +131,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             if (!permissionsAllowed)
                 return AccessDeniedView();
 
-            var uiUpd = new Logger.InstallLocaleResources(ZENDATRAHelper.Banner, updateresources: false);
+            var uiUpd = new InstallLocaleResources(ZENDATRAHelper.Banner, updateresources: false);
             uiUpd.Update();
 
 
@@ -298,7 +299,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             var pictureId = 0;
             try
             {
-                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(root + @"\Plugins\Misc.Stickers\Choose_best_quality.png"), MimeTypes.ImagePng,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(System.IO.Path.Combine(root, "Plugins", "Misc.Stickers", "Choose_best_quality.png")), MimeTypes.ImagePng,
                     pictureService.GetPictureSeName("Choose_best_quality"), null, null, true, true).Id;
             }
             catch
@@ -331,7 +332,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             #region sticker2
             try
             {
-                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(root + @"\Plugins\Misc.Stickers\Sale.png"), MimeTypes.ImagePng,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(System.IO.Path.Combine(root, "Plugins", "Misc.Stickers", "Sale.png")), MimeTypes.ImagePng,
                     pictureService.GetPictureSeName("Sale"), null, null, true, true).Id;
             }
             catch
@@ -373,7 +374,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             #region sticker3
             try
             {
-                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(root + @"\Plugins\Misc.Stickers\New.png"), MimeTypes.ImagePng,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(System.IO.Path.Combine(root, "Plugins", "Misc.Stickers", "New.png")), MimeTypes.ImagePng,
                     pictureService.GetPictureSeName("New"), null, null, true, true).Id;
             }
             catch
@@ -423,7 +424,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             #region sticker4
             try
             {
-                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(root + @"\Plugins\Misc.Stickers\The_best_news.png"), MimeTypes.ImagePng,
+                pictureId = pictureService.InsertPicture(System.IO.File.ReadAllBytes(System.IO.Path.Combine(root, "Plugins", "Misc.Stickers", "The_best_news.png")), MimeTypes.ImagePng,
                     pictureService.GetPictureSeName("The_best_news"), null, null, true, true).Id;
             }
             catch
@@ -493,7 +494,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             _logger.ClearLogFile();
 
             // redirect
-            return RedirectToAction("ViewLogData", "PluginLogData", new { area = "Admin" });
+            return RedirectToAction("Configure", "StickersSettings", new { area = "Admin" });
         }
 
         public IActionResult GetLogFile()
@@ -511,7 +512,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Controllers.Admin
             }
 
             // redirect
-            return RedirectToAction("ViewLogData", "PluginLogData", new { area = "Admin" });
+            return RedirectToAction("Configure", "StickersSettings", new { area = "Admin" });
         }
 
 

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class PictureGaleryFileListModel : BasePagedListModel<PictureGaleryFileModel>
+    public record PictureGaleryFileListModel : BasePagedListModel<PictureGaleryFileModel>
 
     {
 

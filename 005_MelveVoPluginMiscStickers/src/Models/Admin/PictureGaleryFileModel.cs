@@ -16,7 +16,7 @@ using FluentValidation;
 namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
-    public class PictureGaleryFileModel : BaseNopEntityModel
+    public record PictureGaleryFileModel : BaseNopEntityModel
 
     {
 

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class PictureGaleryFileSearchModel : BaseSearchModel
+    public record PictureGaleryFileSearchModel : BaseSearchModel
 
     {
 

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerCategoryListModel : BasePagedListModel<StickerCategoryModel>
+    public record StickerCategoryListModel : BasePagedListModel<StickerCategoryModel>
 
     {
 

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerConditionListModel : BasePagedListModel<StickerConditionModel>
+    public record StickerConditionListModel : BasePagedListModel<StickerConditionModel>
 
     {
 

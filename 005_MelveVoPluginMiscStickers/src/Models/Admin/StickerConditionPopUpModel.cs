@@ -16,7 +16,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerConditionPopUpModel : BaseNopEntityModel
+    public record StickerConditionPopUpModel : BaseNopEntityModel
 
     {
 

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerListModel : BasePagedListModel<StickerRecordModel>
+    public record StickerListModel : BasePagedListModel<StickerRecordModel>
 
     {
 

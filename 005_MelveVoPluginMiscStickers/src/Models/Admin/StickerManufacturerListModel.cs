@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerManufacturerListModel : BasePagedListModel<StickerManufacturerModel>
+    public record StickerManufacturerListModel : BasePagedListModel<StickerManufacturerModel>
 
     {
 

@@ -14,7 +14,7 @@ using System.ComponentModel.DataAnnotations;
 namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
-    public class StickerManufacturerModel : BaseNopEntityModel
+    public record StickerManufacturerModel : BaseNopEntityModel
 
     {
 

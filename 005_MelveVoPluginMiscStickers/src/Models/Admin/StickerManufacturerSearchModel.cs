@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerManufacturerSearchModel : BaseSearchModel
+    public record StickerManufacturerSearchModel : BaseSearchModel
 
     {
 

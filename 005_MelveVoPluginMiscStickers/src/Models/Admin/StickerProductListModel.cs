@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerProductListModel : BasePagedListModel<StickerProductModel>
+    public record StickerProductListModel : BasePagedListModel<StickerProductModel>
 
     {
 

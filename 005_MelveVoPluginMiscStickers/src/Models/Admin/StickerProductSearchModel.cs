@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerProductSearchModel : BaseSearchModel
+    public record StickerProductSearchModel : BaseSearchModel
 
     {
 

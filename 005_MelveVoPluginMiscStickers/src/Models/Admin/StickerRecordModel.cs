@@ -18,7 +18,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerRecordModel : BaseNopEntityModel, IAclSupportedModel, IStoreMappingSupportedModel, ILocalizedModel<StickerRecordLocalizedModel>
+    public record StickerRecordModel : BaseNopEntityModel, IAclSupportedModel, IStoreMappingSupportedModel, ILocalizedModel<StickerRecordLocalizedModel>
 
     {
 
@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
         #region Nested classes
 
-        public class AddStickerModel : BaseNopModel
+        public record AddStickerModel : BaseNopModel
 
         {
 

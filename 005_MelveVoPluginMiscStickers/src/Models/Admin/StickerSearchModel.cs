@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 
 {
 
-    public class StickerSearchModel : BaseSearchModel
+    public record StickerSearchModel : BaseSearchModel
 
     {
 

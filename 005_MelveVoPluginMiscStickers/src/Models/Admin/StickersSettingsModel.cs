@@ -4,7 +4,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
 {
-    public class StickersSettingsModel : BaseNopModel
+    public record StickersSettingsModel : BaseNopModel
     {
         public int ActiveStoreScopeConfiguration { get; set; }
 

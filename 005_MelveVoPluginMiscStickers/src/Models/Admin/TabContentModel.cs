@@ -5,7 +5,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Models.Admin
     /// <summary>
     /// 份頁介面用到的容器。
     /// </summary>
-    public class TabContentModel : BaseSearchModel
+    public record TabContentModel : BaseSearchModel
     {
         public string EntityGroup { get; set; }
         public int EntityId { get; set; }

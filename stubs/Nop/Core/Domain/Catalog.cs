@@ -12,6 +12,96 @@ namespace Nop.Core.Domain.Catalog
         public bool Published { get; set; }
         public bool Deleted { get; set; }
         public int DisplayOrder { get; set; }
+        public decimal OldPrice { get; set; }
+        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
+        public int ManageInventoryMethodId { get; set; }
+        public int StockQuantity { get; set; }
+        public bool HasTierPrices { get; set; }
+        public bool HasDiscountsApplied { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+
+        public ProductType ProductType
+        {
+            get => (ProductType)ProductTypeId;
+            set => ProductTypeId = (int)value;
+        }
+
+        public ManageInventoryMethod ManageInventoryMethod
+        {
+            get => (ManageInventoryMethod)ManageInventoryMethodId;
+            set => ManageInventoryMethodId = (int)value;
+        }
+
+        /// <summary>Navigations the stand-in doesn't load: the sample catalog has no tier prices, applied discounts or attribute combinations.</summary>
+        public IList<TierPrice> TierPrices { get; } = new List<TierPrice>();
+        public IList<Nop.Core.Domain.Discounts.Discount> AppliedDiscounts { get; } = new List<Nop.Core.Domain.Discounts.Discount>();
+        public IList<ProductAttributeCombination> ProductAttributeCombinations { get; } = new List<ProductAttributeCombination>();
+    }
+
+    public enum ProductType
+    {
+        SimpleProduct = 5,
+        GroupedProduct = 10
+    }
+
+    public enum ManageInventoryMethod
+    {
+        DontManageStock = 0,
+        ManageStock = 1,
+        ManageStockByAttributes = 2
+    }
+
+    public enum ProductSortingEnum
+    {
+        Position = 0,
+        NameAsc = 5,
+        NameDesc = 6,
+        PriceAsc = 10,
+        PriceDesc = 11,
+        CreatedOn = 15
+    }
+
+    public class TierPrice : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int StoreId { get; set; }
+        public int? CustomerRoleId { get; set; }
+        public int Quantity { get; set; }
+        public decimal Price { get; set; }
+        public DateTime? StartDateTimeUtc { get; set; }
+        public DateTime? EndDateTimeUtc { get; set; }
+    }
+
+    public class ProductAttributeCombination : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int StockQuantity { get; set; }
+    }
+
+    public class StockQuantityHistory : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int QuantityAdjustment { get; set; }
+        public int StockQuantity { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+    }
+
+    public class SpecificationAttribute : BaseEntity
+    {
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class SpecificationAttributeOption : BaseEntity
+    {
+        public int SpecificationAttributeId { get; set; }
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class CatalogSettings : Nop.Core.Configuration.ISettings
+    {
+        public int DefaultCategoryPageSize { get; set; } = 6;
     }
 
     public class Category : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity

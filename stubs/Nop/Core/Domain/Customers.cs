@@ -11,6 +11,20 @@ namespace Nop.Core.Domain.Customers
         public bool Active { get; set; }
         public bool Deleted { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+
+        /// <summary>The customer's roles, loaded when read.</summary>
+        public IList<CustomerRole> CustomerRoles
+        {
+            get
+            {
+                var mappings = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<CustomerCustomerRoleMapping>>();
+                var roles = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<CustomerRole>>();
+                return (from m in mappings.Table
+                        join r in roles.Table on m.CustomerRoleId equals r.Id
+                        where m.CustomerId == Id
+                        select r).ToList();
+            }
+        }
     }
 
     public class CustomerRole : BaseEntity

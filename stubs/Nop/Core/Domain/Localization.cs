@@ -52,6 +52,9 @@ namespace Nop.Core.Domain.Stores
         public int EntityId { get; set; }
         public string EntityName { get; set; }
         public int StoreId { get; set; }
+
+        /// <summary>The mapped store, loaded when read.</summary>
+        public Store Store => Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<Store>>().Table.FirstOrDefault(s => s.Id == StoreId);
     }
 
     public class Store : BaseEntity
@@ -108,6 +111,12 @@ namespace Nop.Core.Domain.Media
     {
         public string MimeType { get; set; }
         public string SeoFilename { get; set; }
+    }
+
+    public class MediaSettings : Nop.Core.Configuration.ISettings
+    {
+        public int ProductThumbPictureSize { get; set; } = 415;
+        public int ProductDetailsPictureSize { get; set; } = 550;
     }
 
     public class PictureBinary : BaseEntity

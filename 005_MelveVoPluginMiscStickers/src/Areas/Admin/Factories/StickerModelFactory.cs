@@ -168,20 +168,20 @@ namespace MelveVo.Plugin.Misc.Stickers.Areas.Admin.Factories
             int productId = 0;
 
             if (searchModel.EntityGroup.Equals("Products", StringComparison.InvariantCultureIgnoreCase))
-                categoryId = searchModel.EntityId;
+                productId = searchModel.EntityId;
 
             if (searchModel.EntityGroup.Equals("Categories", StringComparison.InvariantCultureIgnoreCase))
-                manufacturerId = searchModel.EntityId;
+                categoryId = searchModel.EntityId;
 
-            if (searchModel.EntityGroup.Equals("Product_Details", StringComparison.InvariantCultureIgnoreCase))
-                productId = searchModel.EntityId;
+            if (searchModel.EntityGroup.Equals("Manufacturers", StringComparison.InvariantCultureIgnoreCase))
+                manufacturerId = searchModel.EntityId;
 
             if (categoryId == 0 && manufacturerId == 0  && productId == 0)
             {
                 return new StickerListModel();
             }
 
-            var stickers = _stickerService.GetAllStickerRecords(categoryId, manufacturerId, productId, 0, searchModel.Page - 1, searchModel.PageSize, true);
+            var stickers = _stickerService.GetAllStickerRecords(productId, categoryId, manufacturerId, 0, searchModel.Page - 1, searchModel.PageSize, true);
 
             return new StickerListModel().PrepareToGrid(searchModel, stickers, () =>
             {
@@ -674,7 +674,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Areas.Admin.Factories
         /// <returns>picture galery path</returns>
         public virtual string GetPictureGalery()
         {
-            return "/plugins/Stickers/Content/pictures/";
+            return "/Plugins/Misc.Stickers/Content/pictures/";
         }
 
         #endregion
