@@ -43,16 +43,17 @@ namespace Nop.Core
         Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
     }
 
-    public static class CommonHelper
-    {
-        /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
-        public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
-    }
-
     public static class MimeTypes
     {
         public const string ImagePng = "image/png";
         public const string TextPlain = "text/plain";
+        public const string TextXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+    }
+
+    public static class CommonHelper
+    {
+        /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
+        public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
     }
 
     public interface IPagedList<T> : IList<T>

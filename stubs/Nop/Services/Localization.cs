@@ -209,20 +209,3 @@ namespace Nop.Services.Localization
     }
 }
 
-namespace Nop.Services
-{
-    public static class EnumExtensions
-    {
-        /// <summary>The enum's values as list items named by their localized names.</summary>
-        public static IEnumerable<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> ToSelectList<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true) where TEnum : struct
-        {
-            var localizationService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Services.Localization.ILocalizationService>();
-            return Enum.GetValues(typeof(TEnum)).Cast<TEnum>().Select(value => new Microsoft.AspNetCore.Mvc.Rendering.SelectListItem
-            {
-                Text = localizationService.GetLocalizedEnum(value),
-                Value = Convert.ToInt32(value).ToString(),
-                Selected = markCurrentAsSelected && value.Equals(enumObj)
-            }).ToList();
-        }
-    }
-}

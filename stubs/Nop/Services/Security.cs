@@ -18,7 +18,10 @@ namespace Nop.Services.Security
     public static class StandardPermissionProvider
     {
         public static readonly PermissionRecord AccessAdminPanel = new() { Name = "Access admin area", SystemName = "AccessAdminPanel", Category = "Standard" };
+        public static readonly PermissionRecord DisplayPrices = new() { Name = "Display prices", SystemName = "DisplayPrices", Category = "PublicStore" };
+        public static readonly PermissionRecord ManageOrders = new() { Name = "Manage orders", SystemName = "ManageOrders", Category = "Orders" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
+        public static readonly PermissionRecord ManageProducts = new() { Name = "Manage products", SystemName = "ManageProducts", Category = "Catalog" };
     }
 
     public interface IPermissionService
@@ -41,34 +44,6 @@ namespace Nop.Services.Security
 
         public async Task<bool> AuthorizeAsync(PermissionRecord permission) =>
             permission != null && await _customerService.IsInCustomerRoleAsync(await _workContext.GetCurrentCustomerAsync(), NopCustomerDefaults.AdministratorsRoleName);
-    }
-}
-
-namespace Nop.Services.Security
-{
-    public interface IAclService
-    {
-        IList<Nop.Core.Domain.Security.AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported;
-        void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported;
-        void DeleteAclRecord(Nop.Core.Domain.Security.AclRecord aclRecord);
-    }
-
-    public class AclService : IAclService
-    {
-        private readonly Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> _aclRepository;
-
-        public AclService(Nop.Core.Data.IRepository<Nop.Core.Domain.Security.AclRecord> aclRepository) => _aclRepository = aclRepository;
-
-        public IList<Nop.Core.Domain.Security.AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported
-        {
-            var entityName = typeof(T).Name;
-            return _aclRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == entityName).ToList();
-        }
-
-        public void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, Nop.Core.Domain.Security.IAclSupported =>
-            _aclRepository.Insert(new Nop.Core.Domain.Security.AclRecord { EntityId = entity.Id, EntityName = typeof(T).Name, CustomerRoleId = customerRoleId });
-
-        public void DeleteAclRecord(Nop.Core.Domain.Security.AclRecord aclRecord) => _aclRepository.Delete(aclRecord);
     }
 }
 

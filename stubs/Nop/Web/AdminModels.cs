@@ -46,6 +46,9 @@ namespace Nop.Web.Infrastructure.Cache
     /// <summary>Cache keys of the public models: {0} id, {1} picture size, {2} default picture, {3} language, {4} secured, {5} store.</summary>
     public static class NopModelCacheDefaults
     {
+        public static Nop.Core.Caching.CacheKey ProductAttributeImageSquarePictureModelKey => new("Nop.pres.productattribute.imagesquare.picture-{0}-{1}-{2}");
+        public static string ProductDetailsPicturesPrefixCacheKey => "Nop.pres.product.detailspictures";
+        public static string ProductDetailsPicturesPrefixCacheKeyById => "Nop.pres.product.detailspictures-{0}-";
         public static string CategoryPictureModelKey => "Nop.pres.category.picture-{0}-{1}-{2}-{3}-{4}-{5}";
         public static string ManufacturerPictureModelKey => "Nop.pres.manufacturer.picture-{0}-{1}-{2}-{3}-{4}-{5}";
     }
@@ -53,21 +56,10 @@ namespace Nop.Web.Infrastructure.Cache
 
 namespace Nop.Web.Areas.Admin.Models.Catalog
 {
-    public partial record ProductModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    public partial record ProductModel
     {
-        public string Name { get; set; }
         public decimal Price { get; set; }
         public bool Published { get; set; }
-    }
-
-    public partial record CategoryModel : Nop.Web.Framework.Models.BaseNopEntityModel
-    {
-        public string Name { get; set; }
-    }
-
-    public partial record ManufacturerModel : Nop.Web.Framework.Models.BaseNopEntityModel
-    {
-        public string Name { get; set; }
     }
 
     public partial record AddProductToCategorySearchModel : Nop.Web.Framework.Models.BaseSearchModel
@@ -88,17 +80,11 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
 
 namespace Nop.Web.Models.Catalog
 {
-    public partial record ProductOverviewModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    public partial record ProductOverviewModel
     {
-        public string Name { get; set; }
         public string SeName { get; set; }
         public string ShortDescription { get; set; }
         public decimal Price { get; set; }
-    }
-
-    public partial record ProductDetailsModel : Nop.Web.Framework.Models.BaseNopEntityModel
-    {
-        public string Name { get; set; }
     }
 
     /// <summary>The paging of a product list.</summary>

@@ -11,84 +11,8 @@ using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Models.Extensions;
 
-namespace Nop.Web.Framework.Factories
-{
-    public interface IAclSupportedModelFactory
-    {
-        void PrepareModelCustomerRoles<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
-            where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported;
-    }
-
-    /// <summary>Lists the customer roles and, for an entity, selects those its ACL names.</summary>
-    public class AclSupportedModelFactory : IAclSupportedModelFactory
-    {
-        private readonly IAclService _aclService;
-        private readonly ICustomerService _customerService;
-
-        public AclSupportedModelFactory(IAclService aclService, ICustomerService customerService)
-        {
-            _aclService = aclService;
-            _customerService = customerService;
-        }
-
-        public void PrepareModelCustomerRoles<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
-            where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported
-        {
-            if (!ignoreAclMappings && entity != null)
-                model.SelectedCustomerRoleIds = _aclService.GetAclRecords(entity).Select(acl => acl.CustomerRoleId).ToList();
-            model.AvailableCustomerRoles = _customerService.GetAllCustomerRoles(true).Select(role => new SelectListItem
-            {
-                Text = role.Name,
-                Value = role.Id.ToString(),
-                Selected = model.SelectedCustomerRoleIds.Contains(role.Id)
-            }).ToList();
-        }
-    }
-
-    public interface ILocalizedModelFactory
-    {
-        IList<T> PrepareLocalizedModels<T>(Action<T, int> configure = null) where T : ILocalizedLocaleModel, new();
-    }
-
-    /// <summary>One locale model per language.</summary>
-    public class LocalizedModelFactory : ILocalizedModelFactory
-    {
-        private readonly ILanguageService _languageService;
-
-        public LocalizedModelFactory(ILanguageService languageService) => _languageService = languageService;
-
-        public IList<T> PrepareLocalizedModels<T>(Action<T, int> configure = null) where T : ILocalizedLocaleModel, new() =>
-            _languageService.GetAllLanguages(true).Select(language =>
-            {
-                var locale = new T { LanguageId = language.Id };
-                configure?.Invoke(locale, language.Id);
-                return locale;
-            }).ToList();
-    }
-}
-
 namespace Nop.Web.Areas.Admin.Factories
 {
-    public interface IBaseAdminModelFactory
-    {
-        void PrepareStores(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null);
-    }
-
-    public class BaseAdminModelFactory : IBaseAdminModelFactory
-    {
-        private readonly IStoreService _storeService;
-
-        public BaseAdminModelFactory(IStoreService storeService) => _storeService = storeService;
-
-        public void PrepareStores(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null)
-        {
-            foreach (var store in _storeService.GetAllStores(true))
-                items.Add(new SelectListItem { Text = store.Name, Value = store.Id.ToString() });
-            if (withSpecialDefaultItem)
-                items.Insert(0, new SelectListItem { Text = defaultItemText ?? "All", Value = "0" });
-        }
-    }
-
     public interface ICategoryModelFactory
     {
         AddProductToCategorySearchModel PrepareAddProductToCategorySearchModel(AddProductToCategorySearchModel searchModel);

@@ -1,13 +1,11 @@
 // Host stand-in: the MVC framework the parts build on (models, controllers, filters, view components), written from the parts' callers.
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
 using Nop.Services.Localization;
 using Nop.Services.Security;
-using Nop.Core;
 using Nop.Web.Framework.Models;
 
 namespace Nop.Web.Framework
@@ -30,45 +28,6 @@ namespace Nop.Web.Framework.Models
         public virtual int Id { get; set; }
     }
 
-    /// <summary>A grid's request: DataTables posts draw, start and length.</summary>
-    public partial record BaseSearchModel : BaseNopModel
-    {
-        public string Draw { get; set; }
-        public int Start { get; set; }
-        public int Length { get; set; } = 10;
-        public int Page => Length > 0 ? Start / Length + 1 : 1;
-        public int PageSize => Length > 0 ? Length : 10;
-        public string AvailablePageSizes { get; set; }
-
-        public void SetGridPageSize(int pageSize = 10, string availablePageSizes = "10, 15, 20, 50, 100")
-        {
-            Start = 0;
-            Length = pageSize;
-            AvailablePageSizes = availablePageSizes;
-        }
-    }
-
-    /// <summary>A grid's answer in the DataTables shape.</summary>
-    public abstract partial record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
-    {
-        public IEnumerable<T> Data { get; set; } = new List<T>();
-        public string Draw { get; set; }
-        public int RecordsFiltered { get; set; }
-        public int RecordsTotal { get; set; }
-    }
-
-    public interface IAclSupportedModel
-    {
-        IList<int> SelectedCustomerRoleIds { get; set; }
-        IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableCustomerRoles { get; set; }
-    }
-
-    public interface IStoreMappingSupportedModel
-    {
-        IList<int> SelectedStoreIds { get; set; }
-        IList<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem> AvailableStores { get; set; }
-    }
-
     public interface ISettingsModel
     {
         int ActiveStoreScopeConfiguration { get; set; }
@@ -84,36 +43,6 @@ namespace Nop.Web.Framework.Models
     public interface ILocalizedLocaleModel
     {
         int LanguageId { get; set; }
-    }
-}
-
-namespace Nop.Web.Framework.Models.Extensions
-{
-    public static class PagedListExtensions
-    {
-        public static IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
-            new Nop.Core.PagedList<T>(list, searchModel.Page - 1, searchModel.PageSize);
-
-        /// <summary>Fills a grid's answer from a page of entities.</summary>
-        public static TListModel PrepareToGrid<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
-            IPagedList<TObject> objectList, Func<IEnumerable<TModel>> dataFillFunction)
-            where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
-        {
-            listModel.Data = dataFillFunction?.Invoke().ToList();
-            listModel.Draw = searchModel?.Draw;
-            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
-            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
-            return listModel;
-        }
-    }
-}
-
-namespace Nop.Web.Framework.Mvc
-{
-    /// <summary>An empty JSON answer.</summary>
-    public class NullJsonResult : JsonResult
-    {
-        public NullJsonResult() : base(null) { }
     }
 }
 
@@ -167,13 +96,23 @@ namespace Nop.Web.Framework.Mvc.Filters
     public class HttpsRequirementAttribute : Attribute, IFilterMetadata { }
 }
 
+namespace Nop.Web.Framework.Mvc
+{
+    /// <summary>An empty JSON answer.</summary>
+    public class NullJsonResult : JsonResult
+    {
+        public NullJsonResult() : base(null) { }
+    }
+}
+
 namespace Nop.Web.Framework.Controllers
 {
     public abstract class BaseController : Controller
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
-        protected virtual JsonResult AccessDeniedDataTablesJson() => Json(new { error = "You do not have permission to perform the selected operation." });
+        protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
+            new(new { error = "You do not have permission to perform the selected operation." });
 
         /// <summary>Renders a view without its layout to text.</summary>
         protected virtual string RenderPartialViewToString(string viewName, object model)
@@ -205,20 +144,30 @@ namespace Nop.Web.Framework.Controllers
 
     public abstract class BasePluginController : BaseController { }
 
-    /// <summary>Picks the action only when the posted form has one of the named buttons.</summary>
-    [AttributeUsage(AttributeTargets.Method)]
+    /// <summary>A grid's access-denied answer; the async-era callers await it.</summary>
+    public class AccessDeniedJsonResult : JsonResult
+    {
+        public AccessDeniedJsonResult(object value) : base(value) { }
+
+        public System.Runtime.CompilerServices.TaskAwaiter<IActionResult> GetAwaiter() => Task.FromResult<IActionResult>(this).GetAwaiter();
+    }
+
+    /// <summary>Chooses the action only for a posted form holding a field of one of the given names (the button pressed).</summary>
     public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
     {
         private readonly string[] _submitButtonNames;
 
         public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
 
-        public override bool IsValidForRequest(RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        public override bool IsValidForRequest(Microsoft.AspNetCore.Routing.RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
         {
             var request = routeContext.HttpContext.Request;
-            return request.Method == "POST" && request.HasFormContentType && _submitButtonNames.Any(request.Form.ContainsKey);
+            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.ContainsKey(name));
         }
     }
+
+    /// <summary>Asks an admin form post for the antiforgery token the form tag helper writes.</summary>
+    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute { }
 
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
@@ -277,13 +226,5 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string HeadHtmlTag => "head_html_tag";
-    }
-
-    /// <summary>The admin widget zones the host's pages render.</summary>
-    public static class AdminWidgetZones
-    {
-        public static string ProductDetailsBlock => "admin_product_details_block";
-        public static string CategoryDetailsBlock => "admin_category_details_block";
-        public static string ManufacturerDetailsBlock => "admin_manufacturer_details_block";
     }
 }

@@ -1,40 +1,45 @@
-// Host stand-in: the parts' own routes and the admin tab-strip event, written from the parts' callers.
+// Host stand-in: the parts' route providers, written from the parts' callers.
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Html;
-using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Routing;
 
 namespace Nop.Web.Framework.Mvc.Routing
 {
-    /// <summary>A part's routes; a part implements whichever form it has.</summary>
+    /// <summary>A part's routes; a part implements whichever form it has, the host calls the endpoint form.</summary>
     public interface IRouteProvider
     {
         void RegisterRoutes(IRouteBuilder routeBuilder) { }
-        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder) { }
+
+        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder)
+        {
+            var routeBuilder = new EndpointRouteBuilderAdapter(endpointRouteBuilder);
+            RegisterRoutes(routeBuilder);
+            foreach (var route in routeBuilder.Routes.OfType<Route>())
+                endpointRouteBuilder.MapControllerRoute(route.Name, route.RouteTemplate, route.Defaults, null, route.DataTokens);
+        }
+
         int Priority { get; }
     }
 
-    /// <summary>Collects the routes of the older form; the host maps each to an endpoint.</summary>
-    public class RouteCollector : IRouteBuilder
+    /// <summary>Collects the routes a part maps with the older route builder.</summary>
+    public class EndpointRouteBuilderAdapter : IRouteBuilder
     {
-        public RouteCollector(IApplicationBuilder applicationBuilder)
+        private class NoHandler : IRouter
         {
-            ApplicationBuilder = applicationBuilder;
-            ServiceProvider = applicationBuilder.ApplicationServices;
+            public VirtualPathData GetVirtualPath(VirtualPathContext context) => null;
+            public Task RouteAsync(RouteContext context) => Task.CompletedTask;
+        }
+
+        public EndpointRouteBuilderAdapter(IEndpointRouteBuilder endpoints)
+        {
+            ApplicationBuilder = endpoints.CreateApplicationBuilder();
+            ServiceProvider = endpoints.ServiceProvider;
         }
 
         public IApplicationBuilder ApplicationBuilder { get; }
-        public IRouter DefaultHandler { get; set; } = new RouteHandler(_ => Task.CompletedTask);
+        public IRouter DefaultHandler { get; set; } = new NoHandler();
         public IServiceProvider ServiceProvider { get; }
         public IList<IRouter> Routes { get; } = new List<IRouter>();
-
         public IRouter Build() => throw new NotSupportedException();
-
-        public void MapTo(IEndpointRouteBuilder endpoints)
-        {
-            foreach (var route in Routes.OfType<Route>())
-                endpoints.MapControllerRoute(route.Name, route.RouteTemplate, route.Defaults);
-        }
     }
 }
 
@@ -45,23 +50,5 @@ namespace Nop.Web.Framework.Localization
         /// <summary>A route; the stand-in has one language, so no language prefix is added.</summary>
         public static IRouteBuilder MapLocalizedRoute(this IRouteBuilder routeBuilder, string name, string template, object defaults) =>
             routeBuilder.MapRoute(name, template, defaults);
-    }
-}
-
-namespace Nop.Web.Framework.Events
-{
-    /// <summary>Published when an admin page renders a tab strip; consumers add blocks of HTML to it.</summary>
-    public class AdminTabStripCreated
-    {
-        public AdminTabStripCreated(IHtmlHelper helper, string tabStripName)
-        {
-            Helper = helper;
-            TabStripName = tabStripName;
-            BlocksToRender = new List<IHtmlContent>();
-        }
-
-        public IHtmlHelper Helper { get; }
-        public string TabStripName { get; }
-        public IList<IHtmlContent> BlocksToRender { get; }
     }
 }

@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddHttpClient();
             services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
             var mvc = services.AddControllersWithViews(options =>
                 {
@@ -105,6 +106,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
+            builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
@@ -121,12 +123,23 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IAclService), typeof(AclService)),
-                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)), (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
-                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
-                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService)),
+                         (typeof(IDownloadService), typeof(DownloadService)), (typeof(ICountryService), typeof(CountryService)),
+                         (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(Nop.Services.Html.IHtmlFormatter), typeof(Nop.Services.Html.HtmlFormatter)),
                          (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.StoreMappingSupportedModelFactory)),
                          (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
+                         (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
+                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
                          (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
@@ -181,14 +194,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
-            var routes = new Nop.Web.Framework.Mvc.Routing.RouteCollector(app);
-            foreach (var provider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
                          .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
-            {
-                provider.RegisterRoutes(routes);
-                provider.RegisterRoutes(app);
-            }
-            routes.MapTo(app);
+                routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }

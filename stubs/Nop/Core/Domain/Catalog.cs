@@ -8,17 +8,28 @@ namespace Nop.Core.Domain.Catalog
         public string FullDescription { get; set; }
         public decimal Price { get; set; }
         public bool CallForPrice { get; set; }
+        public bool IsFreeShipping { get; set; }
+        public bool AvailableForPreOrder { get; set; }
+        public bool IsRental { get; set; }
         public bool ShowOnHomepage { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
         public int DisplayOrder { get; set; }
+        public string Sku { get; set; }
+        public string Gtin { get; set; }
+        public string ManufacturerPartNumber { get; set; }
         public decimal OldPrice { get; set; }
-        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
-        public int ManageInventoryMethodId { get; set; }
-        public int StockQuantity { get; set; }
+        public decimal ProductCost { get; set; }
         public bool HasTierPrices { get; set; }
-        public bool HasDiscountsApplied { get; set; }
+        public int ProductTypeId { get; set; }
+        public int VendorId { get; set; }
+        public bool LimitedToStores { get; set; }
+        public int ManageInventoryMethodId { get; set; }
+        public int BackorderModeId { get; set; }
+        public int StockQuantity { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+        public DateTime UpdatedOnUtc { get; set; }
+        public bool HasDiscountsApplied { get; set; }
 
         public ProductType ProductType
         {
@@ -32,10 +43,24 @@ namespace Nop.Core.Domain.Catalog
             set => ManageInventoryMethodId = (int)value;
         }
 
-        /// <summary>Navigations the stand-in doesn't load: the sample catalog has no tier prices, applied discounts or attribute combinations.</summary>
-        public IList<TierPrice> TierPrices { get; } = new List<TierPrice>();
-        public IList<Nop.Core.Domain.Discounts.Discount> AppliedDiscounts { get; } = new List<Nop.Core.Domain.Discounts.Discount>();
-        public IList<ProductAttributeCombination> ProductAttributeCombinations { get; } = new List<ProductAttributeCombination>();
+        public BackorderMode BackorderMode
+        {
+            get => (BackorderMode)BackorderModeId;
+            set => BackorderModeId = (int)value;
+        }
+
+        /// <summary>The product's tier prices, read from their table on each access.</summary>
+        public virtual ICollection<TierPrice> TierPrices => Related.Of<TierPrice>(t => t.ProductId == Id);
+
+        /// <summary>The product's attribute combinations, read from their table on each access.</summary>
+        public virtual ICollection<ProductAttributeCombination> ProductAttributeCombinations => Related.Of<ProductAttributeCombination>(c => c.ProductId == Id);
+
+        /// <summary>The discounts applied to the product: the stand-in applies none to products.</summary>
+        public virtual ICollection<Nop.Core.Domain.Discounts.Discount> AppliedDiscounts => new List<Nop.Core.Domain.Discounts.Discount>();
+
+        /// <summary>The product's specification attributes, read from their table on each access.</summary>
+        public virtual ICollection<ProductSpecificationAttribute> ProductSpecificationAttributes =>
+            Related.Of<ProductSpecificationAttribute>(a => a.ProductId == Id);
     }
 
     public enum ProductType
@@ -61,6 +86,13 @@ namespace Nop.Core.Domain.Catalog
         CreatedOn = 15
     }
 
+    public enum BackorderMode
+    {
+        NoBackorders = 0,
+        AllowQtyBelow0 = 1,
+        AllowQtyBelow0AndNotifyCustomer = 2
+    }
+
     public class TierPrice : BaseEntity
     {
         public int ProductId { get; set; }
@@ -72,9 +104,42 @@ namespace Nop.Core.Domain.Catalog
         public DateTime? EndDateTimeUtc { get; set; }
     }
 
+    public class ProductAttributeMapping : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int ProductAttributeId { get; set; }
+        public string TextPrompt { get; set; }
+        public bool IsRequired { get; set; }
+        public int AttributeControlTypeId { get; set; }
+        public AttributeControlType AttributeControlType { get => (AttributeControlType)AttributeControlTypeId; set => AttributeControlTypeId = (int)value; }
+        public int DisplayOrder { get; set; }
+        public string ValidationFileAllowedExtensions { get; set; }
+        public string DefaultValue { get; set; }
+        public string ConditionAttributeXml { get; set; }
+
+        /// <summary>The mapping's values, read from their table on each access.</summary>
+        public virtual ICollection<ProductAttributeValue> ProductAttributeValues =>
+            Related.Of<ProductAttributeValue>(v => v.ProductAttributeMappingId == Id);
+    }
+
+    public class ProductAttributeValue : BaseEntity
+    {
+        public int ProductAttributeMappingId { get; set; }
+        public string Name { get; set; }
+        public decimal PriceAdjustment { get; set; }
+        public string ColorSquaresRgb { get; set; }
+        public int ImageSquaresPictureId { get; set; }
+        public bool IsPreSelected { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
     public class ProductAttributeCombination : BaseEntity
     {
         public int ProductId { get; set; }
+        public string Sku { get; set; }
+        public string Gtin { get; set; }
+        public string ManufacturerPartNumber { get; set; }
+        public decimal? OverriddenPrice { get; set; }
         public int StockQuantity { get; set; }
     }
 
@@ -99,9 +164,21 @@ namespace Nop.Core.Domain.Catalog
         public int DisplayOrder { get; set; }
     }
 
-    public class CatalogSettings : Nop.Core.Configuration.ISettings
+    public class ProductSpecificationAttribute : BaseEntity
     {
-        public int DefaultCategoryPageSize { get; set; } = 6;
+        public int ProductId { get; set; }
+        public int SpecificationAttributeOptionId { get; set; }
+
+        /// <summary>The option, read from its table.</summary>
+        public virtual SpecificationAttributeOption SpecificationAttributeOption =>
+            Related.Of<SpecificationAttributeOption>(o => o.Id == SpecificationAttributeOptionId).FirstOrDefault();
+    }
+
+    /// <summary>Reads an entity's related rows (the navigation properties) from the shop's tables.</summary>
+    internal static class Related
+    {
+        public static List<T> Of<T>(System.Linq.Expressions.Expression<Func<T, bool>> predicate) where T : BaseEntity =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<T>>().Table.Where(predicate).ToList();
     }
 
     public class Category : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
@@ -111,6 +188,7 @@ namespace Nop.Core.Domain.Catalog
         public string MetaTitle { get; set; }
         public string MetaDescription { get; set; }
         public int PictureId { get; set; }
+        public int ParentCategoryId { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
         public int DisplayOrder { get; set; }
