@@ -71,6 +71,10 @@ namespace Nop.Services.Security
         Task InsertAclRecordAsync<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported;
         Task<IList<AclRecord>> GetAclRecordsAsync<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported;
         Task DeleteAclRecordAsync(AclRecord aclRecord);
+        IList<AclRecord> GetAclRecords<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported => GetAclRecordsAsync(entity).Result;
+        void InsertAclRecord<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported =>
+            InsertAclRecordAsync(entity, customerRoleId).GetAwaiter().GetResult();
+        void DeleteAclRecord(AclRecord aclRecord) => DeleteAclRecordAsync(aclRecord).GetAwaiter().GetResult();
     }
 
     public class AclService : IAclService

@@ -11,6 +11,7 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Vendors;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -31,6 +32,7 @@ namespace Nop.Services.Catalog
         void UpdateTierPrice(TierPrice tierPrice);
         void DeleteTierPrice(TierPrice tierPrice);
         Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
+        IList<Product> GetAllProductsDisplayedOnHomepage() => GetAllProductsDisplayedOnHomepageAsync().Result;
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
         Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
@@ -158,9 +160,31 @@ namespace Nop.Services.Catalog
         public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
     }
 
+    public static class TierPriceExtensions
+    {
+        public static IEnumerable<TierPrice> FilterByStore(this IEnumerable<TierPrice> source, int storeId) =>
+            source.Where(tp => tp.StoreId == 0 || tp.StoreId == storeId);
+
+        public static IEnumerable<TierPrice> FilterForCustomer(this IEnumerable<TierPrice> source, Customer customer)
+        {
+            var roleIds = customer?.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList() ?? new List<int>();
+            return source.Where(tp => !tp.CustomerRoleId.HasValue || roleIds.Contains(tp.CustomerRoleId.Value));
+        }
+
+        public static IEnumerable<TierPrice> FilterByDate(this IEnumerable<TierPrice> source, DateTime? date = null)
+        {
+            var now = date ?? DateTime.UtcNow;
+            return source.Where(tp => (!tp.StartDateTimeUtc.HasValue || tp.StartDateTimeUtc <= now) && (!tp.EndDateTimeUtc.HasValue || tp.EndDateTimeUtc >= now));
+        }
+    }
+
     public interface ISpecificationAttributeService
     {
         IList<SpecificationAttribute> GetSpecificationAttributes();
+        IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex, int pageSize) =>
+            new PagedList<SpecificationAttribute>(GetSpecificationAttributes(), pageIndex, pageSize);
+        SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOptionId) =>
+            GetSpecificationAttributeOptionByIdAsync(specificationAttributeOptionId).Result;
         IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
         Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() => Task.FromResult(GetSpecificationAttributes());
         Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
@@ -201,6 +225,7 @@ namespace Nop.Services.Catalog
     {
         Category GetCategoryById(int categoryId);
         IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategories(int storeId, bool showHidden = false, bool loadCacheableCopy = true) => GetAllCategoriesAsync(storeId, showHidden).Result;
         IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
 
         /// <summary>The category's path from the top, names joined by the separator.</summary>
@@ -266,6 +291,8 @@ namespace Nop.Services.Catalog
     {
         Manufacturer GetManufacturerById(int manufacturerId);
         IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName, int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
         Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
@@ -448,7 +475,16 @@ namespace Nop.Services.Discounts
     public interface IDiscountService
     {
         Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        IList<Discount> GetAllDiscounts(DiscountType? discountType = null, string couponCode = null, string discountName = null, bool showHidden = false) =>
+            GetAllDiscountsAsync(discountType).Result;
         Task InsertDiscountAsync(Discount discount);
+        Discount GetDiscountById(int discountId);
+        DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+    }
+
+    public class DiscountValidationResult
+    {
+        public bool IsValid { get; set; }
     }
 
     public class DiscountService : IDiscountService
@@ -465,6 +501,19 @@ namespace Nop.Services.Discounts
         }
 
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+
+        public Discount GetDiscountById(int discountId) => _discountRepository.GetByIdAsync(discountId).Result;
+
+        /// <summary>Valid within its dates; the stand-in has no coupon codes and no other requirements.</summary>
+        public DiscountValidationResult ValidateDiscount(Discount discount, Customer customer)
+        {
+            var now = DateTime.UtcNow;
+            return new DiscountValidationResult
+            {
+                IsValid = discount != null && !discount.RequiresCouponCode &&
+                          (!discount.StartDateUtc.HasValue || discount.StartDateUtc <= now) && (!discount.EndDateUtc.HasValue || discount.EndDateUtc >= now)
+            };
+        }
     }
 }
 
@@ -500,6 +549,13 @@ namespace Nop.Services.Media
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
         Task<Picture> GetPictureByIdAsync(int pictureId);
+        Picture GetPictureById(int pictureId) => GetPictureByIdAsync(pictureId).Result;
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        void DeletePicture(Picture picture);
+        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true);
+        string GetPictureSeName(string name);
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
             (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
     }
@@ -529,6 +585,27 @@ namespace Nop.Services.Media
         }
 
         public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
+
+        public void DeletePicture(Picture picture)
+        {
+            var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
+            foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
+                binaries.DeleteAsync(binary).GetAwaiter().GetResult();
+            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
+        }
+
+        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true)
+        {
+            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
+            _pictureRepository.InsertAsync(picture).GetAwaiter().GetResult();
+            EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
+            return picture;
+        }
+
+        /// <summary>A file-name-safe lower-case form of the name.</summary>
+        public string GetPictureSeName(string name) =>
+            System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";

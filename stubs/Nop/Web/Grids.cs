@@ -111,6 +111,8 @@ namespace Nop.Web.Framework.Factories
     public interface ILocalizedModelFactory
     {
         Task<IList<T>> PrepareLocalizedModelsAsync<T>(Func<T, int, Task> configure = null) where T : ILocalizedLocaleModel, new();
+        IList<T> PrepareLocalizedModels<T>(Action<T, int> configure = null) where T : ILocalizedLocaleModel, new() =>
+            PrepareLocalizedModelsAsync<T>(configure == null ? null : (locale, languageId) => { configure(locale, languageId); return Task.CompletedTask; }).Result;
     }
 
     public class LocalizedModelFactory : ILocalizedModelFactory
@@ -137,6 +139,9 @@ namespace Nop.Web.Framework.Factories
     {
         Task PrepareModelCustomerRolesAsync<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
             where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported;
+        void PrepareModelCustomerRoles<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
+            where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported =>
+            PrepareModelCustomerRolesAsync(model, entity, ignoreAclMappings).GetAwaiter().GetResult();
     }
 
     public class AclSupportedModelFactory : IAclSupportedModelFactory
@@ -203,6 +208,8 @@ namespace Nop.Web.Areas.Admin.Factories
     public interface IBaseAdminModelFactory
     {
         Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null);
+        void PrepareStores(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null) =>
+            PrepareStoresAsync(items, withSpecialDefaultItem, defaultItemText).GetAwaiter().GetResult();
     }
 
     public class BaseAdminModelFactory : IBaseAdminModelFactory

@@ -42,3 +42,13 @@ namespace Nop.Web.Framework.Mvc.Routing
         public IRouter Build() => throw new NotSupportedException();
     }
 }
+
+namespace Nop.Web.Framework.Localization
+{
+    public static class LocalizedRouteExtensions
+    {
+        /// <summary>A route; the stand-in has one language, so no language prefix is added.</summary>
+        public static IRouteBuilder MapLocalizedRoute(this IRouteBuilder routeBuilder, string name, string template, object defaults) =>
+            routeBuilder.MapRoute(name, template, defaults);
+    }
+}

@@ -52,6 +52,9 @@ namespace Nop.Core.Domain.Stores
         public int EntityId { get; set; }
         public string EntityName { get; set; }
         public int StoreId { get; set; }
+
+        /// <summary>The mapped store, loaded when read.</summary>
+        public Store Store => Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<Store>>().Table.FirstOrDefault(s => s.Id == StoreId);
     }
 
     public class Store : BaseEntity
