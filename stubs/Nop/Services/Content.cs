@@ -35,52 +35,6 @@ namespace Nop.Core.Caching
 
 namespace Nop.Services.Security
 {
-    public interface IAclService
-    {
-        IList<AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, IAclSupported;
-        void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, IAclSupported;
-        void DeleteAclRecord(AclRecord aclRecord);
-        int[] GetCustomerRoleIdsWithAccess<T>(T entity) where T : BaseEntity, IAclSupported;
-        bool Authorize<T>(T entity) where T : BaseEntity, IAclSupported;
-    }
-
-    /// <summary>An entity limited by ACL is shown to the roles it names.</summary>
-    public class AclService : IAclService
-    {
-        private readonly Nop.Core.Data.IRepository<AclRecord> _aclRecordRepository;
-        private readonly IWorkContext _workContext;
-
-        public AclService(Nop.Core.Data.IRepository<AclRecord> aclRecordRepository, IWorkContext workContext)
-        {
-            _aclRecordRepository = aclRecordRepository;
-            _workContext = workContext;
-        }
-
-        public IList<AclRecord> GetAclRecords<T>(T entity) where T : BaseEntity, IAclSupported
-        {
-            var name = typeof(T).Name;
-            return _aclRecordRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == name).ToList();
-        }
-
-        public void InsertAclRecord<T>(T entity, int customerRoleId) where T : BaseEntity, IAclSupported =>
-            _aclRecordRepository.Insert(new AclRecord { EntityId = entity.Id, EntityName = typeof(T).Name, CustomerRoleId = customerRoleId });
-
-        public void DeleteAclRecord(AclRecord aclRecord) => _aclRecordRepository.Delete(aclRecord);
-
-        public int[] GetCustomerRoleIdsWithAccess<T>(T entity) where T : BaseEntity, IAclSupported =>
-            GetAclRecords(entity).Select(a => a.CustomerRoleId).ToArray();
-
-        public bool Authorize<T>(T entity) where T : BaseEntity, IAclSupported
-        {
-            if (entity == null)
-                return false;
-            if (!entity.SubjectToAcl)
-                return true;
-            var roles = GetCustomerRoleIdsWithAccess(entity);
-            return _workContext.CurrentCustomer.CustomerRoles.Any(r => r.Active && roles.Contains(r.Id));
-        }
-    }
-
     /// <summary>A part's permissions, granted at install to the roles named in its defaults.</summary>
     public interface IPermissionProvider
     {
@@ -99,76 +53,6 @@ namespace Nop.Services.Customers
         public static bool IsGuest(this Customer customer) => customer.IsInCustomerRole(NopCustomerDefaults.GuestsRoleName);
 
         public static bool IsRegistered(this Customer customer) => customer.IsInCustomerRole(NopCustomerDefaults.RegisteredRoleName);
-    }
-}
-
-namespace Nop.Services.Localization
-{
-    public interface ILocalizedEntityService
-    {
-        void SaveLocalizedValue<T, TPropType>(T entity, Expression<Func<T, TPropType>> keySelector, TPropType localeValue, int languageId)
-            where T : BaseEntity, ILocalizedEntity;
-    }
-
-    public class LocalizedEntityService : ILocalizedEntityService
-    {
-        private readonly Nop.Core.Data.IRepository<LocalizedProperty> _localizedPropertyRepository;
-
-        public LocalizedEntityService(Nop.Core.Data.IRepository<LocalizedProperty> localizedPropertyRepository) =>
-            _localizedPropertyRepository = localizedPropertyRepository;
-
-        public void SaveLocalizedValue<T, TPropType>(T entity, Expression<Func<T, TPropType>> keySelector, TPropType localeValue, int languageId)
-            where T : BaseEntity, ILocalizedEntity
-        {
-            var key = ((PropertyInfo)((MemberExpression)keySelector.Body).Member).Name;
-            var group = typeof(T).Name;
-            var value = localeValue == null ? string.Empty : System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(localeValue);
-            var property = _localizedPropertyRepository.Table.FirstOrDefault(lp =>
-                lp.EntityId == entity.Id && lp.LanguageId == languageId && lp.LocaleKeyGroup == group && lp.LocaleKey == key);
-            if (property == null)
-            {
-                if (!string.IsNullOrEmpty(value))
-                    _localizedPropertyRepository.Insert(new LocalizedProperty { EntityId = entity.Id, LanguageId = languageId, LocaleKeyGroup = group, LocaleKey = key, LocaleValue = value });
-            }
-            else if (string.IsNullOrEmpty(value))
-                _localizedPropertyRepository.Delete(property);
-            else
-            {
-                property.LocaleValue = value;
-                _localizedPropertyRepository.Update(property);
-            }
-        }
-    }
-}
-
-namespace Nop.Services.Helpers
-{
-    public interface IDateTimeHelper
-    {
-        DateTime ConvertToUserTime(DateTime dt, DateTimeKind sourceDateTimeKind);
-    }
-
-    /// <summary>Every user's time zone is UTC in the stand-in.</summary>
-    public class DateTimeHelper : IDateTimeHelper
-    {
-        public DateTime ConvertToUserTime(DateTime dt, DateTimeKind sourceDateTimeKind) => DateTime.SpecifyKind(dt, DateTimeKind.Utc);
-    }
-}
-
-namespace Nop.Services.Vendors
-{
-    public interface IVendorService
-    {
-        IList<Vendor> GetAllVendors(string name = "", bool showHidden = false);
-    }
-
-    public class VendorService : IVendorService
-    {
-        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
-
-        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
-
-        public IList<Vendor> GetAllVendors(string name = "", bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }
 
@@ -311,36 +195,6 @@ namespace Nop.Services.Messages
         public void DeleteMessageTemplate(MessageTemplate messageTemplate) => _messageTemplateRepository.Delete(messageTemplate);
     }
 
-    public interface IEmailAccountService
-    {
-        EmailAccount GetEmailAccountById(int emailAccountId);
-        IList<EmailAccount> GetAllEmailAccounts();
-    }
-
-    public class EmailAccountService : IEmailAccountService
-    {
-        private readonly Nop.Core.Data.IRepository<EmailAccount> _emailAccountRepository;
-
-        public EmailAccountService(Nop.Core.Data.IRepository<EmailAccount> emailAccountRepository) => _emailAccountRepository = emailAccountRepository;
-
-        public EmailAccount GetEmailAccountById(int emailAccountId) => _emailAccountRepository.GetById(emailAccountId);
-
-        public IList<EmailAccount> GetAllEmailAccounts() => _emailAccountRepository.Table.OrderBy(e => e.Id).ToList();
-    }
-
-    public interface IQueuedEmailService
-    {
-        void InsertQueuedEmail(QueuedEmail queuedEmail);
-    }
-
-    public class QueuedEmailService : IQueuedEmailService
-    {
-        private readonly Nop.Core.Data.IRepository<QueuedEmail> _queuedEmailRepository;
-
-        public QueuedEmailService(Nop.Core.Data.IRepository<QueuedEmail> queuedEmailRepository) => _queuedEmailRepository = queuedEmailRepository;
-
-        public void InsertQueuedEmail(QueuedEmail queuedEmail) => _queuedEmailRepository.Insert(queuedEmail);
-    }
 }
 
 namespace Nop.Services.Seo

@@ -18,9 +18,12 @@ namespace Nop.Services.Security
     public static class StandardPermissionProvider
     {
         public static readonly PermissionRecord AccessAdminPanel = new() { Name = "Access admin area", SystemName = "AccessAdminPanel", Category = "Standard" };
+        public static readonly PermissionRecord DisplayPrices = new() { Name = "Display prices", SystemName = "DisplayPrices", Category = "PublicStore" };
+        public static readonly PermissionRecord ManageOrders = new() { Name = "Manage orders", SystemName = "ManageOrders", Category = "Orders" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
         public static readonly PermissionRecord ManageCustomers = new() { Name = "Manage customers", SystemName = "ManageCustomers", Category = "Customers" };
         public static readonly PermissionRecord ManageCategories = new() { Name = "Manage categories", SystemName = "ManageCategories", Category = "Catalog" };
+        public static readonly PermissionRecord ManageProducts = new() { Name = "Manage products", SystemName = "ManageProducts", Category = "Catalog" };
     }
 
     public interface IPermissionService

@@ -10,6 +10,8 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,11 +19,24 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
-        Product GetProductById(int productId) => GetProductByIdAsync(productId).GetAwaiter().GetResult();
-        IList<Product> GetAllProductsDisplayedOnHomepage();
+        Product GetProductById(int productId);
+        bool ProductIsAvailable(Product product) => product.Published && !product.Deleted;
+        Product GetProductBySku(string sku);
+        void UpdateProduct(Product product);
+        int GetTotalStockQuantity(Product product);
+
+        /// <summary>Products not deleted, published unless showHidden; 0 (or a category list of 0 only) means no filter.</summary>
         IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
             int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false);
-        bool ProductIsAvailable(Product product) => product.Published && !product.Deleted;
+
+        void InsertTierPrice(TierPrice tierPrice);
+        void UpdateTierPrice(TierPrice tierPrice);
+        void DeleteTierPrice(TierPrice tierPrice);
+        Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
+        IList<Product> GetAllProductsDisplayedOnHomepage() => GetAllProductsDisplayedOnHomepageAsync().Result;
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
+        Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
+        Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
     }
 
     public class ProductService : IProductService
@@ -29,80 +44,294 @@ namespace Nop.Services.Catalog
         private readonly IRepository<Product> _productRepository;
         private readonly IRepository<ProductCategory> _productCategoryRepository;
         private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<StoreMapping> _storeMappingRepository;
+        private readonly IRepository<TierPrice> _tierPriceRepository;
 
         public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
-            IRepository<ProductManufacturer> productManufacturerRepository)
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
+            IRepository<TierPrice> tierPriceRepository)
         {
             _productRepository = productRepository;
             _productCategoryRepository = productCategoryRepository;
             _productManufacturerRepository = productManufacturerRepository;
+            _storeMappingRepository = storeMappingRepository;
+            _tierPriceRepository = tierPriceRepository;
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
 
-        public IList<Product> GetAllProductsDisplayedOnHomepage() =>
-            _productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage).OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList();
+        public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
 
-        /// <summary>Products by category, manufacturer, vendor, type and name; the stand-in has one store.</summary>
+        public Product GetProductBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim());
+
+        public void UpdateProduct(Product product) => _productRepository.UpdateAsync(product).GetAwaiter().GetResult();
+
+        public int GetTotalStockQuantity(Product product) => product.StockQuantity;
+
         public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
             int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false)
         {
-            var query = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published));
             var categories = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
-            if (categories.Any())
-                query = query.Where(p => _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId)));
-            if (manufacturerId > 0)
-                query = query.Where(p => _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId));
-            if (vendorId > 0)
-                query = query.Where(p => p.VendorId == vendorId);
-            if (productType.HasValue)
-                query = query.Where(p => p.ProductTypeId == (int)productType.Value);
-            if (!string.IsNullOrWhiteSpace(keywords))
-                query = query.Where(p => p.Name.Contains(keywords));
-            return new PagedList<Product>(query.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id), pageIndex, pageSize);
+            var typeId = (int?)productType;
+            var products = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published) &&
+                (vendorId == 0 || p.VendorId == vendorId) && (typeId == null || p.ProductTypeId == typeId) &&
+                (string.IsNullOrEmpty(keywords) || p.Name.Contains(keywords)) &&
+                (categories.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId))) &&
+                (manufacturerId == 0 || _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId)) &&
+                (storeId == 0 || !p.LimitedToStores || _storeMappingRepository.Table.Any(sm => sm.EntityName == "Product" && sm.EntityId == p.Id && sm.StoreId == storeId)));
+            return new PagedList<Product>(products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
         }
+
+        public void InsertTierPrice(TierPrice tierPrice) => _tierPriceRepository.InsertAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void UpdateTierPrice(TierPrice tierPrice) => _tierPriceRepository.UpdateAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void DeleteTierPrice(TierPrice tierPrice) => _tierPriceRepository.DeleteAsync(tierPrice).GetAwaiter().GetResult();
+
+        public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
+            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList());
+
+        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            Task.FromResult<IPagedList<Product>>(new PagedList<Product>(_productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published))
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize));
+
+        public Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store) =>
+            Task.FromResult<IList<TierPrice>>(!product.HasTierPrices ? new List<TierPrice>() : _tierPriceRepository.Table
+                .Where(tp => tp.ProductId == product.Id && (tp.StoreId == 0 || tp.StoreId == store.Id)).OrderBy(tp => tp.Quantity).ToList());
+
+        public Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0) =>
+            Task.FromResult(product.StockQuantity);
+    }
+
+    public interface IProductAttributeService
+    {
+        IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId);
+        void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue);
+        IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId);
+        ProductAttributeCombination GetProductAttributeCombinationBySku(string sku);
+        void UpdateProductAttributeCombination(ProductAttributeCombination combination);
+        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+            Task.FromResult(GetProductAttributeMappingsByProductId(productId));
+        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValue> _valueRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValuePicture> _valuePictureRepository;
+
+        public ProductAttributeService(Nop.Core.Data.IRepository<ProductAttributeMapping> mappingRepository,
+            Nop.Core.Data.IRepository<ProductAttributeValue> valueRepository, Nop.Core.Data.IRepository<ProductAttributeCombination> combinationRepository,
+            Nop.Core.Data.IRepository<ProductAttribute> attributeRepository, Nop.Core.Data.IRepository<ProductAttributeValuePicture> valuePictureRepository)
+        {
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _combinationRepository = combinationRepository;
+            _attributeRepository = attributeRepository;
+            _valuePictureRepository = valuePictureRepository;
+        }
+
+        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => Task.FromResult(_attributeRepository.GetById(productAttributeId));
+
+        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId)
+                .OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
+
+        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
+            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
+
+        public IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId) =>
+            _mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList();
+
+        public void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue) => _valueRepository.Update(productAttributeValue);
+
+        public IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId) =>
+            _combinationRepository.Table.Where(c => c.ProductId == productId).OrderBy(c => c.Id).ToList();
+
+        public ProductAttributeCombination GetProductAttributeCombinationBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim());
+
+        public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
+    }
+
+    public static class TierPriceExtensions
+    {
+        public static IEnumerable<TierPrice> FilterByStore(this IEnumerable<TierPrice> source, int storeId) =>
+            source.Where(tp => tp.StoreId == 0 || tp.StoreId == storeId);
+
+        public static IEnumerable<TierPrice> FilterForCustomer(this IEnumerable<TierPrice> source, Customer customer)
+        {
+            var roleIds = customer?.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList() ?? new List<int>();
+            return source.Where(tp => !tp.CustomerRoleId.HasValue || roleIds.Contains(tp.CustomerRoleId.Value));
+        }
+
+        public static IEnumerable<TierPrice> FilterByDate(this IEnumerable<TierPrice> source, DateTime? date = null)
+        {
+            var now = date ?? DateTime.UtcNow;
+            return source.Where(tp => (!tp.StartDateTimeUtc.HasValue || tp.StartDateTimeUtc <= now) && (!tp.EndDateTimeUtc.HasValue || tp.EndDateTimeUtc >= now));
+        }
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IList<SpecificationAttribute> GetSpecificationAttributes();
+        IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex, int pageSize) =>
+            new PagedList<SpecificationAttribute>(GetSpecificationAttributes(), pageIndex, pageSize);
+        SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOptionId) =>
+            GetSpecificationAttributeOptionByIdAsync(specificationAttributeOptionId).Result;
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() => Task.FromResult(GetSpecificationAttributes());
+        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
+        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
+        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+        private readonly Nop.Core.Data.IRepository<ProductSpecificationAttribute> _productAttributeRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository,
+            Nop.Core.Data.IRepository<ProductSpecificationAttribute> productAttributeRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+            _productAttributeRepository = productAttributeRepository;
+        }
+
+        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
+            Task.FromResult(_optionRepository.GetById(specificationAttributeOptionId));
+
+        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
+            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
+
+        public IList<SpecificationAttribute> GetSpecificationAttributes() =>
+            _attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList();
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
-        IList<Category> GetAllCategories(int storeId = 0, bool showHidden = false, bool loadCacheableCopy = true);
-        string GetFormattedBreadCrumb(Category category) => category?.Name ?? string.Empty;
+        IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategories(int storeId, bool showHidden = false, bool loadCacheableCopy = true) => GetAllCategoriesAsync(storeId, showHidden).Result;
+        IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
+
+        /// <summary>The category's path from the top, names joined by the separator.</summary>
+        string GetFormattedBreadCrumb(Category category, string separator = ">>");
+        Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
+        Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
+        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
+        Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class CategoryService : ICategoryService
     {
         private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
+        private readonly Nop.Core.Data.IRepository<ProductCategory> _productCategoryRepository;
 
-        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, Nop.Core.Data.IRepository<ProductCategory> productCategoryRepository)
+        {
+            _categoryRepository = categoryRepository;
+            _productCategoryRepository = productCategoryRepository;
+        }
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
 
-        public IList<Category> GetAllCategories(int storeId = 0, bool showHidden = false, bool loadCacheableCopy = true) =>
+        public IList<Category> GetAllCategories(bool showHidden = false) =>
             _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        public IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false) =>
+            GetAllCategories(showHidden).Where(c => c.ParentCategoryId == parentCategoryId).ToList();
+
+        public string GetFormattedBreadCrumb(Category category, string separator = ">>")
+        {
+            var names = new List<string>();
+            for (var c = category; c != null && names.Count < 100; c = c.ParentCategoryId > 0 ? GetCategoryById(c.ParentCategoryId) : null)
+                names.Insert(0, c.Name);
+            return string.Join($" {separator} ", names);
+        }
+        public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
+                .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+
+        public Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0)
+        {
+            var names = new List<string>();
+            var seen = new HashSet<int>();
+            while (category != null && seen.Add(category.Id))
+            {
+                names.Insert(0, category.Name);
+                var parentId = category.ParentCategoryId;
+                category = allCategories?.FirstOrDefault(c => c.Id == parentId) ?? (parentId == 0 ? null : GetCategoryById(parentId));
+            }
+            return Task.FromResult(string.Join($" {separator} ", names));
+        }
+
+        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductCategory>>((from pc in _productCategoryRepository.Table
+                                                     join c in _categoryRepository.Table on pc.CategoryId equals c.Id
+                                                     where pc.ProductId == productId && !c.Deleted && (showHidden || c.Published)
+                                                     orderby pc.DisplayOrder, pc.Id
+                                                     select pc).ToList());
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
-        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
+        IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
+        Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
+        Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
+        Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
     {
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository,
+            Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
+        {
+            _manufacturerRepository = manufacturerRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+        }
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
 
-        public IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
-            new PagedList<Manufacturer>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id), pageIndex, pageSize);
+        public IList<Manufacturer> GetAllManufacturers(bool showHidden = false) =>
+            _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList();
+        public Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Manufacturer>>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published) &&
+                (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName))).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
+
+        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductManufacturer>>((from pm in _productManufacturerRepository.Table
+                                                         join m in _manufacturerRepository.Table on pm.ManufacturerId equals m.Id
+                                                         where pm.ProductId == productId && !m.Deleted && (showHidden || m.Published)
+                                                         orderby pm.DisplayOrder, pm.Id
+                                                         select pm).ToList());
     }
 
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
+            FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -197,10 +426,13 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
-        IList<CustomerRole> GetCustomerRoles(Customer customer);
         IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
-        Customer GetCustomerById(int customerId);
-        string FormatUsername(Customer customer);
+        CustomerRole GetCustomerRoleBySystemName(string systemName);
+        Task<Customer> GetCustomerByIdAsync(int customerId);
+        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
+        Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Customer GetCustomerById(int customerId) => GetCustomerByIdAsync(customerId).Result;
+        string FormatUsername(Customer customer) => customer.Email;
     }
 
     public class CustomerService : ICustomerService
@@ -219,24 +451,25 @@ namespace Nop.Services.Customers
 
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
 
+        public Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
+
+        public Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false) =>
+            Task.FromResult((from m in _mappingRepository.Table
+                             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
+                             where m.CustomerId == customer.Id && (showHidden || r.Active)
+                             select r.Id).ToArray());
+
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
                              select r).Any());
 
-        public IList<CustomerRole> GetCustomerRoles(Customer customer) =>
-            (from m in _mappingRepository.Table
-             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
-             where m.CustomerId == customer.Id && r.Active
-             select r).ToList();
-
         public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
             _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
 
-        public Customer GetCustomerById(int customerId) => _customerRepository.GetByIdAsync(customerId).Result;
-
-        public string FormatUsername(Customer customer) => customer.Email;
+        public CustomerRole GetCustomerRoleBySystemName(string systemName) =>
+            string.IsNullOrWhiteSpace(systemName) ? null : _roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName);
     }
 }
 
@@ -245,7 +478,16 @@ namespace Nop.Services.Discounts
     public interface IDiscountService
     {
         Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        IList<Discount> GetAllDiscounts(DiscountType? discountType = null, string couponCode = null, string discountName = null, bool showHidden = false) =>
+            GetAllDiscountsAsync(discountType).Result;
         Task InsertDiscountAsync(Discount discount);
+        Discount GetDiscountById(int discountId);
+        DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+    }
+
+    public class DiscountValidationResult
+    {
+        public bool IsValid { get; set; }
     }
 
     public class DiscountService : IDiscountService
@@ -262,6 +504,19 @@ namespace Nop.Services.Discounts
         }
 
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+
+        public Discount GetDiscountById(int discountId) => _discountRepository.GetByIdAsync(discountId).Result;
+
+        /// <summary>Valid within its dates; the stand-in has no coupon codes and no other requirements.</summary>
+        public DiscountValidationResult ValidateDiscount(Discount discount, Customer customer)
+        {
+            var now = DateTime.UtcNow;
+            return new DiscountValidationResult
+            {
+                IsValid = discount != null && !discount.RequiresCouponCode &&
+                          (!discount.StartDateUtc.HasValue || discount.StartDateUtc <= now) && (!discount.EndDateUtc.HasValue || discount.EndDateUtc >= now)
+            };
+        }
     }
 }
 
@@ -270,7 +525,10 @@ namespace Nop.Services.Directory
     public interface ICurrencyService
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        Currency GetCurrencyById(int currencyId, bool loadCacheable = true) => GetCurrencyByIdAsync(currencyId).Result;
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
+            Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
     }
 
     public class CurrencyService : ICurrencyService
@@ -295,13 +553,19 @@ namespace Nop.Services.Media
             PictureType defaultPictureType = PictureType.Entity) => picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
         string GetPictureUrl(int pictureId, int targetSize, bool showDefaultPicture, string storeLocation = null,
             PictureType defaultPictureType = PictureType.Entity) => GetPictureUrl(pictureId, targetSize, showDefaultPicture);
-        Picture GetPictureById(int pictureId);
-        string GetPictureSeName(string name) => Nop.Services.Seo.UrlRecordService.GetSeName(name);
-        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename);
         Picture SetSeoFilename(int pictureId, string seoFilename);
-        void DeletePicture(Picture picture);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
+        Task<Picture> GetPictureByIdAsync(int pictureId);
+        Picture GetPictureById(int pictureId) => GetPictureByIdAsync(pictureId).Result;
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        void DeletePicture(Picture picture);
+        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true);
+        string GetPictureSeName(string name);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -331,32 +595,38 @@ namespace Nop.Services.Media
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
         }
 
-        public Picture GetPictureById(int pictureId) => _pictureRepository.GetByIdAsync(pictureId).Result;
+        public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
 
-        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename)
+        public void DeletePicture(Picture picture)
+        {
+            var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
+            foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
+                binaries.DeleteAsync(binary).GetAwaiter().GetResult();
+            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
+        }
+
+        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true)
         {
             var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
             _pictureRepository.InsertAsync(picture).GetAwaiter().GetResult();
-            _pictureBinaryRepository.InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
+            EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
             return picture;
         }
 
+        /// <summary>A file-name-safe lower-case form of the name.</summary>
+        public string GetPictureSeName(string name) =>
+            System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
+
         public Picture SetSeoFilename(int pictureId, string seoFilename)
         {
-            var picture = GetPictureById(pictureId);
+            var picture = GetPictureByIdAsync(pictureId).Result;
             if (picture != null)
             {
                 picture.SeoFilename = seoFilename;
                 _pictureRepository.UpdateAsync(picture).GetAwaiter().GetResult();
             }
             return picture;
-        }
-
-        public void DeletePicture(Picture picture)
-        {
-            foreach (var binary in _pictureBinaryRepository.Table.Where(b => b.PictureId == picture.Id).ToList())
-                _pictureBinaryRepository.DeleteAsync(binary).GetAwaiter().GetResult();
-            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
         }
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
@@ -454,8 +724,9 @@ namespace Nop.Services.Stores
     public interface IStoreService
     {
         IList<Store> GetAllStores(bool showHidden = false);
-        Store GetStoreById(int storeId) => GetAllStores().FirstOrDefault(s => s.Id == storeId);
+        Store GetStoreById(int storeId);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
+        Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
 
     public class StoreService : IStoreService
@@ -466,6 +737,8 @@ namespace Nop.Services.Stores
 
         public IList<Store> GetAllStores(bool showHidden = false) =>
             _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+
+        public Store GetStoreById(int storeId) => _storeRepository.GetByIdAsync(storeId).Result;
     }
 
     public interface IStoreMappingService
@@ -475,6 +748,7 @@ namespace Nop.Services.Stores
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
         bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
+        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -500,6 +774,14 @@ namespace Nop.Services.Stores
         /// <summary>The stand-in has one store: an entity limited to stores must be mapped to it.</summary>
         public bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported =>
             entity != null && (!entity.LimitedToStores || GetStoreMappings(entity).Any());
+        public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
+        {
+            if (storeId == 0)
+                return Task.FromResult(query);
+            var name = typeof(TEntity).Name;
+            var allowed = _storeMappingRepository.Table.Where(sm => sm.EntityName == name && sm.StoreId == storeId).Select(sm => sm.EntityId).ToList();
+            return Task.FromResult(query.Where(e => !e.LimitedToStores || allowed.Contains(e.Id)));
+        }
     }
 }
 
@@ -553,5 +835,22 @@ namespace Nop.Services.Common
                 await _attributeRepository.UpdateAsync(attribute);
             }
         }
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }

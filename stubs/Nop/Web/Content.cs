@@ -11,39 +11,6 @@ using Microsoft.AspNetCore.Routing;
 using Nop.Core;
 using Nop.Web.Framework.Models;
 
-namespace Nop.Web.Framework.Mvc.Routing
-{
-    /// <summary>A part's routes, mapped by descending priority.</summary>
-    public interface IRouteProvider
-    {
-        void RegisterRoutes(IRouteBuilder routeBuilder);
-        void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder) => RegisterRoutes(new EndpointRouteBuilderAdapter(endpointRouteBuilder));
-        int Priority { get; }
-    }
-
-    /// <summary>The legacy route builder over endpoint routing.</summary>
-    public class EndpointRouteBuilderAdapter : IRouteBuilder
-    {
-        public EndpointRouteBuilderAdapter(IEndpointRouteBuilder endpoints) => Endpoints = endpoints;
-
-        public IEndpointRouteBuilder Endpoints { get; }
-        public IApplicationBuilder ApplicationBuilder => null;
-        public IRouter DefaultHandler { get; set; }
-        public IServiceProvider ServiceProvider => Endpoints.ServiceProvider;
-        public IList<IRouter> Routes { get; } = new List<IRouter>();
-        public IRouter Build() => throw new NotSupportedException();
-    }
-}
-
-namespace Nop.Web.Framework.Localization
-{
-    public static class LocalizedRouteExtensions
-    {
-        public static void MapLocalizedRoute(this IRouteBuilder routeBuilder, string name, string template, object defaults) =>
-            ((Nop.Web.Framework.Mvc.Routing.EndpointRouteBuilderAdapter)routeBuilder).Endpoints.MapControllerRoute(name, template, defaults);
-    }
-}
-
 namespace Nop.Web.Framework.Seo
 {
     /// <summary>Raised by the generic slug route for a slug whose entity the host doesn't know.</summary>
@@ -60,34 +27,6 @@ namespace Nop.Web.Framework.Seo
     }
 }
 
-namespace Nop.Web.Framework.Events
-{
-    /// <summary>Raised while an admin edit page builds its tab strip; consumers add blocks to it.</summary>
-    public class AdminTabStripCreated
-    {
-        public AdminTabStripCreated(IHtmlHelper helper, string tabStripName)
-        {
-            Helper = helper;
-            TabStripName = tabStripName;
-        }
-
-        public IHtmlHelper Helper { get; }
-        public string TabStripName { get; }
-        public IList<IHtmlContent> BlocksToRender { get; } = new List<IHtmlContent>();
-    }
-}
-
-namespace Nop.Web.Framework.Infrastructure
-{
-    public static class AdminWidgetZones
-    {
-        public static string ProductDetailsBlock => "admin_product_details_block";
-        public static string CategoryDetailsBlock => "admin_category_details_block";
-        public static string ManufacturerDetailsBlock => "admin_manufacturer_details_block";
-        public static string CustomerDetailsBlock => "admin_customer_details_block";
-    }
-}
-
 namespace Nop.Web.Framework.Security
 {
     public enum SslRequirement
@@ -100,14 +39,8 @@ namespace Nop.Web.Framework.Security
 
 namespace Nop.Web.Framework.Mvc.Filters
 {
-    /// <summary>Checks the admin forms' anti-forgery token; the stand-in's forms carry none.</summary>
-    public class AdminAntiForgeryAttribute : Attribute, IFilterMetadata
-    {
-        public AdminAntiForgeryAttribute(bool ignore = false) { }
-    }
-
-    /// <summary>Checks the public forms' anti-forgery token; the stand-in's forms carry none.</summary>
-    public class PublicAntiForgeryAttribute : Attribute, IFilterMetadata
+    /// <summary>Asks a public form post for the antiforgery token the form tag helper writes.</summary>
+    public class PublicAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute
     {
         public PublicAntiForgeryAttribute(bool ignore = false) { }
     }
@@ -119,85 +52,6 @@ namespace Nop.Web.Framework.Mvc.Filters
         {
             if (context.ActionDescriptor.Parameters.Any(p => p.Name == "captchaValid"))
                 context.ActionArguments["captchaValid"] = true;
-        }
-    }
-}
-
-namespace Nop.Web.Framework.Controllers
-{
-    /// <summary>Lets the action answer only a form that has one of the named fields.</summary>
-    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
-    {
-        private readonly string[] _submitButtonNames;
-
-        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
-
-        public override bool IsValidForRequest(RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
-        {
-            var request = routeContext.HttpContext.Request;
-            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.ContainsKey(name));
-        }
-    }
-}
-
-namespace Nop.Web.Framework.Extensions
-{
-    public static class SelectListExtensions
-    {
-        public static SelectList ToSelectList<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true) where TEnum : struct =>
-            new(Enum.GetValues(typeof(TEnum)).Cast<TEnum>().Select(e => new { ID = Convert.ToInt32(e), Name = CommonHelper.ConvertEnum(e.ToString()) }),
-                "ID", "Name", markCurrentAsSelected ? Convert.ToInt32(enumObj) : null);
-    }
-}
-
-namespace Nop.Web.Framework.Models
-{
-    /// <summary>A grid's request: page number (from 1) and size.</summary>
-    public abstract partial record BaseSearchModel : BaseNopModel
-    {
-        public int Page { get; set; } = 1;
-        public int PageSize { get; set; } = 15;
-        public int Draw { get; set; }
-        public int Start { get; set; }
-        public int Length { get; set; }
-        public string AvailablePageSizes { get; set; }
-
-        public void SetGridPageSize() => SetGridPageSize(15, "10, 15, 20, 50, 100");
-
-        public void SetGridPageSize(int pageSize, string availablePageSizes = null)
-        {
-            Start = 0;
-            Length = PageSize = pageSize;
-            AvailablePageSizes = availablePageSizes;
-        }
-    }
-
-    /// <summary>A grid's answer: one page of rows and the total.</summary>
-    public abstract partial record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
-    {
-        public IEnumerable<T> Data { get; set; }
-        public int Draw { get; set; }
-        public int RecordsFiltered { get; set; }
-        public int RecordsTotal { get; set; }
-    }
-}
-
-namespace Nop.Web.Framework.Models.Extensions
-{
-    public static class PagedListExtensions
-    {
-        public static IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
-            new PagedList<T>(list, Math.Max(searchModel.Page - 1, 0), searchModel.PageSize);
-
-        public static TListModel PrepareToGrid<TListModel, TModel, TObject>(this TListModel listModel, BaseSearchModel searchModel,
-            IPagedList<TObject> objectList, Func<IEnumerable<TModel>> dataFillFunction)
-            where TListModel : BasePagedListModel<TModel> where TModel : BaseNopModel
-        {
-            listModel.Data = dataFillFunction?.Invoke();
-            listModel.Draw = searchModel?.Draw ?? 0;
-            listModel.RecordsTotal = objectList?.TotalCount ?? 0;
-            listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
-            return listModel;
         }
     }
 }
@@ -234,12 +88,6 @@ namespace Nop.Web.Framework.UI.Paging
 
 namespace Nop.Web.Framework.Mvc
 {
-    /// <summary>An empty JSON answer.</summary>
-    public class NullJsonResult : JsonResult
-    {
-        public NullJsonResult() : base(null) { }
-    }
-
     /// <summary>Writes an RSS 2.0 feed.</summary>
     public class RssActionResult : ContentResult
     {

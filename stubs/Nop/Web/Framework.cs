@@ -108,26 +108,37 @@ namespace Nop.Web.Framework.Mvc.Filters
     }
 }
 
+namespace Nop.Web.Framework.Mvc
+{
+    /// <summary>An empty JSON answer.</summary>
+    public class NullJsonResult : JsonResult
+    {
+        public NullJsonResult() : base(null) { }
+    }
+}
+
 namespace Nop.Web.Framework.Controllers
 {
     public abstract class BaseController : Controller
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
-        protected JsonResult AccessDeniedDataTablesJson() => ErrorJson(EngineContext.Current.Resolve<ILocalizationService>().GetResource("Admin.AccessDenied.Description"));
-
         protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
 
         /// <summary>Shows the admin an edit link on the public page (kept for the layout).</summary>
         protected virtual void DisplayEditLink(string editPageUrl) => HttpContext.Items["nop.EditPageUrl"] = editPageUrl;
 
+        protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
+            new(new { error = "You do not have permission to perform the selected operation." });
+
+        /// <summary>Renders a view without its layout to text.</summary>
         protected virtual string RenderPartialViewToString(string viewName, object model)
         {
-            var viewEngine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
-            var result = viewName.EndsWith(".cshtml") ? viewEngine.GetView(null, viewName, false) : viewEngine.FindView(ControllerContext, viewName, false);
-            if (!result.Success)
-                throw new InvalidOperationException($"View {viewName} not found");
             ViewData.Model = model;
+            var engine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
+            var result = engine.GetView(null, viewName, false);
+            if (!result.Success)
+                result = engine.FindView(ControllerContext, viewName, false);
             using var writer = new StringWriter();
             var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer, new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
             result.View.RenderAsync(context).GetAwaiter().GetResult();
@@ -160,6 +171,34 @@ namespace Nop.Web.Framework.Controllers
     }
 
     public abstract class BasePluginController : BaseController { }
+
+    /// <summary>A grid's access-denied answer; the async-era callers await it.</summary>
+    public class AccessDeniedJsonResult : JsonResult
+    {
+        public AccessDeniedJsonResult(object value) : base(value) { }
+
+        public System.Runtime.CompilerServices.TaskAwaiter<IActionResult> GetAwaiter() => Task.FromResult<IActionResult>(this).GetAwaiter();
+    }
+
+    /// <summary>Chooses the action only for a posted form holding a field of one of the given names (the button pressed).</summary>
+    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(Microsoft.AspNetCore.Routing.RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.ContainsKey(name));
+        }
+    }
+
+    /// <summary>Asks an admin form post for the antiforgery token the form tag helper writes.</summary>
+    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute
+    {
+        public AdminAntiForgeryAttribute(bool ignore = false) { }
+    }
 
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute

@@ -1,25 +1,4 @@
 // Host stand-in: security, SEO, topic, message and settings entities of the sync-era parts, written from the parts' callers.
-namespace Nop.Core.Domain.Security
-{
-    /// <summary>An entity that may be shown to some customer roles only.</summary>
-    public interface IAclSupported
-    {
-        bool SubjectToAcl { get; set; }
-    }
-
-    public class AclRecord : BaseEntity
-    {
-        public int EntityId { get; set; }
-        public string EntityName { get; set; }
-        public int CustomerRoleId { get; set; }
-    }
-
-    public class CaptchaSettings : Nop.Core.Configuration.ISettings
-    {
-        public bool Enabled { get; set; }
-        public bool ShowOnBlogCommentPage { get; set; }
-    }
-}
 
 namespace Nop.Core.Domain.Seo
 {
@@ -69,22 +48,6 @@ namespace Nop.Core.Domain.Messages
         public bool LimitedToStores { get; set; }
     }
 
-    public class EmailAccount : BaseEntity
-    {
-        public string Email { get; set; }
-        public string DisplayName { get; set; }
-    }
-
-    public class EmailAccountSettings : Nop.Core.Configuration.ISettings
-    {
-        public int DefaultEmailAccountId { get; set; }
-    }
-
-    public enum QueuedEmailPriority
-    {
-        Low = 0,
-        High = 5
-    }
 }
 
 namespace Nop.Core.Domain.Common
@@ -114,11 +77,6 @@ namespace Nop.Core.Domain.Customers
 
 namespace Nop.Core.Domain.Media
 {
-    public class MediaSettings : Nop.Core.Configuration.ISettings
-    {
-        public int AvatarPictureSize { get; set; } = 120;
-    }
-
     public enum PictureType
     {
         Entity = 1,
