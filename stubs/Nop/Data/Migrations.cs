@@ -51,6 +51,20 @@ namespace Nop.Data.Migrations
                 .BuildServiceProvider(false);
             provider.GetRequiredService<IMigrationRunner>().MigrateUp();
         }
+
+        /// <summary>Takes back an uninstalled part's migrations (their Down), newest first.</summary>
+        public static void MigrateDown(Assembly assembly)
+        {
+            if (!assembly.GetTypes().Any(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract))
+                return;
+            using var provider = new ServiceCollection()
+                .AddFluentMigratorCore()
+                .ConfigureRunner(rb => rb.AddSQLite()
+                    .WithGlobalConnectionString(Nop.Data.NopDataConnection.ConnectionString)
+                    .ScanIn(assembly).For.Migrations())
+                .BuildServiceProvider(false);
+            provider.GetRequiredService<IMigrationRunner>().MigrateDown(0);
+        }
     }
 
     /// <summary>The host's own tables.</summary>

@@ -175,3 +175,44 @@ namespace Nop.Services.Localization
         }
     }
 }
+
+namespace Nop.Services.Localization
+{
+    public interface ILocalizedEntityService
+    {
+        Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId)
+            where T : BaseEntity, ILocalizedEntity;
+    }
+
+    /// <summary>Stores an entity's value of a property in a language; an empty value removes it.</summary>
+    public class LocalizedEntityService : ILocalizedEntityService
+    {
+        private readonly IRepository<LocalizedProperty> _localizedPropertyRepository;
+
+        public LocalizedEntityService(IRepository<LocalizedProperty> localizedPropertyRepository) => _localizedPropertyRepository = localizedPropertyRepository;
+
+        public async Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId)
+            where T : BaseEntity, ILocalizedEntity
+        {
+            var keyGroup = typeof(T).Name;
+            var key = ((MemberExpression)keySelector.Body).Member.Name;
+            var property = _localizedPropertyRepository.Table.FirstOrDefault(lp =>
+                lp.EntityId == entity.Id && lp.LocaleKeyGroup == keyGroup && lp.LocaleKey == key && lp.LanguageId == languageId);
+            if (property == null)
+            {
+                if (!string.IsNullOrEmpty(localeValue))
+                    await _localizedPropertyRepository.InsertAsync(new LocalizedProperty
+                    {
+                        EntityId = entity.Id, LocaleKeyGroup = keyGroup, LocaleKey = key, LanguageId = languageId, LocaleValue = localeValue
+                    });
+            }
+            else if (string.IsNullOrEmpty(localeValue))
+                await _localizedPropertyRepository.DeleteAsync(property);
+            else
+            {
+                property.LocaleValue = localeValue;
+                await _localizedPropertyRepository.UpdateAsync(property);
+            }
+        }
+    }
+}

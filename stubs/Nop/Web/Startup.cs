@@ -137,7 +137,8 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.StoreMappingSupportedModelFactory)),
                          (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
                          (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
-                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder))
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
+                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -209,6 +210,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
         {
             await descriptor.Instance<IPlugin>().UninstallAsync();
+            MigrationRunner.MigrateDown(descriptor.Assembly);
             PluginService.SaveInstalled(descriptor, false);
         }
 
