@@ -69,6 +69,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             var services = builder.Services;
             services.AddHttpContextAccessor();
             services.AddHttpClient();
+            services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -106,7 +107,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
             builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
-            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
+            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -138,7 +139,8 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
                          (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
                          (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
-                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService))
+                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 

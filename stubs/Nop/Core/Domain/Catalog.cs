@@ -29,6 +29,7 @@ namespace Nop.Core.Domain.Catalog
         public int StockQuantity { get; set; }
         public DateTime CreatedOnUtc { get; set; }
         public DateTime UpdatedOnUtc { get; set; }
+        public bool HasDiscountsApplied { get; set; }
 
         public ProductType ProductType
         {
@@ -51,6 +52,12 @@ namespace Nop.Core.Domain.Catalog
         /// <summary>The product's tier prices, read from their table on each access.</summary>
         public virtual ICollection<TierPrice> TierPrices => Related.Of<TierPrice>(t => t.ProductId == Id);
 
+        /// <summary>The product's attribute combinations, read from their table on each access.</summary>
+        public virtual ICollection<ProductAttributeCombination> ProductAttributeCombinations => Related.Of<ProductAttributeCombination>(c => c.ProductId == Id);
+
+        /// <summary>The discounts applied to the product: the stand-in applies none to products.</summary>
+        public virtual ICollection<Nop.Core.Domain.Discounts.Discount> AppliedDiscounts => new List<Nop.Core.Domain.Discounts.Discount>();
+
         /// <summary>The product's specification attributes, read from their table on each access.</summary>
         public virtual ICollection<ProductSpecificationAttribute> ProductSpecificationAttributes =>
             Related.Of<ProductSpecificationAttribute>(a => a.ProductId == Id);
@@ -67,6 +74,16 @@ namespace Nop.Core.Domain.Catalog
         DontManageStock = 0,
         ManageStock = 1,
         ManageStockByAttributes = 2
+    }
+
+    public enum ProductSortingEnum
+    {
+        Position = 0,
+        NameAsc = 5,
+        NameDesc = 6,
+        PriceAsc = 10,
+        PriceDesc = 11,
+        CreatedOn = 15
     }
 
     public enum BackorderMode
@@ -123,6 +140,15 @@ namespace Nop.Core.Domain.Catalog
         public string Gtin { get; set; }
         public string ManufacturerPartNumber { get; set; }
         public decimal? OverriddenPrice { get; set; }
+        public int StockQuantity { get; set; }
+    }
+
+    public class StockQuantityHistory : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int QuantityAdjustment { get; set; }
+        public int StockQuantity { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
     }
 
     public class SpecificationAttribute : BaseEntity
