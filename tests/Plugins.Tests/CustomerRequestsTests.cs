@@ -145,5 +145,140 @@ namespace Plugins.Tests
             Assert.Contains("Greater than", await _host.PostAsync("/Admin/RequestType/ConditionList",
                 new Dictionary<string, string> { ["RequestTypeId"] = id.ToString(), ["Start"] = "0", ["Length"] = "15" }));
         }
+
+        private static string FormUrl(int requestTypeId, int productId) => $"/customerrequest/{requestTypeId}/{productId}";
+
+        [Fact]
+        public async Task ButtonsShowForTheLinkedProductsCategoriesAndConditionsAndFollowLinkChanges()
+        {
+            var id = await CreateRequestTypeAsync("Ask for a discount", "productdetails_before_pictures");
+            Assert.Contains(FormUrl(id, 3), await _host.GetAsync("/smart-phone"));
+
+            await _host.PostAsync("/Admin/RequestType/ProductAdd", new Dictionary<string, string> { ["requestTypeId"] = id.ToString(), ["selectedProductIds"] = "1" });
+            Assert.Contains(FormUrl(id, 1), await _host.GetAsync("/notebook-14"));
+            Assert.DoesNotContain(FormUrl(id, 3), await _host.GetAsync("/smart-phone"));
+
+            var categoryType = await CreateRequestTypeAsync("Ask about computers", "categorydetails_top");
+            await _host.PostAsync("/Admin/RequestType/CategoryAdd", new Dictionary<string, string> { ["Id"] = categoryType.ToString(), ["AddRequestTypeCategory.CategoryId"] = "1" });
+            Assert.Contains(FormUrl(categoryType, 0), await _host.GetAsync("/computers"));
+            Assert.DoesNotContain(FormUrl(categoryType, 0), await _host.GetAsync("/books"));
+
+            var priceType = await CreateRequestTypeAsync("Ask for a bulk price", "productdetails_before_pictures");
+            await _host.PostAsync("/Admin/RequestType/ConditionPopup", new Dictionary<string, string>
+            {
+                ["RequestTypeId"] = priceType.ToString(), ["ConditionTypeId"] = "1", ["ConditionPropertyId"] = "3", ["ConditionOperatorId"] = "3", ["ConditionValue"] = "1000"
+            });
+            Assert.Contains(FormUrl(priceType, 1), await _host.GetAsync("/notebook-14"));
+            Assert.DoesNotContain(FormUrl(priceType, 3), await _host.GetAsync("/smart-phone"));
+        }
+
+        [Fact]
+        public async Task TheRequestFormStoresTheRequestWithItsAttributesAndQueuesItsEmails()
+        {
+            var id = await CreateRequestTypeAsync("Ask for a discount", "productdetails_before_pictures", ("ShowProductNameInEmailSubject", "true"));
+            await _host.PostAsync("/Admin/RequestType/AttributeCreate", new Dictionary<string, string>
+                { ["RequestTypeId"] = id.ToString(), ["Name"] = "Quantity", ["AttributeControlTypeId"] = "4", ["IsRequired"] = "true" });
+            await _host.PostAsync("/Admin/RequestType/AttributeCreate", new Dictionary<string, string>
+                { ["RequestTypeId"] = id.ToString(), ["Name"] = "Drawing", ["AttributeControlTypeId"] = "30", ["ValidationFileAllowedExtensions"] = "txt" });
+            var quantity = _host.All<RequestTypeAttribute>().Single(a => a.Name == "Quantity");
+            var drawing = _host.All<RequestTypeAttribute>().Single(a => a.Name == "Drawing");
+
+            var page = await _host.GetAsync(FormUrl(id, 1));
+            Assert.Contains("Notebook 14", page);
+            Assert.Contains($"request_type_attribute_{quantity.Id}", page);
+
+            var client = _host.CreateClient();
+            var refused = await (await client.PostAsync($"/uploadfilerequesttypeattribute/{drawing.Id}", Upload("drawing.exe"))).Content.ReadAsStringAsync();
+            Assert.Contains("\"success\":false", refused);
+            var uploaded = await (await client.PostAsync($"/uploadfilerequesttypeattribute/{drawing.Id}", Upload("drawing.txt"))).Content.ReadAsStringAsync();
+            var guid = System.Text.RegularExpressions.Regex.Match(uploaded, "\"downloadGuid\":\"([^\"]+)\"").Groups[1].Value;
+
+            var form = new Dictionary<string, string> { ["Id"] = id.ToString(), ["ProductId"] = "1", ["Name"] = "Jane", ["EmailAddress"] = "jane@example.com",
+                [$"request_type_attribute_{drawing.Id}"] = guid };
+            var warning = await _host.PostAsync(FormUrl(id, 1), form);
+            Assert.Contains("Please fill in or choose: Quantity", warning);
+            Assert.Empty(_host.All<CustomerRequest>());
+
+            form[$"request_type_attribute_{quantity.Id}"] = "12";
+            var sent = await _host.PostAsync(FormUrl(id, 1), form);
+            Assert.Contains("Thank you!", sent);
+            Assert.Contains("Quantity : 12", sent);
+            var request = _host.All<CustomerRequest>().Single();
+            Assert.Equal((id, 1, CustomerRequestStatus.Pending, "jane@example.com"), (request.RequestTypeId, request.ProductId, request.RequestStatus, request.CustomerEmail));
+            Assert.Contains("drawing.txt", request.CustomerMessage);
+            var emails = _host.All<Nop.Core.Domain.Messages.QueuedEmail>();
+            Assert.Equal(new[] { "jane@example.com", "shop@localhost" }, emails.Select(e => e.To).ToArray());
+            Assert.All(emails, e => Assert.Equal($"Your request #{request.Id} - Notebook 14", e.Subject));
+
+            var popup = await _host.PostAsync("/customerrequest/popupwindowpost", new Dictionary<string, string>(form) { ["ProductId"] = "0" });
+            Assert.Contains("Thank you!", popup);
+            Assert.Equal(2, _host.All<CustomerRequest>().Count);
+        }
+
+        private static MultipartFormDataContent Upload(string fileName) =>
+            new() { { new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("a drawing")), "qqfile", fileName } };
+
+        /// <summary>A request the customer (the seeded administrator) sent.</summary>
+        private CustomerRequest SeedRequest(int requestTypeId, string message = "Quantity : 12")
+        {
+            var request = new CustomerRequest
+            {
+                StoreId = 1, CustomerId = 1, ProductId = 1, RequestTypeId = requestTypeId, RequestStatus = CustomerRequestStatus.Pending,
+                CustomerEmail = "jane@example.com", CustomerName = "Jane", CustomerMessage = message, CreatedOnUtc = DateTime.UtcNow
+            };
+            _host.Insert(request);
+            return request;
+        }
+
+        [Fact]
+        public async Task TheCustomerSeesTheRequestHistoryAndDetails()
+        {
+            var id = await CreateRequestTypeAsync();
+            var request = SeedRequest(id);
+            var history = await _host.GetAsync("/customerrequest/history");
+            Assert.Contains("Ask for a discount", history);
+            Assert.Contains($"/customerrequest/details/{request.Id}", history);
+
+            var details = await _host.GetAsync($"/customerrequest/details/{request.Id}");
+            Assert.Contains("Quantity : 12", details);
+            Assert.Contains("Pending", details);
+
+            _host.Insert(new CustomerRequest { CustomerId = 99, RequestTypeId = id, CreatedOnUtc = DateTime.UtcNow });
+            var other = await _host.CreateClient().GetAsync($"/customerrequest/details/{request.Id + 1}");
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.StatusCode);
+        }
+
+        [Fact]
+        public async Task AdminListsEditsAnswersAndDeletesRequests()
+        {
+            var id = await CreateRequestTypeAsync(values: ("SendResponseToStoreOwner", "true"));
+            var request = SeedRequest(id);
+            var grid = await _host.PostAsync("/Admin/CustomerRequestAdmin/List", new Dictionary<string, string>
+                { ["SearchCustomerEmail"] = "jane@", ["SearchRequestStatusIds"] = "10", ["Start"] = "0", ["Length"] = "15" });
+            Assert.Contains("jane@example.com", grid);
+            Assert.DoesNotContain("jane@example.com", await _host.PostAsync("/Admin/CustomerRequestAdmin/List", new Dictionary<string, string>
+                { ["SearchRequestStatusIds"] = "30", ["Start"] = "0", ["Length"] = "15" }));
+
+            var found = await _host.PostAsync("/Admin/CustomerRequestAdmin/List", new Dictionary<string, string>
+                { ["GoDirectlyToNumber"] = request.Id.ToString(), ["go-to-request-by-number"] = "" });
+            Assert.Contains($"Customer request #{request.Id}", found);
+
+            var edit = $"/Admin/CustomerRequestAdmin/Edit/{request.Id}";
+            await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["ResponseMessage"] = "Ten percent off", ["AdminComment"] = "ok", ["save"] = "" });
+            await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["RequestStatusId"] = "20", ["btnSaveRequestStatus"] = "" });
+            var saved = _host.All<CustomerRequest>().Single();
+            Assert.Equal(("Ten percent off", "ok", CustomerRequestStatus.Processing), (saved.ResponseMessage, saved.AdminComment, saved.RequestStatus));
+
+            await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["ResponseMessage"] = "Ten percent off", ["notifyRecipient"] = "" });
+            var emails = _host.All<Nop.Core.Domain.Messages.QueuedEmail>();
+            Assert.Equal(new[] { "jane@example.com", "shop@localhost" }, emails.Select(e => e.To).ToArray());
+            Assert.All(emails, e => Assert.Equal("Ten percent off", e.Body));
+
+            await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["cancelrequest"] = "" });
+            Assert.Equal(CustomerRequestStatus.Cancelled, _host.All<CustomerRequest>().Single().RequestStatus);
+            await _host.PostAsync($"/Admin/CustomerRequestAdmin/Delete/{request.Id}", new Dictionary<string, string>());
+            Assert.True(_host.All<CustomerRequest>().Single().Deleted);
+            Assert.DoesNotContain("jane@example.com", await _host.PostAsync("/Admin/CustomerRequestAdmin/List", new Dictionary<string, string> { ["Start"] = "0", ["Length"] = "15" }));
+        }
     }
 }

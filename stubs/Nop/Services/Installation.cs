@@ -69,9 +69,9 @@ namespace Nop.Services.Installation
             await SlugAsync(apple, "apple");
             await SlugAsync(hp, "hp");
 
-            var notebook = await InsertAsync(new Product { Name = "Notebook 14", ShortDescription = "A light 14-inch notebook.", FullDescription = "<p>A light notebook with a <b>14-inch</b> screen.</p>", Price = 1200m, ShowOnHomepage = true, Published = true, DisplayOrder = 1 });
-            var novel = await InsertAsync(new Product { Name = "Summer Novel", ShortDescription = "A novel for the holidays.", FullDescription = "<p>A story by the sea.</p>", Price = 25m, ShowOnHomepage = true, Published = true, DisplayOrder = 2 });
-            var phone = await InsertAsync(new Product { Name = "Smart Phone", ShortDescription = "A phone with a large screen.", FullDescription = "<p>A phone.</p>", Price = 650m, ShowOnHomepage = true, Published = true, DisplayOrder = 3 });
+            var notebook = await InsertAsync(new Product { Name = "Notebook 14", ShortDescription = "A light 14-inch notebook.", FullDescription = "<p>A light notebook with a <b>14-inch</b> screen.</p>", Price = 1200m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 1 });
+            var novel = await InsertAsync(new Product { Name = "Summer Novel", ShortDescription = "A novel for the holidays.", FullDescription = "<p>A story by the sea.</p>", Price = 25m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 2 });
+            var phone = await InsertAsync(new Product { Name = "Smart Phone", ShortDescription = "A phone with a large screen.", FullDescription = "<p>A phone.</p>", Price = 650m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 3 });
             await SlugAsync(notebook, "notebook-14");
             await SlugAsync(novel, "summer-novel");
             await SlugAsync(phone, "smart-phone");

@@ -745,6 +745,7 @@ namespace Nop.Services.Vendors
     public interface IVendorService
     {
         IList<Vendor> GetAllVendors(bool showHidden = false);
+        Task<Vendor> GetVendorByIdAsync(int vendorId) => Task.FromResult(GetAllVendors(true).FirstOrDefault(v => v.Id == vendorId));
     }
 
     public class VendorService : IVendorService

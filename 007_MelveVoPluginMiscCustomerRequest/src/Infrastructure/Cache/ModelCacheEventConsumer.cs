@@ -18,7 +18,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Infrastructure.Cache
         public const string Categories_CachePattern = "MelveVo.CustomerRequests.categories";
         public const string Products_CachePattern = "MelveVo.CustomerRequests.products";
 
-        public static CacheKey THEMES_PATH_CacheKey => new CacheKey("MelveVo.CustomerRequests.theme.path");
+        public static CacheKey THEMES_PATH_CacheKey => new CacheKey("MelveVo.CustomerRequests.theme.path-{0}-{1}");
 
         /// <summary>
         /// Key for all of request types

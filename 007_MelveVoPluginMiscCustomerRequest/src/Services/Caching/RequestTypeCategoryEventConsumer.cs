@@ -12,5 +12,6 @@ public class RequestTypeCategoryEventConsumer : CacheEventConsumer<RequestTypeCa
     protected override async Task ClearCacheAsync(RequestTypeCategory entity)
     {
         await RemoveByPrefixAsync(ModelCacheEventConsumer.Categories_CachePattern);
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.CustomerRequests_AllRequestTypeCached_CacheKey.Key);
     }
 }

@@ -12,5 +12,6 @@ public class RequestTypeConditionEventConsumer : CacheEventConsumer<RequestTypeC
     protected override async Task ClearCacheAsync(RequestTypeCondition entity)
     {
         await RemoveByPrefixAsync(ModelCacheEventConsumer.Conditions_CachePattern);
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.CustomerRequests_AllRequestTypeCached_CacheKey.Key);
     }
 }

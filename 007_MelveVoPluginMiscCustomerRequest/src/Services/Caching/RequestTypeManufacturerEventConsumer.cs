@@ -12,5 +12,6 @@ public class RequestTypeManufacturerEventConsumer : CacheEventConsumer<RequestTy
     protected override async Task ClearCacheAsync(RequestTypeManufacturer entity)
     {
         await RemoveByPrefixAsync(ModelCacheEventConsumer.Manufacturers_CachePattern);
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.CustomerRequests_AllRequestTypeCached_CacheKey.Key);
     }
 }

@@ -12,5 +12,6 @@ public class RequestTypeProductEventConsumer : CacheEventConsumer<RequestTypePro
     protected override async Task ClearCacheAsync(RequestTypeProduct entity)
     {
         await RemoveByPrefixAsync(ModelCacheEventConsumer.Products_CachePattern);
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.CustomerRequests_AllRequestTypeCached_CacheKey.Key);
     }
 }

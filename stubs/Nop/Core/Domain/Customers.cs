@@ -66,6 +66,7 @@ namespace Nop.Core.Domain.Vendors
     public class Vendor : BaseEntity
     {
         public string Name { get; set; }
+        public string Email { get; set; }
     }
 }
 

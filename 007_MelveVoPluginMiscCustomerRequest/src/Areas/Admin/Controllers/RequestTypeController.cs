@@ -539,7 +539,8 @@ public class RequestTypeController : BaseAdminController
         condition.ConditionTypeId = model.ConditionTypeId;
         condition.ConditionPropertyId = model.ConditionPropertyId;
         condition.ConditionOperatorId = model.ConditionOperatorId;
-        condition.ConditionValueId = model.ConditionValueId;
+        //the numeric conditions are entered as text and evaluated as the value id
+        condition.ConditionValueId = model.ConditionValueId > 0 || !int.TryParse(model.ConditionValue, out var value) ? model.ConditionValueId : value;
         condition.ConditionValue = model.ConditionValue;
         if (condition.Id == 0)
             await _customerRequestService.InsertConditionAsync(condition);
