@@ -96,7 +96,7 @@ public class AdditionTokensConsumer : IConsumer<EntityTokensAddedEvent<Customer>
         {
             eventMessage.Tokens.Add(new Token("MelveVoSmartCampaigns.items",
                 await _messageTokenProvider.AddProductListToHtmlTableAsync(products, customer, order.StoreId,
-                    order.CustomerLanguageId), true));
+                    order.CustomerLanguageId, SmartCampaignDefaults.TableCssClass), true));
         }
         else
         {

@@ -131,7 +131,7 @@ public class OrderPaidEventConsumer :
 
         var scTypeIds = new List<int>
         {
-            (int)SmartCampaignType.AfterOrderCompleted
+            (int)SmartCampaignType.AfterOrderCompletion
         };
 
         await ProcessSmartCampaignsForOrderAsync(eventMessage.Order, scTypeIds);
@@ -154,7 +154,7 @@ public class OrderPaidEventConsumer :
         var storeId = customer.RegisteredInStoreId;
         var scTypeIds = new List<int>
         {
-            (int)SmartCampaignType.Registration
+            (int)SmartCampaignType.AfterCustomerRegistration
         };
 
         var smartCampaigns = await _smartCampaignService.GetAllSmartCampaignsAsync(
@@ -184,12 +184,9 @@ public class OrderPaidEventConsumer :
         foreach (var smartCampaign in smartCampaigns)
         {
             await _smartCampaignProcessingService.SaveQueuedEmailAsync(
-                sc: smartCampaign,
-                emailTo: email,
-                store: store,
-                shipment: null,
-                order: null,
-                adminEmail: false);
+                smartCampaign,
+                email,
+                store);
         }
     }
 
@@ -211,11 +208,11 @@ public class OrderPaidEventConsumer :
 
         var scTypeIds = new List<int>
         {
-            (int)SmartCampaignType.UponShipmentDelayed
+            (int)SmartCampaignType.AfterShipmentDelivered
         };
 
         if (order.ShippingStatus == ShippingStatus.Delivered)
-            scTypeIds.Add((int)SmartCampaignType.UponOrderDelayed);
+            scTypeIds.Add((int)SmartCampaignType.AfterOrderDelivered);
 
         await ProcessSmartCampaignsForOrderAsync(order, scTypeIds);
     }
@@ -288,12 +285,11 @@ public class OrderPaidEventConsumer :
             }
 
             var eqResult = await _smartCampaignProcessingService.SaveQueuedEmailAsync(
-                sc: smartCampaign,
-                emailTo: emailTo,
-                store: store,
-                shipment: null,
-                order: order,
-                adminEmail: false);
+                smartCampaign,
+                emailTo,
+                store,
+                null,
+                order);
 
             if (eqResult != 0)
             {

@@ -14,5 +14,10 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns
         public static DateTime NopCommerceReleaseDate => new DateTime(2025, 10, 20);
 
         public const int ReleaseVersion = 323;
+
+        public static string SettingURL => "Admin/SmartCampaignSettings/Configure";
+        public static string BackupWarehouseSchedule => SmartCampaignDefaults.TaskType;
+        public static string BackupSchedule => SmartCampaignDefaults.TaskType;
+        public static string BackupWarehouseName => SmartCampaignDefaults.TaskName;
     }
 }

@@ -37,6 +37,11 @@ public class SmartCampaignPlugin : BasePlugin, IMiscPlugin
     #region Methods
 
     /// <summary>
+    /// Gets the path of the plugin's locale resources
+    /// </summary>
+    public static string ResourceUri => $"~/{PluginLog.Folder}/Locales/Resources.xml";
+
+    /// <summary>
     /// Gets a configuration page URL
     /// </summary>
     public override string GetConfigurationPageUrl()
@@ -80,7 +85,7 @@ public class SmartCampaignPlugin : BasePlugin, IMiscPlugin
     /// </summary>
     public override async Task UninstallAsync()
     {
-        await InstallLocaleResources.UnInstallAsync(PluginLog.SystemName);
+        await InstallLocaleResources.UnInstallAsync(ResourceUri);
         await EngineContext.Current.Resolve<ISettingService>().DeleteSettingAsync<SmartCampaignSettings>();
 
         var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();

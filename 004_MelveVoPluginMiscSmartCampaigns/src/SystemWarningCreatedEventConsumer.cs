@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Misc.SmartCampaigns.Logger;
 using Nop.Services.Events;
 using Nop.Web.Areas.Admin.Models.Common;
 

@@ -36,7 +36,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Controllers
         private readonly INotificationService _notificationService;
         private readonly SmartCampaignSettings _smartcampaignssettings;
         private readonly TestDataPlugin _testdataplugin;
-        private readonly Logger.AllaVex _allavex;
+        private readonly AllaVex _allavex;
         bool showDebugInfo;
 
         #endregion
@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Controllers
             INotificationService notificationService,
             SmartCampaignSettings smartCampaignssettings,
              TestDataPlugin vsn,
-             Logger.AllaVex allaVex)
+             AllaVex allaVex)
         {
             _smartCampaignEmailRedirectRepository = smartCampaignEmailRedirectRepository;
             _smartCampaignModelFactory = smartCampaignModelFactory;

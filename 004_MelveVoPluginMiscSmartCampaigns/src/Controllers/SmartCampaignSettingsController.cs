@@ -14,7 +14,6 @@ using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Web.Framework.Mvc.Filters;
 using MelveVo.Plugin.Misc.SmartCampaigns.Logger;
-using Newtonsoft.Json;
 using System.Linq.Expressions;
 using MelveVo.Plugin.Misc.SmartCampaigns.Models;
 

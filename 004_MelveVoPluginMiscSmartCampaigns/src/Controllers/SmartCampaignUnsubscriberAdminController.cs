@@ -71,7 +71,7 @@ public class SmartCampaignUnsubscriberAdminController : BaseAdminController
 
     private string MyView(string viewName)
     {
-        return "~/Plugins/" + MelveVo.Plugin.Misc.SmartCampaigns.Code.SmartCampaignDefaults.SystemName + "/Views/Admin/" + viewName + ".cshtml";
+        return "~/Plugins/" + SmartCampaignDefaults.SystemName + "/Views/Admin/" + viewName + ".cshtml";
     }
 
     private async Task CheckLicense()

@@ -22,6 +22,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Data
                 .WithColumn(nameof(MessageQueue.Email)).AsString(255).NotNullable()
                 .WithColumn(nameof(MessageQueue.StoreId)).AsInt32().NotNullable()
                 .WithColumn(nameof(MessageQueue.MessageId)).AsInt32()
+                .WithColumn(nameof(MessageQueue.SmartCampaignId)).AsInt32()
                 .ForeignKey<SmartCampaign>();
         }
 

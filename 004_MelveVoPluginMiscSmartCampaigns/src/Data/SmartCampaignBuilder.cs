@@ -18,14 +18,11 @@ public class SmartCampaignBuilder : NopEntityBuilder<SmartCampaign>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(SmartCampaign.JsonData)).AsString(int.MaxValue).NotNullable()
-            .WithColumn(nameof(SmartCampaign.OfferHtml)).AsString(int.MaxValue).NotNullable()
-            .WithColumn(nameof(SmartCampaign.ConfigHash)).AsString(int.MaxValue).NotNullable()
-            .WithColumn(nameof(SmartCampaign.ActiveVersion)).AsInt32().NotNullable()
-            .WithColumn(nameof(SmartCampaign.SystemKeyword)).AsString(500).Nullable()
-            .WithColumn(nameof(SmartCampaign.Active)).AsBoolean().NotNullable()
-            .WithColumn(nameof(SmartCampaign.Price)).AsDecimal(18, 2).Nullable()
-            .WithColumn(nameof(SmartCampaign.CurrencyCode)).AsString(3).Nullable();
+            .WithColumn(nameof(SmartCampaign.Name)).AsString(int.MaxValue).NotNullable()
+            .WithColumn(nameof(SmartCampaign.Subject)).AsString(int.MaxValue).NotNullable()
+            .WithColumn(nameof(SmartCampaign.Body)).AsString(int.MaxValue).NotNullable()
+            .WithColumn(nameof(SmartCampaign.EmailAccountId)).AsInt32().NotNullable()
+            .WithColumn(nameof(SmartCampaign.FiltersConditionBetweenProducts)).AsString(3).Nullable();
     }
 
     #endregion

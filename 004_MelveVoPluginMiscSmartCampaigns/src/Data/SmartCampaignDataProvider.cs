@@ -150,7 +150,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Data
         public async Task UpdateAsync(int version)
         {
 
-            await MelveVo.Plugin.Misc.SmartCampaigns.Logger.InstallLocaleResources.UpdateAsync();
+            await InstallLocaleResources.UpdateAsync();
 
             switch (version)
             {

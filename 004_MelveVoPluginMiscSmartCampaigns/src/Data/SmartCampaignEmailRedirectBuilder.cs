@@ -18,14 +18,14 @@ public class SmartCampaignEmailRedirectBuilder : NopEntityBuilder<SmartCampaignE
     /// <param name="table">Create table expression builder</param>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(SmartCampaignEmailRedirect.EmailAddress))
+        table.WithColumn(nameof(SmartCampaignEmailRedirect.OldEmail))
             .AsString(255)
             .NotNullable()
             .Indexed() // Index for faster email lookup
-            .WithColumn(nameof(SmartCampaignEmailRedirect.RedirectEmail))
+            .WithColumn(nameof(SmartCampaignEmailRedirect.NewEmail))
             .AsString(255)
             .NotNullable()
-            .WithColumn(nameof(SmartCampaignEmailRedirect.CampaignId))
+            .WithColumn(nameof(SmartCampaignEmailRedirect.StoreId))
             .AsInt32()
             .NotNullable();
     }

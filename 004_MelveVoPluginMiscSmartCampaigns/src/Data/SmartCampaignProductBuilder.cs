@@ -19,7 +19,7 @@ public class SmartCampaignProductBuilder : NopEntityBuilder<SmartCampaignProduct
     /// <param name="table">Create table expression builder</param>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(SmartCampaignProduct.CampaignId))
+        table.WithColumn(nameof(SmartCampaignProduct.SmartCampaignId))
             .AsInt32()
             .ForeignKey<SmartCampaign>(onDelete: Rule.Cascade);
     }

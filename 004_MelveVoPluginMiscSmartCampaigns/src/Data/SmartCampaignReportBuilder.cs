@@ -19,10 +19,10 @@ public class SmartCampaignReportBuilder : NopEntityBuilder<SmartCampaignReport>
     /// <param name="table">Create table expression builder</param>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(SmartCampaignReport.Details))
+        table.WithColumn(nameof(SmartCampaignReport.FullMessage))
             .AsString(1000)
             .Nullable()
-            .WithColumn(nameof(SmartCampaignReport.CampaignId))
+            .WithColumn(nameof(SmartCampaignReport.SmartCampaignId))
             .AsInt32()
             .ForeignKey<SmartCampaign>(onDelete: Rule.Cascade);
     }

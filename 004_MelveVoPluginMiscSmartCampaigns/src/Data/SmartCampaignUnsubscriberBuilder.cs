@@ -17,11 +17,11 @@ public class SmartCampaignUnsubscriberBuilder : NopEntityBuilder<SmartCampaignUn
     /// <param name="table">Create table expression builder</param>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
-        table.WithColumn(nameof(SmartCampaignUnsubscriber.EmailAddress))
+        table.WithColumn(nameof(SmartCampaignUnsubscriber.Email))
             .AsString(255)
             .NotNullable()
             .Indexed() // Index for faster email lookup
-            .WithColumn(nameof(SmartCampaignUnsubscriber.CampaignId))
+            .WithColumn(nameof(SmartCampaignUnsubscriber.StoreId))
             .AsInt32()
             .NotNullable();
     }

@@ -209,9 +209,9 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
 
             //get campaigns
             var campaigns = await _smartCampaignService.GetAllSmartCampaignsAsync(
-                smartCampaignTypeIds: smartCampaignTypeIds,
+                scTypeIds: smartCampaignTypeIds,
                 storeId: searchModel.SearchStoreId,
-                searchName: searchModel.SearchSmartCampaignName,
+                keywords: searchModel.SearchSmartCampaignName,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize,
                 true);
@@ -420,9 +420,9 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
             ReportLevel? reportLevel = searchModel.ReportLevelId <= 0 ? null : (ReportLevel?)searchModel.ReportLevelId;
 
             var importReports = await _smartCampaignService.GetAllReportsAsync(
-                createdFrom: createdOnFromValue,
-                createdTo: createdOnToValue,
-                level: reportLevel,
+                fromUtc: createdOnFromValue,
+                toUtc: createdOnToValue,
+                reportLevel: reportLevel,
                 smartCampaignId: 0,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
@@ -503,7 +503,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
                 throw new ArgumentException("Invalid smart campaign ID");
 
             var smartCampaignReports = await _smartCampaignService.GetAllReportsAsync(smartCampaignId: searchModel.SmartCampaignId,
-                pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize, level: null);
+                pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize, reportLevel: null);
 
             //prepare grid model
             return await new SmartCampaignReportListModel().PrepareToGridAsync(searchModel, smartCampaignReports, () =>
@@ -527,7 +527,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
         public virtual async Task<MessageQueueListModel> PrepareMessageQueueListModelAsync(MessageQueueSearchModel searchModel)
         {
             var blockMessags = await _smartCampaignService.GetMessageQueuesBySmartCampaignIdAsync(smartCampaignId: searchModel.SmartCampaignId,
-                customerId: default, orderId: null, pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
+                orderId: 0, pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
             var orderCaption = await _localizationService.GetResourceAsync("MelveVo.Plugin.Misc.SmartCampaigns.MessageQueue.Order");
 

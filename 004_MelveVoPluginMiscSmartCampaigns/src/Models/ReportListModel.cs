@@ -9,9 +9,9 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Models
 {
     using Nop.Web.Framework.Mvc;
 
-    public class ReportListModel : BaseNopModel
+    public record SmartCampaignLogSearchModel : BaseSearchModel
     {
-        public ReportListModel()
+        public SmartCampaignLogSearchModel()
         {
             AvailableReportLevels = new List<SelectListItem>();
         }

@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.SmartCampaigns.Domains;
 using Nop.Web.Framework.Models;
 using System.ComponentModel.DataAnnotations;
 

@@ -129,8 +129,6 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
             var pictureService = EngineContext.Current.Resolve<IPictureService>();
             var priceFormatter = EngineContext.Current.Resolve<IPriceFormatter>();
             var currencyService = EngineContext.Current.Resolve<ICurrencyService>();
-            var smartCampaignProductProvider = new SmartCampaignProductProvider(EngineContext.Current.Resolve<IRepository<SmartCampaignProduct>>());
-            var smartCampaignPictureProvider = new SmartCampaignPictureProvider(EngineContext.Current.Resolve<IRepository<SmartCampaignPicture>>());
 
             var requiredStore = await EngineContext.Current.Resolve<IStoreService>().GetStoreByIdAsync(storeId);
 
@@ -149,12 +147,10 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
             foreach (var product in products)
             {
-                var smartProduct = await smartCampaignProductProvider.GetSmartCampaignProductByProductIdAsync(product.Id);
-
                 var priceStr = string.Empty;
 
                 //price
-                if (customer != null && smartProduct != null && smartProduct.Price != decimal.Zero)
+                if (customer != null)
                 {
                     var (_, finalPrice, _, _) = await EngineContext.Current.Resolve<IPriceCalculationService>().GetFinalPriceAsync(product, customer, requiredStore);
                     var (priceInclTax, _) = await EngineContext.Current.Resolve<ITaxService>().GetProductPriceAsync(product, finalPrice, true, customer);
@@ -176,33 +172,15 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 var picture = (await pictureService.GetPicturesByProductIdAsync(product.Id, 1)).FirstOrDefault();
                 var (productPicture, _) = await pictureService.GetPictureUrlAsync(picture, 0, true, requiredStore?.Url);
 
-                var brandName = smartProduct?.BrandName ?? "";
+                var brandName = "";
 
-                var productDeal = smartProduct?.YourSmartCampaignDeal ?? "";
-
-                var brandLogo = await smartCampaignPictureProvider.GetSmartCampaignPictureByProductIdAsync(product.Id);
+                var productDeal = "";
 
                 var productBrand = "";
 
-                if (requiredStore != null)
-                {
-                    if (smartProduct != null)
-                    {
-                        productBrand = requiredStore.Url.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) ? WebUtility.UrlDecode($"{requiredStore.Url}{smartProduct.ProductPicture.UrlToPicture}") : WebUtility.UrlDecode($"http{(requiredStore.SslEnabled ? "s" : "")}://{requiredStore.Url}{smartProduct.ProductPicture.UrlToPicture}");
-                    }
-                }
-
                 var productBrandLogo = "";
 
-                if (requiredStore != null)
-                {
-                    if (brandLogo != null)
-                    {
-                        productBrandLogo = requiredStore.Url.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) ? WebUtility.UrlDecode($"{requiredStore.Url}{brandLogo.BrandPicture.UrlToPicture}") : WebUtility.UrlDecode($"http{(requiredStore.SslEnabled ? "s" : "")}://{requiredStore.Url}{brandLogo.BrandPicture.UrlToPicture}");
-                    }
-                }
-
-                var productSpecs = smartProduct?.YourSmartCampaignSpecification ?? "";
+                var productSpecs = "";
 
                 var productLink = productSeName;
                 var productBrandName = brandName;
@@ -213,7 +191,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                 var productEvaluation = productReviews.Any() ? $"{productReviews.Average(pr => pr.Rating):0.#}/5" : "";
 
-                var addToCart = smartProduct?.UrlForYourSmartCampaignShop ?? productLink;
+                var addToCart = productLink;
                 var finalPriceWithoutTax = await currencyService.ConvertFromPrimaryStoreCurrencyAsync(product.Price, customerCurrency);
                 var finalPriceWithoutTaxStr = await priceFormatter.FormatPriceAsync(finalPriceWithoutTax, true, customerCurrency, languageId, false);
 
@@ -280,20 +258,12 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
             var productService = EngineContext.Current.Resolve<IProductService>();
             var priceFormatter = EngineContext.Current.Resolve<IPriceFormatter>();
             var currencyService = EngineContext.Current.Resolve<ICurrencyService>();
-            var smartCampaignProductProvider = new SmartCampaignProductProvider(EngineContext.Current.Resolve<IRepository<SmartCampaignProduct>>());
 
             foreach (var orderItem in orderItems)
             {
                 var product = await productService.GetProductByIdAsync(orderItem.ProductId);
 
                 var v = await EngineContext.Current.Resolve<ILocalizationService>().GetLocalizedAsync(product, x => x.Name, order.CustomerLanguageId);
-
-                var smartProduct = await smartCampaignProductProvider.GetSmartCampaignProductByProductIdAsync(orderItem.ProductId);
-
-                if (smartProduct != null && smartProduct.IsCampaignProduct)
-                {
-                    v = $"(SMART) {v}";
-                }
 
                 var guidLink = System.Guid.NewGuid().ToString().Replace("-", "");
 
@@ -308,12 +278,12 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 var priceStr = string.Empty;
 
                 //price
-                if (smartProduct != null && orderItem.UnitPriceInclTax != decimal.Zero)
+                if (orderItem.UnitPriceInclTax != decimal.Zero)
                 {
                     priceStr = priceExclTaxStr;
                 }
 
-                var isSmartDeal = smartProduct != null ? 1 : 0;
+                var isSmartDeal = 0;
 
                 var attributes = orderItem.AttributeDescription ?? string.Empty;
 

@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
+using MelveVo.Plugin.Misc.SmartCampaigns.Extensions;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
@@ -40,7 +41,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
             var recoveryLink = "";
             if (!string.IsNullOrWhiteSpace(storeUrl))
             {
-                unsubscribeLink = GetStoreUrl(store, SmartCampaignDefaults.UnsubscribeUrl, null);
+                unsubscribeLink = GetStoreUrl(store, SmartCampaignDefaults.UnsubscribeUrl, new { email = HexadecimalEncoding.ToHexString(email) });
                 recoveryLink = GetStoreUrl(store, SmartCampaignDefaults.RecoveryOrderUrl, null);
             }
 
@@ -77,7 +78,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                 if (orderItems.Any())
                 {
-                    tokens.Add(new Token("Order.HashPopular3OrderItems", await messageTokenProvider.AddOrderItemsToHtmlTableAsync(order, orderItems, SmartCampaignDefaults.TableCssClass), true));
+                    tokens.Add(new Token("Order.HashPopular3OrderItems", await messageTokenProvider.AddOrderItemsToHtmlTableAsync(order, orderItems, SmartCampaignDefaults.OrderItemRowTemplate), true));
                     isTokenAdded = true;
                 }                    
             }
@@ -99,7 +100,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                 if (orderItems.Any())
                 {
-                    tokens.Add(new Token("Order.OrderItems", await messageTokenProvider.AddOrderItemsToHtmlTableAsync(order, orderItems, SmartCampaignDefaults.TableCssClass), true));
+                    tokens.Add(new Token("Order.OrderItems", await messageTokenProvider.AddOrderItemsToHtmlTableAsync(order, orderItems, SmartCampaignDefaults.OrderItemRowTemplate), true));
                     isTokenAdded = true;
                 }
             }
@@ -296,7 +297,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 var shoppingCarts = await shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, store.Id);
                 if (shoppingCarts.Any())
                 { 
-                    tokens.Add(new Token("CartProducts", await messageTokenProvider.AddShoppingCartToHtmlTableAsync(shoppingCarts, store.Id, languageId, SmartCampaignDefaults.TableCssClass), true));
+                    tokens.Add(new Token("CartProducts", await messageTokenProvider.AddShoppingCartToHtmlTableAsync(shoppingCarts, store.Id, languageId, SmartCampaignDefaults.CartRowTemplate), true));
                     isTokenAdded = true;
                 }
             }
@@ -310,7 +311,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 var shoppingCarts = await shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.Wishlist, store.Id);
                 if (shoppingCarts.Any())
                 {
-                    tokens.Add(new Token("WishlistProducts", await messageTokenProvider.AddShoppingCartToHtmlTableAsync(shoppingCarts, store.Id, languageId, SmartCampaignDefaults.TableCssClass), true));
+                    tokens.Add(new Token("WishlistProducts", await messageTokenProvider.AddShoppingCartToHtmlTableAsync(shoppingCarts, store.Id, languageId, SmartCampaignDefaults.CartRowTemplate), true));
                     isTokenAdded = true;
                 }
             }

@@ -1,5 +1,4 @@
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
-using MelveVo.Plugin.Misc.SmartCampaigns.Domain.Enums;
 using MelveVo.Plugin.Misc.SmartCampaigns.Extensions;
 using Nop.Core;
 using Nop.Core.Domain.Common;
@@ -20,7 +19,6 @@ using Nop.Services.Directory;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
-using Nop.Services.Shipping.Pickup;
 using Nop.Services.Configuration;
 using System;
 using System.Collections.Generic;
@@ -29,6 +27,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
+using Microsoft.AspNetCore.Routing;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services;
 public static partial class MessageTokenProviderExtensions
@@ -53,34 +52,14 @@ public static partial class MessageTokenProviderExtensions
 
         return workingCurrency;
     }
-    public static async Task AddSmartCampaignTokensAsync(this IMessageTokenProvider messageTokenProvider, IList<Token> tokens,
-        string email, SmartCampaign smartCampaign, Store store, Customer customer, Order order = null)
+    /// <summary>
+    /// Gets an absolute URL of the store: its address and the path, whose {name} parts are filled from the values
+    /// </summary>
+    private static string GetStoreUrl(Store store, string path, object? values)
     {
-        if (order != null)
-        {
-            await messageTokenProvider.AddOrderTokensAsync(tokens, order, 0);
-        }
-        else
-        {
-            if (smartCampaign.CampaignType == SmartCampaignType.AccountAbondonment)
-            {
-                var visitorLogDB = EngineContext.Current.Resolve<IRepository<VisitorLog>>();
-                var visitorLog = visitorLogDB.Table.Where(x => x.UserId == customer.Id && x.StoreId == store.Id && !string.IsNullOrWhiteSpace(x.AbandonedCartDetails))
-                    .OrderByDescending(x => x.CreatedOnUtc).FirstOrDefault();
-                if (visitorLog is not null)
-                {
-                    var abandonedCartDetails = JsonExtension.FromJson<AbandonedCartDetails>(visitorLog.AbandonedCartDetails);
-                    if (abandonedCartDetails is not null)
-                    {
-                        abandonedCartDetails.PopulateAbandonedCartTokens(tokens, store);
-                    }
-                }
-            }
-
-            await messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
-        }
-
-        await messageTokenProvider.AddSmartCampaignBodyTokensAsync(tokens, smartCampaign, customer, store, order);
+        foreach (var property in values?.GetType().GetProperties() ?? [])
+            path = path.Replace("{" + property.Name + "}", Uri.EscapeDataString(property.GetValue(values)?.ToString() ?? ""));
+        return new Uri(new Uri(store.Url), path).AbsoluteUri;
     }
 
     private static string RouteUrlAbsolute(Store httpContext, string? routeName = null, object? values = null)
@@ -88,51 +67,11 @@ public static partial class MessageTokenProviderExtensions
         if (string.IsNullOrEmpty(httpContext.Url))
             throw new Exception("Base URL is not defined");
 
-        var urlHelperFactory = EngineContext.Current.Resolve<IUrlHelperFactory>();
-        var urlHelperActonContext = EngineContext.Current.Resolve<IActionContextAccessor>();
-        var pageLink = urlHelperFactory.GetUrlHelper(urlHelperActonContext.ActionContext).RouteUrl(routeName, values);
+        var pageLink = EngineContext.Current.Resolve<LinkGenerator>().GetPathByRouteValues(routeName, values);
         var uri = new Uri(new Uri(httpContext.Url), pageLink);
         return uri.AbsoluteUri;
     }
 
-
-    public static async Task AddSubscriptionTokensAsync(this IMessageTokenProvider messageTokenProvider, IList<Token> tokens, 
-        string email, string body, Store store)
-    {
-        var url = store.Url;
-
-        tokens.Add(new Token("NewsLetterSubscription.Email", email));
-
-        if (body.Contains("%NewsLetterSubscription.AnyOfTheAbove%") || body.Contains("%NewsLetterSubscription.ActionFlag%") || body.Contains("%NewsLetterSubscription.ResubscribeLink%"))
-        {
-            var _newsLetterSubscriptionTypeService = EngineContext.Current.Resolve<INewsLetterSubscriptionTypeService>();
-            var newsLetterSubscriptionService = EngineContext.Current.Resolve<INewsLetterSubscriptionService>();
-            var newsLetterSubscriptionTypes = (await _newsLetterSubscriptionTypeService.GetAllNewsLetterSubscriptionTypesAsync(store.Id)).Where(type => type.TickedByDefault).ToList();
-            var subscriptionType = newsLetterSubscriptionTypes.FirstOrDefault();
-
-            var subscription = await newsLetterSubscriptionService.GetNewsLetterSubscriptionsByEmailAsync(email, store.Id);
-            NewsLetterSubscription? newsLetterSubscription = null;
-            if (subscriptionType != null)
-            {
-                newsLetterSubscription = subscription.FirstOrDefault(s => s.TypeId == subscriptionType.Id);
-            }
-            if (newsLetterSubscription != null)
-            {
-                var unsubscribeLink = RouteUrlAbsolute(store, Defaults.GetTokenActionRouteName, new { token = newsLetterSubscription.NewsLetterSubscriptionGuid, action = "unsubscribe" });
-                tokens.Add(new Token("NewsLetterSubscription.UnsubscribeLink", unsubscribeLink, true));
-                var resubscribeLink = RouteUrlAbsolute(store, Defaults.GetTokenActionRouteName, new { token = newsLetterSubscription.NewsLetterSubscriptionGuid, action = "resubscribe" });
-                tokens.Add(new Token("NewsLetterSubscription.ResubscribeLink", resubscribeLink, true));
-                tokens.Add(new Token("NewsLetterSubscription.ActionFlag", resubscribeLink, true));
-            }
-            else
-            {
-                tokens.Add(new Token("NewsLetterSubscription.UnsubscribeLink", string.Empty, true));
-                tokens.Add(new Token("NewsLetterSubscription.ResubscribeLink", string.Empty, true));
-                tokens.Add(new Token("NewsLetterSubscription.ActionFlag", string.Empty, true));
-            }
-
-        }
-    }
 
     public static Task AddSmartSubscriptionTokensAsync(this IMessageTokenProvider messageTokenProvider, IList<Token> tokens,
         string email, Store store)
@@ -140,7 +79,7 @@ public static partial class MessageTokenProviderExtensions
         var actionUrl = "";
         if (!string.IsNullOrWhiteSpace(email))
         {
-            actionUrl = RouteUrlAbsolute(store, Defaults.UnsubscribeActionRouteName, new { q = HexadecimalEncoding.ToHexString(email) });
+            actionUrl = RouteUrlAbsolute(store, Defaults.UnsubscribeActionRouteName, new { email = HexadecimalEncoding.ToHexString(email) });
         }
         tokens.Add(new Token("NewsLetterSubscription.ActionUrl", actionUrl, true));
 
@@ -182,91 +121,6 @@ public static partial class MessageTokenProviderExtensions
             tokens.Add(new Token("Customer.RemainingAmountToEarnASignupReward", string.Empty));
             tokens.Add(new Token("Customer.RewardPointsAmount", string.Empty));
         }
-    }
-
-    public static async Task AddRewardPointExpiringTokensAsync(this IMessageTokenProvider messageTokenProvider, IList<Token> tokens, 
-        SmartCampaign smartCampaign, Store store, Customer customer)
-    {
-        var rewardPointService = EngineContext.Current.Resolve<IRewardPointService>();
-        var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-        var priceFormatter = EngineContext.Current.Resolve<IPriceFormatter>(); ;
-
-        var minIndex = smartCampaign.RewardPointMinIndex;
-        var maxIndex = smartCampaign.RewardPointMaxIndex;
-        var expireDate = smartCampaign.RewardPointExpireDate;
-
-        var sinceDateUTC = default(DateTime?);
-        var untilDateUTC = default(DateTime?);
-
-        switch (smartCampaign.RewardPointFilter)
-        {
-            case RewardPointFilterType.Today:
-                var storeTimeZone = await store.GetStoreTimeZoneAsync();
-                var endDate = DateTime.UtcNow.ConvertToUserTime(storeTimeZone).Date;
-                sinceDateUTC = endDate.ConvertToUtcTime();
-                untilDateUTC = endDate.AddDays(1).AddSeconds(-1).ConvertToUtcTime();
-                break;
-            case RewardPointFilterType.Selected:
-                sinceDateUTC = expireDate;
-                untilDateUTC = expireDate.AddDays(1).AddSeconds(-1);
-                break;
-            default:
-                break;
-        }
-
-        var rewardPoints = (await rewardPointService.GetRewardPointsHistoryAsync(customerId: customer.Id, storeId: store.Id,
-                showNotActivated: false)).ToList();
-        rewardPoints = rewardPoints.Where(rewardPoint => rewardPoint.EndDateUtc >= sinceDateUTC && rewardPoint.EndDateUtc <= untilDateUTC).ToList();
-
-        if (smartCampaign.RewardPointFilter == RewardPointFilterType.AllLimited)
-        {
-            rewardPoints = [.. rewardPoints.OrderByDescending(rewardPoint => rewardPoint.EndDateUtc)];
-            if (!int.TryParse(smartCampaign.RewardPointsNumber, out var takeCount))
-                takeCount = 1;
-
-            rewardPoints = [.. rewardPoints.Take(takeCount)];
-        }
-
-        var tableHTML = """
-            <table style="border: .5px solid black; border-collapse: collapse;">
-                <tr>
-                    <th style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">Usage</th>
-                    <th style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">End Date</th>
-                </tr>
-                {tableBodyHTML}
-                <tr>
-                    <td style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">Grand Total</td>
-                    <td style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">{grandTotalText}</td>
-                </tr>
-            </table>
-            """;
-        var tableBodyHTML = "";
-        var grandTotal = 0;
-        foreach (var rewardPoint in rewardPoints)
-        {
-            var index = rewardPoint.Points;
-            if (smartCampaign.RewardPointFilter != RewardPointFilterType.AllLimited)
-            {
-                if (index < minIndex || index > maxIndex)
-                    continue;
-            }
-
-            grandTotal += index;
-
-            var usageHistoryInCustomerCurrency = await priceFormatter.FormatPriceAsync(index);
-            var expireDateFormatted = rewardPoint.EndDateUtc == null ? "N/A" : rewardPoint.EndDateUtc.Value.ToString();
-            tableBodyHTML += $"""
-                <tr>
-                    <td style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">{usageHistoryInCustomerCurrency}</td>
-                    <td style="border: .5px solid black; border-collapse: collapse; padding: 5px; text-align: left;">{expireDateFormatted}</td>
-                </tr>
-                """;
-        }
-
-        tableHTML = tableHTML.Replace("{tableBodyHTML}", tableBodyHTML)
-            .Replace("{grandTotalText}", await priceFormatter.FormatPriceAsync(grandTotal));
-
-        tokens.Add(new Token("CouponCode", tableHTML, true));
     }
 
     public static void AddEmptyCustomerTokens(this IMessageTokenProvider messageTokenProvider, IList<Token> tokens, string email)

@@ -18,7 +18,6 @@ using LinqToDB.Data;
 using Nop.Core.Domain.Customers;
 using Task = System.Threading.Tasks.Task;
 using Nop.Services.Catalog;
-using Nop.Web.Factories;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services;
 

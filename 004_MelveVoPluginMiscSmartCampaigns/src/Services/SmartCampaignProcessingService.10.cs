@@ -7,7 +7,6 @@ using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using MelveVo.Plugin.Misc.SmartCampaigns.Models;
 using LinqToDB;
 using Microsoft.AspNetCore.Http;
-using Newtonsoft.Json;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
@@ -32,7 +31,6 @@ using Nop.Services.Plugins;
 using Nop.Services.Security;
 using Nop.Services.Stores;
 using Nop.Services.Tax;
-using Nop.Web.Factories;
 
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services

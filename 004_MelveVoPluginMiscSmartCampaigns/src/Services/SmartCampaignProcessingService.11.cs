@@ -46,7 +46,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 switch (smartCampaign.SmartCampaignType)
                 {
                     case SmartCampaignType.AfterOrderPlaced:
-                        orders = await SearchOrders(store.Id, orderStatusIds: [(int)OrderStatus.Pending, (int)OrderStatus.Processing, (int)OrderStatus.Complete], dateFromUtc: lastTime, dateToUtc: lastTime)
+                        orders = await SearchOrders(store.Id, orderStatusIds: [(int)OrderStatus.Pending, (int)OrderStatus.Processing, (int)OrderStatus.Complete], dateFromUtc: lastCheck, dateToUtc: lastTime)
                             .OrderByDescending(o => o.CreatedOnUtc).ToListAsync();
                         break;
                     case SmartCampaignType.NotPaidOrder:

@@ -4,7 +4,6 @@ using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Stores;
-using Nop.Core.Matching;
 using Nop.Services.Customers;
 using Nop.Services.Messages;
 using Nop.Services.Orders;

@@ -104,7 +104,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         }
 
         //pass if send to more than 1 person
-        if (smartCampaign.SendOneEmail && !(await _messageQueueService.GetMessageQueuesBySmartCampaignIdAsync(smartCampaign.Id, 0, email)).Any())
+        if (smartCampaign.SendOneEmail && (await _messageQueueService.GetMessageQueuesBySmartCampaignIdAsync(smartCampaign.Id, 0, email)).Any())
         {
             if (Debug)
             {

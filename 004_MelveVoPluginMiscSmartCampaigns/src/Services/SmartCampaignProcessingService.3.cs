@@ -127,6 +127,8 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
             if (reports.Any())
                 await alc.DeleteReportsAsync(reports);
         }
+
+        await ExecuteSmartCampaignsAsync();
     }
 
     #endregion

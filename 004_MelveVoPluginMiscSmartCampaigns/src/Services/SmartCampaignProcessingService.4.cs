@@ -70,7 +70,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
 
             var orderItems = await _orderService.GetOrderItemsAsync(order.Id);
 
-            var orAndCondition = smartCampaign.FiltersConditionBetweenProducts == "And";
+            var orAndCondition = string.Equals(smartCampaign.FiltersConditionBetweenProducts, "And", StringComparison.OrdinalIgnoreCase);
             
             resultLog.AppendLine($"Or condition = {orAndCondition}");
 

@@ -10,7 +10,6 @@ using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Stores;
-using Nop.Core.Http.Extensions;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services.Catalog;

@@ -1,3 +1,4 @@
+using Nop.Data;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

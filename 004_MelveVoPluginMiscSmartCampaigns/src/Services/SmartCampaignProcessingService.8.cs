@@ -2,9 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Nop.Core;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Infrastructure;
-using Nop.Core.Rss;
 using Nop.Data;
-using Nop.Services.Authentication;
 using Nop.Services.Caching;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
@@ -37,7 +35,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 {
     public partial class SmartCampaignProcessingService : ISmartCampaignProcessingService
     {
-        public async Task<bool> GetValidationResultAsync(SmartCampaign smartCampaign, List<Requirement> requirements, GroupInteractionType groupInteractionType, string email, Customer customer, Order order, int storeId)
+        public async Task<bool> GetValidationResultAsync(SmartCampaign smartCampaign, IList<RequirementForCaching> requirements, GroupInteractionType groupInteractionType, string email, Customer customer, Order order, int storeId)
         {
             bool result = false;
 

@@ -11,8 +11,6 @@ using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
 using Nop.Data;
-using MelveVo.Plugin.Misc.SmartCampaigns.Areas.Admin.Models;
-using MelveVo.Plugin.Misc.SmartCampaigns.Classes;
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using MelveVo.Plugin.Misc.SmartCampaigns.Logger;
 using Nop.Services.Catalog;
@@ -27,11 +25,9 @@ using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Services.ScheduleTasks;
 using Nop.Services.Security;
-using Linq2DbExtensions = LinqToDB.Linq2DbExtensions;
 using Nop.Services.Stores;
 using MelveVo.Plugin.Misc.SmartCampaigns.Helpers;
 using Nop.Core.Domain.Customers;
-using MelveVo.Plugin.Misc.SmartCampaigns.Services.LongTask;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services;
 
@@ -206,7 +202,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         // First seting
         _isMultilingual = languageService.GetAllLanguagesAsync(storeId: 0).Result.Count >= 2;
 
-        var allTasks = scheduleTaskService.GetTaskByTypeAsync("Nop.Plugin.Misc.SmartCampaigns.RunnerTask");
+        var allTasks = scheduleTaskService.GetTaskByTypeAsync(SmartCampaignDefaults.TaskType);
         var ttask = allTasks.Result;
 
         if (ttask != null)
@@ -247,17 +243,17 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
 
         switch (smartCampaign.SendViaIntervalTypeId)
         {
-            case (int)SmartCampaignSendViaIntervalType.Days:
+            case (int)IntervalTypeAdjustment.Days:
                 {
                     datefrom = datefrom.AddDays(-smartCampaign.SendViaInterval);
                     break;
                 }
-            case (int)SmartCampaignSendViaIntervalType.Hours:
+            case (int)IntervalTypeAdjustment.Hours:
                 {
                     datefrom = datefrom.AddHours(-smartCampaign.SendViaInterval);
                     break;
                 }
-            case (int)SmartCampaignSendViaIntervalType.Minutes:
+            case (int)IntervalTypeAdjustment.Minutes:
                 {
                     datefrom = datefrom.AddMinutes(-smartCampaign.SendViaInterval);
                     break;
@@ -306,46 +302,6 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
             throw new NopException("Email account can't be loaded");
 
         return emailAccount;
-    }
-
-    private async Task<IList<SmartCampaignProduct>?> GetSmartCampaignProductsFromDbAsync(SmartCampaign smartCampaign)
-    {
-        var query = _smartCampaignService.GetExcludedProductsAsync(smartCampaign.Id).AsQueryable();
-
-        return await query.ToListAsync();
-    }
-
-    /// <summary>
-    /// The main purpose of the method is to clear caches if it is time to do it
-    /// </summary>
-    /// <returns></returns>
-    private async Task UpdateCheckedItemsAsync()
-    {
-        if (CommonHelper.ClearCustomerCachedDataIfNeeded(_cacheManager))
-        {
-
-            await LogMessageAsync($"BEFORE ItemsAreCleared are cleared at {DateTime.Now}");
-
-            _customersSkip = -1;
-
-            _loginFrom = null;
-
-            _customerIdsCachedInRuns = new Dictionary<int, int[]>();
-
-            _customersInCacheCheck = new Dictionary<int, bool>();
-            _customersInPurchasedWithOrderItemsCheck = new Dictionary<int, bool>();
-
-
-            // Results of checking requirements
-            _requirementResultsCache = new Dictionary<(int, int), bool?>();
-
-            if (_isMultilingual)
-            {
-                _newsLetterSubscriptions = new List<NewsLetterSubscription>();
-            }
-
-            await LogMessageAsync($"AFTER ItemsAreCleared are cleared at {DateTime.Now}");
-        }
     }
 
     #endregion

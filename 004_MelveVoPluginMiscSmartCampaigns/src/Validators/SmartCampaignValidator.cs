@@ -2,6 +2,7 @@ using FluentValidation;
 using FluentValidation.Results;
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using Nop.Services.Localization;
+using Nop.Web.Framework.Validators;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Validators
 {
@@ -15,7 +16,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Validators
 
             RuleFor(m => m).Custom((x, context) =>
             {
-                if (x.SmartCampaignTypeId == (int)SmartCampaignType.SubscriptionConfirmationFeedback || x.SmartCampaignTypeId == (int)SmartCampaignType.NewSmartCampaigner)
+                if (x.SmartCampaignTypeId == (int)SmartCampaignType.AbandonedCarts || x.SmartCampaignTypeId == (int)SmartCampaignType.WishlistReminder)
                 {
                     if (x.SendViaIntervalTypeId == 0 && x.SendViaInterval <= 15)
                     {

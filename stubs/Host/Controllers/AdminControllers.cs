@@ -55,6 +55,37 @@ namespace Nop.Web.Areas.Admin.Controllers
         }
     }
 
+    /// <summary>The schedule-task list; "Run now" runs a task at once, as the host's task runner would.</summary>
+    public class ScheduleTaskController : BaseAdminController
+    {
+        private readonly Nop.Services.ScheduleTasks.IScheduleTaskService _scheduleTaskService;
+        private readonly Nop.Core.Infrastructure.ITypeFinder _typeFinder;
+
+        public ScheduleTaskController(Nop.Services.ScheduleTasks.IScheduleTaskService scheduleTaskService, Nop.Core.Infrastructure.ITypeFinder typeFinder)
+        {
+            _scheduleTaskService = scheduleTaskService;
+            _typeFinder = typeFinder;
+        }
+
+        public async Task<IActionResult> List() => View(await _scheduleTaskService.GetAllTasksAsync(true));
+
+        [HttpPost]
+        public async Task<IActionResult> RunNow(int id)
+        {
+            var task = await _scheduleTaskService.GetTaskByIdAsync(id);
+            var typeName = task?.Type?.Split(',')[0].Trim();
+            var type = _typeFinder.FindClassesOfType<Nop.Services.ScheduleTasks.IScheduleTask>().FirstOrDefault(t => t.FullName == typeName);
+            if (type != null)
+            {
+                task.LastStartUtc = DateTime.UtcNow;
+                await ((Nop.Services.ScheduleTasks.IScheduleTask)Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance(HttpContext.RequestServices, type)).ExecuteAsync();
+                task.LastEndUtc = task.LastSuccessUtc = DateTime.UtcNow;
+                await _scheduleTaskService.UpdateTaskAsync(task);
+            }
+            return RedirectToAction(nameof(List));
+        }
+    }
+
     public class SettingController : BaseAdminController
     {
         private readonly IGenericAttributeService _genericAttributeService;

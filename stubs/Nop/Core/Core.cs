@@ -47,6 +47,19 @@ namespace Nop.Core
     {
         /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
         public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
+
+        public static bool IsValidEmail(string email) =>
+            !string.IsNullOrWhiteSpace(email) && Regex.IsMatch(email.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.IgnoreCase);
+    }
+
+    public class NopException : Exception
+    {
+        public NopException(string message) : base(message) { }
+    }
+
+    public static class MimeTypes
+    {
+        public const string TextCsv = "text/csv";
     }
 
     public interface IPagedList<T> : IList<T>

@@ -116,6 +116,28 @@ namespace Nop.Data
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
+        Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey, bool includeDeleted = true) => GetByIdAsync(id);
+        Task<IList<TEntity>> GetByIdsAsync(IList<int> ids, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null, bool includeDeleted = true) =>
+            Task.FromResult<IList<TEntity>>(Table.Where(e => ids.Contains(e.Id)).ToList());
+        Task<IList<TEntity>> GetAllAsync(Func<IQueryable<TEntity>, Task<IQueryable<TEntity>>> func, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null, bool includeDeleted = true) =>
+            func(Table).ContinueWith<IList<TEntity>>(query => query.Result.ToList());
+        Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false, bool includeDeleted = true)
+        {
+            var query = func == null ? Table : func(Table);
+            return Task.FromResult<IPagedList<TEntity>>(new PagedList<TEntity>(query.Skip(pageIndex * pageSize).Take(pageSize).ToList(), pageIndex, pageSize, query.Count()));
+        }
+        async Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true)
+        {
+            foreach (var entity in entities)
+                await DeleteAsync(entity, publishEvent);
+        }
+        async Task<int> DeleteAsync(System.Linq.Expressions.Expression<Func<TEntity, bool>> predicate)
+        {
+            var entities = Table.Where(predicate).ToList();
+            await DeleteAsync(entities, false);
+            return entities.Count;
+        }
+        Task TruncateAsync(bool resetIdentity = false) => DeleteAsync(Table.ToList(), false);
     }
 
     /// <summary>One repository over linq2db serving both the async and the sync interface.</summary>

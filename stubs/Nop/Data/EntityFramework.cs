@@ -57,7 +57,18 @@ namespace Nop.Data
         }
     }
 
-    public interface INopDataProvider { }
+    public interface INopDataProvider
+    {
+        /// <summary>Runs a stored procedure: SQL Server only, the stand-in's SQLite file has none.</summary>
+        Task<IList<T>> QueryProcAsync<T>(string procedureName, params LinqToDB.Data.DataParameter[] parameters) =>
+            throw new NotSupportedException("Stored procedures run on SQL Server only.");
+    }
+
+    public static class SqlParameterHelper
+    {
+        public static LinqToDB.Data.DataParameter GetInt32Parameter(string parameterName, int? parameterValue) =>
+            new(parameterName, parameterValue, LinqToDB.DataType.Int32);
+    }
 
     /// <summary>The stand-in's provider: one SQLite file.</summary>
     public class SqLiteNopDataProvider : INopDataProvider { }
@@ -66,7 +77,10 @@ namespace Nop.Data
 namespace Nop.Data.DataProviders
 {
     /// <summary>SQL Server, which the stand-in doesn't run; code checks for it to choose its T-SQL paths.</summary>
-    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider { }
+    public class MsSqlNopDataProvider : Nop.Data.INopDataProvider
+    {
+        protected LinqToDB.Data.DataConnection CreateDataConnection() => throw new NotSupportedException("The stand-in doesn't run SQL Server.");
+    }
 }
 
 namespace Nop.Data.Mapping

@@ -35,6 +35,11 @@ namespace Nop.Data.Migrations
             DateTime.ParseExact(dateTime, "yyyy/MM/dd HH:mm:ss:fffffff", CultureInfo.InvariantCulture).Ticks;
     }
 
+    /// <summary>The host's migration runner as the parts' migrations take it in.</summary>
+    public interface IMigrationManager { }
+
+    public class MigrationManager : IMigrationManager { }
+
     /// <summary>Runs the migrations of one assembly on the shop's file.</summary>
     public static class MigrationRunner
     {
@@ -42,7 +47,12 @@ namespace Nop.Data.Migrations
         {
             if (!assembly.GetTypes().Any(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract))
                 return;
-            using var provider = new ServiceCollection()
+            var collection = new ServiceCollection();
+            // a migration's constructor takes the host's services
+            foreach (var parameter in assembly.GetTypes().Where(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract)
+                         .SelectMany(t => t.GetConstructors()).SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Distinct())
+                collection.AddTransient(parameter, _ => services.GetService(parameter));
+            using var provider = collection
                 .AddSingleton(services)
                 .AddFluentMigratorCore()
                 .ConfigureRunner(rb => rb.AddSQLite()
@@ -84,6 +94,12 @@ namespace Nop.Data.Extensions
 {
     public static class FluentMigratorExtensions
     {
+        /// <summary>Makes the column a foreign key to the entity's table.</summary>
+        public static ICreateTableColumnOptionOrForeignKeyCascadeOrWithColumnSyntax ForeignKey<TPrimary>(this ICreateTableColumnOptionOrWithColumnSyntax column,
+            string primaryTableName = null, string primaryColumnName = null, System.Data.Rule onDelete = System.Data.Rule.Cascade) where TPrimary : BaseEntity =>
+            column.Indexed().ForeignKey(primaryTableName ?? NameCompatibilityManager.GetTableName(typeof(TPrimary)), primaryColumnName ?? nameof(BaseEntity.Id))
+                .OnDelete(onDelete);
+
         public static void TableFor<TEntity>(this ICreateExpressionRoot expressionRoot) where TEntity : BaseEntity =>
             expressionRoot.TableFor(typeof(TEntity));
 

@@ -45,6 +45,8 @@ namespace Nop.Services.Installation
                 Name = "US Dollar", CurrencyCode = "USD", Rate = 1, DisplayLocale = "en-US", Published = true, DisplayOrder = 1
             });
             await EngineContext.Current.Resolve<ISettingService>().SaveSettingAsync(new CurrencySettings { PrimaryStoreCurrencyId = currency.Id });
+            var emailAccount = await InsertAsync(new Nop.Core.Domain.Messages.EmailAccount { Email = "test@mail.com", DisplayName = "Store name" });
+            await EngineContext.Current.Resolve<ISettingService>().SaveSettingAsync(new Nop.Core.Domain.Messages.EmailAccountSettings { DefaultEmailAccountId = emailAccount.Id });
 
             var roles = new List<CustomerRole>();
             foreach (var name in new[] { NopCustomerDefaults.AdministratorsRoleName, NopCustomerDefaults.RegisteredRoleName, NopCustomerDefaults.GuestsRoleName })

@@ -44,6 +44,11 @@ namespace Nop.Services.Logging
     public interface ILogger
     {
         void Error(string message, Exception exception = null, Customer customer = null);
+        Task ErrorAsync(string message, Exception exception = null, Customer customer = null)
+        {
+            Error(message, exception, customer);
+            return Task.CompletedTask;
+        }
     }
 
     public class DefaultLogger : ILogger
@@ -112,6 +117,21 @@ namespace Nop.Core.Caching
     {
         T Get<T>(string key, Func<T> acquire);
         void RemoveByPrefix(string prefix);
+
+        CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
+            cacheKey.Create(p => p is BaseEntity entity ? entity.Id : p, cacheKeyParameters);
+        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Get(key.Key, acquire);
+        Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+        Task RemoveAsync(CacheKey cacheKey, params object[] cacheKeyParameters)
+        {
+            RemoveByPrefix(PrepareKeyForDefaultCache(cacheKey, cacheKeyParameters).Key);
+            return Task.CompletedTask;
+        }
+        Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
+        {
+            RemoveByPrefix(prefixParameters.Length > 0 ? string.Format(prefix, prefixParameters) : prefix);
+            return Task.CompletedTask;
+        }
     }
 
     /// <summary>Keeps values in memory for the life of the host.</summary>

@@ -25,6 +25,7 @@ namespace Nop.Services.Security
     {
         Task<bool> AuthorizeAsync(PermissionRecord permission);
         bool Authorize(PermissionRecord permission) => AuthorizeAsync(permission).GetAwaiter().GetResult();
+        Task<bool> AuthorizeAsync(string permissionSystemName) => AuthorizeAsync(new PermissionRecord { SystemName = permissionSystemName });
     }
 
     /// <summary>Grants every permission to the administrators and none to anyone else.</summary>

@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,27 +18,50 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
+        Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<ProductReview> _reviewRepository;
 
-        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductReview> reviewRepository)
+        {
+            _productRepository = productRepository;
+            _reviewRepository = reviewRepository;
+        }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
+            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
+
+        public Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<ProductReview>>(new PagedList<ProductReview>(_reviewRepository.Table.Where(r => (customerId == 0 || r.CustomerId == customerId) &&
+                (approved == null || r.IsApproved == approved) && (productId == 0 || r.ProductId == productId)).OrderBy(r => r.Id).ToList(), pageIndex, pageSize));
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class CategoryService : ICategoryService
     {
         private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
 
-        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, IRepository<ProductCategory> productCategoryRepository)
+        {
+            _categoryRepository = categoryRepository;
+            _productCategoryRepository = productCategoryRepository;
+        }
+
+        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductCategory>>(_productCategoryRepository.Table.Where(pc => pc.ProductId == productId).OrderBy(pc => pc.DisplayOrder).ToList());
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
     }
@@ -45,13 +69,22 @@ namespace Nop.Services.Catalog
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
     {
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository, IRepository<ProductManufacturer> productManufacturerRepository)
+        {
+            _manufacturerRepository = manufacturerRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+        }
+
+        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductManufacturer>>(_productManufacturerRepository.Table.Where(pm => pm.ProductId == productId).OrderBy(pm => pm.DisplayOrder).ToList());
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
     }
@@ -59,6 +92,10 @@ namespace Nop.Services.Catalog
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price) => FormatPriceAsync(price, true, (Currency)null);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency, 0, false);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -66,6 +103,9 @@ namespace Nop.Services.Catalog
         private readonly IRepository<Currency> _currencyRepository;
 
         public PriceFormatter(IRepository<Currency> currencyRepository) => _currencyRepository = currencyRepository;
+
+        public Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency?.CurrencyCode ?? _currencyRepository.Table.OrderBy(c => c.DisplayOrder).Select(c => c.CurrencyCode).FirstOrDefault(), languageId, priceIncludesTax);
 
         public Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax)
         {
@@ -87,6 +127,7 @@ namespace Nop.Services.Orders
         Task<Order> GetOrderByIdAsync(int orderId);
         Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
         Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+        Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue);
     }
 
     public class OrderService : IOrderService
@@ -105,10 +146,14 @@ namespace Nop.Services.Orders
         public Task<IList<OrderItem>> GetOrderItemsAsync(int orderId) =>
             Task.FromResult<IList<OrderItem>>(_orderItemRepository.Table.Where(i => i.OrderId == orderId).OrderBy(i => i.Id).ToList());
 
-        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            SearchOrdersAsync(storeId, customerId, null, null, pageIndex, pageSize);
+
+        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue)
         {
             var orders = _orderRepository.Table.Where(o => !o.Deleted &&
-                (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId));
+                (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
+                (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc));
             return Task.FromResult<IPagedList<Order>>(new PagedList<Order>(orders.OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
         }
     }
@@ -117,6 +162,7 @@ namespace Nop.Services.Orders
     {
         Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0);
         Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "");
+        Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId);
     }
 
     public class RewardPointService : IRewardPointService
@@ -128,6 +174,9 @@ namespace Nop.Services.Orders
         public Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0) =>
             Task.FromResult<IList<RewardPointsHistory>>(_historyRepository.Table
                 .Where(h => customerId == 0 || h.CustomerId == customerId).OrderByDescending(h => h.Id).ToList());
+
+        public Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId) =>
+            Task.FromResult(_historyRepository.Table.Where(h => h.CustomerId == customerId && (storeId == 0 || h.StoreId == storeId)).Sum(h => (int?)h.Points) ?? 0);
 
         public async Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "")
         {
@@ -153,6 +202,13 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
+        Task<Customer> GetCustomerByIdAsync(int customerId);
+        Task<Customer> GetCustomerByEmailAsync(string email);
+        Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
+        Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+        Task<Address> GetCustomerBillingAddressAsync(Customer customer);
+        Task<Address> GetCustomerShippingAddressAsync(Customer customer);
     }
 
     public class CustomerService : ICustomerService
@@ -170,6 +226,28 @@ namespace Nop.Services.Customers
         }
 
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
+
+        public Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
+
+        public Task<Customer> GetCustomerByEmailAsync(string email) =>
+            Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : _customerRepository.Table.Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
+
+        public Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) =>
+            Task.FromResult(_roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName));
+
+        public Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        {
+            var customers = _customerRepository.Table.Where(c => !c.Deleted);
+            if (customerRoleIds?.Length > 0)
+                customers = customers.Where(c => _mappingRepository.Table.Any(m => m.CustomerId == c.Id && customerRoleIds.Contains(m.CustomerRoleId)));
+            var list = customers.OrderBy(c => c.Id).ToList()
+                .Where(c => (dayOfBirth == 0 || c.DateOfBirth?.Day == dayOfBirth) && (monthOfBirth == 0 || c.DateOfBirth?.Month == monthOfBirth)).ToList();
+            return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(list, pageIndex, pageSize));
+        }
+
+        public Task<Address> GetCustomerBillingAddressAsync(Customer customer) => EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.BillingAddressId);
+
+        public Task<Address> GetCustomerShippingAddressAsync(Customer customer) => EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.ShippingAddressId);
 
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
@@ -210,6 +288,8 @@ namespace Nop.Services.Directory
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+        Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0);
+        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) => Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1));
     }
 
     public class CurrencyService : ICurrencyService
@@ -221,6 +301,9 @@ namespace Nop.Services.Directory
         public Task<Currency> GetCurrencyByIdAsync(int currencyId) => _currencyRepository.GetByIdAsync(currencyId);
 
         public decimal ConvertCurrency(decimal amount, decimal exchangeRate) => exchangeRate == 0 ? amount : amount * exchangeRate;
+
+        public Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
+            Task.FromResult<IList<Currency>>(_currencyRepository.Table.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ToList());
     }
 }
 
@@ -232,6 +315,8 @@ namespace Nop.Services.Media
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
+        Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string storeLocation = null) =>
+            Task.FromResult((picture == null && !showDefaultPicture ? "" : (storeLocation ?? "/").TrimEnd('/') + GetPictureUrl(picture?.Id ?? 0, targetSize, showDefaultPicture), picture));
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -268,6 +353,8 @@ namespace Nop.Services.Seo
     public interface IUrlRecordService
     {
         Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity;
+        Task<string> GetSeNameAsync<T>(T entity, int? languageId, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity =>
+            GetSeNameAsync(entity);
     }
 
     public class UrlRecordService : IUrlRecordService
@@ -292,6 +379,7 @@ namespace Nop.Services.Stores
     {
         IList<Store> GetAllStores(bool showHidden = false);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
+        Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
 
     public class StoreService : IStoreService
@@ -340,6 +428,8 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+        Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default);
+        Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
     }
 
     public class GenericAttributeService : IGenericAttributeService
@@ -348,26 +438,39 @@ namespace Nop.Services.Common
 
         public GenericAttributeService(IRepository<GenericAttribute> attributeRepository) => _attributeRepository = attributeRepository;
 
-        private GenericAttribute Find<TEntity>(int entityId, string key, int storeId)
+        public Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default) =>
+            Get(entity.GetType().Name, entity.Id, key, storeId, defaultValue);
+
+        public Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0) =>
+            Save(entity.GetType().Name, entity.Id, key, value, storeId);
+
+        private GenericAttribute Find<TEntity>(int entityId, string key, int storeId) => Find(typeof(TEntity).Name, entityId, key, storeId);
+
+        private GenericAttribute Find(string group, int entityId, string key, int storeId)
         {
-            var group = typeof(TEntity).Name;
             return _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entityId && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
         }
 
-        public Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default)
+        public Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default) =>
+            Get(typeof(TEntity).Name, entityId, key, storeId, defaultValue);
+
+        private Task<TPropType> Get<TPropType>(string group, int entityId, string key, int storeId, TPropType defaultValue)
         {
-            var attribute = Find<TEntity>(entityId, key, storeId);
+            var attribute = Find(group, entityId, key, storeId);
             return Task.FromResult(attribute == null
                 ? defaultValue
                 : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
         }
 
-        public async Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0)
+        public Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0) =>
+            Save(typeof(TEntity).Name, entityId, key, value, storeId);
+
+        private async Task Save<TPropType>(string group, int entityId, string key, TPropType value, int storeId)
         {
             var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
-            var attribute = Find<TEntity>(entityId, key, storeId);
+            var attribute = Find(group, entityId, key, storeId);
             if (attribute == null)
-                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = typeof(TEntity).Name, Key = key, Value = text, StoreId = storeId });
+                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = group, Key = key, Value = text, StoreId = storeId });
             else
             {
                 attribute.Value = text;

@@ -102,6 +102,9 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        /// <summary>The error answer of a grid's call.</summary>
+        protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
+
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
             IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
             where TLocalizedModelLocal : ILocalizedLocaleModel, new()

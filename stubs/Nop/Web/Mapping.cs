@@ -31,6 +31,12 @@ namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
         public static TEntity ToEntity<TEntity>(this BaseNopEntityModel model) where TEntity : BaseEntity =>
             AutoMapperConfiguration.Mapper.Map<TEntity>(model ?? throw new ArgumentNullException(nameof(model)));
 
+        public static TModel ToSettingsModel<TModel>(this Nop.Core.Configuration.ISettings settings) where TModel : ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map<TModel>(settings ?? throw new ArgumentNullException(nameof(settings)));
+
+        public static TSettings ToSettings<TSettings, TModel>(this TModel model, TSettings settings) where TSettings : Nop.Core.Configuration.ISettings where TModel : ISettingsModel =>
+            AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), settings ?? throw new ArgumentNullException(nameof(settings)));
+
         public static TEntity ToEntity<TEntity, TModel>(this TModel model, TEntity entity) where TEntity : BaseEntity where TModel : BaseNopEntityModel =>
             AutoMapperConfiguration.Mapper.Map(model ?? throw new ArgumentNullException(nameof(model)), entity ?? throw new ArgumentNullException(nameof(entity)));
     }
@@ -39,4 +45,11 @@ namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
 namespace Nop.Web.Framework.Validators
 {
     public abstract class BaseNopValidator<TModel> : AbstractValidator<TModel> where TModel : class { }
+
+    public static class ValidatorExtensions
+    {
+        /// <summary>The rule's message, a resource read when the validator is built.</summary>
+        public static IRuleBuilderOptions<T, TProperty> WithMessageAwait<T, TProperty>(this IRuleBuilderOptions<T, TProperty> rule, Task<string> message) =>
+            rule.WithMessage(message.GetAwaiter().GetResult());
+    }
 }

@@ -105,6 +105,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
+            builder.RegisterType<MigrationManager>().As<IMigrationManager>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -120,9 +121,28 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)),
+                         (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
+                         (typeof(ICountryService), typeof(CountryService)), (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
+                         (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),
+                         (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IOrderTotalCalculationService), typeof(OrderTotalCalculationService)),
+                         (typeof(IProductAttributeService), typeof(ProductAttributeService)), (typeof(IProductAttributeParser), typeof(ProductAttributeParser)),
+                         (typeof(IProductAttributeFormatter), typeof(ProductAttributeFormatter)), (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)),
+                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
+                         (typeof(IQueuedEmailService), typeof(QueuedEmailService)), (typeof(IEmailAccountService), typeof(EmailAccountService)),
+                         (typeof(INewsLetterSubscriptionService), typeof(NewsLetterSubscriptionService)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
+
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeService<,>)).As(typeof(Nop.Services.Attributes.IAttributeService<,>)).InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeParser<,>)).As(typeof(Nop.Services.Attributes.IAttributeParser<,>)).InstancePerLifetimeScope();
 
             foreach (var type in _typeFinder.FindClassesOfType<ISettings>())
                 builder.Register(c => c.Resolve<ISettingService>().LoadSetting(type, c.Resolve<IStoreContext>().CurrentStore.Id))
@@ -174,6 +194,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
+            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
+                routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }

@@ -11,3 +11,18 @@ public class SmartCampaignCacheEventConsumer : CacheEventConsumer<SmartCampaign>
         await RemoveByPrefixAsync(SmartCampaignCacheKeys.GetAllSmartCampaignAsyncPrefix);
     }
 }
+
+public static class SmartCampaignCacheKeys
+{
+    public const string GetAllSmartCampaignAsyncPrefix = "Fox.SmartCampaign.";
+}
+
+public static class SmartCampaignProductCacheKeys
+{
+    public const string GetAllSmartCampaignProductAsyncPrefix = "Fox.SmartCampaign.Products.";
+}
+
+public static class SmartCampaignRequirementCacheKeys
+{
+    public const string GetAllSmartCampaignRequirementAsyncPrefix = "Fox.SmartCampaign.Requirements.";
+}

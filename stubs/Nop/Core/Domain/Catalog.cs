@@ -8,6 +8,16 @@ namespace Nop.Core.Domain.Catalog
         public string FullDescription { get; set; }
         public decimal Price { get; set; }
         public bool CallForPrice { get; set; }
+        public string Sku { get; set; }
+        public string ManufacturerPartNumber { get; set; }
+        public int ProductTypeId { get; set; } = 5;
+        public int VendorId { get; set; }
+        public int BackorderModeId { get; set; }
+        public ProductType ProductType
+        {
+            get => (ProductType)ProductTypeId;
+            set => ProductTypeId = (int)value;
+        }
         public bool ShowOnHomepage { get; set; }
         public bool Published { get; set; }
         public bool Deleted { get; set; }
@@ -87,6 +97,18 @@ namespace Nop.Core.Domain.Orders
         public int StoreId { get; set; }
         public int CustomerId { get; set; }
         public int PaymentStatusId { get; set; }
+        public int OrderStatusId { get; set; } = 10;
+        public int ShippingStatusId { get; set; } = 20;
+        public int BillingAddressId { get; set; }
+        public int? ShippingAddressId { get; set; }
+        public int CustomerLanguageId { get; set; }
+        public decimal OrderSubtotalInclTax { get; set; }
+        public decimal OrderSubtotalExclTax { get; set; }
+        public string CustomValuesXml { get; set; }
+        public string CheckoutAttributesXml { get; set; }
+        public string PaymentMethodSystemName { get; set; }
+        public string ShippingMethod { get; set; }
+        public string ShippingRateComputationMethodSystemName { get; set; }
         public int CustomerTaxDisplayTypeId { get; set; }
         public string CustomerCurrencyCode { get; set; }
         public decimal CurrencyRate { get; set; }
@@ -100,6 +122,16 @@ namespace Nop.Core.Domain.Orders
             set => PaymentStatusId = (int)value;
         }
 
+        public OrderStatus OrderStatus
+        {
+            get => (OrderStatus)OrderStatusId;
+            set => OrderStatusId = (int)value;
+        }
+        public Nop.Core.Domain.Shipping.ShippingStatus ShippingStatus
+        {
+            get => (Nop.Core.Domain.Shipping.ShippingStatus)ShippingStatusId;
+            set => ShippingStatusId = (int)value;
+        }
         public Nop.Core.Domain.Tax.TaxDisplayType CustomerTaxDisplayType
         {
             get => (Nop.Core.Domain.Tax.TaxDisplayType)CustomerTaxDisplayTypeId;
@@ -112,6 +144,8 @@ namespace Nop.Core.Domain.Orders
         public int OrderId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public string AttributeDescription { get; set; }
         public decimal UnitPriceInclTax { get; set; }
         public decimal UnitPriceExclTax { get; set; }
         public decimal PriceInclTax { get; set; }

@@ -10,6 +10,13 @@ namespace Nop.Core.Domain.Customers
         public string LastName { get; set; }
         public bool Active { get; set; }
         public bool Deleted { get; set; }
+        public DateTime? DateOfBirth { get; set; }
+        public int RegisteredInStoreId { get; set; }
+        public int? LanguageId { get; set; }
+        public int? CurrencyId { get; set; }
+        public string CustomCustomerAttributesXML { get; set; }
+        public int? BillingAddressId { get; set; }
+        public int? ShippingAddressId { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }
 
@@ -33,6 +40,8 @@ namespace Nop.Core.Domain.Customers
         public int Points { get; set; }
         public int? PointsBalance { get; set; }
         public string Message { get; set; }
+        public int? ValidPoints { get; set; }
+        public DateTime? EndDateUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }
 

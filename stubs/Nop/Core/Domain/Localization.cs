@@ -5,6 +5,8 @@ namespace Nop.Core.Domain.Localization
     {
         public string Name { get; set; }
         public string LanguageCulture { get; set; }
+        public string UniqueSeoCode { get; set; }
+        public int DefaultCurrencyId { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
     }
@@ -126,6 +128,14 @@ namespace Nop.Core.Domain.Messages
         public string To { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
+        public string FromName { get; set; }
+        public string ToName { get; set; }
+        public string Bcc { get; set; }
+        public int EmailAccountId { get; set; }
+        public int AttachedDownloadId { get; set; }
+        public int Priority { get; set; }
+        public DateTime? DontSendBeforeDateUtc { get; set; }
+        public DateTime? SentOnUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }
 }
