@@ -84,7 +84,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Controllers
   
         private string getAdminTemplatesViewName(string view)
         {
-            return "~/Plugins/MelveVo.SmartCampaigns/Views/Admin/" + view + ".cshtml";
+            return "~/Plugins/MelveVoSmartCampaigns/Views/Admin/" + view + ".cshtml";
         }
 
         private async Task addCustomInfoToLayoutModel()

@@ -105,7 +105,7 @@ public class SmartCampaignUnsubscriberController : BaseController
             Result = resultText
         };
 
-        string viewPath = await ResolveViewPathHelper.GetThemesPathAsync("SubscriptionActivationSmartCampaigns");
+        string viewPath = "~/" + await ResolveViewPathHelper.GetViewPathAsync("SubscriptionActivationSmartCampaigns");
 
         return View(viewPath, model);
     }

@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Infrastructure
             var childNode1 = new AdminMenuItem
             {
                 Title = await _localizationService.GetResourceAsync("SmartCampaigns.Configuration"),
-                Url = "/SmartCampaign/Configure",
+                Url = "/Admin/SmartCampaignSettings/Configure",
                 Visible = true,
                 SystemName = "Smart.Campaign.Configuration",
                 IconClass = "far fa-dot-circle"
@@ -71,7 +71,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Infrastructure
             var childNode2 = new AdminMenuItem
             {
                 Title = await _localizationService.GetResourceAsync("SmartCampaign.SmartCampaigns"),
-                Url = "/SmartCampaign/List",
+                Url = "/Admin/SmartCampaign/List",
                 Visible = true,
                 SystemName = "Smart.Campaign.SmartCampaigns",
                 IconClass = "far fa-dot-circle"
@@ -81,7 +81,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Infrastructure
             var childNode3 = new AdminMenuItem
             {
                 Title = await _localizationService.GetResourceAsync("SmartCampaign.EmailLogs"),
-                Url = "/SmartCampaign/EmailLog",
+                Url = "/Admin/SmartCampaign/EmailLog",
                 Visible = true,
                 SystemName = "Smart.Campaign.EmailLog",
                 IconClass = "far fa-dot-circle"
@@ -91,7 +91,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Infrastructure
             var childNode4 = new AdminMenuItem
             {
                 Title = await _localizationService.GetResourceAsync("SmartCampaign.Unsubscribers"),
-                Url = "/SmartCampaign/Unsubscriber",
+                Url = "/Admin/SmartCampaignUnsubscriberAdmin/List",
                 Visible = true,
                 SystemName = "Unsubscribers",
                 IconClass = "far fa-dot-circle"
@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Infrastructure
             var childNode5 = new AdminMenuItem
             {
                 Title = await _localizationService.GetResourceAsync("SmartCampaign.EmailRedirect"),
-                Url = "/SmartCampaign/EmailRedirect",
+                Url = "/Admin/SmartCampaignEmailRedirectAdmin/List",
                 Visible = true,
                 SystemName = "Email.Redirect",
                 IconClass = "far fa-dot-circle"

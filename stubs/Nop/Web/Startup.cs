@@ -68,6 +68,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+#pragma warning disable ASPDEPR006
+            services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
+#pragma warning restore ASPDEPR006
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
