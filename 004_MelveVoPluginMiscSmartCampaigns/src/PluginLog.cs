@@ -15,6 +15,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns
 
         public const int ReleaseVersion = 323;
 
+        public static string ResourceUri => $"~/{Folder}/Locales/Resources.xml";
         public static string SettingURL => "Admin/SmartCampaignSettings/Configure";
         public static string BackupWarehouseSchedule => SmartCampaignDefaults.TaskType;
         public static string BackupSchedule => SmartCampaignDefaults.TaskType;

@@ -43,6 +43,14 @@ namespace Nop.Core
         Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
     }
 
+    public static class MimeTypes
+    {
+        public const string ImagePng = "image/png";
+        public const string TextPlain = "text/plain";
+        public const string TextXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+        public const string TextCsv = "text/csv";
+    }
+
     public static class CommonHelper
     {
         /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
@@ -57,10 +65,6 @@ namespace Nop.Core
         public NopException(string message) : base(message) { }
     }
 
-    public static class MimeTypes
-    {
-        public const string TextCsv = "text/csv";
-    }
 
     public interface IPagedList<T> : IList<T>
     {
@@ -78,6 +82,17 @@ namespace Nop.Core
             PageIndex = pageIndex;
             PageSize = pageSize;
             AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        /// <summary>A page of a query; with getOnlyTotalCount only the count is read.</summary>
+        public PagedList(IQueryable<T> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false)
+        {
+            pageSize = Math.Max(pageSize, 1);
+            TotalCount = source.Count();
+            PageIndex = pageIndex;
+            PageSize = pageSize;
+            if (!getOnlyTotalCount)
+                AddRange(source.Skip(pageIndex * pageSize).Take(pageSize).ToList());
         }
 
         public int PageIndex { get; }

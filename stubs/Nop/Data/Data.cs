@@ -112,7 +112,9 @@ namespace Nop.Data
     public partial interface IRepository<TEntity> where TEntity : BaseEntity
     {
         IQueryable<TEntity> Table { get; }
-        Task<TEntity> GetByIdAsync(int? id);
+        Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null);
+        Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            (func?.Invoke(Table) ?? Table).ToPagedListAsync(pageIndex, pageSize);
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
@@ -156,7 +158,7 @@ namespace Nop.Data
 
         public IQueryable<TEntity> TableNoTracking => Table;
 
-        public Task<TEntity> GetByIdAsync(int? id) => Task.FromResult(GetById(id));
+        public Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey = null) => Task.FromResult(GetById(id));
 
         public TEntity GetById(object id) =>
             id is int key && key > 0 ? Table.FirstOrDefault(e => e.Id == key) : null;
@@ -204,5 +206,47 @@ namespace Nop.Core.Data
         void Insert(TEntity entity);
         void Update(TEntity entity);
         void Delete(TEntity entity);
+    }
+}
+
+namespace System.Linq
+{
+    using Nop.Core;
+
+    /// <summary>The async queries and the awaited projection the parts' services use.</summary>
+    public static class AsyncIQueryableExtensions
+    {
+        public static Task<List<TSource>> ToListAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToList());
+
+        public static Task<IPagedList<T>> ToPagedListAsync<T>(this IQueryable<T> source, int pageIndex, int pageSize)
+        {
+            pageSize = Math.Max(Math.Min(pageSize, int.MaxValue - 1), 1);
+            var count = source.Count();
+            var page = source.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+            return Task.FromResult<IPagedList<T>>(new PagedList<T>(page, pageIndex, pageSize, count));
+        }
+
+        public static async IAsyncEnumerable<TResult> SelectAwait<TSource, TResult>(this IEnumerable<TSource> source, Func<TSource, ValueTask<TResult>> selector)
+        {
+            foreach (var item in source)
+                yield return await selector(item);
+        }
+
+        public static Task<TSource[]> ToArrayAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.ToArray());
+        public static Task<TSource> FirstOrDefaultAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.FirstOrDefault());
+        public static Task<TSource> FirstOrDefaultAsync<TSource>(this IQueryable<TSource> source, System.Linq.Expressions.Expression<Func<TSource, bool>> predicate) =>
+            Task.FromResult(source.FirstOrDefault(predicate));
+        public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.Any());
+        public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, System.Linq.Expressions.Expression<Func<TSource, bool>> predicate) =>
+            Task.FromResult(source.Any(predicate));
+        public static Task<int> CountAsync<TSource>(this IQueryable<TSource> source) => Task.FromResult(source.Count());
+        public static Task<int> CountAsync<TSource>(this IQueryable<TSource> source, System.Linq.Expressions.Expression<Func<TSource, bool>> predicate) =>
+            Task.FromResult(source.Count(predicate));
+        public static Task<decimal> SumAsync<TSource>(this IQueryable<TSource> source, System.Linq.Expressions.Expression<Func<TSource, decimal>> selector) =>
+            Task.FromResult(source.Sum(selector));
+        public static Task<int> SumAsync<TSource>(this IQueryable<TSource> source, System.Linq.Expressions.Expression<Func<TSource, int>> selector) =>
+            Task.FromResult(source.Sum(selector));
+        public static Task<Dictionary<TKey, TValue>> ToDictionaryAsync<TSource, TKey, TValue>(this IQueryable<TSource> source, Func<TSource, TKey> keySelector,
+            Func<TSource, TValue> valueSelector) where TKey : notnull => Task.FromResult(source.AsEnumerable().ToDictionary(keySelector, valueSelector));
     }
 }

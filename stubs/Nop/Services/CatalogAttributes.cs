@@ -8,44 +8,6 @@ using Nop.Services.Attributes;
 
 namespace Nop.Services.Catalog
 {
-    public static class ProductAttributeExtensions
-    {
-        public static bool ShouldHaveValues(this ProductAttributeMapping productAttributeMapping) =>
-            productAttributeMapping?.AttributeControlType is AttributeControlType.DropdownList or AttributeControlType.RadioList
-                or AttributeControlType.Checkboxes or AttributeControlType.ColorSquares or AttributeControlType.ImageSquares
-                or AttributeControlType.ReadonlyCheckboxes;
-    }
-
-    public interface IProductAttributeService
-    {
-        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId);
-        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
-        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
-    }
-
-    public class ProductAttributeService : IProductAttributeService
-    {
-        private readonly IRepository<ProductAttributeMapping> _mappingRepository;
-        private readonly IRepository<ProductAttribute> _attributeRepository;
-        private readonly IRepository<ProductAttributeValue> _valueRepository;
-
-        public ProductAttributeService(IRepository<ProductAttributeMapping> mappingRepository, IRepository<ProductAttribute> attributeRepository,
-            IRepository<ProductAttributeValue> valueRepository)
-        {
-            _mappingRepository = mappingRepository;
-            _attributeRepository = attributeRepository;
-            _valueRepository = valueRepository;
-        }
-
-        public Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
-            Task.FromResult<IList<ProductAttributeMapping>>(_mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList());
-
-        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => _attributeRepository.GetByIdAsync(productAttributeId);
-
-        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
-            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId).OrderBy(v => v.Id).ToList());
-    }
-
     public interface IProductAttributeParser
     {
         Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml, int productAttributeMappingId = 0);
@@ -107,50 +69,4 @@ namespace Nop.Services.Catalog
         }
     }
 
-    public interface ISpecificationAttributeService
-    {
-        Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue);
-        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
-        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
-        Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId);
-    }
-
-    public class SpecificationAttributeService : ISpecificationAttributeService
-    {
-        private readonly IRepository<SpecificationAttribute> _attributeRepository;
-        private readonly IRepository<SpecificationAttributeOption> _optionRepository;
-        private readonly IRepository<ProductSpecificationAttribute> _productRepository;
-
-        public SpecificationAttributeService(IRepository<SpecificationAttribute> attributeRepository,
-            IRepository<SpecificationAttributeOption> optionRepository, IRepository<ProductSpecificationAttribute> productRepository)
-        {
-            _attributeRepository = attributeRepository;
-            _optionRepository = optionRepository;
-            _productRepository = productRepository;
-        }
-
-        public Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
-            Task.FromResult<IPagedList<SpecificationAttribute>>(new PagedList<SpecificationAttribute>(_attributeRepository.Table.OrderBy(a => a.Name).ToList(), pageIndex, pageSize));
-
-        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
-            Task.FromResult<IList<ProductSpecificationAttribute>>(_productRepository.Table.Where(p => productId == 0 || p.ProductId == productId).ToList());
-
-        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
-            _optionRepository.GetByIdAsync(specificationAttributeOptionId);
-
-        public Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) =>
-            _attributeRepository.GetByIdAsync(specificationAttributeId);
-    }
-
-    public interface IPriceCalculationService
-    {
-        Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(Product product, Customer customer, Store store);
-    }
-
-    /// <summary>The stand-in's final price is the product's price.</summary>
-    public class PriceCalculationService : IPriceCalculationService
-    {
-        public Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(Product product, Customer customer, Store store) =>
-            Task.FromResult((product.Price, product.Price, 0m, new List<Nop.Core.Domain.Discounts.Discount>()));
-    }
 }

@@ -17,77 +17,6 @@ using Nop.Data;
 using Nop.Services.Customers;
 using Nop.Services.Events;
 
-namespace System.Linq
-{
-    /// <summary>The async forms of the LINQ operators over the stand-in's queries.</summary>
-    public static class AsyncIQueryableExtensions
-    {
-        public static Task<List<T>> ToListAsync<T>(this IQueryable<T> source) => Task.FromResult(source.ToList());
-        public static Task<T[]> ToArrayAsync<T>(this IQueryable<T> source) => Task.FromResult(source.ToArray());
-        public static Task<T> FirstOrDefaultAsync<T>(this IQueryable<T> source) => Task.FromResult(source.FirstOrDefault());
-        public static Task<T> FirstOrDefaultAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate) => Task.FromResult(source.FirstOrDefault(predicate));
-        public static Task<bool> AnyAsync<T>(this IQueryable<T> source) => Task.FromResult(source.Any());
-        public static Task<bool> AnyAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate) => Task.FromResult(source.Any(predicate));
-        public static Task<int> CountAsync<T>(this IQueryable<T> source) => Task.FromResult(source.Count());
-        public static Task<int> CountAsync<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate) => Task.FromResult(source.Count(predicate));
-        public static Task<decimal> SumAsync<T>(this IQueryable<T> source, Expression<Func<T, decimal>> selector) => Task.FromResult(source.Sum(selector));
-        public static Task<int> SumAsync<T>(this IQueryable<T> source, Expression<Func<T, int>> selector) => Task.FromResult(source.Sum(selector));
-        public static Task<Dictionary<TKey, TValue>> ToDictionaryAsync<T, TKey, TValue>(this IQueryable<T> source, Func<T, TKey> keySelector, Func<T, TValue> valueSelector) where TKey : notnull =>
-            Task.FromResult(source.AsEnumerable().ToDictionary(keySelector, valueSelector));
-
-        public static async IAsyncEnumerable<TResult> SelectAwait<T, TResult>(this IEnumerable<T> source, Func<T, ValueTask<TResult>> selector)
-        {
-            foreach (var item in source)
-                yield return await selector(item);
-        }
-
-        public static async IAsyncEnumerable<T> WhereAwait<T>(this IEnumerable<T> source, Func<T, ValueTask<bool>> predicate)
-        {
-            foreach (var item in source)
-                if (await predicate(item))
-                    yield return item;
-        }
-    }
-}
-
-namespace Nop.Core.Caching
-{
-    public class CacheKey
-    {
-        public CacheKey(string key, params string[] prefixes)
-        {
-            Key = key;
-            Prefixes = prefixes.ToList();
-        }
-
-        public string Key { get; protected set; }
-        public List<string> Prefixes { get; protected set; }
-        public int CacheTime { get; set; } = 60;
-
-        public CacheKey Create(Func<object, object> createCacheKeyParameters, params object[] keyObjects) =>
-            new(string.Format(Key, keyObjects.Select(createCacheKeyParameters).ToArray()), Prefixes.ToArray());
-    }
-}
-
-namespace Nop.Services.Caching
-{
-    /// <summary>Clears a part's cached entries when one of its entities changes.</summary>
-    public abstract class CacheEventConsumer<TEntity> : IConsumer<EntityInsertedEvent<TEntity>>, IConsumer<EntityUpdatedEvent<TEntity>>,
-        IConsumer<EntityDeletedEvent<TEntity>> where TEntity : BaseEntity
-    {
-        protected IStaticCacheManager StaticCacheManager => Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStaticCacheManager>();
-
-        public Task HandleEventAsync(EntityInsertedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
-        public Task HandleEventAsync(EntityUpdatedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
-        public Task HandleEventAsync(EntityDeletedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
-
-        protected virtual Task ClearCacheAsync(TEntity entity) => Task.CompletedTask;
-
-        protected Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters) =>
-            StaticCacheManager.RemoveByPrefixAsync(prefix, prefixParameters);
-    }
-}
-
 namespace Nop.Services.Common
 {
     public interface IAddressService
@@ -105,59 +34,6 @@ namespace Nop.Services.Common
         public Task<Address> GetAddressByIdAsync(int addressId) => _addressRepository.GetByIdAsync(addressId);
 
         public Task InsertAddressAsync(Address address) => _addressRepository.InsertAsync(address);
-    }
-}
-
-namespace Nop.Services.Directory
-{
-    public interface ICountryService
-    {
-        Task<Country> GetCountryByAddressAsync(Address address);
-    }
-
-    public class CountryService : ICountryService
-    {
-        private readonly IRepository<Country> _countryRepository;
-
-        public CountryService(IRepository<Country> countryRepository) => _countryRepository = countryRepository;
-
-        public Task<Country> GetCountryByAddressAsync(Address address) => _countryRepository.GetByIdAsync(address?.CountryId ?? 0);
-    }
-
-    public interface IStateProvinceService
-    {
-        Task<StateProvince> GetStateProvinceByAddressAsync(Address address);
-    }
-
-    public class StateProvinceService : IStateProvinceService
-    {
-        private readonly IRepository<StateProvince> _stateProvinceRepository;
-
-        public StateProvinceService(IRepository<StateProvince> stateProvinceRepository) => _stateProvinceRepository = stateProvinceRepository;
-
-        public Task<StateProvince> GetStateProvinceByAddressAsync(Address address) => _stateProvinceRepository.GetByIdAsync(address?.StateProvinceId ?? 0);
-    }
-}
-
-namespace Nop.Services.Helpers
-{
-    public interface IDateTimeHelper
-    {
-        Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind);
-        DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone);
-        Task<TimeZoneInfo> GetCurrentTimeZoneAsync();
-    }
-
-    /// <summary>The stand-in's users all live in UTC.</summary>
-    public class DateTimeHelper : IDateTimeHelper
-    {
-        public Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind) =>
-            Task.FromResult(DateTime.SpecifyKind(dt, DateTimeKind.Utc));
-
-        public DateTime ConvertToUtcTime(DateTime dt, TimeZoneInfo sourceTimeZone) =>
-            TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(dt, DateTimeKind.Unspecified), sourceTimeZone);
-
-        public Task<TimeZoneInfo> GetCurrentTimeZoneAsync() => Task.FromResult(TimeZoneInfo.Utc);
     }
 }
 
@@ -206,49 +82,6 @@ namespace Nop.Services.Security
         }
     }
 
-    public interface IAclService
-    {
-        Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName);
-        Task<bool> AuthorizeAsync<TEntity>(TEntity entity, Customer customer) where TEntity : BaseEntity, IAclSupported;
-        Task SaveAclAsync<TEntity>(TEntity entity, IList<int> selectedCustomerRoleIds) where TEntity : BaseEntity, IAclSupported;
-    }
-
-    public class AclService : IAclService
-    {
-        private readonly IRepository<AclRecord> _aclRepository;
-        private readonly IRepository<CustomerCustomerRoleMapping> _mappingRepository;
-
-        public AclService(IRepository<AclRecord> aclRepository, IRepository<CustomerCustomerRoleMapping> mappingRepository)
-        {
-            _aclRepository = aclRepository;
-            _mappingRepository = mappingRepository;
-        }
-
-        public Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName) =>
-            Task.FromResult(_aclRepository.Table.Where(a => a.EntityId == entityId && a.EntityName == entityName)
-                .Select(a => a.CustomerRoleId).ToArray());
-
-        public async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, Customer customer) where TEntity : BaseEntity, IAclSupported
-        {
-            if (entity == null || customer == null)
-                return false;
-            if (!entity.SubjectToAcl)
-                return true;
-            var allowed = await GetCustomerRoleIdsWithAccessAsync(entity.Id, typeof(TEntity).Name);
-            return _mappingRepository.Table.Any(m => m.CustomerId == customer.Id && allowed.Contains(m.CustomerRoleId));
-        }
-
-        public async Task SaveAclAsync<TEntity>(TEntity entity, IList<int> selectedCustomerRoleIds) where TEntity : BaseEntity, IAclSupported
-        {
-            var name = typeof(TEntity).Name;
-            foreach (var record in _aclRepository.Table.Where(a => a.EntityId == entity.Id && a.EntityName == name).ToList())
-                if (!selectedCustomerRoleIds.Contains(record.CustomerRoleId))
-                    await _aclRepository.DeleteAsync(record);
-            var existing = await GetCustomerRoleIdsWithAccessAsync(entity.Id, name);
-            foreach (var roleId in selectedCustomerRoleIds.Except(existing))
-                await _aclRepository.InsertAsync(new AclRecord { EntityId = entity.Id, EntityName = name, CustomerRoleId = roleId });
-        }
-    }
 }
 
 namespace Nop.Services.ScheduleTasks
@@ -291,51 +124,8 @@ namespace Nop.Services.ScheduleTasks
     }
 }
 
-namespace Nop.Services.Tax
-{
-    public interface ITaxService
-    {
-        Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price, bool includingTax, Customer customer);
-    }
-
-    /// <summary>The stand-in charges no tax.</summary>
-    public class TaxService : ITaxService
-    {
-        public Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price, bool includingTax, Customer customer) =>
-            Task.FromResult((price, 0m));
-    }
-}
-
 namespace Nop.Services.Orders
 {
-    public interface IShoppingCartService
-    {
-        Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0);
-        Task<(decimal unitPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetUnitPriceAsync(ShoppingCartItem shoppingCartItem, bool includeDiscounts);
-    }
-
-    public class ShoppingCartService : IShoppingCartService
-    {
-        private readonly IRepository<ShoppingCartItem> _cartRepository;
-        private readonly IRepository<Product> _productRepository;
-
-        public ShoppingCartService(IRepository<ShoppingCartItem> cartRepository, IRepository<Product> productRepository)
-        {
-            _cartRepository = cartRepository;
-            _productRepository = productRepository;
-        }
-
-        public Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0)
-        {
-            var typeId = (int?)shoppingCartType;
-            return Task.FromResult<IList<ShoppingCartItem>>(_cartRepository.Table.Where(i => i.CustomerId == customer.Id &&
-                (typeId == null || i.ShoppingCartTypeId == typeId) && (storeId == 0 || i.StoreId == storeId)).ToList());
-        }
-
-        public async Task<(decimal unitPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetUnitPriceAsync(ShoppingCartItem shoppingCartItem, bool includeDiscounts) =>
-            ((await _productRepository.GetByIdAsync(shoppingCartItem.ProductId))?.Price ?? 0, 0, new());
-    }
-
     public interface IOrderTotalCalculationService
     {
         Task<decimal> ConvertRewardPointsToAmountAsync(int rewardPoints);

@@ -116,22 +116,42 @@ namespace Nop.Core.Caching
     public interface IStaticCacheManager
     {
         T Get<T>(string key, Func<T> acquire);
+        T Get<T>(string key, Func<T> acquire, int? cacheTime) => Get(key, acquire);
+        bool IsSet(string key);
         void RemoveByPrefix(string prefix);
+        void Clear();
 
         CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
-            cacheKey.Create(p => p is BaseEntity entity ? entity.Id : p, cacheKeyParameters);
+            new(string.Format(cacheKey.Key, cacheKeyParameters.Select(p => p is BaseEntity entity ? entity.Id : p).ToArray()), cacheKey.Prefixes.ToArray());
+
         Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Get(key.Key, acquire);
+
         Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+
         Task RemoveAsync(CacheKey cacheKey, params object[] cacheKeyParameters)
         {
             RemoveByPrefix(PrepareKeyForDefaultCache(cacheKey, cacheKeyParameters).Key);
             return Task.CompletedTask;
         }
+
         Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
         {
             RemoveByPrefix(prefixParameters.Length > 0 ? string.Format(prefix, prefixParameters) : prefix);
             return Task.CompletedTask;
         }
+    }
+
+    /// <summary>A cache key with the prefixes that clear it.</summary>
+    public class CacheKey
+    {
+        public CacheKey(string key, params string[] prefixes)
+        {
+            Key = key;
+            Prefixes.AddRange(prefixes.Where(p => !string.IsNullOrEmpty(p)));
+        }
+
+        public string Key { get; protected set; }
+        public List<string> Prefixes { get; } = new();
     }
 
     /// <summary>Keeps values in memory for the life of the host.</summary>
@@ -141,10 +161,66 @@ namespace Nop.Core.Caching
 
         public T Get<T>(string key, Func<T> acquire) => (T)_values.GetOrAdd(key, _ => acquire());
 
+        public bool IsSet(string key) => _values.ContainsKey(key);
+
         public void RemoveByPrefix(string prefix)
         {
             foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
                 _values.TryRemove(key, out _);
         }
+
+        public void Clear() => _values.Clear();
+    }
+
+    public interface ILocker
+    {
+        /// <summary>Runs the action unless another holds the resource's lock; false when it didn't run.</summary>
+        bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action);
+    }
+
+    /// <summary>Locks held in memory for the life of the host; a lock older than its expiration time is free again.</summary>
+    public class MemoryLocker : ILocker
+    {
+        private readonly ConcurrentDictionary<string, DateTime> _locks = new();
+
+        public bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action)
+        {
+            var now = DateTime.UtcNow;
+            if (_locks.TryGetValue(resource, out var expires) && expires > now)
+                return false;
+            if (!_locks.TryAdd(resource, now + expirationTime) && !_locks.TryUpdate(resource, now + expirationTime, expires))
+                return false;
+            try
+            {
+                action();
+                return true;
+            }
+            finally
+            {
+                _locks.TryRemove(resource, out _);
+            }
+        }
+    }
+}
+
+namespace Nop.Services.Caching
+{
+    using Nop.Core.Caching;
+    using Nop.Services.Events;
+
+    /// <summary>Clears an entity's cached data when it is inserted, updated or deleted.</summary>
+    public abstract class CacheEventConsumer<TEntity> : IConsumer<EntityInsertedEvent<TEntity>>, IConsumer<EntityUpdatedEvent<TEntity>>,
+        IConsumer<EntityDeletedEvent<TEntity>> where TEntity : BaseEntity
+    {
+        protected virtual Task ClearCacheAsync(TEntity entity) => Task.CompletedTask;
+
+        protected Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefixAsync(prefix, prefixParameters);
+
+        public Task HandleEventAsync(EntityInsertedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
+
+        public Task HandleEventAsync(EntityUpdatedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
+
+        public Task HandleEventAsync(EntityDeletedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
     }
 }

@@ -115,41 +115,6 @@ namespace Nop.Services.Messages
         }
     }
 
-    public interface IQueuedEmailService
-    {
-        Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
-        Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId);
-    }
-
-    public class QueuedEmailService : IQueuedEmailService
-    {
-        private readonly IRepository<QueuedEmail> _queuedEmailRepository;
-
-        public QueuedEmailService(IRepository<QueuedEmail> queuedEmailRepository) => _queuedEmailRepository = queuedEmailRepository;
-
-        public Task InsertQueuedEmailAsync(QueuedEmail queuedEmail) => _queuedEmailRepository.InsertAsync(queuedEmail);
-
-        public Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId) => _queuedEmailRepository.GetByIdAsync(queuedEmailId);
-    }
-
-    public interface IEmailAccountService
-    {
-        Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId);
-        Task<IList<EmailAccount>> GetAllEmailAccountsAsync();
-    }
-
-    public class EmailAccountService : IEmailAccountService
-    {
-        private readonly IRepository<EmailAccount> _emailAccountRepository;
-
-        public EmailAccountService(IRepository<EmailAccount> emailAccountRepository) => _emailAccountRepository = emailAccountRepository;
-
-        public Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId) => _emailAccountRepository.GetByIdAsync(emailAccountId);
-
-        public Task<IList<EmailAccount>> GetAllEmailAccountsAsync() =>
-            Task.FromResult<IList<EmailAccount>>(_emailAccountRepository.Table.OrderBy(a => a.Id).ToList());
-    }
-
     public interface INewsLetterSubscriptionService
     {
         Task InsertNewsLetterSubscriptionAsync(NewsLetterSubscription subscription);

@@ -172,3 +172,4 @@ namespace Nop.Services.Cms
         }
     }
 }
+

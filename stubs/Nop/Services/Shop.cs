@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 
@@ -18,84 +19,335 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
-        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
-        Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+        Product GetProductById(int productId);
+        Product GetProductBySku(string sku);
+        void UpdateProduct(Product product);
+        int GetTotalStockQuantity(Product product);
+
+        /// <summary>Products not deleted, published unless showHidden; 0 (or a category list of 0 only) means no filter.</summary>
+        IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false);
+
+        void InsertTierPrice(TierPrice tierPrice);
+        void UpdateTierPrice(TierPrice tierPrice);
+        void DeleteTierPrice(TierPrice tierPrice);
+        Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
+        IList<Product> GetAllProductsDisplayedOnHomepage() => GetAllProductsDisplayedOnHomepageAsync().Result;
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
+        Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
+        Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
+            Task.FromResult<IList<Product>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().Table
+                .Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
+        Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<ProductReview>>(new PagedList<ProductReview>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<ProductReview>>().Table
+                .Where(r => (customerId == 0 || r.CustomerId == customerId) && (approved == null || r.IsApproved == approved) && (productId == 0 || r.ProductId == productId))
+                .OrderBy(r => r.Id).ToList(), pageIndex, pageSize));
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
-        private readonly IRepository<ProductReview> _reviewRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<StoreMapping> _storeMappingRepository;
+        private readonly IRepository<TierPrice> _tierPriceRepository;
 
-        public ProductService(IRepository<Product> productRepository, IRepository<ProductReview> reviewRepository)
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
+            IRepository<TierPrice> tierPriceRepository)
         {
             _productRepository = productRepository;
-            _reviewRepository = reviewRepository;
+            _productCategoryRepository = productCategoryRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+            _storeMappingRepository = storeMappingRepository;
+            _tierPriceRepository = tierPriceRepository;
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
 
-        public Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
-            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
+        public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
 
-        public Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
-            Task.FromResult<IPagedList<ProductReview>>(new PagedList<ProductReview>(_reviewRepository.Table.Where(r => (customerId == 0 || r.CustomerId == customerId) &&
-                (approved == null || r.IsApproved == approved) && (productId == 0 || r.ProductId == productId)).OrderBy(r => r.Id).ToList(), pageIndex, pageSize));
+        public Product GetProductBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim());
+
+        public void UpdateProduct(Product product) => _productRepository.UpdateAsync(product).GetAwaiter().GetResult();
+
+        public int GetTotalStockQuantity(Product product) => product.StockQuantity;
+
+        public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false)
+        {
+            var categories = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
+            var typeId = (int?)productType;
+            var products = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published) &&
+                (vendorId == 0 || p.VendorId == vendorId) && (typeId == null || p.ProductTypeId == typeId) &&
+                (string.IsNullOrEmpty(keywords) || p.Name.Contains(keywords)) &&
+                (categories.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId))) &&
+                (manufacturerId == 0 || _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId)) &&
+                (storeId == 0 || !p.LimitedToStores || _storeMappingRepository.Table.Any(sm => sm.EntityName == "Product" && sm.EntityId == p.Id && sm.StoreId == storeId)));
+            return new PagedList<Product>(products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
+        }
+
+        public void InsertTierPrice(TierPrice tierPrice) => _tierPriceRepository.InsertAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void UpdateTierPrice(TierPrice tierPrice) => _tierPriceRepository.UpdateAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void DeleteTierPrice(TierPrice tierPrice) => _tierPriceRepository.DeleteAsync(tierPrice).GetAwaiter().GetResult();
+
+        public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
+            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList());
+
+        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            Task.FromResult<IPagedList<Product>>(new PagedList<Product>(_productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published))
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize));
+
+        public Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store) =>
+            Task.FromResult<IList<TierPrice>>(!product.HasTierPrices ? new List<TierPrice>() : _tierPriceRepository.Table
+                .Where(tp => tp.ProductId == product.Id && (tp.StoreId == 0 || tp.StoreId == store.Id)).OrderBy(tp => tp.Quantity).ToList());
+
+        public Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0) =>
+            Task.FromResult(product.StockQuantity);
+    }
+
+    public interface IProductAttributeService
+    {
+        IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId);
+        void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue);
+        IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId);
+        ProductAttributeCombination GetProductAttributeCombinationBySku(string sku);
+        void UpdateProductAttributeCombination(ProductAttributeCombination combination);
+        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+            Task.FromResult(GetProductAttributeMappingsByProductId(productId));
+        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValue> _valueRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValuePicture> _valuePictureRepository;
+
+        public ProductAttributeService(Nop.Core.Data.IRepository<ProductAttributeMapping> mappingRepository,
+            Nop.Core.Data.IRepository<ProductAttributeValue> valueRepository, Nop.Core.Data.IRepository<ProductAttributeCombination> combinationRepository,
+            Nop.Core.Data.IRepository<ProductAttribute> attributeRepository, Nop.Core.Data.IRepository<ProductAttributeValuePicture> valuePictureRepository)
+        {
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _combinationRepository = combinationRepository;
+            _attributeRepository = attributeRepository;
+            _valuePictureRepository = valuePictureRepository;
+        }
+
+        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => Task.FromResult(_attributeRepository.GetById(productAttributeId));
+
+        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId)
+                .OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
+
+        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
+            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
+
+        public IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId) =>
+            _mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList();
+
+        public void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue) => _valueRepository.Update(productAttributeValue);
+
+        public IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId) =>
+            _combinationRepository.Table.Where(c => c.ProductId == productId).OrderBy(c => c.Id).ToList();
+
+        public ProductAttributeCombination GetProductAttributeCombinationBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim());
+
+        public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
+    }
+
+    public static class TierPriceExtensions
+    {
+        public static IEnumerable<TierPrice> FilterByStore(this IEnumerable<TierPrice> source, int storeId) =>
+            source.Where(tp => tp.StoreId == 0 || tp.StoreId == storeId);
+
+        public static IEnumerable<TierPrice> FilterForCustomer(this IEnumerable<TierPrice> source, Customer customer)
+        {
+            var roleIds = customer?.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList() ?? new List<int>();
+            return source.Where(tp => !tp.CustomerRoleId.HasValue || roleIds.Contains(tp.CustomerRoleId.Value));
+        }
+
+        public static IEnumerable<TierPrice> FilterByDate(this IEnumerable<TierPrice> source, DateTime? date = null)
+        {
+            var now = date ?? DateTime.UtcNow;
+            return source.Where(tp => (!tp.StartDateTimeUtc.HasValue || tp.StartDateTimeUtc <= now) && (!tp.EndDateTimeUtc.HasValue || tp.EndDateTimeUtc >= now));
+        }
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IList<SpecificationAttribute> GetSpecificationAttributes();
+        IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex, int pageSize) =>
+            new PagedList<SpecificationAttribute>(GetSpecificationAttributes(), pageIndex, pageSize);
+        SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOptionId) =>
+            GetSpecificationAttributeOptionByIdAsync(specificationAttributeOptionId).Result;
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() => Task.FromResult(GetSpecificationAttributes());
+        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
+        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
+        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+        Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributes().FirstOrDefault(a => a.Id == specificationAttributeId));
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+        private readonly Nop.Core.Data.IRepository<ProductSpecificationAttribute> _productAttributeRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository,
+            Nop.Core.Data.IRepository<ProductSpecificationAttribute> productAttributeRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+            _productAttributeRepository = productAttributeRepository;
+        }
+
+        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
+            Task.FromResult(_optionRepository.GetById(specificationAttributeOptionId));
+
+        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
+            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
+
+        public IList<SpecificationAttribute> GetSpecificationAttributes() =>
+            _attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList();
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategories(int storeId, bool showHidden = false, bool loadCacheableCopy = true) => GetAllCategoriesAsync(storeId, showHidden).Result;
+        IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
+
+        /// <summary>The category's path from the top, names joined by the separator.</summary>
+        string GetFormattedBreadCrumb(Category category, string separator = ">>");
+        Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
+        Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
+        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
         Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class CategoryService : ICategoryService
     {
         private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
-        private readonly IRepository<ProductCategory> _productCategoryRepository;
+        private readonly Nop.Core.Data.IRepository<ProductCategory> _productCategoryRepository;
 
-        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, IRepository<ProductCategory> productCategoryRepository)
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, Nop.Core.Data.IRepository<ProductCategory> productCategoryRepository)
         {
             _categoryRepository = categoryRepository;
             _productCategoryRepository = productCategoryRepository;
         }
 
-        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
-            Task.FromResult<IList<ProductCategory>>(_productCategoryRepository.Table.Where(pc => pc.ProductId == productId).OrderBy(pc => pc.DisplayOrder).ToList());
-
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+
+        public IList<Category> GetAllCategories(bool showHidden = false) =>
+            _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        public IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false) =>
+            GetAllCategories(showHidden).Where(c => c.ParentCategoryId == parentCategoryId).ToList();
+
+        public string GetFormattedBreadCrumb(Category category, string separator = ">>")
+        {
+            var names = new List<string>();
+            for (var c = category; c != null && names.Count < 100; c = c.ParentCategoryId > 0 ? GetCategoryById(c.ParentCategoryId) : null)
+                names.Insert(0, c.Name);
+            return string.Join($" {separator} ", names);
+        }
+        public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
+                .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+
+        public Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0)
+        {
+            var names = new List<string>();
+            var seen = new HashSet<int>();
+            while (category != null && seen.Add(category.Id))
+            {
+                names.Insert(0, category.Name);
+                var parentId = category.ParentCategoryId;
+                category = allCategories?.FirstOrDefault(c => c.Id == parentId) ?? (parentId == 0 ? null : GetCategoryById(parentId));
+            }
+            return Task.FromResult(string.Join($" {separator} ", names));
+        }
+
+        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductCategory>>((from pc in _productCategoryRepository.Table
+                                                     join c in _categoryRepository.Table on pc.CategoryId equals c.Id
+                                                     where pc.ProductId == productId && !c.Deleted && (showHidden || c.Published)
+                                                     orderby pc.DisplayOrder, pc.Id
+                                                     select pc).ToList());
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName, int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
+        Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
+        Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
     {
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
-        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository, IRepository<ProductManufacturer> productManufacturerRepository)
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository,
+            Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
         {
             _manufacturerRepository = manufacturerRepository;
             _productManufacturerRepository = productManufacturerRepository;
         }
 
-        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
-            Task.FromResult<IList<ProductManufacturer>>(_productManufacturerRepository.Table.Where(pm => pm.ProductId == productId).OrderBy(pm => pm.DisplayOrder).ToList());
-
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+
+        public IList<Manufacturer> GetAllManufacturers(bool showHidden = false) =>
+            _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList();
+        public Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Manufacturer>>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published) &&
+                (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName))).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
+
+        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductManufacturer>>((from pm in _productManufacturerRepository.Table
+                                                         join m in _manufacturerRepository.Table on pm.ManufacturerId equals m.Id
+                                                         where pm.ProductId == productId && !m.Deleted && (showHidden || m.Published)
+                                                         orderby pm.DisplayOrder, pm.Id
+                                                         select pm).ToList());
     }
 
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
+            FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
         Task<string> FormatPriceAsync(decimal price) => FormatPriceAsync(price, true, (Currency)null);
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency) =>
             FormatPriceAsync(price, showCurrency, targetCurrency, 0, false);
-        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency?.CurrencyCode ?? Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .OrderBy(c => c.DisplayOrder).Select(c => c.CurrencyCode).FirstOrDefault(), languageId, priceIncludesTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -103,9 +355,6 @@ namespace Nop.Services.Catalog
         private readonly IRepository<Currency> _currencyRepository;
 
         public PriceFormatter(IRepository<Currency> currencyRepository) => _currencyRepository = currencyRepository;
-
-        public Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax) =>
-            FormatPriceAsync(price, showCurrency, targetCurrency?.CurrencyCode ?? _currencyRepository.Table.OrderBy(c => c.DisplayOrder).Select(c => c.CurrencyCode).FirstOrDefault(), languageId, priceIncludesTax);
 
         public Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax)
         {
@@ -127,7 +376,11 @@ namespace Nop.Services.Orders
         Task<Order> GetOrderByIdAsync(int orderId);
         Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
         Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
-        Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue);
+        Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<Order>>(new PagedList<Order>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Order>>().Table
+                .Where(o => !o.Deleted && (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
+                            (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc))
+                .OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
     }
 
     public class OrderService : IOrderService
@@ -146,14 +399,10 @@ namespace Nop.Services.Orders
         public Task<IList<OrderItem>> GetOrderItemsAsync(int orderId) =>
             Task.FromResult<IList<OrderItem>>(_orderItemRepository.Table.Where(i => i.OrderId == orderId).OrderBy(i => i.Id).ToList());
 
-        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
-            SearchOrdersAsync(storeId, customerId, null, null, pageIndex, pageSize);
-
-        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue)
+        public Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
         {
             var orders = _orderRepository.Table.Where(o => !o.Deleted &&
-                (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
-                (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc));
+                (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId));
             return Task.FromResult<IPagedList<Order>>(new PagedList<Order>(orders.OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
         }
     }
@@ -162,7 +411,9 @@ namespace Nop.Services.Orders
     {
         Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0);
         Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "");
-        Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId);
+        Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<RewardPointsHistory>>().Table
+                .Where(h => h.CustomerId == customerId && (storeId == 0 || h.StoreId == storeId)).Sum(h => (int?)h.Points) ?? 0);
     }
 
     public class RewardPointService : IRewardPointService
@@ -174,9 +425,6 @@ namespace Nop.Services.Orders
         public Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0) =>
             Task.FromResult<IList<RewardPointsHistory>>(_historyRepository.Table
                 .Where(h => customerId == 0 || h.CustomerId == customerId).OrderByDescending(h => h.Id).ToList());
-
-        public Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId) =>
-            Task.FromResult(_historyRepository.Table.Where(h => h.CustomerId == customerId && (storeId == 0 || h.StoreId == storeId)).Sum(h => (int?)h.Points) ?? 0);
 
         public async Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "")
         {
@@ -202,13 +450,29 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
-        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
+        IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
+        CustomerRole GetCustomerRoleBySystemName(string systemName);
         Task<Customer> GetCustomerByIdAsync(int customerId);
-        Task<Customer> GetCustomerByEmailAsync(string email);
-        Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName);
-        Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue);
-        Task<Address> GetCustomerBillingAddressAsync(Customer customer);
-        Task<Address> GetCustomerShippingAddressAsync(Customer customer);
+        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
+        Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Task<Customer> GetCustomerByEmailAsync(string email) =>
+            Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table
+                .Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
+        Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) => Task.FromResult(GetCustomerRoleBySystemName(systemName));
+        Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        {
+            var mappings = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table;
+            var customers = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table.Where(c => !c.Deleted);
+            if (customerRoleIds?.Length > 0)
+                customers = customers.Where(c => mappings.Any(m => m.CustomerId == c.Id && customerRoleIds.Contains(m.CustomerRoleId)));
+            var list = customers.OrderBy(c => c.Id).ToList()
+                .Where(c => (dayOfBirth == 0 || c.DateOfBirth?.Day == dayOfBirth) && (monthOfBirth == 0 || c.DateOfBirth?.Month == monthOfBirth)).ToList();
+            return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(list, pageIndex, pageSize));
+        }
+        Task<Address> GetCustomerBillingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.BillingAddressId);
+        Task<Address> GetCustomerShippingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.ShippingAddressId);
     }
 
     public class CustomerService : ICustomerService
@@ -229,31 +493,23 @@ namespace Nop.Services.Customers
 
         public Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
 
-        public Task<Customer> GetCustomerByEmailAsync(string email) =>
-            Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : _customerRepository.Table.Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
-
-        public Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) =>
-            Task.FromResult(_roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName));
-
-        public Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue)
-        {
-            var customers = _customerRepository.Table.Where(c => !c.Deleted);
-            if (customerRoleIds?.Length > 0)
-                customers = customers.Where(c => _mappingRepository.Table.Any(m => m.CustomerId == c.Id && customerRoleIds.Contains(m.CustomerRoleId)));
-            var list = customers.OrderBy(c => c.Id).ToList()
-                .Where(c => (dayOfBirth == 0 || c.DateOfBirth?.Day == dayOfBirth) && (monthOfBirth == 0 || c.DateOfBirth?.Month == monthOfBirth)).ToList();
-            return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(list, pageIndex, pageSize));
-        }
-
-        public Task<Address> GetCustomerBillingAddressAsync(Customer customer) => EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.BillingAddressId);
-
-        public Task<Address> GetCustomerShippingAddressAsync(Customer customer) => EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.ShippingAddressId);
+        public Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false) =>
+            Task.FromResult((from m in _mappingRepository.Table
+                             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
+                             where m.CustomerId == customer.Id && (showHidden || r.Active)
+                             select r.Id).ToArray());
 
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
                              select r).Any());
+
+        public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
+            _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
+
+        public CustomerRole GetCustomerRoleBySystemName(string systemName) =>
+            string.IsNullOrWhiteSpace(systemName) ? null : _roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName);
     }
 }
 
@@ -262,7 +518,16 @@ namespace Nop.Services.Discounts
     public interface IDiscountService
     {
         Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        IList<Discount> GetAllDiscounts(DiscountType? discountType = null, string couponCode = null, string discountName = null, bool showHidden = false) =>
+            GetAllDiscountsAsync(discountType).Result;
         Task InsertDiscountAsync(Discount discount);
+        Discount GetDiscountById(int discountId);
+        DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+    }
+
+    public class DiscountValidationResult
+    {
+        public bool IsValid { get; set; }
     }
 
     public class DiscountService : IDiscountService
@@ -279,6 +544,19 @@ namespace Nop.Services.Discounts
         }
 
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+
+        public Discount GetDiscountById(int discountId) => _discountRepository.GetByIdAsync(discountId).Result;
+
+        /// <summary>Valid within its dates; the stand-in has no coupon codes and no other requirements.</summary>
+        public DiscountValidationResult ValidateDiscount(Discount discount, Customer customer)
+        {
+            var now = DateTime.UtcNow;
+            return new DiscountValidationResult
+            {
+                IsValid = discount != null && !discount.RequiresCouponCode &&
+                          (!discount.StartDateUtc.HasValue || discount.StartDateUtc <= now) && (!discount.EndDateUtc.HasValue || discount.EndDateUtc >= now)
+            };
+        }
     }
 }
 
@@ -287,9 +565,13 @@ namespace Nop.Services.Directory
     public interface ICurrencyService
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        Currency GetCurrencyById(int currencyId, bool loadCacheable = true) => GetCurrencyByIdAsync(currencyId).Result;
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
-        Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0);
-        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) => Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1));
+        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
+            Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
+        Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
+            Task.FromResult<IList<Currency>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ToList());
     }
 
     public class CurrencyService : ICurrencyService
@@ -301,9 +583,6 @@ namespace Nop.Services.Directory
         public Task<Currency> GetCurrencyByIdAsync(int currencyId) => _currencyRepository.GetByIdAsync(currencyId);
 
         public decimal ConvertCurrency(decimal amount, decimal exchangeRate) => exchangeRate == 0 ? amount : amount * exchangeRate;
-
-        public Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
-            Task.FromResult<IList<Currency>>(_currencyRepository.Table.Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ToList());
     }
 }
 
@@ -315,8 +594,18 @@ namespace Nop.Services.Media
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
-        Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string storeLocation = null) =>
-            Task.FromResult((picture == null && !showDefaultPicture ? "" : (storeLocation ?? "/").TrimEnd('/') + GetPictureUrl(picture?.Id ?? 0, targetSize, showDefaultPicture), picture));
+        Task<Picture> GetPictureByIdAsync(int pictureId);
+        Picture GetPictureById(int pictureId) => GetPictureByIdAsync(pictureId).Result;
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        void DeletePicture(Picture picture);
+        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true);
+        string GetPictureSeName(string name);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation) =>
+            ((storeLocation ?? "/").TrimEnd('/') + (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url, picture);
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -342,6 +631,29 @@ namespace Nop.Services.Media
                            select p;
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
         }
+
+        public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
+
+        public void DeletePicture(Picture picture)
+        {
+            var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
+            foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
+                binaries.DeleteAsync(binary).GetAwaiter().GetResult();
+            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
+        }
+
+        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true)
+        {
+            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
+            _pictureRepository.InsertAsync(picture).GetAwaiter().GetResult();
+            EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
+            return picture;
+        }
+
+        /// <summary>A file-name-safe lower-case form of the name.</summary>
+        public string GetPictureSeName(string name) =>
+            System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
@@ -378,6 +690,7 @@ namespace Nop.Services.Stores
     public interface IStoreService
     {
         IList<Store> GetAllStores(bool showHidden = false);
+        Store GetStoreById(int storeId);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
         Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
@@ -390,6 +703,8 @@ namespace Nop.Services.Stores
 
         public IList<Store> GetAllStores(bool showHidden = false) =>
             _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+
+        public Store GetStoreById(int storeId) => _storeRepository.GetByIdAsync(storeId).Result;
     }
 
     public interface IStoreMappingService
@@ -398,6 +713,7 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -419,6 +735,15 @@ namespace Nop.Services.Stores
             _storeMappingRepository.Insert(new StoreMapping { EntityId = entity.Id, EntityName = typeof(T).Name, StoreId = storeId });
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
+
+        public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
+        {
+            if (storeId == 0)
+                return Task.FromResult(query);
+            var name = typeof(TEntity).Name;
+            var allowed = _storeMappingRepository.Table.Where(sm => sm.EntityName == name && sm.StoreId == storeId).Select(sm => sm.EntityId).ToList();
+            return Task.FromResult(query.Where(e => !e.LimitedToStores || allowed.Contains(e.Id)));
+        }
     }
 }
 
@@ -428,8 +753,29 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
-        Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default);
-        Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
+        Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default)
+        {
+            var group = entity.GetType().Name;
+            var attribute = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>().Table
+                .FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            return Task.FromResult(attribute == null
+                ? defaultValue
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
+        }
+        async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)
+        {
+            var repository = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>();
+            var group = entity.GetType().Name;
+            var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
+            var attribute = repository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            if (attribute == null)
+                await repository.InsertAsync(new GenericAttribute { EntityId = entity.Id, KeyGroup = group, Key = key, Value = text, StoreId = storeId });
+            else
+            {
+                attribute.Value = text;
+                await repository.UpdateAsync(attribute);
+            }
+        }
     }
 
     public class GenericAttributeService : IGenericAttributeService
@@ -438,44 +784,48 @@ namespace Nop.Services.Common
 
         public GenericAttributeService(IRepository<GenericAttribute> attributeRepository) => _attributeRepository = attributeRepository;
 
-        public Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default) =>
-            Get(entity.GetType().Name, entity.Id, key, storeId, defaultValue);
-
-        public Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0) =>
-            Save(entity.GetType().Name, entity.Id, key, value, storeId);
-
-        private GenericAttribute Find<TEntity>(int entityId, string key, int storeId) => Find(typeof(TEntity).Name, entityId, key, storeId);
-
-        private GenericAttribute Find(string group, int entityId, string key, int storeId)
+        private GenericAttribute Find<TEntity>(int entityId, string key, int storeId)
         {
+            var group = typeof(TEntity).Name;
             return _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entityId && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
         }
 
-        public Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default) =>
-            Get(typeof(TEntity).Name, entityId, key, storeId, defaultValue);
-
-        private Task<TPropType> Get<TPropType>(string group, int entityId, string key, int storeId, TPropType defaultValue)
+        public Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default)
         {
-            var attribute = Find(group, entityId, key, storeId);
+            var attribute = Find<TEntity>(entityId, key, storeId);
             return Task.FromResult(attribute == null
                 ? defaultValue
                 : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
         }
 
-        public Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0) =>
-            Save(typeof(TEntity).Name, entityId, key, value, storeId);
-
-        private async Task Save<TPropType>(string group, int entityId, string key, TPropType value, int storeId)
+        public async Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0)
         {
             var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
-            var attribute = Find(group, entityId, key, storeId);
+            var attribute = Find<TEntity>(entityId, key, storeId);
             if (attribute == null)
-                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = group, Key = key, Value = text, StoreId = storeId });
+                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = typeof(TEntity).Name, Key = key, Value = text, StoreId = storeId });
             else
             {
                 attribute.Value = text;
                 await _attributeRepository.UpdateAsync(attribute);
             }
         }
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }

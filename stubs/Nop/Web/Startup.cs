@@ -68,9 +68,8 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
-#pragma warning disable ASPDEPR006
+            services.AddHttpClient();
             services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
-#pragma warning restore ASPDEPR006
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -107,8 +106,11 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
-            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().SingleInstance();
+            builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
             builder.RegisterType<MigrationManager>().As<IMigrationManager>().SingleInstance();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeService<,>)).As(typeof(Nop.Services.Attributes.IAttributeService<,>)).InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeParser<,>)).As(typeof(Nop.Services.Attributes.IAttributeParser<,>)).InstancePerLifetimeScope();
+            builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
                          (typeof(IWorkContext), typeof(WebWorkContext)), (typeof(IStoreContext), typeof(WebStoreContext)),
@@ -124,28 +126,33 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext)),
-                         (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
-                         (typeof(ICountryService), typeof(CountryService)), (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
                          (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
-                         (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)), (typeof(IAclService), typeof(AclService)),
-                         (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),
-                         (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
-                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IOrderTotalCalculationService), typeof(OrderTotalCalculationService)),
-                         (typeof(IProductAttributeService), typeof(ProductAttributeService)), (typeof(IProductAttributeParser), typeof(ProductAttributeParser)),
-                         (typeof(IProductAttributeFormatter), typeof(ProductAttributeFormatter)), (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
-                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)),
-                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
-                         (typeof(IQueuedEmailService), typeof(QueuedEmailService)), (typeof(IEmailAccountService), typeof(EmailAccountService)),
-                         (typeof(INewsLetterSubscriptionService), typeof(NewsLetterSubscriptionService)),
-                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IShoppingCartService), typeof(ShoppingCartService)), (typeof(IAclService), typeof(AclService)),
+                         (typeof(IEmailAccountService), typeof(EmailAccountService)), (typeof(IQueuedEmailService), typeof(QueuedEmailService)),
+                         (typeof(IDownloadService), typeof(DownloadService)), (typeof(ICountryService), typeof(CountryService)),
+                         (typeof(IStateProvinceService), typeof(StateProvinceService)),
+                         (typeof(Nop.Services.Html.IHtmlFormatter), typeof(Nop.Services.Html.HtmlFormatter)),
                          (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.LocalizedModelFactory)),
-                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory))
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.AclSupportedModelFactory)),
+                         (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.StoreMappingSupportedModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.IBaseAdminModelFactory), typeof(Nop.Web.Areas.Admin.Factories.BaseAdminModelFactory)),
+                         (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
+                         (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
+                         (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory)),
+                         (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
+                         (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)),
+                         (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),
+                         (typeof(IOrderTotalCalculationService), typeof(OrderTotalCalculationService)),
+                         (typeof(IProductAttributeParser), typeof(ProductAttributeParser)), (typeof(IProductAttributeFormatter), typeof(ProductAttributeFormatter)),
+                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
+                         (typeof(INewsLetterSubscriptionService), typeof(NewsLetterSubscriptionService))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
-
-            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeService<,>)).As(typeof(Nop.Services.Attributes.IAttributeService<,>)).InstancePerLifetimeScope();
-            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeParser<,>)).As(typeof(Nop.Services.Attributes.IAttributeParser<,>)).InstancePerLifetimeScope();
 
             foreach (var type in _typeFinder.FindClassesOfType<ISettings>())
                 builder.Register(c => c.Resolve<ISettingService>().LoadSetting(type, c.Resolve<IStoreContext>().CurrentStore.Id))

@@ -54,6 +54,9 @@ namespace Nop.Core.Domain.Stores
         public int EntityId { get; set; }
         public string EntityName { get; set; }
         public int StoreId { get; set; }
+
+        /// <summary>The mapped store, loaded when read.</summary>
+        public Store Store => Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<Store>>().Table.FirstOrDefault(s => s.Id == StoreId);
     }
 
     public class Store : BaseEntity
@@ -84,6 +87,14 @@ namespace Nop.Core.Domain.Directory
     }
 }
 
+namespace Nop.Core.Domain.Security
+{
+    public class SecuritySettings : Nop.Core.Configuration.ISettings
+    {
+        public bool ForceSslForAllPages { get; set; }
+    }
+}
+
 namespace Nop.Core.Domain.Cms
 {
     public class WidgetSettings : Nop.Core.Configuration.ISettings
@@ -110,6 +121,8 @@ namespace Nop.Core.Domain.Media
     {
         public string MimeType { get; set; }
         public string SeoFilename { get; set; }
+        public string AltAttribute { get; set; }
+        public string TitleAttribute { get; set; }
     }
 
     public class PictureBinary : BaseEntity
@@ -124,16 +137,17 @@ namespace Nop.Core.Domain.Messages
     /// <summary>An e-mail waiting to be sent; the stand-in sends none.</summary>
     public class QueuedEmail : BaseEntity
     {
+        public int PriorityId { get; set; }
+        public QueuedEmailPriority Priority { get => (QueuedEmailPriority)PriorityId; set => PriorityId = (int)value; }
         public string From { get; set; }
+        public string FromName { get; set; }
         public string To { get; set; }
+        public string ToName { get; set; }
+        public int EmailAccountId { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
-        public string FromName { get; set; }
-        public string ToName { get; set; }
         public string Bcc { get; set; }
-        public int EmailAccountId { get; set; }
         public int AttachedDownloadId { get; set; }
-        public int Priority { get; set; }
         public DateTime? DontSendBeforeDateUtc { get; set; }
         public DateTime? SentOnUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }

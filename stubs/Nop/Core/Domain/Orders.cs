@@ -12,30 +12,6 @@ namespace Nop.Core.Domain.Orders
         Cancelled = 40
     }
 
-    public enum ShoppingCartType
-    {
-        ShoppingCart = 1,
-        Wishlist = 2
-    }
-
-    public class ShoppingCartItem : BaseEntity
-    {
-        public int StoreId { get; set; }
-        public int ShoppingCartTypeId { get; set; }
-        public int CustomerId { get; set; }
-        public int ProductId { get; set; }
-        public string AttributesXml { get; set; }
-        public int Quantity { get; set; }
-        public DateTime CreatedOnUtc { get; set; }
-        public DateTime UpdatedOnUtc { get; set; }
-
-        public ShoppingCartType ShoppingCartType
-        {
-            get => (ShoppingCartType)ShoppingCartTypeId;
-            set => ShoppingCartTypeId = (int)value;
-        }
-    }
-
     public class CheckoutAttribute : BaseEntity
     {
         public string Name { get; set; }
@@ -153,35 +129,8 @@ namespace Nop.Core.Domain.Common
     }
 }
 
-namespace Nop.Core.Domain.Directory
-{
-    public class Country : BaseEntity
-    {
-        public string Name { get; set; }
-        public string TwoLetterIsoCode { get; set; }
-    }
-
-    public class StateProvince : BaseEntity
-    {
-        public int CountryId { get; set; }
-        public string Name { get; set; }
-        public string Abbreviation { get; set; }
-    }
-}
-
 namespace Nop.Core.Domain.Messages
 {
-    public class EmailAccount : BaseEntity
-    {
-        public string Email { get; set; }
-        public string DisplayName { get; set; }
-    }
-
-    public class EmailAccountSettings : Nop.Core.Configuration.ISettings
-    {
-        public int DefaultEmailAccountId { get; set; }
-    }
-
     public class NewsLetterSubscription : BaseEntity
     {
         public Guid NewsLetterSubscriptionGuid { get; set; }
@@ -216,21 +165,6 @@ namespace Nop.Core.Domain.Gdpr
     }
 }
 
-namespace Nop.Core.Domain.Security
-{
-    public interface IAclSupported
-    {
-        bool SubjectToAcl { get; set; }
-    }
-
-    public class AclRecord : BaseEntity
-    {
-        public int EntityId { get; set; }
-        public string EntityName { get; set; }
-        public int CustomerRoleId { get; set; }
-    }
-}
-
 namespace Nop.Core.Domain.ScheduleTasks
 {
     public class ScheduleTask : BaseEntity
@@ -257,30 +191,6 @@ namespace Nop.Core.Domain.Tax
 
 namespace Nop.Core.Domain.Catalog
 {
-    public enum ProductType
-    {
-        SimpleProduct = 5,
-        GroupedProduct = 10
-    }
-
-    public enum AttributeControlType
-    {
-        DropdownList = 1,
-        RadioList = 2,
-        Checkboxes = 3,
-        TextBox = 4,
-        ColorSquares = 40,
-        ImageSquares = 45,
-        ReadonlyCheckboxes = 50
-    }
-
-    public enum BackorderMode
-    {
-        NoBackorders = 0,
-        AllowQtyBelow0 = 1,
-        AllowQtyBelow0AndNotifyCustomer = 2
-    }
-
     public enum AttributeValueType
     {
         Simple = 0,
@@ -296,60 +206,4 @@ namespace Nop.Core.Domain.Catalog
         public int Rating { get; set; }
     }
 
-    public class CatalogSettings : Nop.Core.Configuration.ISettings
-    {
-        public bool IgnoreStoreLimitations { get; set; }
-    }
-
-    public class ProductAttribute : BaseEntity
-    {
-        public string Name { get; set; }
-    }
-
-    public class ProductAttributeMapping : BaseEntity
-    {
-        public int ProductId { get; set; }
-        public int ProductAttributeId { get; set; }
-        public string TextPrompt { get; set; }
-        public bool IsRequired { get; set; }
-        public int AttributeControlTypeId { get; set; }
-
-        public AttributeControlType AttributeControlType
-        {
-            get => (AttributeControlType)AttributeControlTypeId;
-            set => AttributeControlTypeId = (int)value;
-        }
-    }
-
-    public class ProductAttributeValue : BaseEntity
-    {
-        public int ProductAttributeMappingId { get; set; }
-        public string Name { get; set; }
-        public string ColorSquaresRgb { get; set; }
-        public bool IsPreSelected { get; set; }
-        public int AssociatedProductId { get; set; }
-        public int AttributeValueTypeId { get; set; }
-        public AttributeValueType AttributeValueType
-        {
-            get => (AttributeValueType)AttributeValueTypeId;
-            set => AttributeValueTypeId = (int)value;
-        }
-    }
-
-    public class SpecificationAttribute : BaseEntity
-    {
-        public string Name { get; set; }
-    }
-
-    public class SpecificationAttributeOption : BaseEntity
-    {
-        public int SpecificationAttributeId { get; set; }
-        public string Name { get; set; }
-    }
-
-    public class ProductSpecificationAttribute : BaseEntity
-    {
-        public int ProductId { get; set; }
-        public int SpecificationAttributeOptionId { get; set; }
-    }
 }
