@@ -44,7 +44,7 @@ namespace Plugins.Tests
 
             page = await _host.PostAsync(Configure, Form(("ProductPictureSize", "120"), ("LimitOfMessagas", "7"), ("showDebugInfo", "true"), ("SerialNumber", "")));
 
-            Assert.Contains("The settings have been saved.", page);
+            Assert.Contains("class=\"alert alert-success\"", page);
             Assert.Equal("120", _host.Setting("smartcampaignsettings.productpicturesize"));
             Assert.Equal("True", _host.Setting("smartcampaignsettings.showdebuginfo"));
         }
