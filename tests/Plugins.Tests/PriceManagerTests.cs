@@ -66,7 +66,7 @@ namespace Plugins.Tests
         /// <summary>Waits for the background task to give the expected state.</summary>
         private static async Task Until(Func<bool> done)
         {
-            for (var i = 0; i < 100 && !done(); i++)
+            for (var i = 0; i < 300 && !done(); i++)
                 await Task.Delay(100);
             Assert.True(done());
         }

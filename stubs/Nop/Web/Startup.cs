@@ -168,7 +168,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             EngineContext.Current.RunInScopeAsync(async provider =>
             {
                 MigrationRunner.MigrateUp(typeof(BaseEntity).Assembly, provider);
-                var request = app.Urls.FirstOrDefault() ?? "http://localhost:5000";
+                var request = app.Urls.FirstOrDefault() ?? app.Configuration["urls"]?.Split(';')[0] ?? "http://localhost:5000";
                 await Nop.Services.Installation.InstallationService.InstallDataAsync(request.TrimEnd('/') + "/");
             }).GetAwaiter().GetResult();
 
