@@ -212,6 +212,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
         {
             await descriptor.Instance<IPlugin>().UninstallAsync();
+            MigrationRunner.MigrateDown(descriptor.Assembly);
             PluginService.SaveInstalled(descriptor, false);
         }
 
