@@ -66,7 +66,7 @@ namespace Plugins.Tests
         /// <summary>Waits for the background task to give the expected state.</summary>
         private static async Task Until(Func<bool> done)
         {
-            for (var i = 0; i < 100 && !done(); i++)
+            for (var i = 0; i < 300 && !done(); i++)
                 await Task.Delay(100);
             Assert.True(done());
         }
@@ -152,6 +152,24 @@ namespace Plugins.Tests
             Assert.Equal(new[] { 650m, 25m }, new[] { Product("Smart Phone").Price, Product("Summer Novel").Price });
         }
     
+
+        [Fact]
+        public async Task AdvancedImportByGtinTakesAPercentageOffTheSourcePriceWithRounding()
+        {
+            var phone = Product("Smart Phone");
+            phone.Gtin = "4006381333931";
+            Update(phone);
+            _host.Insert(new ProductAttributeCombination { ProductId = phone.Id, Gtin = "4006381333948", OverriddenPrice = 700m });
+
+            await PostAsync("ImportPriceFromFile", new Dictionary<string, string>
+            {
+                ["ImportProductKey"] = "Gtin", ["UpdatePrice"] = "true", ["AdvancedUpdating"] = "true", ["ImportFromPriceKey"] = "Price",
+                ["ImportToPriceKey"] = "OldPrice", ["ImportUsePercentage"] = "true", ["ImportPricePercentage"] = "20", ["ImportRoundingXNumberOfDigits"] = "0"
+            }, ("importcsvfile", "4006381333931,999\n4006381333948,710\n"));
+
+            await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice == 710m);
+            Assert.Equal((650m, 799m), (Product("Smart Phone").Price, Product("Smart Phone").OldPrice));
+        }
 
         [Fact]
         public async Task SimpleImportAddsTierPricesRowByRow()

@@ -60,6 +60,12 @@ namespace Nop.Services.Localization
     public interface ILocalizedEntityService
     {
         void SaveLocalizedValue<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity;
+
+        Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity
+        {
+            SaveLocalizedValue(entity, keySelector, localeValue, languageId);
+            return Task.CompletedTask;
+        }
     }
 
     /// <summary>Stores an entity's value for a language; an empty value removes it.</summary>
@@ -208,4 +214,3 @@ namespace Nop.Services.Localization
         }
     }
 }
-
