@@ -45,35 +45,33 @@ namespace Nop.Data.Migrations
     {
         public static void MigrateUp(Assembly assembly, IServiceProvider services)
         {
+            using var provider = Runner(assembly, services);
+            provider?.GetRequiredService<IMigrationRunner>().MigrateUp();
+        }
+
+        /// <summary>The runner of the assembly's migrations; a migration's constructor takes the host's services.</summary>
+        private static ServiceProvider Runner(Assembly assembly, IServiceProvider services)
+        {
             if (!assembly.GetTypes().Any(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract))
-                return;
+                return null;
             var collection = new ServiceCollection();
-            // a migration's constructor takes the host's services
             foreach (var parameter in assembly.GetTypes().Where(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract)
                          .SelectMany(t => t.GetConstructors()).SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Distinct())
                 collection.AddTransient(parameter, _ => services.GetService(parameter));
-            using var provider = collection
+            return collection
                 .AddSingleton(services)
                 .AddFluentMigratorCore()
                 .ConfigureRunner(rb => rb.AddSQLite()
                     .WithGlobalConnectionString(Nop.Data.NopDataConnection.ConnectionString)
                     .ScanIn(assembly).For.Migrations())
                 .BuildServiceProvider(false);
-            provider.GetRequiredService<IMigrationRunner>().MigrateUp();
         }
 
         /// <summary>Takes back an uninstalled part's migrations (their Down), newest first.</summary>
         public static void MigrateDown(Assembly assembly)
         {
-            if (!assembly.GetTypes().Any(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract))
-                return;
-            using var provider = new ServiceCollection()
-                .AddFluentMigratorCore()
-                .ConfigureRunner(rb => rb.AddSQLite()
-                    .WithGlobalConnectionString(Nop.Data.NopDataConnection.ConnectionString)
-                    .ScanIn(assembly).For.Migrations())
-                .BuildServiceProvider(false);
-            provider.GetRequiredService<IMigrationRunner>().MigrateDown(0);
+            using var provider = Runner(assembly, Nop.Core.Infrastructure.EngineContext.Current.Provider);
+            provider?.GetRequiredService<IMigrationRunner>().MigrateDown(0);
         }
     }
 
