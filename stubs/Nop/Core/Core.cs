@@ -48,13 +48,23 @@ namespace Nop.Core
         public const string ImagePng = "image/png";
         public const string TextPlain = "text/plain";
         public const string TextXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+        public const string TextCsv = "text/csv";
     }
 
     public static class CommonHelper
     {
         /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
         public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
+
+        public static bool IsValidEmail(string email) =>
+            !string.IsNullOrWhiteSpace(email) && Regex.IsMatch(email.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.IgnoreCase);
     }
+
+    public class NopException : Exception
+    {
+        public NopException(string message) : base(message) { }
+    }
+
 
     public interface IPagedList<T> : IList<T>
     {

@@ -36,6 +36,13 @@ namespace Nop.Services.Catalog
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
         Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
+            Task.FromResult<IList<Product>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().Table
+                .Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
+        Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<ProductReview>>(new PagedList<ProductReview>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<ProductReview>>().Table
+                .Where(r => (customerId == 0 || r.CustomerId == customerId) && (approved == null || r.IsApproved == approved) && (productId == 0 || r.ProductId == productId))
+                .OrderBy(r => r.Id).ToList(), pageIndex, pageSize));
     }
 
     public class ProductService : IProductService
@@ -191,6 +198,10 @@ namespace Nop.Services.Catalog
         Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
             Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
         Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+        Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributes().FirstOrDefault(a => a.Id == specificationAttributeId));
     }
 
     public class SpecificationAttributeService : ISpecificationAttributeService
@@ -331,6 +342,12 @@ namespace Nop.Services.Catalog
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
             FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
+        Task<string> FormatPriceAsync(decimal price) => FormatPriceAsync(price, true, (Currency)null);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency, 0, false);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency?.CurrencyCode ?? Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .OrderBy(c => c.DisplayOrder).Select(c => c.CurrencyCode).FirstOrDefault(), languageId, priceIncludesTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -359,6 +376,11 @@ namespace Nop.Services.Orders
         Task<Order> GetOrderByIdAsync(int orderId);
         Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
         Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+        Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<Order>>(new PagedList<Order>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Order>>().Table
+                .Where(o => !o.Deleted && (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
+                            (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc))
+                .OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
     }
 
     public class OrderService : IOrderService
@@ -389,6 +411,9 @@ namespace Nop.Services.Orders
     {
         Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0);
         Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "");
+        Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<RewardPointsHistory>>().Table
+                .Where(h => h.CustomerId == customerId && (storeId == 0 || h.StoreId == storeId)).Sum(h => (int?)h.Points) ?? 0);
     }
 
     public class RewardPointService : IRewardPointService
@@ -430,6 +455,24 @@ namespace Nop.Services.Customers
         Task<Customer> GetCustomerByIdAsync(int customerId);
         Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Task<Customer> GetCustomerByEmailAsync(string email) =>
+            Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table
+                .Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
+        Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) => Task.FromResult(GetCustomerRoleBySystemName(systemName));
+        Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        {
+            var mappings = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table;
+            var customers = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table.Where(c => !c.Deleted);
+            if (customerRoleIds?.Length > 0)
+                customers = customers.Where(c => mappings.Any(m => m.CustomerId == c.Id && customerRoleIds.Contains(m.CustomerRoleId)));
+            var list = customers.OrderBy(c => c.Id).ToList()
+                .Where(c => (dayOfBirth == 0 || c.DateOfBirth?.Day == dayOfBirth) && (monthOfBirth == 0 || c.DateOfBirth?.Month == monthOfBirth)).ToList();
+            return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(list, pageIndex, pageSize));
+        }
+        Task<Address> GetCustomerBillingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.BillingAddressId);
+        Task<Address> GetCustomerShippingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.ShippingAddressId);
     }
 
     public class CustomerService : ICustomerService
@@ -526,6 +569,9 @@ namespace Nop.Services.Directory
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
         Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
             Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
+        Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
+            Task.FromResult<IList<Currency>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ToList());
     }
 
     public class CurrencyService : ICurrencyService
@@ -558,6 +604,8 @@ namespace Nop.Services.Media
         string GetPictureSeName(string name);
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
             (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation) =>
+            ((storeLocation ?? "/").TrimEnd('/') + (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url, picture);
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -617,6 +665,8 @@ namespace Nop.Services.Seo
     public interface IUrlRecordService
     {
         Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity;
+        Task<string> GetSeNameAsync<T>(T entity, int? languageId, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity =>
+            GetSeNameAsync(entity);
     }
 
     public class UrlRecordService : IUrlRecordService
@@ -703,6 +753,29 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+        Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default)
+        {
+            var group = entity.GetType().Name;
+            var attribute = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>().Table
+                .FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            return Task.FromResult(attribute == null
+                ? defaultValue
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
+        }
+        async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)
+        {
+            var repository = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>();
+            var group = entity.GetType().Name;
+            var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
+            var attribute = repository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            if (attribute == null)
+                await repository.InsertAsync(new GenericAttribute { EntityId = entity.Id, KeyGroup = group, Key = key, Value = text, StoreId = storeId });
+            else
+            {
+                attribute.Value = text;
+                await repository.UpdateAsync(attribute);
+            }
+        }
     }
 
     public class GenericAttributeService : IGenericAttributeService
