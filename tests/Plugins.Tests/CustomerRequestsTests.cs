@@ -207,7 +207,7 @@ namespace Plugins.Tests
             Assert.Equal((id, 1, CustomerRequestStatus.Pending, "jane@example.com"), (request.RequestTypeId, request.ProductId, request.RequestStatus, request.CustomerEmail));
             Assert.Contains("drawing.txt", request.CustomerMessage);
             var emails = _host.All<Nop.Core.Domain.Messages.QueuedEmail>();
-            Assert.Equal(new[] { "jane@example.com", "shop@localhost" }, emails.Select(e => e.To).ToArray());
+            Assert.Equal(new[] { "jane@example.com", "test@mail.com" }, emails.Select(e => e.To).ToArray());
             Assert.All(emails, e => Assert.Equal($"Your request #{request.Id} - Notebook 14", e.Subject));
 
             var popup = await _host.PostAsync("/customerrequest/popupwindowpost", new Dictionary<string, string>(form) { ["ProductId"] = "0" });
@@ -271,7 +271,7 @@ namespace Plugins.Tests
 
             await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["ResponseMessage"] = "Ten percent off", ["notifyRecipient"] = "" });
             var emails = _host.All<Nop.Core.Domain.Messages.QueuedEmail>();
-            Assert.Equal(new[] { "jane@example.com", "shop@localhost" }, emails.Select(e => e.To).ToArray());
+            Assert.Equal(new[] { "jane@example.com", "test@mail.com" }, emails.Select(e => e.To).ToArray());
             Assert.All(emails, e => Assert.Equal("Ten percent off", e.Body));
 
             await _host.PostAsync(edit, new Dictionary<string, string> { ["Id"] = request.Id.ToString(), ["cancelrequest"] = "" });

@@ -39,7 +39,6 @@ namespace Nop.Services.Installation
                 return;
 
             var store = await InsertAsync(new Store { Name = "Your store name", Url = storeUrl, DisplayOrder = 1 });
-            await InsertAsync(new Nop.Core.Domain.Messages.EmailAccount { Email = "shop@localhost", DisplayName = "Your store name" });
             await InsertAsync(new Language { Name = "English", LanguageCulture = "en-US", Published = true, DisplayOrder = 1 });
             var currency = await InsertAsync(new Currency
             {
