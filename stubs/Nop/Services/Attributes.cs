@@ -3,6 +3,7 @@
 using System.Net;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Media;
@@ -17,6 +18,9 @@ namespace Nop.Services.Catalog
     public interface IPriceCalculationService
     {
         Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
+        /// <summary>The stand-in's final price is the product's price.</summary>
+        Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(Product product, Customer customer, Store store) =>
+            Task.FromResult((product.Price, product.Price, 0m, new List<Nop.Core.Domain.Discounts.Discount>()));
     }
 
     public class PriceCalculationService : IPriceCalculationService
@@ -31,6 +35,8 @@ namespace Nop.Services.Tax
     public interface ITaxService
     {
         Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price);
+        Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price, bool includingTax, Customer customer) =>
+            GetProductPriceAsync(product, price);
     }
 
     /// <summary>Prices are shown as they are stored: no tax is added.</summary>
@@ -45,6 +51,8 @@ namespace Nop.Services.Orders
     public interface IShoppingCartService
     {
         Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0);
+        async Task<(decimal unitPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetUnitPriceAsync(ShoppingCartItem shoppingCartItem, bool includeDiscounts) =>
+            ((await Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().GetByIdAsync(shoppingCartItem.ProductId))?.Price ?? 0, 0, new());
     }
 
     public class ShoppingCartService : IShoppingCartService
@@ -79,7 +87,20 @@ namespace Nop.Services.Security
 
         /// <summary>Whether the current customer may see the entity.</summary>
         bool Authorize<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported =>
-            entity != null && ApplyAcl(new[] { entity }.AsQueryable(), Nop.Core.Infrastructure.EngineContext.Current.Resolve<IWorkContext>().CurrentCustomer).Result.Any();
+            AuthorizeAsync(entity, Nop.Core.Infrastructure.EngineContext.Current.Resolve<IWorkContext>().CurrentCustomer).Result;
+        Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<AclRecord>>().Table
+                .Where(a => a.EntityId == entityId && a.EntityName == entityName).Select(a => a.CustomerRoleId).ToArray());
+        async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, Customer customer) where TEntity : BaseEntity, IAclSupported
+        {
+            if (entity == null || customer == null)
+                return false;
+            if (!entity.SubjectToAcl)
+                return true;
+            var allowed = await GetCustomerRoleIdsWithAccessAsync(entity);
+            return Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table
+                .Any(m => m.CustomerId == customer.Id && allowed.Contains(m.CustomerRoleId));
+        }
     }
 
     public class AclService : IAclService
@@ -143,6 +164,8 @@ namespace Nop.Services.Messages
     {
         Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
         void InsertQueuedEmail(QueuedEmail queuedEmail) => InsertQueuedEmailAsync(queuedEmail).GetAwaiter().GetResult();
+        Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<QueuedEmail>>().GetByIdAsync(queuedEmailId);
     }
 
     public class QueuedEmailService : IQueuedEmailService
@@ -181,6 +204,8 @@ namespace Nop.Services.Directory
     public interface ICountryService
     {
         Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
+        Task<Country> GetCountryByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Country>>().GetByIdAsync(address?.CountryId ?? 0);
     }
 
     public class CountryService : ICountryService
@@ -196,6 +221,8 @@ namespace Nop.Services.Directory
     public interface IStateProvinceService
     {
         Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false);
+        Task<StateProvince> GetStateProvinceByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<StateProvince>>().GetByIdAsync(address?.StateProvinceId ?? 0);
     }
 
     public class StateProvinceService : IStateProvinceService

@@ -109,66 +109,6 @@ namespace Nop.Services.Messages
         public IList<TToken> Tokens { get; }
     }
 
-    public sealed class Token
-    {
-        public Token(string key, object value) : this(key, value, false) { }
-
-        public Token(string key, object value, bool neverHtmlEncoded)
-        {
-            Key = key;
-            Value = value;
-            NeverHtmlEncoded = neverHtmlEncoded;
-        }
-
-        public string Key { get; }
-        public object Value { get; }
-        public bool NeverHtmlEncoded { get; }
-    }
-
-    public interface ITokenizer
-    {
-        string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode);
-    }
-
-    /// <summary>Replaces each %Key% of the template by the token's value.</summary>
-    public class Tokenizer : ITokenizer
-    {
-        public string Replace(string template, IEnumerable<Token> tokens, bool htmlEncode)
-        {
-            foreach (var token in tokens)
-            {
-                var value = token.Value?.ToString() ?? string.Empty;
-                if (htmlEncode && !token.NeverHtmlEncoded)
-                    value = System.Net.WebUtility.HtmlEncode(value);
-                template = (template ?? string.Empty).Replace($"%{token.Key}%", value, StringComparison.InvariantCultureIgnoreCase);
-            }
-            return template;
-        }
-    }
-
-    public interface IMessageTokenProvider
-    {
-        void AddStoreTokens(IList<Token> tokens, Store store, EmailAccount emailAccount);
-        void AddCustomerTokens(IList<Token> tokens, Customer customer);
-    }
-
-    public class MessageTokenProvider : IMessageTokenProvider
-    {
-        public void AddStoreTokens(IList<Token> tokens, Store store, EmailAccount emailAccount)
-        {
-            tokens.Add(new Token("Store.Name", store.Name));
-            tokens.Add(new Token("Store.URL", store.Url, true));
-            tokens.Add(new Token("Store.Email", emailAccount?.Email));
-        }
-
-        public void AddCustomerTokens(IList<Token> tokens, Customer customer)
-        {
-            tokens.Add(new Token("Customer.Email", customer.Email));
-            tokens.Add(new Token("Customer.Username", customer.Username));
-            tokens.Add(new Token("Customer.FullName", $"{customer.FirstName} {customer.LastName}".Trim()));
-        }
-    }
-
     /// <summary>The host's message sender; parts extend it.</summary>
     public interface IWorkflowMessageService { }
 

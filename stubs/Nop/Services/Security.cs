@@ -35,6 +35,7 @@ namespace Nop.Services.Security
         void InstallPermissions(IPermissionProvider permissionProvider) { }
 
         void UninstallPermissions(IPermissionProvider permissionProvider) { }
+        Task<bool> AuthorizeAsync(string permissionSystemName) => AuthorizeAsync(new PermissionRecord { SystemName = permissionSystemName });
     }
 
     /// <summary>Grants every permission to the administrators and none to anyone else.</summary>

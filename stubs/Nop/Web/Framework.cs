@@ -57,13 +57,6 @@ namespace Nop.Web.Framework.Mvc.ModelBinding
         public string ResourceKey { get; }
     }
 
-    public static class ModelStateExtensions
-    {
-        /// <summary>The model's errors by field name.</summary>
-        public static Dictionary<string, string[]> SerializeErrors(this Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary modelState) =>
-            modelState.Where(e => e.Value.Errors.Count > 0).ToDictionary(e => e.Key, e => e.Value.Errors.Select(x => x.ErrorMessage).ToArray());
-    }
-
     /// <summary>Gives a property with a resource name its localized display name and keeps the attribute for hints.</summary>
     public class NopMetadataProvider : IDisplayMetadataProvider
     {
@@ -123,6 +116,7 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        /// <summary>The error answer of a grid's call.</summary>
         protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
 
         /// <summary>Shows the admin an edit link on the public page (kept for the layout).</summary>

@@ -107,6 +107,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
             builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
+            builder.RegisterType<MigrationManager>().As<IMigrationManager>().SingleInstance();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeService<,>)).As(typeof(Nop.Services.Attributes.IAttributeService<,>)).InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeParser<,>)).As(typeof(Nop.Services.Attributes.IAttributeParser<,>)).InstancePerLifetimeScope();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
@@ -129,7 +132,6 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Web.Factories.ICommonModelFactory), typeof(Nop.Web.Factories.CommonModelFactory)),
                          (typeof(Nop.Services.Topics.ITopicService), typeof(Nop.Services.Topics.TopicService)),
                          (typeof(Nop.Services.Topics.ITopicTemplateService), typeof(Nop.Services.Topics.TopicTemplateService)),
-                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
                          (typeof(IWorkflowMessageService), typeof(WorkflowMessageService)), (typeof(IMessageTemplateService), typeof(MessageTemplateService)),
                          (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
                          (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
@@ -147,7 +149,14 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
                          (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
                          (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
-                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory)),
+                         (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
+                         (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)),
+                         (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),
+                         (typeof(IOrderTotalCalculationService), typeof(OrderTotalCalculationService)),
+                         (typeof(IProductAttributeParser), typeof(ProductAttributeParser)), (typeof(IProductAttributeFormatter), typeof(ProductAttributeFormatter)),
+                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
+                         (typeof(INewsLetterSubscriptionService), typeof(NewsLetterSubscriptionService))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -175,7 +184,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             EngineContext.Current.RunInScopeAsync(async provider =>
             {
                 MigrationRunner.MigrateUp(typeof(BaseEntity).Assembly, provider);
-                var request = app.Urls.FirstOrDefault() ?? "http://localhost:5000";
+                var request = app.Urls.FirstOrDefault() ?? app.Configuration["urls"]?.Split(';')[0] ?? "http://localhost:5000";
                 await Nop.Services.Installation.InstallationService.InstallDataAsync(request.TrimEnd('/') + "/");
             }).GetAwaiter().GetResult();
 
@@ -223,6 +232,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
         {
             await descriptor.Instance<IPlugin>().UninstallAsync();
+            MigrationRunner.MigrateDown(descriptor.Assembly);
             PluginService.SaveInstalled(descriptor, false);
         }
 

@@ -115,6 +115,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string TwoLetterIsoCode { get; set; }
     }
 
     public class StateProvince : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
@@ -123,6 +124,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string Abbreviation { get; set; }
     }
 }
 
@@ -141,5 +143,13 @@ namespace Nop.Core.Domain.Orders
         public int CustomerId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+        public DateTime UpdatedOnUtc { get; set; }
+        public ShoppingCartType ShoppingCartType
+        {
+            get => (ShoppingCartType)ShoppingCartTypeId;
+            set => ShoppingCartTypeId = (int)value;
+        }
     }
 }

@@ -132,6 +132,13 @@ namespace Nop.Core.Domain.Catalog
         public int ImageSquaresPictureId { get; set; }
         public bool IsPreSelected { get; set; }
         public int DisplayOrder { get; set; }
+        public int AssociatedProductId { get; set; }
+        public int AttributeValueTypeId { get; set; }
+        public AttributeValueType AttributeValueType
+        {
+            get => (AttributeValueType)AttributeValueTypeId;
+            set => AttributeValueTypeId = (int)value;
+        }
     }
 
     public class ProductAttributeCombination : BaseEntity
@@ -256,6 +263,18 @@ namespace Nop.Core.Domain.Orders
         public int StoreId { get; set; }
         public int CustomerId { get; set; }
         public int PaymentStatusId { get; set; }
+        public int OrderStatusId { get; set; } = 10;
+        public int ShippingStatusId { get; set; } = 20;
+        public int BillingAddressId { get; set; }
+        public int? ShippingAddressId { get; set; }
+        public int CustomerLanguageId { get; set; }
+        public decimal OrderSubtotalInclTax { get; set; }
+        public decimal OrderSubtotalExclTax { get; set; }
+        public string CustomValuesXml { get; set; }
+        public string CheckoutAttributesXml { get; set; }
+        public string PaymentMethodSystemName { get; set; }
+        public string ShippingMethod { get; set; }
+        public string ShippingRateComputationMethodSystemName { get; set; }
         public int CustomerTaxDisplayTypeId { get; set; }
         public string CustomerCurrencyCode { get; set; }
         public decimal CurrencyRate { get; set; }
@@ -269,6 +288,16 @@ namespace Nop.Core.Domain.Orders
             set => PaymentStatusId = (int)value;
         }
 
+        public OrderStatus OrderStatus
+        {
+            get => (OrderStatus)OrderStatusId;
+            set => OrderStatusId = (int)value;
+        }
+        public Nop.Core.Domain.Shipping.ShippingStatus ShippingStatus
+        {
+            get => (Nop.Core.Domain.Shipping.ShippingStatus)ShippingStatusId;
+            set => ShippingStatusId = (int)value;
+        }
         public Nop.Core.Domain.Tax.TaxDisplayType CustomerTaxDisplayType
         {
             get => (Nop.Core.Domain.Tax.TaxDisplayType)CustomerTaxDisplayTypeId;
@@ -281,6 +310,8 @@ namespace Nop.Core.Domain.Orders
         public int OrderId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public string AttributeDescription { get; set; }
         public decimal UnitPriceInclTax { get; set; }
         public decimal UnitPriceExclTax { get; set; }
         public decimal PriceInclTax { get; set; }

@@ -58,11 +58,6 @@ namespace Nop.Core.Domain.Common
         public int FullTextMode { get; set; }
     }
 
-    public class AdminAreaSettings : Nop.Core.Configuration.ISettings
-    {
-        public int DefaultGridPageSize { get; set; } = 15;
-        public string GridPageSizes { get; set; } = "10, 15, 20, 50, 100";
-    }
 }
 
 namespace Nop.Core.Domain.Customers

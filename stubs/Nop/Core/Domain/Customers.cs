@@ -13,6 +13,13 @@ namespace Nop.Core.Domain.Customers
         public int StateProvinceId { get; set; }
         public bool Active { get; set; }
         public bool Deleted { get; set; }
+        public DateTime? DateOfBirth { get; set; }
+        public int RegisteredInStoreId { get; set; }
+        public int? LanguageId { get; set; }
+        public int? CurrencyId { get; set; }
+        public string CustomCustomerAttributesXML { get; set; }
+        public int? BillingAddressId { get; set; }
+        public int? ShippingAddressId { get; set; }
         public DateTime CreatedOnUtc { get; set; }
 
         /// <summary>The customer's roles, loaded when read.</summary>
@@ -50,6 +57,8 @@ namespace Nop.Core.Domain.Customers
         public int Points { get; set; }
         public int? PointsBalance { get; set; }
         public string Message { get; set; }
+        public int? ValidPoints { get; set; }
+        public DateTime? EndDateUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }
     }
 
@@ -67,6 +76,7 @@ namespace Nop.Core.Domain.Vendors
     public class Vendor : BaseEntity
     {
         public string Name { get; set; }
+        public string Email { get; set; }
     }
 }
 
