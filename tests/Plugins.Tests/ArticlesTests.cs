@@ -1,8 +1,11 @@
+using System.Text.Json;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Seo;
+using Nop.Core.Domain.Stores;
 
 namespace Plugins.Tests
 {
@@ -13,10 +16,19 @@ namespace Plugins.Tests
 
         public void Dispose() => _host.Dispose();
 
-        private T Service<T>() where T : notnull => _host.Use(s => s.GetRequiredService<T>());
+        private string SeName(Article article) => _host.Use(s => s.GetRequiredService<Nop.Services.Seo.IUrlRecordService>().GetSeName(article));
 
         private List<TEntity> Rows<TEntity>() where TEntity : Nop.Core.BaseEntity =>
             _host.Use(s => s.GetRequiredService<Nop.Core.Data.IRepository<TEntity>>().Table.ToList());
+
+        private Task<string> PostAsync(string url, params (string Key, string Value)[] form) =>
+            _host.PostAsync(url, form.ToDictionary(f => f.Key, f => f.Value));
+
+        private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
+
+        private Task<string> CreateArticleAsync(string title, params (string Key, string Value)[] values) =>
+            PostAsync("/Admin/ArticleAdmin/Create", new[] { ("Title", title), ("Body", "Text of " + title), ("Published", "true"), ("DateUtc", "2026-01-02"), ("save", "") }
+                .Concat(values).ToArray());
 
         [Fact]
         public async Task InstallCreatesTablesSettingsResourcesTemplatesAndUninstallDropsThem()
@@ -31,8 +43,76 @@ namespace Plugins.Tests
 
             Assert.Null(_host.Setting("articlessettings.version"));
             Assert.DoesNotContain("MelveVo-Articles", _host.Setting("widgetsettings.activewidgetsystemnames") ?? "");
-            Assert.Empty(Rows<MessageTemplate>().Where(t => t.Name == "Articles.ArticleCommentStoreOwnerNotification"));
+            Assert.DoesNotContain(Rows<MessageTemplate>(), t => t.Name == "Articles.ArticleCommentStoreOwnerNotification");
             Assert.ThrowsAny<Exception>(() => Rows<Article>());
+        }
+
+        [Fact]
+        public async Task SettingsPageShowsTheTrialAndSavesPerStoreOverrides()
+        {
+            var page = await _host.GetAsync("/Admin/ArticlesSettings/Configure");
+            Assert.Contains("name=\"PageSize\"", page);
+            Assert.Contains("The plugin is not registered", page);
+
+            _host.Insert(new Store { Name = "Second store", Url = "http://second/", DisplayOrder = 2 });
+            var second = _host.All<Store>().Single(s => s.Name == "Second store");
+            var client = _host.CreateClient();
+            await _host.PostAsync("/Admin/Setting/ChangeStoreScopeConfiguration", new Dictionary<string, string> { ["storeId"] = second.Id.ToString() }, client);
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string>
+            {
+                ["Enabled"] = "true", ["PageSize"] = "7", ["PageSize_OverrideForStore"] = "true", ["NumberOfTags"] = "9"
+            }, client);
+
+            Assert.Equal("7", _host.Setting("articlessettings.pagesize", second.Id));
+            Assert.Equal("10", _host.Setting("articlessettings.pagesize"));
+            Assert.Null(_host.Setting("articlessettings.numberoftags", second.Id));
+        }
+
+        [Fact]
+        public async Task SampleDataCreatesNestedGroupsAndArticlesWithSlugs()
+        {
+            await _host.GetAsync("/Admin/ArticlesSettings/CreateSampleData");
+
+            var groups = Rows<ArticleGroup>();
+            Assert.Equal(11, groups.Count);
+            Assert.Contains(groups, g => g.ParentGroupId > 0);
+            Assert.Equal(3, Rows<Article>().Count);
+            Assert.All(Rows<Article>(), a => Assert.Contains(_host.All<UrlRecord>(), u => u.EntityName == "Article" && u.EntityId == a.Id));
+            var list = Json(await PostAsync("/Admin/ArticleAdmin/List", ("Page", "1"), ("PageSize", "10")));
+            Assert.Equal(3, list.GetProperty("total").GetInt32());
+        }
+
+        [Fact]
+        public async Task ArticlesAreCreatedEditedAndDeletedWithSlugAndLocales()
+        {
+            Assert.Contains("name=\"Title\"", await _host.GetAsync("/Admin/ArticleAdmin/Create"));
+            await CreateArticleAsync("First news", ("SeName", "first-news"), ("Locales[0].LanguageId", "1"), ("Locales[0].Title", "Erste"));
+            var article = Assert.Single(Rows<Article>());
+            Assert.Equal("first-news", SeName(article));
+            Assert.Contains(_host.All<LocalizedProperty>(), p => p.LocaleKeyGroup == "Article" && p.LocaleKey == "Title" && p.LocaleValue == "Erste");
+
+            Assert.Contains("First news", await _host.GetAsync($"/Admin/ArticleAdmin/Edit/{article.Id}"));
+            await PostAsync("/Admin/ArticleAdmin/Edit", ("Id", article.Id.ToString()), ("Title", "Renamed"), ("Body", "b"), ("DateUtc", "2026-01-02"),
+                ("SeName", "renamed"), ("save", ""));
+            Assert.Equal("Renamed", Assert.Single(Rows<Article>()).Title);
+            Assert.Equal("renamed", SeName(Rows<Article>()[0]));
+
+            await PostAsync($"/Admin/ArticleAdmin/Delete/{article.Id}");
+            Assert.Empty(Rows<Article>());
+        }
+
+        [Fact]
+        public async Task AnEmptyTitleIsRefusedAndTheTrialStopsAt25Articles()
+        {
+            var refused = await CreateArticleAsync("");
+            Assert.Contains("validation-summary-errors", refused);
+            Assert.Empty(Rows<Article>());
+
+            for (var i = 0; i < 25; i++)
+                _host.Use(s => { s.GetRequiredService<IArticleService>().InsertArticle(new Article { Title = $"A{i}", Body = "b", Published = true, DateUtc = DateTime.UtcNow }); return 0; });
+            var page = await CreateArticleAsync("Twenty-sixth");
+            Assert.Contains("The trial version allows at most 25 articles.", page);
+            Assert.Equal(25, Rows<Article>().Count);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace MelveVo.Plugin.Misc.Articles.Data
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
-            modelBuilder.Entity<Article>().ToTable(nameof(Article));
+            modelBuilder.ApplyConfiguration(new ArticleMap());
             modelBuilder.ApplyConfiguration(new ArticleGroupMap());
             modelBuilder.ApplyConfiguration(new ArticletoGroupMap());
             modelBuilder.ApplyConfiguration(new ArticleProductMap());

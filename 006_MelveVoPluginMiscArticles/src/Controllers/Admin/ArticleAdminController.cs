@@ -236,7 +236,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             if (model == null)
                 throw new ArgumentNullException("model");
 
-            model.PathView = "~/Plugins/MelveVo.Article/Views/";
+            model.PathView = "~/Plugins/MelveVo.Plugin.Misc.Articles/Views/";
 
             PrepareNumberOfCategoryModel(model);
             PrepareNumberOfManufacturerModel(model);
@@ -393,7 +393,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
         /// </returns>
         private string GetViewPath(string viewname)
         {
-            return "~/Plugins/MelveVo.Article/Views/" + viewname + ".cshtml";
+            return "~/Plugins/MelveVo.Plugin.Misc.Articles/Views/" + viewname + ".cshtml";
         }
 
         private void CheckValidadeModule()

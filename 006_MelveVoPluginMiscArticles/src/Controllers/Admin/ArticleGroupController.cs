@@ -144,7 +144,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
                     Value = group.Id.ToString()
                 });
 
-            model.PathView = "MelveVo.Product.Articles.Admin/Views/ArticleGroup";
+            model.PathView = "~/Plugins/MelveVo.Plugin.Misc.Articles/Areas/Admin/Views/ArticleGroup";
 
         }
 
@@ -257,7 +257,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
 
         protected string GetViewName(string viewname)
         {
-            string _viewLocation = "~/Plugins/MelveVo.Misc.Articles/Areas/Admin/Views/ArticleGroup/" + viewname + ".cshtml";
+            string _viewLocation = "~/Plugins/MelveVo.Plugin.Misc.Articles/Areas/Admin/Views/ArticleGroup/" + viewname + ".cshtml";
             return _viewLocation;
         }
 

@@ -86,7 +86,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
         /// <returns>Returns view path</returns>
         private string ViewPath(string viewname)
         {
-            return "~/Plugins/MelveVo.EfficientArticles/Areas/Admin/Views/ArticleTemplate/"
+            return "~/Plugins/MelveVo.Plugin.Misc.Articles/Areas/Admin/Views/ArticleTemplate/"
                             + viewname
                             + ".cshtml"
                             ;

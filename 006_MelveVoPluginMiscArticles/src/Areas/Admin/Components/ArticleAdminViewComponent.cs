@@ -24,7 +24,7 @@ namespace MelveVo.Plugin.Misc.Articles.Areas.Admin.Components
         /// <returns>Returns view path</returns>
         private string ViewPath(string viewname)
         {
-            return  $"~/Plugins/MelveVo.EfficientArticles/Areas/Admin/Views/Widget/{viewname}.cshtml";
+            return  $"~/Plugins/MelveVo.Plugin.Misc.Articles/Areas/Admin/Views/Widget/{viewname}.cshtml";
         }
 
         /// <summary>
