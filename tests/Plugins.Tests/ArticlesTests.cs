@@ -114,5 +114,41 @@ namespace Plugins.Tests
             Assert.Contains("The trial version allows at most 25 articles.", page);
             Assert.Equal(25, Rows<Article>().Count);
         }
+
+        private static string Token(string html) =>
+            System.Text.RegularExpressions.Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+        [Fact]
+        public async Task GroupsAreCreatedEditedWithTheirArticlesAndDeleted()
+        {
+            Assert.Contains("name=\"Name\"", await _host.GetAsync("/Admin/ArticleGroup/Create"));
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "News"), ("Published", "true"), ("SeName", "news"), ("save", ""));
+            var root = Assert.Single(Rows<ArticleGroup>());
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Sport"), ("ParentGroupId", root.Id.ToString()), ("Published", "true"), ("save", ""));
+            var child = Rows<ArticleGroup>().Single(g => g.Name == "Sport");
+            Assert.Equal(root.Id, child.ParentGroupId);
+
+            var list = Json(await PostAsync("/Admin/ArticleGroup/List", ("Page", "1"), ("PageSize", "10")));
+            Assert.Contains(list.GetProperty("data").EnumerateArray(), g => g.GetProperty("breadcrumb").GetString() == "News/Sport");
+
+            var client = _host.CreateClient();
+            var edit = await _host.GetAsync($"/Admin/ArticleGroup/Edit/{child.Id}", client);
+            await _host.PostAsync("/Admin/ArticleGroup/Edit", new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = Token(edit), ["Id"] = child.Id.ToString(), ["Name"] = "Football", ["ParentGroupId"] = root.Id.ToString(),
+                ["Published"] = "true", ["save"] = ""
+            }, client);
+            Assert.Equal("Football", Rows<ArticleGroup>().Single(g => g.Id == child.Id).Name);
+
+            await CreateArticleAsync("Match report");
+            var article = Assert.Single(Rows<Article>());
+            Assert.Contains("value=\"" + child.Id + "\"", await _host.GetAsync($"/Admin/ArticleGroup/ArticleAddPopup?groupId={child.Id}"));
+            await PostAsync("/Admin/ArticleGroup/ArticleAddPopup", ("GroupId", child.Id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
+            var articles = Json(await PostAsync("/Admin/ArticleGroup/ArticleList", ("Page", "1"), ("PageSize", "10"), ("articlegroupId", child.Id.ToString())));
+            Assert.Equal("Match report", Assert.Single(articles.GetProperty("data").EnumerateArray()).GetProperty("articleTitle").GetString());
+
+            await PostAsync($"/Admin/ArticleGroup/Delete/{child.Id}");
+            Assert.DoesNotContain(Rows<ArticleGroup>(), g => g.Id == child.Id && !g.Deleted);
+        }
     }
 }

@@ -34,10 +34,10 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             {
                 //Limit to stores (filter out records that don't apply to the current store)
                 var storeId = _storeContext.CurrentStore.Id;
-                var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("Product", storeId);
+                var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("Article", storeId);
                 query = from pp in query
                         join p in _articleRepository.Table on pp.ArticleId equals p.Id
-                        where !p.LimitedToStores || storeMap.Contains(pp.Id)
+                        where !p.LimitedToStores || storeMap.Contains(p.Id)
                         select pp;
 
                 query = from pp in query

@@ -14,7 +14,7 @@ using Nop.Services.Customers;
 
 namespace Nop.Core.Caching
 {
-    /// <summary>The per-request cache; the stand-in keeps its entries in the shared memory cache.</summary>
+    /// <summary>The per-request cache: the values live in the request's items.</summary>
     public interface ICacheManager
     {
         T Get<T>(string key, Func<T> acquire, int? cacheTime = null);
@@ -23,13 +23,28 @@ namespace Nop.Core.Caching
 
     public class PerRequestCacheManager : ICacheManager
     {
-        private readonly IStaticCacheManager _staticCacheManager;
+        private readonly Microsoft.AspNetCore.Http.IHttpContextAccessor _httpContextAccessor;
 
-        public PerRequestCacheManager(IStaticCacheManager staticCacheManager) => _staticCacheManager = staticCacheManager;
+        public PerRequestCacheManager(Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor) => _httpContextAccessor = httpContextAccessor;
 
-        public T Get<T>(string key, Func<T> acquire, int? cacheTime = null) => _staticCacheManager.Get(key, acquire, cacheTime);
+        private IDictionary<object, object> Items => _httpContextAccessor.HttpContext?.Items;
 
-        public void RemoveByPrefix(string prefix) => _staticCacheManager.RemoveByPrefix(prefix);
+        public T Get<T>(string key, Func<T> acquire, int? cacheTime = null)
+        {
+            if (Items == null)
+                return acquire();
+            if (Items.TryGetValue(key, out var value))
+                return (T)value;
+            var result = acquire();
+            Items[key] = result;
+            return result;
+        }
+
+        public void RemoveByPrefix(string prefix)
+        {
+            foreach (var key in Items?.Keys.OfType<string>().Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)).ToList() ?? new List<string>())
+                Items.Remove(key);
+        }
     }
 }
 

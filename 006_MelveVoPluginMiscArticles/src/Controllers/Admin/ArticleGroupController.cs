@@ -563,7 +563,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             if (!_permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
                 return AccessDeniedView();
 
-            var model = new ArticleGroupModel.AddGroupArticleModel();
+            var model = new ArticleGroupModel.AddGroupArticleModel { GroupId = groupId };
             return View(GetViewName("ArticleAddPopup"), model);
         }
 
