@@ -150,5 +150,52 @@ namespace Plugins.Tests
             await PostAsync($"/Admin/ArticleGroup/Delete/{child.Id}");
             Assert.DoesNotContain(Rows<ArticleGroup>(), g => g.Id == child.Id && !g.Deleted);
         }
+
+        [Fact]
+        public async Task TemplatesAreListedAddedUpdatedAndDeleted()
+        {
+            Assert.Contains("article-templates", await _host.GetAsync("/Admin/ArticleTemplate/ArticleTemplates"));
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateAdd", ("Name", "Wide"), ("ViewPath", "WidePage"), ("DisplayOrder", "2"));
+            var list = Json(await PostAsync("/Admin/ArticleTemplate/ArticleTemplates", ("Start", "0"), ("Length", "15")));
+            Assert.Equal(2, list.GetProperty("recordsTotal").GetInt32());
+            var wide = Rows<ArticleTemplate>().Single(t => t.Name == "Wide");
+
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateUpdate", ("Id", wide.Id.ToString()), ("Name", "Wider"), ("ViewPath", "WidePage"), ("DisplayOrder", "3"));
+            Assert.Equal("Wider", Rows<ArticleTemplate>().Single(t => t.Id == wide.Id).Name);
+            Assert.Contains("error", await PostAsync("/Admin/ArticleTemplate/ArticleTemplateAdd", ("Name", ""), ("ViewPath", "")));
+
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateDelete", ("id", wide.Id.ToString()));
+            Assert.Single(Rows<ArticleTemplate>());
+        }
+
+        [Fact]
+        public async Task CommentsAreListedPageByPageFilteredAndDeletedWithTheCountKept()
+        {
+            await CreateArticleAsync("First");
+            await CreateArticleAsync("Second");
+            var (first, second) = (Rows<Article>().Single(a => a.Title == "First"), Rows<Article>().Single(a => a.Title == "Second"));
+            var customerId = _host.All<Nop.Core.Domain.Customers.Customer>()[0].Id;
+            _host.Use(s =>
+            {
+                var comments = s.GetRequiredService<Nop.Core.Data.IRepository<ArticleComment>>();
+                foreach (var (article, text) in new[] { (first, "one"), (first, "two"), (second, "three") })
+                    comments.Insert(new ArticleComment { ArticleId = article.Id, CustomerId = customerId, CommentText = text, CreatedOnUtc = DateTime.UtcNow });
+                return 0;
+            });
+            Assert.Contains("id=\"comments\"", await _host.GetAsync("/Admin/ArticleAdmin/Comments"));
+
+            var page2 = Json(await PostAsync("/Admin/ArticleAdmin/Comments", ("Page", "2"), ("PageSize", "2")));
+            Assert.Equal(3, page2.GetProperty("total").GetInt32());
+            Assert.Single(page2.GetProperty("data").EnumerateArray());
+            var ofFirst = Json(await PostAsync("/Admin/ArticleAdmin/Comments", ("Page", "1"), ("PageSize", "10"), ("filterByArticleId", first.Id.ToString())));
+            Assert.Equal(new[] { "one", "two" }, ofFirst.GetProperty("data").EnumerateArray().Select(c => c.GetProperty("comment").GetString()));
+
+            var ids = Rows<ArticleComment>().Where(c => c.ArticleId == first.Id).Select(c => c.Id).ToList();
+            await PostAsync("/Admin/ArticleAdmin/CommentDelete", ("id", ids[0].ToString()));
+            Assert.Equal(1, Rows<Article>().Single(a => a.Id == first.Id).CommentCount);
+            await PostAsync("/Admin/ArticleAdmin/DeleteSelectedComments", ("selectedIds", ids[1].ToString()));
+            Assert.Equal(0, Rows<Article>().Single(a => a.Id == first.Id).CommentCount);
+            Assert.Single(Rows<ArticleComment>());
+        }
     }
 }

@@ -1153,7 +1153,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             else
             {
                 //load all comments
-                comments = _articleService.GetAllComments(0, pageIndex: command.Page - 1, pageSize: command.PageSize);
+                comments = _articleService.GetAllComments(0);
             }
 
             var gridModel = new DataSourceResult

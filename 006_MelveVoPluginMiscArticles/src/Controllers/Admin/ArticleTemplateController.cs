@@ -97,7 +97,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
 
         public IActionResult Index()
         {
-            return RedirectToAction("Configure");
+            return RedirectToAction("ArticleTemplates");
         }
 
         public IActionResult ArticleTemplates()
