@@ -197,5 +197,30 @@ namespace Plugins.Tests
             Assert.Equal(0, Rows<Article>().Single(a => a.Id == first.Id).CommentCount);
             Assert.Single(Rows<ArticleComment>());
         }
+
+        [Fact]
+        public async Task EntityTabsListAddAndRemoveTheArticlesOfAProductAndAManufacturer()
+        {
+            await CreateArticleAsync("Review");
+            var article = Assert.Single(Rows<Article>());
+            var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
+            var manufacturer = _host.All<Nop.Core.Domain.Catalog.Manufacturer>()[0];
+            Assert.Contains("data-group=\"p.productid\"", await _host.GetAsync($"/Admin/Product/Edit/{product.Id}"));
+
+            async Task<string[]> TitlesAsync(string group, int id) =>
+                Json(await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentList", ("Page", "1"), ("PageSize", "10"), ("entitygroup", group), ("entityid", id.ToString())))
+                    .GetProperty("data").EnumerateArray().Select(a => a.GetProperty("title").GetString()).ToArray();
+            foreach (var (group, id) in new[] { ("p.productid", product.Id), ("p.manufacturerid", manufacturer.Id) })
+            {
+                Assert.Contains($"value=\"{group}\"", await _host.GetAsync($"/Admin/ArticleAdmin/ArticleAddPopup?entitygroup={group}&entityid={id}"));
+                await PostAsync("/Admin/ArticleAdmin/ArticleAddPopup", ("EntityGroup", group), ("EntityId", id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
+                Assert.Equal(new[] { "Review" }, await TitlesAsync(group, id));
+            }
+            Assert.Empty(await TitlesAsync("c.categoryid", _host.All<Nop.Core.Domain.Catalog.Category>()[0].Id));
+
+            await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentDelete", ("id", article.Id.ToString()), ("entitygroup", "p.productid"), ("entityid", product.Id.ToString()));
+            Assert.Empty(await TitlesAsync("p.productid", product.Id));
+            Assert.Single(Rows<ArticleManufacturer>());
+        }
     }
 }

@@ -1270,7 +1270,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             if (entitygroup.Equals("c.categoryid", StringComparison.InvariantCultureIgnoreCase)) categoryID = entityid;
             if (entitygroup.Equals("p.manufacturerid", StringComparison.InvariantCultureIgnoreCase)) manufacturerID = entityid;
 
-            var articles = _articleService.GetAllArticles("", categoryID,manufacturerID,productID,
+            var articles = _articleService.GetAllArticles("", productID, categoryID, manufacturerID,
                 command.Page - 1, command.PageSize, 0, true);
 
             var result = new DataSourceResult
@@ -1462,7 +1462,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
 
                 if (model.EntityGroup.Equals("p.productid", StringComparison.InvariantCultureIgnoreCase)) productID = model.EntityId;
                 if (model.EntityGroup.Equals("c.categoryid", StringComparison.InvariantCultureIgnoreCase)) categoryID = model.EntityId;
-                if (model.EntityGroup.Equals("m.manufacturerid", StringComparison.InvariantCultureIgnoreCase)) manufacturerID=model.EntityId;
+                if (model.EntityGroup.Equals("p.manufacturerid", StringComparison.InvariantCultureIgnoreCase)) manufacturerID=model.EntityId;
 
                 foreach (var articleId in model.SelectedArticleIds)
                 {

@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Misc.Articles.Areas.Admin.Components
                 var productId = ((Nop.Web.Areas.Admin.Models.Catalog.ProductModel)additionalData).Id;
                 if (productId == 0)
                     return Content("");
-                model.EntityGroup           = "Product";
+                model.EntityGroup           = "p.productid";
                 model.EntityId              = productId;
                 model.FormId                = "product-form";
             }
@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.Articles.Areas.Admin.Components
                 if (categoryId == 0)
                     return Content("");
 
-                model.EntityGroup           = AdminWidgetZones.CategoryDetailsBlock;
+                model.EntityGroup           = "c.categoryid";
                 model.EntityId              = categoryId;
                 model.FormId                = "category-form";
             }
@@ -74,7 +74,7 @@ namespace MelveVo.Plugin.Misc.Articles.Areas.Admin.Components
                 if (manufacturerId == 0)
                     return Content("");
 
-                model.EntityGroup           = AdminWidgetZones.ManufacturerDetailsBlock;
+                model.EntityGroup           = "p.manufacturerid";
                 model.EntityId              = manufacturerId;
                 model.FormId                = "manufacturer-form";
             }
