@@ -222,5 +222,38 @@ namespace Plugins.Tests
             Assert.Empty(await TitlesAsync("p.productid", product.Id));
             Assert.Single(Rows<ArticleManufacturer>());
         }
+
+        [Fact]
+        public async Task AnArticlesProductsCategoriesManufacturersAndGroupsAreEditedInItsGrids()
+        {
+            await CreateArticleAsync("Guide");
+            var article = Assert.Single(Rows<Article>());
+            var id = article.Id.ToString();
+            var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
+            Assert.Contains("id=\"search-products\"", await _host.GetAsync($"/Admin/ArticleAdmin/ProductAddPopup?articleid={id}"));
+            var found = Json(await PostAsync("/Admin/ArticleAdmin/ProductAddPopupList", ("Page", "1"), ("PageSize", "10"), ("SearchProductName", product.Name)));
+            Assert.Equal(product.Id, Assert.Single(found.GetProperty("data").EnumerateArray()).GetProperty("id").GetInt32());
+            await PostAsync("/Admin/ArticleAdmin/ProductAddPopup", ("ArticleId", id), ("SelectedProductIds", product.Id.ToString()), ("save", ""));
+            var mapping = Assert.Single(Rows<ArticleProduct>());
+            await PostAsync("/Admin/ArticleAdmin/ProductUpdate", ("Id", mapping.Id.ToString()), ("DisplayOrder1", "5"));
+            var products = Json(await PostAsync("/Admin/ArticleAdmin/ProductList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal(5, Assert.Single(products.GetProperty("data").EnumerateArray()).GetProperty("displayOrder1").GetInt32());
+            await PostAsync("/Admin/ArticleAdmin/ProductDelete", ("id", mapping.Id.ToString()));
+            Assert.Empty(Rows<ArticleProduct>());
+
+            var category = _host.All<Nop.Core.Domain.Catalog.Category>()[0];
+            await PostAsync("/Admin/ArticleAdmin/ArticleCategoryInsert", ("ArticleId", id), ("CategoryId", category.Id.ToString()), ("DisplayOrder2", "1"));
+            var categories = Json(await PostAsync("/Admin/ArticleAdmin/ArticleCategoryList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal(category.Name, Assert.Single(categories.GetProperty("data").EnumerateArray()).GetProperty("category").GetString());
+            var manufacturer = _host.All<Nop.Core.Domain.Catalog.Manufacturer>()[0];
+            await PostAsync("/Admin/ArticleAdmin/ArticleManufacturerInsert", ("ArticleId", id), ("ManufacturerId", manufacturer.Id.ToString()));
+            Assert.Equal(manufacturer.Id, Assert.Single(Rows<ArticleManufacturer>()).ManufacturerId);
+
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Guides"), ("Published", "true"), ("save", ""));
+            var group = Assert.Single(Rows<ArticleGroup>());
+            await PostAsync("/Admin/ArticleAdmin/ArticleGroupInsert", ("ArticleId", id), ("GroupId", group.Id.ToString()));
+            var groups = Json(await PostAsync("/Admin/ArticleAdmin/ArticleGroupList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal("Guides", Assert.Single(groups.GetProperty("data").EnumerateArray()).GetProperty("group").GetString());
+        }
     }
 }
