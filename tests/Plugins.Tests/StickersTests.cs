@@ -39,6 +39,24 @@ namespace Plugins.Tests
 
         private int StickerId(string systemName) => Stickers().Single(s => s.SystemName == systemName).Id;
 
+        private async Task<string> ReadAsync(string url, params (string Key, string Value)[] values) =>
+            await (await PostAsync(url, values)).Content.ReadAsStringAsync();
+
+        private int EntityId<TEntity>(Func<TEntity, bool> predicate) where TEntity : Nop.Core.BaseEntity => _host.All<TEntity>().Single(predicate).Id;
+
+        /// <summary>The product box of the home page that links to the product.</summary>
+        private static string Box(string home, string seName) =>
+            home.Split("class=\"product-item\"").Single(b => b.Contains($"href=\"/{seName}\""));
+
+        private void UpdateProduct(string name, Action<Product> change) => _host.Use(s =>
+        {
+            var repository = s.GetRequiredService<Nop.Core.Data.IRepository<Product>>();
+            var product = repository.Table.Single(p => p.Name == name);
+            change(product);
+            repository.Update(product);
+            return 0;
+        });
+
         [Fact]
         public async Task InstallCreatesTablesSettingsWidgetAndResourcesAndUninstallDropsThem()
         {
@@ -144,6 +162,218 @@ namespace Plugins.Tests
             Assert.True(Service(s => s.GetStickerRecordById(id)).Deleted);
             Assert.DoesNotContain("Renamed", await (await PostAsync(Admin + "List", ("start", "0"), ("length", "10"))).Content.ReadAsStringAsync());
             Assert.DoesNotContain("at most 5", await CreateAsync("Sticker6"));
+        }
+        [Fact]
+        public async Task ProductsAreAddedThroughThePopupAndDeletedAndTheTrialStopsAtSixProducts()
+        {
+            await CreateAsync("Mapped");
+            var id = StickerId("Mapped").ToString();
+            Assert.Contains("products-grid", await _host.GetAsync(Admin + "ProductAddPopup?stickerId=" + id));
+            var found = await ReadAsync(Admin + "ProductAddPopupList", ("SearchProductName", "Note"), ("start", "0"), ("length", "10"));
+            Assert.Contains("Notebook 14", found);
+            Assert.DoesNotContain("Summer Novel", found);
+            for (var i = 1; i <= 6; i++)
+                _host.Insert(new Product { Name = "Extra " + i, Price = i, Published = true });
+            var ids = _host.All<Product>().Select(p => ("SelectedProductIds", p.Id.ToString())).ToList();
+
+            var popup = await ReadAsync(Admin + "ProductAddPopup?stickerId=" + id, ids.Append(("SelectedProductIds", ids[0].Item2)).Append(("save", "")).ToArray());
+
+            Assert.Contains("stickerPopupDone", popup);
+            var mapped = Service(s => s.GetStickerProductsByStickerId(int.Parse(id), 0, 100)).ToList();
+            Assert.Equal(ids.Take(6).Select(i => int.Parse(i.Item2)), mapped.Select(m => m.ProductId));
+            var grid = await ReadAsync(Admin + "ProductList", ("Page", "1"), ("PageSize", "10"), ("StickerId", id));
+            Assert.Contains("\"productName\":\"Notebook 14\"", grid);
+
+            await Client().GetAsync(Admin + "ProductDelete?id=" + mapped[0].Id);
+            Assert.Equal(5, Service(s => s.GetStickerProductsByStickerId(int.Parse(id), 0, 100)).Count);
+        }
+
+        [Fact]
+        public async Task CategoriesAndManufacturersAreMappedOnceListedAndDeleted()
+        {
+            await CreateAsync("Mapped");
+            var id = StickerId("Mapped").ToString();
+            var books = EntityId<Category>(c => c.Name == "Books").ToString();
+            var hp = EntityId<Manufacturer>(m => m.Name == "HP").ToString();
+
+            await PostAsync(Admin + "CategoryInsert", ("StickerId", id), ("CategoryId", books));
+            await PostAsync(Admin + "CategoryInsert", ("StickerId", id), ("CategoryId", books));
+            await PostAsync(Admin + "ManufacturerInsert", ("StickerId", id), ("ManufacturerId", hp));
+
+            var categories = Service(s => s.GetStickerCategoriesByStickerId(int.Parse(id)));
+            Assert.Single(categories);
+            Assert.Contains("\"category\":\"Books\"", await ReadAsync(Admin + "CategoryList", ("StickerId", id), ("start", "0"), ("length", "10")));
+            Assert.Contains("\"manufacturer\":\"HP\"", await ReadAsync(Admin + "ManufacturerList", ("StickerId", id), ("start", "0"), ("length", "10")));
+
+            await PostAsync(Admin + "CategoryDelete", ("id", categories[0].Id.ToString()));
+            await PostAsync(Admin + "ManufacturerDelete", ("id", Service(s => s.GetStickerManufacturersByStickerId(int.Parse(id)))[0].Id.ToString()));
+            Assert.Empty(Service(s => s.GetStickerCategoriesByStickerId(int.Parse(id))));
+            Assert.Empty(Service(s => s.GetStickerManufacturersByStickerId(int.Parse(id))));
+        }
+
+        [Fact]
+        public async Task ConditionsAreEditedInThePopupWithPropertiesAndOperatorsAnsweredByAjax()
+        {
+            await CreateAsync("Conditional");
+            var id = StickerId("Conditional").ToString();
+            Assert.Contains("ConditionTypeId", await _host.GetAsync(Admin + "ConditionEditPopup?stickerConditionId=0&stickerId=" + id));
+            Assert.Contains("{\"id\":3,\"name\":\"Price\"}", await ReadAsync(Admin + "GetConditionProperties", ("conditionTypeId", "1")));
+            var operators = await ReadAsync(Admin + "GetConditionOperators", ("conditionTypeId", "1"), ("conditionPropertyId", "3"));
+            Assert.Contains("{\"id\":2,\"name\":\"Less Than\"}", operators);
+            Assert.Contains("name=\\u0022ConditionOperatorId\\u0022", operators);
+
+            var refused = await ReadAsync(Admin + "ConditionEditPopup", ("StickerId", id), ("Id", "0"), ("ConditionGroupId", "1"), ("ConditionTypeId", "1"), ("save", ""));
+            Assert.Contains("Select the condition property.", refused);
+            Assert.Empty(Service(s => s.GetStickerConditionsByStickerId(int.Parse(id))));
+
+            await PostAsync(Admin + "ConditionEditPopup", ("StickerId", id), ("Id", "0"), ("ConditionGroupId", "1"), ("ConditionTypeId", "1"),
+                ("ConditionPropertyId", "3"), ("ConditionOperatorId", "2"), ("ConditionValueId", "100"), ("save", ""));
+            var condition = Assert.Single(Service(s => s.GetStickerConditionsByStickerId(int.Parse(id))));
+            Assert.Equal((3, 2, 100), (condition.ConditionPropertyId, condition.ConditionOperatorId, condition.ConditionValueId));
+            var grid = await ReadAsync(Admin + "StickerConditionList", ("StickerId", id), ("start", "0"), ("length", "10"));
+            Assert.Contains("\"conditionProperty\":\"Price\"", grid);
+
+            await PostAsync(Admin + "StickerConditionDelete", ("id", condition.Id.ToString()));
+            Assert.Empty(Service(s => s.GetStickerConditionsByStickerId(int.Parse(id))));
+        }
+
+        [Fact]
+        public async Task GalleryPicturesAreListedUsedAndDeletedInsideTheGalleryOnly()
+        {
+            await CreateAsync("Pictured");
+            var id = StickerId("Pictured");
+            var gallery = Path.Combine(AppContext.BaseDirectory, "Plugins", "Misc.Stickers", "Content", "pictures");
+            File.Copy(Path.Combine(gallery, "sale-red.png"), Path.Combine(gallery, "spare.png"), true);
+            Assert.Contains("gallery-grid", await _host.GetAsync(Admin + "PictureGaleryPopup?stickerId=" + id));
+            Assert.Contains("\"name\":\"sale-red.png\"", await ReadAsync(Admin + "PictureGaleryList", ("start", "0"), ("length", "10")));
+
+            await Client().GetAsync($"{Admin}AddPictureFromGalery?stickerId={id}&pictureFileName=sale-red.png");
+            Assert.True(Service(s => s.GetStickerRecordById(id)).PictureId > 0);
+
+            await Client().GetAsync(Admin + "PictureGaleryDelete?pictureFileName=spare.png");
+            await Client().GetAsync(Admin + "PictureGaleryDelete?pictureFileName=../../plugin.json");
+            Assert.False(File.Exists(Path.Combine(gallery, "spare.png")));
+            Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Plugins", "Misc.Stickers", "plugin.json")));
+        }
+
+        [Fact]
+        public async Task StickersTabOfTheAdminPagesListsAndAddsStickers()
+        {
+            await CreateAsync("Tabbed");
+            var id = StickerId("Tabbed").ToString();
+            var hp = EntityId<Manufacturer>(m => m.Name == "HP").ToString();
+            Assert.Contains("AdminTabStripContent?entitygroup=Manufacturers", await _host.GetAsync("/Admin/Manufacturer/Edit/" + hp));
+            Assert.Contains("manufacturers-stickers-formcontent", await _host.GetAsync(Admin + $"AdminTabStripContent?entitygroup=Manufacturers&entityid={hp}"));
+            Assert.Contains("stickers-grid", await _host.GetAsync(Admin + $"StickerAddPopup?entitygroup=Manufacturers&entityid={hp}"));
+
+            var popup = await ReadAsync(Admin + "StickerAddPopup", ("EntityGroup", "Manufacturers"), ("EntityId", hp), ("SelectedStickerIds", id), ("save", ""));
+
+            Assert.Contains("stickerPopupDone", popup);
+            Assert.Equal(int.Parse(hp), Assert.Single(Service(s => s.GetStickerManufacturersByStickerId(int.Parse(id)))).ManufacturerId);
+            Assert.Contains("\"systemName\":\"Tabbed\"", await ReadAsync(Admin + "AdminTabStripContentList", ("EntityGroup", "Manufacturers"), ("EntityId", hp), ("start", "0"), ("length", "10")));
+            Assert.DoesNotContain("Tabbed", await ReadAsync(Admin + "AdminTabStripContentList", ("EntityGroup", "Products"), ("EntityId", "1"), ("start", "0"), ("length", "10")));
+        }
+
+        [Fact]
+        public async Task OverlayShowsStickersByMappingDateAndConditionWithTheStockAndDiscountTokens()
+        {
+            var computers = EntityId<Category>(c => c.Name == "Computers").ToString();
+            _host.Insert(new Nop.Core.Domain.Discounts.Discount { Name = "Summer", UsePercentage = true, DiscountPercentage = 20 });
+            var discount = EntityId<Nop.Core.Domain.Discounts.Discount>(d => d.Name == "Summer").ToString();
+            await CreateAsync("Stock", ("TextMessage", "Only %stock% left"));
+            await CreateAsync("Cheap", ("TextMessage", "Cheap"));
+            await CreateAsync("Later", ("TextMessage", "Later"), ("DatenStartUtc", DateTime.UtcNow.AddDays(2).ToString("s")));
+            await CreateAsync("Sale", ("TextMessage", "Sale %discount%"), ("DiscountId", discount));
+            foreach (var name in new[] { "Stock", "Cheap", "Later" })
+                await PostAsync(Admin + "CategoryInsert", ("StickerId", StickerId(name).ToString()), ("CategoryId", computers));
+            await ReadAsync(Admin + "ProductAddPopup?stickerId=" + StickerId("Sale"), ("SelectedProductIds", EntityId<Product>(p => p.Name == "Summer Novel").ToString()), ("save", ""));
+            await PostAsync(Admin + "ConditionEditPopup", ("StickerId", StickerId("Cheap").ToString()), ("Id", "0"), ("ConditionGroupId", "1"), ("ConditionTypeId", "1"),
+                ("ConditionPropertyId", "3"), ("ConditionOperatorId", "2"), ("ConditionValueId", "1000"), ("save", ""));
+
+            var home = await _host.GetAsync("/");
+            Assert.Contains("Only 0 left", Box(home, "notebook-14"));
+            UpdateProduct("Notebook 14", p => p.StockQuantity = 7);
+            home = await _host.GetAsync("/");
+
+            Assert.Contains("Only 7 left", Box(home, "notebook-14"));
+            Assert.DoesNotContain("Cheap", Box(home, "notebook-14"));
+            Assert.Contains("Cheap", Box(home, "smart-phone"));
+            Assert.Contains("Sale -20%", Box(home, "summer-novel"));
+            Assert.DoesNotContain("Only", Box(home, "summer-novel"));
+            Assert.DoesNotContain("Later", home);
+            var page = await _host.GetAsync("/summer-novel");
+            Assert.Contains("Sale -20%", page);
+            Assert.Contains("zendatraBlock-big", page);
+        }
+
+        [Fact]
+        public async Task NotEqualToConditionsShowTheStickerOnlyWhereThePropertyDiffers()
+        {
+            var computers = EntityId<Category>(c => c.Name == "Computers").ToString();
+            UpdateProduct("Notebook 14", p => p.OldPrice = 1500);
+            await CreateAsync("NoOldPrice", ("TextMessage", "Regular price"));
+            var id = StickerId("NoOldPrice").ToString();
+            await PostAsync(Admin + "CategoryInsert", ("StickerId", id), ("CategoryId", computers));
+            await PostAsync(Admin + "ConditionEditPopup", ("StickerId", id), ("Id", "0"), ("ConditionGroupId", "1"), ("ConditionTypeId", "1"),
+                ("ConditionPropertyId", "9"), ("ConditionOperatorId", "1"), ("ConditionValueId", "1"), ("save", ""));
+
+            var home = await _host.GetAsync("/");
+
+            Assert.DoesNotContain("Regular price", Box(home, "notebook-14"));
+            Assert.Contains("Regular price", Box(home, "smart-phone"));
+        }
+
+        [Fact]
+        public async Task ProductsByStickerPageListsTheStickersProductsPageByPage()
+        {
+            var computers = EntityId<Category>(c => c.Name == "Computers").ToString();
+            await CreateAsync("Featured", ("Name", "Featured things"));
+            await PostAsync(Admin + "CategoryInsert", ("StickerId", StickerId("Featured").ToString()), ("CategoryId", computers));
+
+            var page = await _host.GetAsync("/queringetact?systemName=Featured&pageSize=8");
+
+            Assert.Contains("<h1>Featured things</h1>", page);
+            Assert.Contains("Notebook 14", page);
+            Assert.Contains("Smart Phone", page);
+            Assert.DoesNotContain("Summer Novel", page);
+            Assert.Contains("(2 products)", page);
+            await PostAsync(Configure, ("Enabled", "true"), ("PageSize", "1"), ("PageSizeOptions", "1, 8"), ("AllowCustomersToSelectPageSize", "true"), ("save", ""));
+            var second = await _host.GetAsync("/queringetact?systemName=Featured&pageNumber=2");
+            Assert.Contains("Page 2 of 2", second);
+            Assert.Contains("Smart Phone", second);
+            Assert.DoesNotContain("Notebook 14", second);
+            Assert.Equal(HttpStatusCode.NotFound, (await _host.CreateClient().GetAsync("/queringetact?systemName=Unknown")).StatusCode);
+        }
+        [Fact]
+        public async Task DiscountUpdatesCopyTheirDatesToTheStickersAndDeletesUnpublishThem()
+        {
+            _host.Insert(new Nop.Core.Domain.Discounts.Discount { Name = "Week", UsePercentage = true, DiscountPercentage = 10 });
+            var discountId = EntityId<Nop.Core.Domain.Discounts.Discount>(d => d.Name == "Week");
+            await CreateAsync("Weekly", ("DiscountId", discountId.ToString()));
+            var id = StickerId("Weekly");
+            var start = new DateTime(2030, 1, 1);
+
+            _host.Use(s =>
+            {
+                var repository = s.GetRequiredService<Nop.Data.IRepository<Nop.Core.Domain.Discounts.Discount>>();
+                var discount = repository.Table.Single(d => d.Id == discountId);
+                (discount.StartDateUtc, discount.EndDateUtc) = (start, start.AddDays(7));
+                repository.UpdateAsync(discount).GetAwaiter().GetResult();
+                return 0;
+            });
+
+            var sticker = Service(s => s.GetStickerRecordById(id));
+            Assert.Equal((start, start.AddDays(7)), (sticker.DatenStartUtc, sticker.DatenEndUtc));
+
+            _host.Use(s =>
+            {
+                var repository = s.GetRequiredService<Nop.Data.IRepository<Nop.Core.Domain.Discounts.Discount>>();
+                repository.DeleteAsync(repository.Table.Single(d => d.Id == discountId)).GetAwaiter().GetResult();
+                return 0;
+            });
+
+            sticker = Service(s => s.GetStickerRecordById(id));
+            Assert.Equal((false, 0), (sticker.Published, sticker.DiscountId));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Nop.Core.Domain.Catalog
         public decimal OldPrice { get; set; }
         public decimal ProductCost { get; set; }
         public bool HasTierPrices { get; set; }
-        public int ProductTypeId { get; set; }
+        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
         public int VendorId { get; set; }
         public bool LimitedToStores { get; set; }
         public int ManageInventoryMethodId { get; set; }
