@@ -304,6 +304,7 @@ namespace Plugins.Tests
             var page = await _host.GetAsync("/summer-novel");
             Assert.Contains("Sale -20%", page);
             Assert.Contains("zendatraBlock-big", page);
+            Assert.Contains("/Plugins/Misc.Stickers/TemplatesJS/Default/stickers.css", await _host.GetAsync("/cart"));
         }
 
         [Fact]

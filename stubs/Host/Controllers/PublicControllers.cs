@@ -45,6 +45,12 @@ namespace Nop.Web.Controllers
         public IActionResult Manufacturer(string seName) => Page<Manufacturer>(seName, "manufacturerId");
     }
 
+    /// <summary>The shopping cart page, as far as it renders its order-summary zone.</summary>
+    public class ShoppingCartController : BasePublicController
+    {
+        public IActionResult Cart() => View();
+    }
+
     public class CheckoutController : BasePublicController
     {
         private readonly IOrderService _orderService;

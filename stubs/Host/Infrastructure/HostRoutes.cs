@@ -13,6 +13,7 @@ namespace Nop.Web.Infrastructure
             foreach (var entity in new[] { "Product", "Category", "Manufacturer" })
                 endpoints.MapControllerRoute(entity, "{SeName}", new { controller = "Catalog", action = entity },
                     new { SeName = new SlugConstraint(entity) });
+            endpoints.MapControllerRoute("ShoppingCart", "cart", new { controller = "ShoppingCart", action = "Cart" });
             endpoints.MapControllerRoute("CheckoutCompleted", "checkout/completed/{orderId:int}", new { controller = "Checkout", action = "Completed" });
             endpoints.MapControllerRoute("OrderDetails", "orderdetails/{orderId:int}", new { controller = "Order", action = "Details" });
             endpoints.MapGet("images/{pictureId:int}", (int pictureId, IRepository<Picture> pictures, IRepository<PictureBinary> binaries) =>
