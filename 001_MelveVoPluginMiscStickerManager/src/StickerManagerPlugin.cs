@@ -10,7 +10,6 @@ using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Common;
-using Nop.Core.Domain.Topics;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services.Cms;
@@ -27,7 +26,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using Nop.Services.Topics;
 
 namespace MelveVo.Plugin.Misc.StickerManager
 {

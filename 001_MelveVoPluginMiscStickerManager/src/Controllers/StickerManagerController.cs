@@ -3,7 +3,6 @@ using MelveVo.Plugin.Misc.StickerManager.Factories;
 using MelveVo.Plugin.Misc.StickerManager.Helpers;
 using MelveVo.Plugin.Misc.StickerManager.Logger;
 using MelveVo.Plugin.Misc.StickerManager.Models;
-using MelveVo.Plugin.Misc.StickerManager.Models.Enums;
 using MelveVo.Plugin.Misc.StickerManager.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;

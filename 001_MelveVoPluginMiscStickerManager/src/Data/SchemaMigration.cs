@@ -1,5 +1,6 @@
 using FluentMigrator;
 using Nop.Data.Extensions;
+using Nop.Data.Mapping;
 using Nop.Data.Migrations;
 using MelveVo.Plugin.Misc.StickerManager.Domain;
 
@@ -26,32 +27,27 @@ namespace MelveVo.Plugin.Misc.StickerManager.Data
 
         private void DeleteTables()
         {
-            if (Schema.Table(nameof(StickerRecord)).Column("SubjectToAcl").Exists())
-                Delete.Table(nameof(StickerRecord));
-            if (Schema.Table(nameof(StickerProduct)).Column("SubjectToAcl").Exists())
-                Delete.Table(nameof(StickerProduct));
-            if (Schema.Table(nameof(StickerCategory)).Column("SubjectToAcl").Exists())
-                Delete.Table(nameof(StickerCategory));
-            if (Schema.Table(nameof(StickerManufacturer)).Column("SubjectToAcl").Exists())
-                Delete.Table(nameof(StickerManufacturer));
-            if (Schema.Table(nameof(StickerCondition)).Column("SubjectToAcl").Exists())
-                Delete.Table(nameof(StickerCondition));
+            foreach (var type in new[] { typeof(StickerCondition), typeof(StickerManufacturer), typeof(StickerCategory), typeof(StickerProduct), typeof(StickerRecord) })
+                if (Schema.Table(NameCompatibilityManager.GetTableName(type)).Exists())
+                    Delete.Table(NameCompatibilityManager.GetTableName(type));
         }
     }
 
     [NopMigration("2021/06/21 16:32:23:1459437", "MelveVo.StickerManager 300 schema", MigrationProcessType.Update)]
     public class SchemaMigration300 : Migration
     {
+        private static string StickerRecordTable => NameCompatibilityManager.GetTableName(typeof(StickerRecord));
+
         public override void Up()
         {
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.IncludeInTopMenu)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.IncludeInTopMenu)).AsBoolean().WithDefaultValue(true);
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.LastSticker)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.LastSticker)).AsBoolean().WithDefaultValue(true);
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.Deleted)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.Deleted)).AsBoolean().WithDefaultValue(true);
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.Published)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.Published)).AsBoolean().WithDefaultValue(true);
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.IncludeInTopMenu)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.IncludeInTopMenu)).AsBoolean().WithDefaultValue(true);
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.LastSticker)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.LastSticker)).AsBoolean().WithDefaultValue(true);
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.Deleted)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.Deleted)).AsBoolean().WithDefaultValue(true);
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.Published)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.Published)).AsBoolean().WithDefaultValue(true);
         }
 
         public override void Down()
@@ -62,14 +58,16 @@ namespace MelveVo.Plugin.Misc.StickerManager.Data
     [NopMigration("2022/11/10 16:27:19:9459137", "MelveVo.StickerManager 302 schema", MigrationProcessType.Update)]
     public class SchemaMigration302 : Migration
     {
+        private static string StickerRecordTable => NameCompatibilityManager.GetTableName(typeof(StickerRecord));
+
         public override void Up()
         {
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.SubjectToAcl)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.SubjectToAcl)).AsBoolean().WithDefaultValue(false);
-            if (!Schema.Table(nameof(StickerRecord)).Column("PublicContent").Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn("PublicContent").AsString(100).Nullable();
-            if (!Schema.Table(nameof(StickerRecord)).Column(nameof(StickerRecord.FontSize)).Exists())
-                Alter.Table(nameof(StickerRecord)).AddColumn(nameof(StickerRecord.FontSize)).AsInt32().WithDefaultValue(0);
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.SubjectToAcl)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.SubjectToAcl)).AsBoolean().WithDefaultValue(false);
+            if (!Schema.Table(StickerRecordTable).Column("PublicContent").Exists())
+                Alter.Table(StickerRecordTable).AddColumn("PublicContent").AsString(100).Nullable();
+            if (!Schema.Table(StickerRecordTable).Column(nameof(StickerRecord.FontSize)).Exists())
+                Alter.Table(StickerRecordTable).AddColumn(nameof(StickerRecord.FontSize)).AsInt32().WithDefaultValue(0);
         }
 
         public override void Down()

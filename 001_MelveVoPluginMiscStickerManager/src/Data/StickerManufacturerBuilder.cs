@@ -19,7 +19,7 @@ public class StickerManufacturerBuilder : NopEntityBuilder<StickerManufacturer>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(StickerManufacturer.SettingId)).AsInt32().ForeignKey<StickerRecord>(onDelete: System.Data.Rule.Cascade)
+            .WithColumn(nameof(StickerManufacturer.StickerId)).AsInt32().ForeignKey<StickerRecord>(onDelete: System.Data.Rule.Cascade)
             .WithColumn(nameof(StickerManufacturer.ManufacturerId)).AsInt32().Indexed();
     }
 

@@ -19,7 +19,7 @@ public class StickerProductBuilder : NopEntityBuilder<StickerProduct>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(StickerProduct.SettingId)).AsInt32().ForeignKey<StickerRecord>(onDelete: System.Data.Rule.Cascade)
+            .WithColumn(nameof(StickerProduct.StickerId)).AsInt32().ForeignKey<StickerRecord>(onDelete: System.Data.Rule.Cascade)
             .WithColumn(nameof(StickerProduct.ProductId)).AsInt32().Indexed();
     }
 

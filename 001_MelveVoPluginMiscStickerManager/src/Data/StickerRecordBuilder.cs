@@ -18,18 +18,7 @@ public class StickerRecordBuilder : NopEntityBuilder<StickerRecord>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(StickerRecord.Name)).AsString(200).NotNullable()
-            .WithColumn(nameof(StickerRecord.Stores)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.Manufacturers)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.Categories)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.Products)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.CustomerRoles)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.Languages)).AsString(100).Nullable()
-            .WithColumn(nameof(StickerRecord.BigPictureHeight)).AsString(100).Nullable()
-            .WithColumn(nameof(StickerRecord.BigPictureWidth)).AsString(100).Nullable()
-            .WithColumn(nameof(StickerRecord.SmallPictureWidth)).AsString(400).Nullable()
-            .WithColumn(nameof(StickerRecord.SmallPictureHeight)).AsString(100).Nullable()
-            .WithColumn(nameof(StickerRecord.JavaScriptCode)).AsString(100).Nullable();
+            .WithColumn(nameof(StickerRecord.Name)).AsString(200).Nullable();
     }
 
     #endregion

@@ -110,7 +110,7 @@ public partial class StickerManagerProcessingService : IStickerManagerProcessing
         var cacheKey =
             _staticCacheManager.PrepareKeyForDefaultCache(
                 ModelCacheEventConsumer.Stickers_Conditions_By_StickerId_CacheKey, stickerRecord.Id);
-        var conditions = await _staticCacheManager.GetAsync(cacheKey, async () => await _stickerManagerService.GetStickerConditionsAsync(stickerRecord));
+        var conditions = await _staticCacheManager.GetAsync(cacheKey, async () => await _stickerManagerService.GetStickerConditionsByStickerIdAsync(stickerRecord.Id));
 
         //has no conditions
         if (!conditions.Any())

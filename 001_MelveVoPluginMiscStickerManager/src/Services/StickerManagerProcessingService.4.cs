@@ -131,7 +131,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
                 if (sticker.HasConditions)
                 {
                     var cacheKey = _staticCacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.Stickers_Conditions_By_StickerId_CacheKey, sticker.Id);
-                    var definedConditions = await _staticCacheManager.GetAsync(cacheKey, async () => await _stickerService.GetStickerConditionsBySticker(sticker.Id, true));
+                    var definedConditions = await _staticCacheManager.GetAsync(cacheKey, async () => await _stickerService.GetStickerConditionsByStickerIdAsync(sticker.Id, true));
 
                     if (definedConditions.Any())
                     {

@@ -61,6 +61,18 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
         private readonly AllaVex _stickerLogger;
         private bool _showDebugInfo;
 
+        //the names the pieces .2 to .5 use for the members above
+        private IRepository<StickerRecord> _stickerRecordRepository => _stickermaprepository;
+        private IRepository<StickerProduct> _stickerManagerRepository => _stickerProductmaprepository;
+        private IRepository<StickerProduct> _stickerProductRepository => _stickerProductmaprepository;
+        private IRepository<StickerCategory> _stickerCategoryRepository => _stickerCategoryMapRepository;
+        private IRepository<StickerManufacturer> _stickerManufacturerRepository => _stickerManufacturerMapRepository;
+        private IStickerManagerService _stickerManagerService => _stickerService;
+        private ICategoryService _productCategoryService => _categoryService;
+        private AllaVex _logger => _stickerLogger;
+        private bool DebugEnabled => _showDebugInfo;
+        private bool _enableLogging => _showDebugInfo;
+
         #endregion
 
         #region Ctor
@@ -172,11 +184,31 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
         protected virtual async Task <bool> AreAppStoreModificationsExist<TEntity>()
             where TEntity : BaseEntity, IStoreMappingSupported
         {
-            return _stickerSettings.DoAppStoreModeIgnoreStoreLimitations
-                   ? false
-                   : await _storeMappingRepository.Table.AnyAsync(x => x.EntityName == typeof(TEntity).Name);
+            return await _storeMappingRepository.Table.AnyAsync(x => x.EntityName == typeof(TEntity).Name);
         }
 
+
+        protected virtual Task<bool> IsEntityMappingExistsAsync<TEntity>() where TEntity : BaseEntity, IStoreMappingSupported =>
+            AreAppStoreModificationsExist<TEntity>();
+
+        protected virtual Task<bool> AreAclModificationsExist<TEntity>() where TEntity : BaseEntity, IAclSupported =>
+            _aclRecordRepository.Table.AnyAsync(x => x.EntityName == typeof(TEntity).Name);
+
+        protected virtual Task<IQueryable<TEntity>> ApplyStoreMappingAsync<TEntity>(IQueryable<TEntity> query, int storeId)
+            where TEntity : BaseEntity, IStoreMappingSupported => WithStoreMappingAsync(query, storeId);
+
+        protected virtual Task<IQueryable<TEntity>> GetFilteredQueryAsync<TEntity>(IQueryable<TEntity> query, int storeId)
+            where TEntity : BaseEntity, IStoreMappingSupported => WithStoreMappingAsync(query, storeId);
+
+        protected virtual Task<IQueryable<TEntity>> ApplyAclAsync<TEntity>(IQueryable<TEntity> query, int[] customerRoleIds)
+            where TEntity : BaseEntity, IAclSupported => WithAclAsync(query, customerRoleIds);
+
+        protected virtual Task<IQueryable<TEntity>> GetFilteredQueryAsync<TEntity>(IQueryable<TEntity> query, int[] customerRoleIds)
+            where TEntity : BaseEntity, IAclSupported => WithAclAsync(query, customerRoleIds);
+
+        protected virtual Task WriteDebugLogAsync(string message) => _stickerLogger.LogMessageAsync(message);
+
+        protected virtual Task LogDebugAsync(string message) => _stickerLogger.LogMessageAsync(message);
 
         /// <summary>
         /// Apply ACL to the passed query
@@ -232,52 +264,10 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
                                                             int pageIndex = 0,
                                                             int pageSize = int.MaxValue)
         {
-
             if (stickerRecord == null)
                 return new PagedList<Product>(new List<Product>(), pageIndex, pageSize);
 
-            if (stickerRecord.DoLoadByCondition)
-                return await _productService.SearchProductsAsync(pageIndex, pageSize, orderBy: orderBy);
-
-            #region Selecting by Product ID
-
-            List<Task<List<int>>> tasksOfSticking;
-
-            var settingMode = await _stickerSettings.GetSettingsModeAsync(_stickerService, nameof(StickerGetterMode.AsSingleQuery), 0, store.Id);
-
-            List<int> uniqueProductsIds = new();
-
-            int ownerId = await _stickerService.GetStickerOwnerIdAsync(stickerRecord.Id);
-
-            switch (settingMode)
-            {
-                case StickerGetterMode.AsSingleQuery:
-                    uniqueProductsIds = await _stickerService.SearchOfExistingProductsWithStickers(stickerRecord,
-                        await _stickerService.GetStickerConditionsByStickerIdAsync(stickerRecord.Id, false), store, ownerId);
-                    break;
-                case StickerGetterMode.AsMultiQueries:
-
-                    ownerId = 0;
-                    var conditions = await _stickerService.GetStickerConditionsByStickerIdAsync(stickerRecord.Id, false);
-
-                    tasksOfSticking = conditions.Select(async c => await _stickerService.SearchOfExistingProductsWithStickers(stickerRecord, new[] { c }, store, ownerId)).ToList();
-
-                    List<List<int>> maps = (await Task.WhenAll(tasksOfSticking)).ToList();
-
-                    foreach (var map in maps)
-                        uniqueProductsIds.AddRange(map);
-
-                    uniqueProductsIds = uniqueProductsIds.Distinct().ToList();
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(settingMode));
-
-            }
-            #endregion
-
-            var products = await _productService.GetProductsByIdsAsync(uniqueProductsIds.ToArray());
-
-            return new PagedList<Product>(products, pageIndex, pageSize);
+            return await GetProductsAsync(stickerRecord, store, pageIndex, pageSize, orderBy);
         }
 
         /// <summary>
@@ -289,67 +279,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
         /// <returns>List with sticker records</returns>
         public async Task<IList<StickerRecord>> GetStickerRecordsByProductIdAsync(int productId, int storeId, int[] allowedCustomerRolesIds, decimal price)
         {
-            List<StickerRecord> allStickerRecords;
-
-            var stickerRecords = _stickermaprepository.Table.Where(x => x.StickerType == 0);
-
-
-
-            var stickersWithProductQuery = _stickerProductmaprepository.Table
-                .Join(_stickermaprepository.Table,
-                    o => o.StickerId,
-                    m => m.Id,
-                    (o, m) => new { StickerProductMap = o, StickerRecord = m })
-                .Where(p => p.StickerProductMap.ProductId == productId)
-                .Where(x => x.StickerRecord.MinPrice <= price && x.StickerRecord.MaxPrice >= price)
-                .Select(o => o.StickerRecord);
-
-            stickerRecords = stickerRecords.Union(stickersWithProductQuery);
-
-
-            var stickersForCategoriesIdQuery = _stickerCategoryMapRepository.Table
-                .Join(_stickermaprepository.Table,
-                    o => o.StickerId,
-                    m => m.Id,
-                    (o, m) => new { StickerCategoryMap = o, StickerRecord = m })
-                .Join(_productCategoryRepository.Table,
-                    s => s.StickerCategoryMap.CategoryId,
-                    p => p.CategoryId,
-                    (s, p) => new { s.StickerCategoryMap, s.StickerRecord, ProductCategoryMap = p })
-                .Where(x => x.ProductCategoryMap.ProductId == productId)
-                .Where(x => x.StickerRecord.MinPrice <= price && x.StickerRecord.MaxPrice >= price)
-                .Select(x => x.StickerRecord);
-
-            stickerRecords = stickerRecords.Union(stickersForCategoriesIdQuery);
-
-
-            var stickersForManufacturersIdQuery = _stickerManufacturerMapRepository.Table
-                .Join(_stickermaprepository.Table,
-                    o => o.StickerId,
-                    m => m.Id,
-                    (o, m) => new { StickerManufacturerMap = o, StickerRecord = m })
-                .Join(_productManufacturerRepository.Table,
-                    s => s.StickerManufacturerMap.ManufacturerId,
-                    p => p.ManufacturerId,
-                    (s, p) => new { s.StickerManufacturerMap, s.StickerRecord, ProductManufacturerMap = p })
-                .Where(x => x.ProductManufacturerMap.ProductId == productId)
-                .Where(x => x.StickerRecord.MinPrice <= price && x.StickerRecord.MaxPrice >= price)
-                .Select(x => x.StickerRecord);
-
-            stickerRecords = stickerRecords.Union(stickersForManufacturersIdQuery).Distinct();
-
-            //apply store mapping
-            allStickerRecords = (await WithStoreMappingAsync(stickerRecords, storeId)).ToList();
-
-            //apply ACL. Customer Roles mapping
-            allStickerRecords = (await WithAclAsync(allStickerRecords.AsQueryable(), allowedCustomerRolesIds)).ToList();
-
-            allStickerRecords = allStickerRecords.OrderBy(s => s.SubjectToAcl)
-                                                .ThenBy(s => s.LimitedToStores)
-                                                .ThenBy(s => s.DisplayOrder)
-                                                .ThenBy(s => s.Id)
-                                                .ToList();
-            return allStickerRecords;
+            return await GetStickersByProductIdAsync(productId, storeId, allowedCustomerRolesIds);
         }
 
         /// <summary>
@@ -362,25 +292,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
         /// </returns>
         public virtual async Task<IList<StickerRecord>> GetStickerRecordsForHomePageAsync(int storeId, int[] allowedCustomerRolesIds)
         {
-            List<StickerRecord> stickerRecords;
-
-            var displaySettings = _stickerSettings.GetDisplaySetting(DisplayStickersMode.StickerHomePage);
-
-            stickerRecords = await _stickermaprepository.Table.Where(x => x.DisplayOnHomePage && (displaySettings.ExcludedABFlags.Contains(_stickerSettings.ABFlag) || _stickerSettings.ABFlag == ABFlags.None))
-                .Union(_stickermaprepository.Table.Where(x => !x.DisplayOnHomePage && (displaySettings.PriorityABFlags.Contains(_stickerSettings.ABFlag) || _stickerSettings.ABFlag == ABFlags.None))).ToListAsync();
-
-            stickerRecords = (await WithStoreMappingAsync(stickerRecords.AsQueryable(), storeId)).ToList();
-
-            stickerRecords = (await WithAclAsync(stickerRecords.AsQueryable(), allowedCustomerRolesIds)).ToList();
-
-
-
-            stickerRecords = stickerRecords.OrderBy(s => s.SubjectToAcl).ThenBy(s => s.LimitedToStores)
-                                            .ThenBy(s => s.TopMenuDisplayOrder)
-                                            .ThenBy(s => s.Id)
-                                            .ToList();
-
-            return stickerRecords;
+            return await GetApplicableStickerRecordsAsync(storeId, allowedCustomerRolesIds);
         }
 
 

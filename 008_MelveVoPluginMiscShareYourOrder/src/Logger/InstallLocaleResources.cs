@@ -32,7 +32,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
         {
             var repository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
             var languages = await EngineContext.Current.Resolve<ILanguageService>().GetAllLanguagesAsync(true);
-            foreach (var (name, value) in LoadResources(ShareYourOrderPlugin.ResourceUri))
+            foreach (var (name, value) in LoadResources(PluginLog.ResourceUri))
                 foreach (var language in languages)
                 {
                     var resource = repository.Table.FirstOrDefault(r => r.LanguageId == language.Id && r.ResourceName == name);

@@ -9,6 +9,7 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Logger
 
         public static string Folder => "Misc.ShareYourOrder";
         public static string AdminUrl => "Admin/ShareYourOrderSettings/Configure";
+        public static string ResourceUri => ShareYourOrderPlugin.ResourceUri;
 
         public static DateTime NopCommerceReleaseDate => new DateTime(2024, 4, 26);
 

@@ -49,6 +49,12 @@ namespace Nop.Core
         public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
     }
 
+    public static class MimeTypes
+    {
+        public const string ImagePng = "image/png";
+        public const string TextPlain = "text/plain";
+    }
+
     public interface IPagedList<T> : IList<T>
     {
         int PageIndex { get; }

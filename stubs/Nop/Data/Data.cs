@@ -116,6 +116,14 @@ namespace Nop.Data
         Task InsertAsync(TEntity entity, bool publishEvent = true);
         Task UpdateAsync(TEntity entity, bool publishEvent = true);
         Task DeleteAsync(TEntity entity, bool publishEvent = true);
+
+        /// <summary>The stand-in keeps no entity cache: the key is not used.</summary>
+        Task<TEntity> GetByIdAsync(int? id, Func<Nop.Core.Caching.IStaticCacheManager, Nop.Core.Caching.CacheKey> getCacheKey, bool includeDeleted = true) =>
+            GetByIdAsync(id);
+
+        Task<IPagedList<TEntity>> GetAllPagedAsync(Func<IQueryable<TEntity>, IQueryable<TEntity>> func = null, int pageIndex = 0,
+            int pageSize = int.MaxValue, bool getOnlyTotalCount = false, bool includeDeleted = true) =>
+            (func?.Invoke(Table) ?? Table).ToPagedListAsync(pageIndex, pageSize);
     }
 
     /// <summary>One repository over linq2db serving both the async and the sync interface.</summary>

@@ -51,6 +51,30 @@ namespace Nop.Data.Migrations
                 .BuildServiceProvider(false);
             provider.GetRequiredService<IMigrationRunner>().MigrateUp();
         }
+
+        /// <summary>Reverts the assembly's installation migrations (a plugin's uninstall), so a later install runs them again.</summary>
+        public static void MigrateDown(Assembly assembly, IServiceProvider services)
+        {
+            var migrations = assembly.GetTypes().Where(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract &&
+                                                            t.GetCustomAttribute<NopMigrationAttribute>() is { TargetMigrationProcess: MigrationProcessType.Installation })
+                .ToList();
+            if (!migrations.Any())
+                return;
+            using var provider = new ServiceCollection()
+                .AddSingleton(services)
+                .AddFluentMigratorCore()
+                .ConfigureRunner(rb => rb.AddSQLite()
+                    .WithGlobalConnectionString(Nop.Data.NopDataConnection.ConnectionString)
+                    .ScanIn(assembly).For.Migrations())
+                .BuildServiceProvider(false);
+            var runner = provider.GetRequiredService<IMigrationRunner>();
+            var versionLoader = provider.GetRequiredService<FluentMigrator.Runner.IVersionLoader>();
+            foreach (var type in migrations.OrderByDescending(t => t.GetCustomAttribute<NopMigrationAttribute>().Version))
+            {
+                runner.Down((IMigration)Activator.CreateInstance(type));
+                versionLoader.DeleteVersion(type.GetCustomAttribute<NopMigrationAttribute>().Version);
+            }
+        }
     }
 
     /// <summary>The host's own tables.</summary>
@@ -84,6 +108,11 @@ namespace Nop.Data.Extensions
 {
     public static class FluentMigratorExtensions
     {
+        /// <summary>Makes the column a key of the given entity's table.</summary>
+        public static ICreateTableColumnOptionOrWithColumnSyntax ForeignKey<TPrimary>(this ICreateTableColumnOptionOrWithColumnSyntax column,
+            string primaryColumnName = null, System.Data.Rule onDelete = System.Data.Rule.Cascade) where TPrimary : BaseEntity =>
+            column.ForeignKey(NameCompatibilityManager.GetTableName(typeof(TPrimary)), primaryColumnName ?? nameof(BaseEntity.Id)).OnDelete(onDelete);
+
         public static void TableFor<TEntity>(this ICreateExpressionRoot expressionRoot) where TEntity : BaseEntity =>
             expressionRoot.TableFor(typeof(TEntity));
 

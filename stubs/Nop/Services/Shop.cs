@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Infrastructure;
 using Nop.Data;
 
 namespace Nop.Services.Catalog
@@ -17,43 +18,142 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
+        Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, ProductSortingEnum orderBy = ProductSortingEnum.Position);
+        Task<int> GetTotalStockQuantityAsync(Product product);
+        Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
+        Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId);
     }
 
     public class ProductService : IProductService
     {
         private readonly IRepository<Product> _productRepository;
+        private readonly IRepository<ProductCategory> _productCategoryRepository;
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly IRepository<TierPrice> _tierPriceRepository;
+        private readonly IRepository<DiscountProductMapping> _discountMappingRepository;
 
-        public ProductService(IRepository<Product> productRepository) => _productRepository = productRepository;
+        public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<ProductAttributeCombination> combinationRepository,
+            IRepository<TierPrice> tierPriceRepository, IRepository<DiscountProductMapping> discountMappingRepository)
+        {
+            _productRepository = productRepository;
+            _productCategoryRepository = productCategoryRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+            _combinationRepository = combinationRepository;
+            _tierPriceRepository = tierPriceRepository;
+            _discountMappingRepository = discountMappingRepository;
+        }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Task<IList<Product>> GetProductsByIdsAsync(int[] productIds)
+        {
+            var products = _productRepository.Table.Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList();
+            return Task.FromResult<IList<Product>>(productIds.Select(id => products.FirstOrDefault(p => p.Id == id)).Where(p => p != null).ToList());
+        }
+
+        public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
+            Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList());
+
+        /// <summary>Published products, of the categories and manufacturers when given.</summary>
+        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, ProductSortingEnum orderBy = ProductSortingEnum.Position)
+        {
+            var query = _productRepository.Table.Where(p => p.Published && !p.Deleted && p.VisibleIndividually);
+            if (categoryIds?.Any(id => id > 0) == true)
+                query = query.Where(p => _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categoryIds.Contains(pc.CategoryId)));
+            if (manufacturerIds?.Any(id => id > 0) == true)
+                query = query.Where(p => _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && manufacturerIds.Contains(pm.ManufacturerId)));
+            return ProductSortingExtensions.OrderBy(query, null, null, orderBy).ToPagedListAsync(pageIndex, pageSize);
+        }
+
+        public Task<int> GetTotalStockQuantityAsync(Product product) =>
+            Task.FromResult(product.ManageInventoryMethod == ManageInventoryMethod.ManageStockByAttributes
+                ? _combinationRepository.Table.Where(c => c.ProductId == product.Id).Sum(c => c.StockQuantity)
+                : product.StockQuantity);
+
+        public Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store) =>
+            Task.FromResult<IList<TierPrice>>(_tierPriceRepository.Table
+                .Where(tp => tp.ProductId == product.Id && (tp.StoreId == 0 || tp.StoreId == store.Id)).OrderBy(tp => tp.Quantity).ToList());
+
+        public Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId) =>
+            Task.FromResult<IList<DiscountProductMapping>>(_discountMappingRepository.Table.Where(m => m.EntityId == productId).ToList());
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
+        Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
+        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0) =>
+            Task.FromResult(category?.Name ?? string.Empty);
+        Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class CategoryService : ICategoryService
     {
         private readonly Nop.Core.Data.IRepository<Category> _categoryRepository;
+        private readonly Nop.Core.Data.IRepository<ProductCategory> _productCategoryRepository;
 
-        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository) => _categoryRepository = categoryRepository;
+        public CategoryService(Nop.Core.Data.IRepository<Category> categoryRepository, Nop.Core.Data.IRepository<ProductCategory> productCategoryRepository)
+        {
+            _categoryRepository = categoryRepository;
+            _productCategoryRepository = productCategoryRepository;
+        }
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
+
+        public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
+                .OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+
+        public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductCategory>>((from pc in _productCategoryRepository.Table
+                                                     join c in _categoryRepository.Table on pc.CategoryId equals c.Id
+                                                     where pc.ProductId == productId && !c.Deleted && (showHidden || c.Published)
+                                                     orderby pc.DisplayOrder, pc.Id
+                                                     select pc).ToList());
     }
 
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
+        Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, int pageIndex = 0,
+            int pageSize = int.MaxValue, bool showHidden = false);
+        Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
     }
 
     public class ManufacturerService : IManufacturerService
     {
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
+        private readonly Nop.Core.Data.IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository) => _manufacturerRepository = manufacturerRepository;
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository, Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
+        {
+            _manufacturerRepository = manufacturerRepository;
+            _productManufacturerRepository = productManufacturerRepository;
+        }
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
+
+        public Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, int pageIndex = 0,
+            int pageSize = int.MaxValue, bool showHidden = false) =>
+            Task.FromResult<IPagedList<Manufacturer>>(new PagedList<Manufacturer>(_manufacturerRepository.Table
+                .Where(m => !m.Deleted && (showHidden || m.Published) && (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName)))
+                .OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList(), pageIndex, pageSize));
+
+        public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
+            Task.FromResult<IList<ProductManufacturer>>((from pm in _productManufacturerRepository.Table
+                                                         join m in _manufacturerRepository.Table on pm.ManufacturerId equals m.Id
+                                                         where pm.ProductId == productId && !m.Deleted && (showHidden || m.Published)
+                                                         orderby pm.DisplayOrder, pm.Id
+                                                         select pm).ToList());
     }
 
     public interface IPriceFormatter
@@ -153,6 +253,8 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false);
     }
 
     public class CustomerService : ICustomerService
@@ -171,6 +273,15 @@ namespace Nop.Services.Customers
 
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
 
+        public Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false) =>
+            Task.FromResult((from m in _mappingRepository.Table
+                             join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
+                             where m.CustomerId == customer.Id && (showHidden || r.Active)
+                             select r.Id).ToArray());
+
+        public Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) =>
+            Task.FromResult<IList<CustomerRole>>(_roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Id).ToList());
+
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
@@ -183,8 +294,10 @@ namespace Nop.Services.Discounts
 {
     public interface IDiscountService
     {
-        Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null, string couponCode = null, string discountName = null,
+            bool showHidden = false, DateTime? startDateUtc = null, DateTime? endDateUtc = null, bool? isActive = null);
         Task InsertDiscountAsync(Discount discount);
+        Task<Discount> GetDiscountByIdAsync(int discountId);
     }
 
     public class DiscountService : IDiscountService
@@ -193,12 +306,20 @@ namespace Nop.Services.Discounts
 
         public DiscountService(IRepository<Discount> discountRepository) => _discountRepository = discountRepository;
 
-        public Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null)
+        public Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null, string couponCode = null, string discountName = null,
+            bool showHidden = false, DateTime? startDateUtc = null, DateTime? endDateUtc = null, bool? isActive = null)
         {
             var typeId = (int?)discountType;
+            var now = DateTime.UtcNow;
             return Task.FromResult<IList<Discount>>(_discountRepository.Table
-                .Where(d => typeId == null || d.DiscountTypeId == typeId).OrderBy(d => d.Id).ToList());
+                .Where(d => typeId == null || d.DiscountTypeId == typeId).OrderBy(d => d.Id).ToList()
+                .Where(d => (string.IsNullOrEmpty(couponCode) || d.CouponCode == couponCode) &&
+                            (string.IsNullOrEmpty(discountName) || d.Name.Contains(discountName)) &&
+                            (isActive != true || (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now)))
+                .ToList());
         }
+
+        public Task<Discount> GetDiscountByIdAsync(int discountId) => _discountRepository.GetByIdAsync(discountId);
 
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
     }
@@ -232,6 +353,13 @@ namespace Nop.Services.Media
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
+        Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            Task.FromResult((picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture), picture));
+        Task<Picture> GetPictureByIdAsync(int pictureId);
+        Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename);
+        Task DeletePictureAsync(Picture picture);
+        Task<string> GetPictureSeNameAsync(string name) =>
+            Task.FromResult(System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_-]+", "-"));
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -256,6 +384,24 @@ namespace Nop.Services.Media
                            orderby pp.DisplayOrder, pp.Id
                            select p;
             return Task.FromResult<IList<Picture>>((recordsToReturn > 0 ? pictures.Take(recordsToReturn) : pictures).ToList());
+        }
+
+        public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
+
+        public async Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename)
+        {
+            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
+            await _pictureRepository.InsertAsync(picture);
+            await EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary });
+            return picture;
+        }
+
+        public async Task DeletePictureAsync(Picture picture)
+        {
+            var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
+            foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
+                await binaries.DeleteAsync(binary);
+            await _pictureRepository.DeleteAsync(picture);
         }
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
@@ -292,6 +438,7 @@ namespace Nop.Services.Stores
     {
         IList<Store> GetAllStores(bool showHidden = false);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
+        Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
 
     public class StoreService : IStoreService
@@ -310,6 +457,18 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        Task<IList<StoreMapping>> GetStoreMappingsAsync<T>(T entity) where T : BaseEntity, IStoreMappingSupported => Task.FromResult(GetStoreMappings(entity));
+        Task InsertStoreMappingAsync<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported
+        {
+            InsertStoreMapping(entity, storeId);
+            return Task.CompletedTask;
+        }
+        Task DeleteStoreMappingAsync(StoreMapping storeMapping)
+        {
+            DeleteStoreMapping(storeMapping);
+            return Task.CompletedTask;
+        }
+        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -331,6 +490,14 @@ namespace Nop.Services.Stores
             _storeMappingRepository.Insert(new StoreMapping { EntityId = entity.Id, EntityName = typeof(T).Name, StoreId = storeId });
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
+
+        /// <summary>Keeps the entities open to all stores, or mapped to the store.</summary>
+        public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
+        {
+            var name = typeof(TEntity).Name;
+            return Task.FromResult(storeId == 0 ? query : query.Where(e => !e.LimitedToStores ||
+                _storeMappingRepository.Table.Any(sm => sm.EntityName == name && sm.EntityId == e.Id && sm.StoreId == storeId)));
+        }
     }
 }
 
@@ -340,6 +507,7 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+        Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
     }
 
     public class GenericAttributeService : IGenericAttributeService
@@ -362,12 +530,18 @@ namespace Nop.Services.Common
                 : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
         }
 
-        public async Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0)
+        public Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0) =>
+            SaveAttributeAsync(typeof(TEntity).Name, entityId, key, value, storeId);
+
+        public Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0) =>
+            SaveAttributeAsync(entity.GetType().Name, entity.Id, key, value, storeId);
+
+        private async Task SaveAttributeAsync<TPropType>(string keyGroup, int entityId, string key, TPropType value, int storeId)
         {
             var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
-            var attribute = Find<TEntity>(entityId, key, storeId);
+            var attribute = _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entityId && a.KeyGroup == keyGroup && a.Key == key && a.StoreId == storeId);
             if (attribute == null)
-                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = typeof(TEntity).Name, Key = key, Value = text, StoreId = storeId });
+                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = keyGroup, Key = key, Value = text, StoreId = storeId });
             else
             {
                 attribute.Value = text;

@@ -13,6 +13,7 @@ namespace Nop.Web.Framework
     public static class AreaNames
     {
         public const string Admin = "Admin";
+        public const string ADMIN = Admin;
     }
 }
 
@@ -102,6 +103,24 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        protected virtual Task<IActionResult> AccessDeniedDataTablesJson() =>
+            Task.FromResult<IActionResult>(Json(new { error = "You do not have permission to perform the selected operation." }));
+
+        /// <summary>Renders a partial view of this controller's context to text.</summary>
+        protected virtual async Task<string> RenderPartialViewToStringAsync(string viewName, object model)
+        {
+            var engine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
+            var result = engine.GetView(null, viewName, false);
+            if (!result.Success)
+                result = engine.FindView(ControllerContext, viewName, false);
+            ViewData.Model = model;
+            await using var writer = new StringWriter();
+            var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer,
+                new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
+            await result.View.RenderAsync(context);
+            return writer.ToString();
+        }
+
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
             IList<TLocalizedModelLocal> locales, Func<TLocalizedModelLocal, int, Task> configure)
             where TLocalizedModelLocal : ILocalizedLocaleModel, new()
@@ -146,7 +165,10 @@ namespace Nop.Web.Areas.Admin.Controllers
 
 namespace Nop.Web.Controllers
 {
-    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController { }
+    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController
+    {
+        protected virtual IActionResult InvokeHttp404() => NotFound();
+    }
 }
 
 namespace Nop.Web.Framework.Components
@@ -175,5 +197,6 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string HeadHtmlTag => "head_html_tag";
+        public static string HeaderMenuBefore => "header_menu_before";
     }
 }

@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
             var mvc = services.AddControllersWithViews(options =>
                 {
                     options.ModelMetadataDetailsProviders.Add(new NopMetadataProvider());
@@ -120,7 +121,17 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(ICategoryService), typeof(CategoryService)), (typeof(IManufacturerService), typeof(ManufacturerService)),
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
-                         (typeof(IDbContext), typeof(NopObjectContext))
+                         (typeof(IDbContext), typeof(NopObjectContext)),
+                         (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
+                         (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(IPriceCalculationService), typeof(PriceCalculationService)), (typeof(Nop.Services.Tax.ITaxService), typeof(Nop.Services.Tax.TaxService)),
+                         (typeof(IAclService), typeof(AclService)), (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
+                         (typeof(Nop.Web.Framework.Factories.IStoreMappingSupportedModelFactory), typeof(Nop.Web.Framework.Factories.ModelFactories)),
+                         (typeof(Nop.Web.Framework.Factories.IAclSupportedModelFactory), typeof(Nop.Web.Framework.Factories.ModelFactories)),
+                         (typeof(Nop.Web.Framework.Factories.ILocalizedModelFactory), typeof(Nop.Web.Framework.Factories.ModelFactories)),
+                         (typeof(Nop.Web.Factories.IProductModelFactory), typeof(Nop.Web.Factories.ProductModelFactory)),
+                         (typeof(Nop.Web.Factories.ICatalogModelFactory), typeof(Nop.Web.Factories.CatalogModelFactory)),
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -174,6 +185,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
+            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(r => r.Priority))
+                routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         }
@@ -189,6 +203,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
         {
             await descriptor.Instance<IPlugin>().UninstallAsync();
+            MigrationRunner.MigrateDown(descriptor.Assembly, EngineContext.Current.Provider);
             PluginService.SaveInstalled(descriptor, false);
         }
 

@@ -16,27 +16,21 @@ using System.Linq.Expressions;
 using LinqToDB;
 using MelveVo.Plugin.Misc.StickerManager.Extensions;
 using Nop.Data.Extensions;
-using MelveVo.Plugin.Misc.StickerManager.Models.Common;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core.Infrastructure;
 using Nop.Services.Configuration;
 using Nop.Services.Discounts;
-using Nop.Services.ExportImport;
-using Nop.Services.Helpers;
 using Nop.Services.Localization;
-using Nop.Services.Media.RoxyFileman;
 using Nop.Services.Messages;
 using Nop.Services.Seo;
 using Nop.Services.Stores;
-using Nop.Services.Vendors;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Areas.Admin.Factories;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Web.Controllers;
 using Nop.Web.Framework.Controllers;
-using Nop.Web.Framework.Extensions;
 using Nop.Web.Framework.Mvc;
 using Nop.Web.Framework.Mvc.Filters;
 using Nop.Web.Framework.Mvc.Routing;
@@ -321,7 +315,7 @@ public class StickerManagerAdminController : BaseAdminController
             int stickerCount = 0;
             if (!_testDataPlugin.IsRegisted)
             {
-                stickerCount = (await _stickerService.GetAllStickerRecordsAsync(pageIndex: 0, pageSize: int.MaxValue - 1, showTest: true)).Count();
+                stickerCount = (await _stickerService.GetAllStickerRecordsAsync(pageIndex: 0, pageSize: int.MaxValue - 1, showHidden: true)).Count();
             }
 
             if (_testDataPlugin.IsRegisted || stickerCount < 5)

@@ -8,6 +8,10 @@ namespace MelveVo.Plugin.Misc.StickerManager.Models.Admin;
 public record TabContentSearchModel : BaseSearchModel
 {
 
+    public const string EntityGroupProducts = StickerManagerEntityGroup.Product;
+    public const string EntityGroupCategories = StickerManagerEntityGroup.Category;
+    public const string EntityGroupManufacturers = StickerManagerEntityGroup.Manufacturer;
+
     #region Properties
 
     public string EntityGroup { get; set; }

@@ -1,8 +1,38 @@
 // Host stand-in: catalog, order and discount entities, written from the parts' callers.
 namespace Nop.Core.Domain.Catalog
 {
-    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity, Nop.Core.Domain.Stores.IStoreMappingSupported, Nop.Core.Domain.Security.IAclSupported
     {
+        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
+        public bool VisibleIndividually { get; set; } = true;
+        public bool HasTierPrices { get; set; }
+        public bool HasDiscountsApplied { get; set; }
+        public bool IsFreeShipping { get; set; }
+        public decimal OldPrice { get; set; }
+        public bool AvailableForPreOrder { get; set; }
+        public DateTime? AvailableStartDateTimeUtc { get; set; }
+        public DateTime? AvailableEndDateTimeUtc { get; set; }
+        public bool MarkAsNew { get; set; }
+        public DateTime? MarkAsNewStartDateTimeUtc { get; set; }
+        public DateTime? MarkAsNewEndDateTimeUtc { get; set; }
+        public int ManageInventoryMethodId { get; set; }
+        public int StockQuantity { get; set; }
+        public bool LimitedToStores { get; set; }
+        public bool SubjectToAcl { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+
+        public ProductType ProductType
+        {
+            get => (ProductType)ProductTypeId;
+            set => ProductTypeId = (int)value;
+        }
+
+        public ManageInventoryMethod ManageInventoryMethod
+        {
+            get => (ManageInventoryMethod)ManageInventoryMethodId;
+            set => ManageInventoryMethodId = (int)value;
+        }
+
         public string Name { get; set; }
         public string ShortDescription { get; set; }
         public string FullDescription { get; set; }
@@ -50,6 +80,80 @@ namespace Nop.Core.Domain.Catalog
         public int ProductId { get; set; }
         public int ManufacturerId { get; set; }
         public int DisplayOrder { get; set; }
+    }
+
+    public enum ProductType
+    {
+        SimpleProduct = 5,
+        GroupedProduct = 10
+    }
+
+    public enum ManageInventoryMethod
+    {
+        DontManageStock = 0,
+        ManageStock = 1,
+        ManageStockByAttributes = 2
+    }
+
+    public enum ProductSortingEnum
+    {
+        Position = 0,
+        NameAsc = 5,
+        NameDesc = 6,
+        PriceAsc = 10,
+        PriceDesc = 11,
+        CreatedOn = 15
+    }
+
+    public class CatalogSettings : Nop.Core.Configuration.ISettings
+    {
+        public bool UseAjaxCatalogProductsLoading { get; set; }
+    }
+
+    public class SpecificationAttribute : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+    {
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class SpecificationAttributeOption : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+    {
+        public int SpecificationAttributeId { get; set; }
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class ProductSpecificationAttribute : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int SpecificationAttributeOptionId { get; set; }
+        public bool AllowFiltering { get; set; }
+        public bool ShowOnProductPage { get; set; }
+        public int DisplayOrder { get; set; }
+    }
+
+    public class ProductAttributeCombination : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int StockQuantity { get; set; }
+    }
+
+    public class StockQuantityHistory : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int QuantityAdjustment { get; set; }
+        public int StockQuantity { get; set; }
+        public string Message { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+    }
+
+    public class TierPrice : BaseEntity
+    {
+        public int ProductId { get; set; }
+        public int StoreId { get; set; }
+        public int? CustomerRoleId { get; set; }
+        public int Quantity { get; set; }
+        public decimal Price { get; set; }
     }
 
     public class ProductPicture : BaseEntity
@@ -158,5 +262,12 @@ namespace Nop.Core.Domain.Discounts
             get => (DiscountLimitationType)DiscountLimitationId;
             set => DiscountLimitationId = (int)value;
         }
+    }
+
+    /// <summary>A discount assigned to a product (EntityId).</summary>
+    public class DiscountProductMapping : BaseEntity
+    {
+        public int DiscountId { get; set; }
+        public int EntityId { get; set; }
     }
 }

@@ -41,6 +41,7 @@ namespace Nop.Core.Domain.Customers
         public static string AdministratorsRoleName => "Administrators";
         public static string RegisteredRoleName => "Registered";
         public static string GuestsRoleName => "Guests";
+        public static string LastContinueShoppingPageAttribute => "LastContinueShoppingPage";
     }
 }
 

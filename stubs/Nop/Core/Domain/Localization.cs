@@ -110,6 +110,12 @@ namespace Nop.Core.Domain.Media
         public string SeoFilename { get; set; }
     }
 
+    public class MediaSettings : Nop.Core.Configuration.ISettings
+    {
+        public int ProductThumbPictureSize { get; set; } = 415;
+        public int ProductDetailsPictureSize { get; set; } = 550;
+    }
+
     public class PictureBinary : BaseEntity
     {
         public int PictureId { get; set; }

@@ -9,7 +9,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Areas.Admin.Factories
         Task<StickerListModel> PrepareStickerListModelAsync(StickerSearchModel searchModel);
         Task<TabContentSearchModel> PrepareTabContentSearchModelAsync(TabContentSearchModel searchModel);
         Task<StickerListModel> PrepareStickerListModelAsync(TabContentSearchModel searchModel);
-        Task<StickerRecordModel> PrepareStickerRecordModelAsync(StickerRecordModel model, StickerRecord stickerRecord, bool excludeProperties);
+        Task<StickerRecordModel> PrepareStickerRecordModelAsync(StickerRecordModel model, StickerRecord stickerRecord, bool excludeProperties = false);
         Task<StickerProductListModel> PrepareStickerProductListModelAsync(StickerProductSearchModel searchModel);
         Task<StickerCategoryListModel> PrepareStickerCategoryListModelAsync(StickerCategorySearchModel searchModel);
         Task<StickerManufacturerListModel> PrepareStickerManufacturerListModelAsync(StickerManufacturerSearchModel searchModel);

@@ -1,0 +1,211 @@
+// Host stand-in: the public catalog models and factories, and the admin catalog models the parts' widgets receive, written from the parts' callers.
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Web.Framework.Models;
+using Nop.Web.Framework.UI.Paging;
+using Nop.Web.Models.Catalog;
+
+namespace Nop.Web.Models.Catalog
+{
+    /// <summary>The sorting, view mode and page a catalog page is asked for.</summary>
+    public partial record CatalogProductsCommand : BasePageableModel
+    {
+        public int? OrderBy { get; set; }
+        public string ViewMode { get; set; }
+    }
+
+    public partial record CatalogProductsModel : BasePageableModel
+    {
+        public bool UseAjaxLoading { get; set; }
+        public string WarningMessage { get; set; }
+        public string NoResultMessage { get; set; }
+        public bool AllowProductSorting { get; set; }
+        public IList<SelectListItem> AvailableSortOptions { get; set; } = new List<SelectListItem>();
+        public bool AllowProductViewModeChanging { get; set; }
+        public IList<SelectListItem> AvailableViewModes { get; set; } = new List<SelectListItem>();
+        public bool AllowCustomersToSelectPageSize { get; set; }
+        public IList<SelectListItem> PageSizeOptions { get; set; } = new List<SelectListItem>();
+        public string ViewMode { get; set; }
+        public IList<ProductOverviewModel> Products { get; set; } = new List<ProductOverviewModel>();
+    }
+
+    public partial record ProductPriceModel : BaseNopModel
+    {
+        public string Price { get; set; }
+        public decimal? PriceValue { get; set; }
+    }
+
+    /// <summary>A product box of a list.</summary>
+    public partial record ProductOverviewModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string ShortDescription { get; set; }
+        public string SeName { get; set; }
+        public ProductPriceModel ProductPrice { get; set; } = new();
+        public Nop.Web.Models.Media.PictureModel DefaultPictureModel { get; set; } = new();
+    }
+
+    public partial record ProductDetailsModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+        public string SeName { get; set; }
+        public ProductType ProductType { get; set; }
+        public ProductPriceModel ProductPrice { get; set; } = new();
+        public IList<ProductDetailsModel> AssociatedProducts { get; set; } = new List<ProductDetailsModel>();
+    }
+}
+
+namespace Nop.Web.Factories
+{
+    public interface IProductModelFactory
+    {
+        Task<IEnumerable<ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Product> products);
+        Task<ProductDetailsModel> PrepareProductDetailsModelAsync(Product product);
+    }
+
+    public class ProductModelFactory : IProductModelFactory
+    {
+        private readonly Nop.Services.Seo.IUrlRecordService _urlRecordService;
+        private readonly Nop.Services.Media.IPictureService _pictureService;
+        private readonly Nop.Services.Catalog.IPriceFormatter _priceFormatter;
+        private readonly IWorkContext _workContext;
+
+        public ProductModelFactory(Nop.Services.Seo.IUrlRecordService urlRecordService, Nop.Services.Media.IPictureService pictureService,
+            Nop.Services.Catalog.IPriceFormatter priceFormatter, IWorkContext workContext)
+        {
+            _urlRecordService = urlRecordService;
+            _pictureService = pictureService;
+            _priceFormatter = priceFormatter;
+            _workContext = workContext;
+        }
+
+        private async Task<ProductPriceModel> PriceAsync(Product product) => new()
+        {
+            PriceValue = product.Price,
+            Price = await _priceFormatter.FormatPriceAsync(product.Price, true, (await _workContext.GetWorkingCurrencyAsync()).CurrencyCode,
+                (await _workContext.GetWorkingLanguageAsync()).Id, false)
+        };
+
+        public async Task<IEnumerable<ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Product> products)
+        {
+            var models = new List<ProductOverviewModel>();
+            foreach (var product in products)
+            {
+                var picture = (await _pictureService.GetPicturesByProductIdAsync(product.Id, 1)).FirstOrDefault();
+                models.Add(new ProductOverviewModel
+                {
+                    Id = product.Id, Name = product.Name, ShortDescription = product.ShortDescription,
+                    SeName = await _urlRecordService.GetSeNameAsync(product), ProductPrice = await PriceAsync(product),
+                    DefaultPictureModel = new Nop.Web.Models.Media.PictureModel
+                    {
+                        ImageUrl = picture == null ? string.Empty : await _pictureService.GetPictureUrlAsync(picture.Id), AlternateText = product.Name, Title = product.Name
+                    }
+                });
+            }
+            return models;
+        }
+
+        public async Task<ProductDetailsModel> PrepareProductDetailsModelAsync(Product product) => new()
+        {
+            Id = product.Id, Name = product.Name, SeName = await _urlRecordService.GetSeNameAsync(product),
+            ProductType = product.ProductType, ProductPrice = await PriceAsync(product)
+        };
+    }
+
+    public interface ICatalogModelFactory
+    {
+        Task PrepareSortingOptionsAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command);
+        Task PrepareViewModesAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command);
+        Task PreparePageSizeOptionsAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command,
+            bool allowCustomersToSelectPageSize, string pageSizeOptions, int fixedPageSize);
+    }
+
+    /// <summary>Sorting by position or name, grid or list, and the page sizes offered.</summary>
+    public class CatalogModelFactory : ICatalogModelFactory
+    {
+        public Task PrepareSortingOptionsAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command)
+        {
+            command.OrderBy ??= (int)ProductSortingEnum.Position;
+            pagingFilteringModel.AllowProductSorting = true;
+            foreach (var option in new[] { ProductSortingEnum.Position, ProductSortingEnum.NameAsc, ProductSortingEnum.NameDesc, ProductSortingEnum.PriceAsc, ProductSortingEnum.PriceDesc })
+                pagingFilteringModel.AvailableSortOptions.Add(new SelectListItem(CommonHelper.ConvertEnum(option.ToString()), ((int)option).ToString(), command.OrderBy == (int)option));
+            return Task.CompletedTask;
+        }
+
+        public Task PrepareViewModesAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command)
+        {
+            pagingFilteringModel.ViewMode = command.ViewMode == "list" ? "list" : "grid";
+            pagingFilteringModel.AllowProductViewModeChanging = true;
+            pagingFilteringModel.AvailableViewModes.Add(new SelectListItem("Grid", "grid", pagingFilteringModel.ViewMode == "grid"));
+            pagingFilteringModel.AvailableViewModes.Add(new SelectListItem("List", "list", pagingFilteringModel.ViewMode == "list"));
+            return Task.CompletedTask;
+        }
+
+        public Task PreparePageSizeOptionsAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command,
+            bool allowCustomersToSelectPageSize, string pageSizeOptions, int fixedPageSize)
+        {
+            if (command.PageNumber <= 0)
+                command.PageNumber = 1;
+            var sizes = (pageSizeOptions ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Select(s => int.TryParse(s, out var size) ? size : 0).Where(s => s > 0).ToList();
+            pagingFilteringModel.AllowCustomersToSelectPageSize = allowCustomersToSelectPageSize && sizes.Any();
+            if (!pagingFilteringModel.AllowCustomersToSelectPageSize || !sizes.Contains(command.PageSize))
+                command.PageSize = pagingFilteringModel.AllowCustomersToSelectPageSize ? sizes.First() : Math.Max(fixedPageSize, 1);
+            foreach (var size in sizes)
+                pagingFilteringModel.PageSizeOptions.Add(new SelectListItem(size.ToString(), size.ToString(), size == command.PageSize));
+            return Task.CompletedTask;
+        }
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Models.Catalog
+{
+    public partial record ProductModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record CategoryModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    public partial record ManufacturerModel : BaseNopEntityModel
+    {
+        public string Name { get; set; }
+    }
+
+    /// <summary>The product search of an "add products" popup.</summary>
+    public partial record AddProductToCategorySearchModel : BaseSearchModel
+    {
+        public string SearchProductName { get; set; }
+        public int SearchCategoryId { get; set; }
+        public int SearchManufacturerId { get; set; }
+    }
+
+    public partial record AddProductToCategoryModel : BaseNopModel
+    {
+        public int CategoryId { get; set; }
+        public IList<int> SelectedProductIds { get; set; } = new List<int>();
+    }
+}
+
+namespace Nop.Web.Areas.Admin.Factories
+{
+    public interface ICategoryModelFactory
+    {
+        Task<Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(
+            Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel searchModel);
+    }
+
+    public class CategoryModelFactory : ICategoryModelFactory
+    {
+        public Task<Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(
+            Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel searchModel)
+        {
+            searchModel.SetGridPageSize();
+            return Task.FromResult(searchModel);
+        }
+    }
+}
