@@ -203,11 +203,11 @@ public class StickerBlockModelFactory : IStickerBlockModelFactory
                     {
                         //Picture DIV
                         sbSmall.Append("<div class=\"zendatra_stkr\">");
-                        sbSmall.Append("<div class=\"" + item.PictureSmallDiv + "\">");
+                        sbSmall.Append("<div" + item.PictureSmallDiv + ">");
                         if (!string.IsNullOrWhiteSpace(item.TextMessage))
                         {
                             sbSmall.Append("<div class=\"zendatra_containerpic\">");
-                            sbSmall.Append("<div class=\"" + item.TextSmallDiv + "\">" + item.TextMessage + "</div>");
+                            sbSmall.Append("<div" + item.TextSmallDiv + ">" + item.TextMessage + "</div>");
                             sbSmall.Append("</div>");
                         }
                         if (!string.IsNullOrWhiteSpace(item.ImageSmallUrl))
@@ -219,11 +219,11 @@ public class StickerBlockModelFactory : IStickerBlockModelFactory
 
                         //First layer DIV
                         sbBig.Append("<div class=\"zendatra_stkr\">");
-                        sbBig.Append("<div class=\"" + item.PictureBigDiv + "\">");
+                        sbBig.Append("<div" + item.PictureBigDiv + ">");
                         if (!string.IsNullOrWhiteSpace(item.TextMessage))
                         {
                             sbBig.Append("<div class=\"zendatra_containerpic\">");
-                            sbBig.Append("<div class=\"" + item.TextBigDiv + "\">" + item.TextMessage + "</div>");
+                            sbBig.Append("<div" + item.TextBigDiv + ">" + item.TextMessage + "</div>");
                             sbBig.Append("</div>");
                         }
                         if (!string.IsNullOrWhiteSpace(item.ImageBigUrl))

@@ -388,7 +388,7 @@ public partial class StickerManagerSettingsController : BasePluginController
                 ProductId = productId4
             });
 
-        return RedirectToAction("ListLog", "StickerManagerLog", new { area = AreaNames.ADMIN });
+        return RedirectToAction("Configure", "StickerManagerSettings", new { area = AreaNames.ADMIN });
     }
 
     public async Task<IActionResult> ClearLogFile()
@@ -398,7 +398,7 @@ public partial class StickerManagerSettingsController : BasePluginController
 
         _Log.ClearLogFile();
 
-        return RedirectToAction("ListLog", "StickerManagerLog", new { area = AreaNames.ADMIN });
+        return RedirectToAction("Configure", "StickerManagerSettings", new { area = AreaNames.ADMIN });
     }
 
     public async Task<IActionResult> GetLogFile()
