@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Misc.StickerManager.Domain;
 using Microsoft.Data.Sqlite;
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Localization;
 
 namespace Plugins.Tests
@@ -85,6 +86,25 @@ namespace Plugins.Tests
             await _host.PostAsync(Admin + "Delete", new Dictionary<string, string> { ["id"] = sticker.Id.ToString() });
             Assert.True(_host.All<StickerRecord>().Single(s => s.Id == sticker.Id).Deleted);
             Assert.DoesNotContain("\"systemName\":\"renamed\"", await _host.PostAsync(Admin + "List", new Dictionary<string, string> { ["Page"] = "1", ["PageSize"] = "15" }));
+        }
+
+        [Fact]
+        public async Task StickerShowsOverTheProductsItIsMappedTo()
+        {
+            await CreateStickerAsync("sale", ("TextMessage", "SALE"), ("FontSize", "14"));
+            var sticker = _host.All<StickerRecord>().Single();
+            var notebook = _host.All<Product>().Single(p => p.Name == "Notebook 14");
+            await _host.PostAsync(Admin + "ProductAddPopup", new Dictionary<string, string>
+            {
+                ["stickerId"] = sticker.Id.ToString(), ["SelectedProductIds"] = notebook.Id.ToString(), ["save"] = ""
+            });
+
+            var home = await _host.GetAsync("/");
+            var box = home[home.IndexOf($"data-productid=\"{notebook.Id}\"")..];
+            Assert.Contains("<div class=\"zendatra_stbl_topleft\"><div class=\"zendatra_stkr\"><div><div class=\"zendatra_containerpic\"><div style=\"font-size:14px;\">SALE</div>", box);
+            Assert.Single(home.Split("zendatra_stbl_topleft")[1..]);
+            Assert.Contains("SALE", await _host.GetAsync("/notebook-14"));
+            Assert.DoesNotContain("SALE", await _host.GetAsync("/summer-novel"));
         }
 
         [Fact]
