@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.StickerManager.Logger;
 using Nop.Services.Security;
 
 namespace MelveVo.Plugin.Misc.StickerManager
@@ -8,9 +7,9 @@ namespace MelveVo.Plugin.Misc.StickerManager
         public const string ConfigurationUrl = "Admin/StickerManagerSettings/Configure";
 
         /// <summary>
-        /// The locale file whose resources the uninstall removes
+        /// The plugin's locale resources (the uninstall removes those of its locale file)
         /// </summary>
-        public static string Plugin_Name => PluginLog.ResourceUri;
+        public const string Plugin_Name = "Plugins.Misc.StickerManager";
 
         public const string Plugin_Menu_Title = "Plugins.Misc.StickerManager.Menu.Title";
         public const string Plugin_Systen_Name = "Misc.StickerManager";

@@ -57,7 +57,7 @@ namespace Plugins.Tests
                 ["Enabled"] = "false", ["TopMenuWidgetZone"] = "header_menu_before", ["PageSize"] = "8",
                 ["PageSizeOptions"] = "8, 16", ["AllowCustomersToSelectPageSize"] = "true"
             });
-            Assert.Contains("The plugin settings have been saved.", page);
+            Assert.Contains("The plugin settings were saved.", page);
             Assert.Equal("8", _host.Setting("stickermanagersettings.pagesize"));
             Assert.DoesNotContain("Misc.StickerManager", _host.Setting("widgetsettings.activewidgetsystemnames"));
         }
@@ -71,7 +71,7 @@ namespace Plugins.Tests
             Assert.Contains(MelveVo.Plugin.Misc.StickerManager.Logger.TestDataPlugin.INFO_LIMITED_DATA, refused);
             Assert.Equal(5, _host.All<StickerRecord>().Count);
 
-            var list = await _host.PostAsync(Admin + "List", new Dictionary<string, string> { ["Page"] = "1", ["PageSize"] = "15" });
+            var list = await _host.PostAsync(Admin + "List", new Dictionary<string, string> { ["Start"] = "0", ["Length"] = "15" });
             Assert.Contains("\"systemName\":\"sticker5\"", list);
             Assert.Contains("\"recordsTotal\":5", list);
 
@@ -85,7 +85,7 @@ namespace Plugins.Tests
 
             await _host.PostAsync(Admin + "Delete", new Dictionary<string, string> { ["id"] = sticker.Id.ToString() });
             Assert.True(_host.All<StickerRecord>().Single(s => s.Id == sticker.Id).Deleted);
-            Assert.DoesNotContain("\"systemName\":\"renamed\"", await _host.PostAsync(Admin + "List", new Dictionary<string, string> { ["Page"] = "1", ["PageSize"] = "15" }));
+            Assert.DoesNotContain("\"systemName\":\"renamed\"", await _host.PostAsync(Admin + "List", new Dictionary<string, string> { ["Start"] = "0", ["Length"] = "15" }));
         }
 
         [Fact]

@@ -43,16 +43,17 @@ namespace Nop.Core
         Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(ActiveStoreScopeConfiguration);
     }
 
-    public static class CommonHelper
-    {
-        /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
-        public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
-    }
-
     public static class MimeTypes
     {
         public const string ImagePng = "image/png";
         public const string TextPlain = "text/plain";
+        public const string TextXlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
+    }
+
+    public static class CommonHelper
+    {
+        /// <summary>Splits an enum value's name into words: "RewardPoints" gives "Reward Points".</summary>
+        public static string ConvertEnum(string str) => Regex.Replace(str ?? "", "(?<=[a-z0-9])([A-Z])", " $1");
     }
 
     public interface IPagedList<T> : IList<T>
@@ -71,6 +72,17 @@ namespace Nop.Core
             PageIndex = pageIndex;
             PageSize = pageSize;
             AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
+        }
+
+        /// <summary>A page of a query; with getOnlyTotalCount only the count is read.</summary>
+        public PagedList(IQueryable<T> source, int pageIndex, int pageSize, bool getOnlyTotalCount = false)
+        {
+            pageSize = Math.Max(pageSize, 1);
+            TotalCount = source.Count();
+            PageIndex = pageIndex;
+            PageSize = pageSize;
+            if (!getOnlyTotalCount)
+                AddRange(source.Skip(pageIndex * pageSize).Take(pageSize).ToList());
         }
 
         public int PageIndex { get; }

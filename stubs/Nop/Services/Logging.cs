@@ -6,7 +6,6 @@ using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.News;
 using Nop.Core.Events;
-using Nop.Core.Infrastructure;
 
 namespace Nop.Services.Logging
 {
@@ -116,35 +115,39 @@ namespace Nop.Services.Events
 
 namespace Nop.Core.Caching
 {
-    /// <summary>A cache key: its text, formatted with the parameters, and the prefixes that clear it.</summary>
+    public interface IStaticCacheManager
+    {
+        T Get<T>(string key, Func<T> acquire);
+        T Get<T>(string key, Func<T> acquire, int? cacheTime) => Get(key, acquire);
+        bool IsSet(string key);
+        void RemoveByPrefix(string prefix);
+        void Clear();
+
+        CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
+            new(string.Format(cacheKey.Key, cacheKeyParameters.Select(p => p is BaseEntity entity ? entity.Id : p).ToArray()), cacheKey.Prefixes.ToArray());
+
+        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Task.FromResult(Get(key.Key, () => acquire().GetAwaiter().GetResult()));
+
+        Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+
+        Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
+        {
+            RemoveByPrefix(prefixParameters.Length > 0 ? string.Format(prefix, prefixParameters) : prefix);
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>A cache key with the prefixes that clear it.</summary>
     public class CacheKey
     {
         public CacheKey(string key, params string[] prefixes)
         {
             Key = key;
-            Prefixes = prefixes.Where(p => !string.IsNullOrEmpty(p)).ToList();
+            Prefixes.AddRange(prefixes.Where(p => !string.IsNullOrEmpty(p)));
         }
 
         public string Key { get; protected set; }
-        public List<string> Prefixes { get; protected set; }
-
-        public CacheKey Create(params object[] keyObjects) =>
-            new(keyObjects.Length == 0 ? Key : string.Format(Key, keyObjects.Select(o => o is IEnumerable<int> ids ? string.Join(",", ids) : o).ToArray()), Prefixes.ToArray());
-    }
-
-    public interface IStaticCacheManager
-    {
-        T Get<T>(string key, Func<T> acquire);
-        void RemoveByPrefix(string prefix);
-
-        CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) => cacheKey.Create(cacheKeyParameters);
-        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire);
-        Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => GetAsync(key, () => Task.FromResult(acquire()));
-        Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
-        {
-            RemoveByPrefix(prefixParameters.Length == 0 ? prefix : string.Format(prefix, prefixParameters));
-            return Task.CompletedTask;
-        }
+        public List<string> Prefixes { get; } = new();
     }
 
     /// <summary>Keeps values in memory for the life of the host.</summary>
@@ -165,6 +168,10 @@ namespace Nop.Core.Caching
             return result;
         }
 
+        public Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => GetAsync(key, () => Task.FromResult(acquire()));
+
+        public bool IsSet(string key) => _values.ContainsKey(key);
+
         /// <summary>Removes the keys that start with the prefix or were cached under a prefix that does.</summary>
         public void RemoveByPrefix(string prefix)
         {
@@ -172,20 +179,54 @@ namespace Nop.Core.Caching
                          _prefixes.TryGetValue(k, out var prefixes) && prefixes.Any(p => p.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase))))
                 _values.TryRemove(key, out _);
         }
+
+        public void Clear() => _values.Clear();
+    }
+
+    public interface ILocker
+    {
+        /// <summary>Runs the action unless another holds the resource's lock; false when it didn't run.</summary>
+        bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action);
+    }
+
+    /// <summary>Locks held in memory for the life of the host; a lock older than its expiration time is free again.</summary>
+    public class MemoryLocker : ILocker
+    {
+        private readonly ConcurrentDictionary<string, DateTime> _locks = new();
+
+        public bool PerformActionWithLock(string resource, TimeSpan expirationTime, Action action)
+        {
+            var now = DateTime.UtcNow;
+            if (_locks.TryGetValue(resource, out var expires) && expires > now)
+                return false;
+            if (!_locks.TryAdd(resource, now + expirationTime) && !_locks.TryUpdate(resource, now + expirationTime, expires))
+                return false;
+            try
+            {
+                action();
+                return true;
+            }
+            finally
+            {
+                _locks.TryRemove(resource, out _);
+            }
+        }
     }
 }
 
 namespace Nop.Services.Caching
 {
-    /// <summary>Clears cached values when an entity of type T is inserted, updated or deleted.</summary>
-    public abstract class CacheEventConsumer<TEntity> : Nop.Services.Events.IConsumer<EntityInsertedEvent<TEntity>>,
-        Nop.Services.Events.IConsumer<EntityUpdatedEvent<TEntity>>, Nop.Services.Events.IConsumer<EntityDeletedEvent<TEntity>>
-        where TEntity : BaseEntity
+    using Nop.Core.Caching;
+    using Nop.Services.Events;
+
+    /// <summary>Clears an entity's cached data when it is inserted, updated or deleted.</summary>
+    public abstract class CacheEventConsumer<TEntity> : IConsumer<EntityInsertedEvent<TEntity>>, IConsumer<EntityUpdatedEvent<TEntity>>,
+        IConsumer<EntityDeletedEvent<TEntity>> where TEntity : BaseEntity
     {
         protected virtual Task ClearCacheAsync(TEntity entity) => Task.CompletedTask;
 
-        protected virtual Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters) =>
-            EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>().RemoveByPrefixAsync(prefix, prefixParameters);
+        protected Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IStaticCacheManager>().RemoveByPrefixAsync(prefix, prefixParameters);
 
         public Task HandleEventAsync(EntityInsertedEvent<TEntity> eventMessage) => ClearCacheAsync(eventMessage.Entity);
 

@@ -10,6 +10,7 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
+using Nop.Core.Domain.Vendors;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 
@@ -18,12 +19,26 @@ namespace Nop.Services.Catalog
     public interface IProductService
     {
         Task<Product> GetProductByIdAsync(int productId);
-        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
+        Product GetProductById(int productId);
+        Product GetProductBySku(string sku);
+        void UpdateProduct(Product product);
+        int GetTotalStockQuantity(Product product);
+
+        /// <summary>Products not deleted, published unless showHidden; 0 (or a category list of 0 only) means no filter.</summary>
+        IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false);
+
+        void InsertTierPrice(TierPrice tierPrice);
+        void UpdateTierPrice(TierPrice tierPrice);
+        void DeleteTierPrice(TierPrice tierPrice);
         Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
-        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
-            IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, ProductSortingEnum orderBy = ProductSortingEnum.Position);
-        Task<int> GetTotalStockQuantityAsync(Product product);
+        IList<Product> GetAllProductsDisplayedOnHomepage() => GetAllProductsDisplayedOnHomepageAsync().Result;
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
+        Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex, int pageSize, IList<int> categoryIds, IList<int> manufacturerIds, int storeId = 0, int vendorId = 0) =>
+            Task.FromResult(SearchProducts(pageIndex, pageSize, categoryIds, manufacturerIds?.FirstOrDefault() ?? 0, storeId, vendorId));
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds);
         Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId);
     }
 
@@ -32,20 +47,20 @@ namespace Nop.Services.Catalog
         private readonly IRepository<Product> _productRepository;
         private readonly IRepository<ProductCategory> _productCategoryRepository;
         private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
-        private readonly IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly IRepository<StoreMapping> _storeMappingRepository;
         private readonly IRepository<TierPrice> _tierPriceRepository;
         private readonly IRepository<DiscountProductMapping> _discountMappingRepository;
 
         public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
-            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<ProductAttributeCombination> combinationRepository,
+            IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
             IRepository<TierPrice> tierPriceRepository, IRepository<DiscountProductMapping> discountMappingRepository)
         {
+            _discountMappingRepository = discountMappingRepository;
             _productRepository = productRepository;
             _productCategoryRepository = productCategoryRepository;
             _productManufacturerRepository = productManufacturerRepository;
-            _combinationRepository = combinationRepository;
+            _storeMappingRepository = storeMappingRepository;
             _tierPriceRepository = tierPriceRepository;
-            _discountMappingRepository = discountMappingRepository;
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
@@ -56,42 +71,191 @@ namespace Nop.Services.Catalog
             return Task.FromResult<IList<Product>>(productIds.Select(id => products.FirstOrDefault(p => p.Id == id)).Where(p => p != null).ToList());
         }
 
+        public Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId) =>
+            Task.FromResult<IList<DiscountProductMapping>>(_discountMappingRepository.Table.Where(m => m.EntityId == productId).ToList());
+
+        public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
+
+        public Product GetProductBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _productRepository.Table.OrderBy(p => p.Id).FirstOrDefault(p => !p.Deleted && p.Sku == sku.Trim());
+
+        public void UpdateProduct(Product product) => _productRepository.UpdateAsync(product).GetAwaiter().GetResult();
+
+        public int GetTotalStockQuantity(Product product) => product.StockQuantity;
+
+        public IPagedList<Product> SearchProducts(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
+            int manufacturerId = 0, int storeId = 0, int vendorId = 0, ProductType? productType = null, string keywords = null, bool showHidden = false)
+        {
+            var categories = categoryIds?.Where(id => id > 0).ToList() ?? new List<int>();
+            var typeId = (int?)productType;
+            var products = _productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published) &&
+                (vendorId == 0 || p.VendorId == vendorId) && (typeId == null || p.ProductTypeId == typeId) &&
+                (string.IsNullOrEmpty(keywords) || p.Name.Contains(keywords)) &&
+                (categories.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categories.Contains(pc.CategoryId))) &&
+                (manufacturerId == 0 || _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && pm.ManufacturerId == manufacturerId)) &&
+                (storeId == 0 || !p.LimitedToStores || _storeMappingRepository.Table.Any(sm => sm.EntityName == "Product" && sm.EntityId == p.Id && sm.StoreId == storeId)));
+            return new PagedList<Product>(products.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize);
+        }
+
+        public void InsertTierPrice(TierPrice tierPrice) => _tierPriceRepository.InsertAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void UpdateTierPrice(TierPrice tierPrice) => _tierPriceRepository.UpdateAsync(tierPrice).GetAwaiter().GetResult();
+
+        public void DeleteTierPrice(TierPrice tierPrice) => _tierPriceRepository.DeleteAsync(tierPrice).GetAwaiter().GetResult();
+
         public Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync() =>
             Task.FromResult<IList<Product>>(_productRepository.Table.Where(p => p.Published && !p.Deleted && p.ShowOnHomepage)
                 .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList());
 
-        /// <summary>Published products, of the categories and manufacturers when given.</summary>
-        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null,
-            IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, ProductSortingEnum orderBy = ProductSortingEnum.Position)
-        {
-            var query = _productRepository.Table.Where(p => p.Published && !p.Deleted && p.VisibleIndividually);
-            if (categoryIds?.Any(id => id > 0) == true)
-                query = query.Where(p => _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categoryIds.Contains(pc.CategoryId)));
-            if (manufacturerIds?.Any(id => id > 0) == true)
-                query = query.Where(p => _productManufacturerRepository.Table.Any(pm => pm.ProductId == p.Id && manufacturerIds.Contains(pm.ManufacturerId)));
-            return ProductSortingExtensions.OrderBy(query, null, null, orderBy).ToPagedListAsync(pageIndex, pageSize);
-        }
-
-        public Task<int> GetTotalStockQuantityAsync(Product product) =>
-            Task.FromResult(product.ManageInventoryMethod == ManageInventoryMethod.ManageStockByAttributes
-                ? _combinationRepository.Table.Where(c => c.ProductId == product.Id).Sum(c => c.StockQuantity)
-                : product.StockQuantity);
+        public Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            Task.FromResult<IPagedList<Product>>(new PagedList<Product>(_productRepository.Table.Where(p => !p.Deleted && (showHidden || p.Published))
+                .OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id).ToList(), pageIndex, pageSize));
 
         public Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store) =>
-            Task.FromResult<IList<TierPrice>>(_tierPriceRepository.Table
+            Task.FromResult<IList<TierPrice>>(!product.HasTierPrices ? new List<TierPrice>() : _tierPriceRepository.Table
                 .Where(tp => tp.ProductId == product.Id && (tp.StoreId == 0 || tp.StoreId == store.Id)).OrderBy(tp => tp.Quantity).ToList());
 
-        public Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId) =>
-            Task.FromResult<IList<DiscountProductMapping>>(_discountMappingRepository.Table.Where(m => m.EntityId == productId).ToList());
+        public Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0) =>
+            Task.FromResult(product.StockQuantity);
+    }
+
+    public interface IProductAttributeService
+    {
+        IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId);
+        void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue);
+        IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId);
+        ProductAttributeCombination GetProductAttributeCombinationBySku(string sku);
+        void UpdateProductAttributeCombination(ProductAttributeCombination combination);
+        Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId);
+        Task<IList<ProductAttributeMapping>> GetProductAttributeMappingsByProductIdAsync(int productId) =>
+            Task.FromResult(GetProductAttributeMappingsByProductId(productId));
+        Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
+        Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+        Task<IList<ProductAttributeCombination>> GetAllProductAttributeCombinationsAsync(int productId) =>
+            Task.FromResult(GetAllProductAttributeCombinations(productId));
+    }
+
+    public class ProductAttributeService : IProductAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<ProductAttributeMapping> _mappingRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValue> _valueRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeCombination> _combinationRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<ProductAttributeValuePicture> _valuePictureRepository;
+
+        public ProductAttributeService(Nop.Core.Data.IRepository<ProductAttributeMapping> mappingRepository,
+            Nop.Core.Data.IRepository<ProductAttributeValue> valueRepository, Nop.Core.Data.IRepository<ProductAttributeCombination> combinationRepository,
+            Nop.Core.Data.IRepository<ProductAttribute> attributeRepository, Nop.Core.Data.IRepository<ProductAttributeValuePicture> valuePictureRepository)
+        {
+            _mappingRepository = mappingRepository;
+            _valueRepository = valueRepository;
+            _combinationRepository = combinationRepository;
+            _attributeRepository = attributeRepository;
+            _valuePictureRepository = valuePictureRepository;
+        }
+
+        public Task<ProductAttribute> GetProductAttributeByIdAsync(int productAttributeId) => Task.FromResult(_attributeRepository.GetById(productAttributeId));
+
+        public Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId) =>
+            Task.FromResult<IList<ProductAttributeValue>>(_valueRepository.Table.Where(v => v.ProductAttributeMappingId == productAttributeMappingId)
+                .OrderBy(v => v.DisplayOrder).ThenBy(v => v.Id).ToList());
+
+        public Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId) =>
+            Task.FromResult<IList<ProductAttributeValuePicture>>(_valuePictureRepository.Table.Where(p => p.ProductAttributeValueId == valueId).ToList());
+
+        public IList<ProductAttributeMapping> GetProductAttributeMappingsByProductId(int productId) =>
+            _mappingRepository.Table.Where(m => m.ProductId == productId).OrderBy(m => m.Id).ToList();
+
+        public void UpdateProductAttributeValue(ProductAttributeValue productAttributeValue) => _valueRepository.Update(productAttributeValue);
+
+        public IList<ProductAttributeCombination> GetAllProductAttributeCombinations(int productId) =>
+            _combinationRepository.Table.Where(c => c.ProductId == productId).OrderBy(c => c.Id).ToList();
+
+        public ProductAttributeCombination GetProductAttributeCombinationBySku(string sku) =>
+            string.IsNullOrWhiteSpace(sku) ? null : _combinationRepository.Table.OrderBy(c => c.Id).FirstOrDefault(c => c.Sku == sku.Trim());
+
+        public void UpdateProductAttributeCombination(ProductAttributeCombination combination) => _combinationRepository.Update(combination);
+    }
+
+    public static class TierPriceExtensions
+    {
+        public static IEnumerable<TierPrice> FilterByStore(this IEnumerable<TierPrice> source, int storeId) =>
+            source.Where(tp => tp.StoreId == 0 || tp.StoreId == storeId);
+
+        public static IEnumerable<TierPrice> FilterForCustomer(this IEnumerable<TierPrice> source, Customer customer)
+        {
+            var roleIds = customer?.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList() ?? new List<int>();
+            return source.Where(tp => !tp.CustomerRoleId.HasValue || roleIds.Contains(tp.CustomerRoleId.Value));
+        }
+
+        public static IEnumerable<TierPrice> FilterByDate(this IEnumerable<TierPrice> source, DateTime? date = null)
+        {
+            var now = date ?? DateTime.UtcNow;
+            return source.Where(tp => (!tp.StartDateTimeUtc.HasValue || tp.StartDateTimeUtc <= now) && (!tp.EndDateTimeUtc.HasValue || tp.EndDateTimeUtc >= now));
+        }
+    }
+
+    public interface ISpecificationAttributeService
+    {
+        IList<SpecificationAttribute> GetSpecificationAttributes();
+        IPagedList<SpecificationAttribute> GetSpecificationAttributes(int pageIndex, int pageSize) =>
+            new PagedList<SpecificationAttribute>(GetSpecificationAttributes(), pageIndex, pageSize);
+        SpecificationAttributeOption GetSpecificationAttributeOptionById(int specificationAttributeOptionId) =>
+            GetSpecificationAttributeOptionByIdAsync(specificationAttributeOptionId).Result;
+        IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId);
+        Task<IList<SpecificationAttribute>> GetSpecificationAttributesAsync() => Task.FromResult(GetSpecificationAttributes());
+        Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId);
+        Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
+        Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+        Task<IPagedList<SpecificationAttribute>> GetSpecificationAttributesAsync(int pageIndex, int pageSize) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        async Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId, int specificationAttributeOptionId,
+            bool? allowFiltering, bool? showOnProductPage, int? specificationAttributeGroupId) =>
+            (await GetProductSpecificationAttributesAsync(productId))
+            .Where(a => specificationAttributeOptionId == 0 || a.SpecificationAttributeOptionId == specificationAttributeOptionId).ToList();
+    }
+
+    public class SpecificationAttributeService : ISpecificationAttributeService
+    {
+        private readonly Nop.Core.Data.IRepository<SpecificationAttribute> _attributeRepository;
+        private readonly Nop.Core.Data.IRepository<SpecificationAttributeOption> _optionRepository;
+        private readonly Nop.Core.Data.IRepository<ProductSpecificationAttribute> _productAttributeRepository;
+
+        public SpecificationAttributeService(Nop.Core.Data.IRepository<SpecificationAttribute> attributeRepository,
+            Nop.Core.Data.IRepository<SpecificationAttributeOption> optionRepository,
+            Nop.Core.Data.IRepository<ProductSpecificationAttribute> productAttributeRepository)
+        {
+            _attributeRepository = attributeRepository;
+            _optionRepository = optionRepository;
+            _productAttributeRepository = productAttributeRepository;
+        }
+
+        public Task<SpecificationAttributeOption> GetSpecificationAttributeOptionByIdAsync(int specificationAttributeOptionId) =>
+            Task.FromResult(_optionRepository.GetById(specificationAttributeOptionId));
+
+        public Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0) =>
+            Task.FromResult<IList<ProductSpecificationAttribute>>(_productAttributeRepository.Table.Where(a => productId == 0 || a.ProductId == productId).ToList());
+
+        public IList<SpecificationAttribute> GetSpecificationAttributes() =>
+            _attributeRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Id).ToList();
+
+        public IList<SpecificationAttributeOption> GetSpecificationAttributeOptionsBySpecificationAttribute(int specificationAttributeId) =>
+            _optionRepository.Table.Where(o => o.SpecificationAttributeId == specificationAttributeId).OrderBy(o => o.DisplayOrder).ThenBy(o => o.Id).ToList();
     }
 
     public interface ICategoryService
     {
         Category GetCategoryById(int categoryId);
+        IList<Category> GetAllCategories(bool showHidden = false);
+        IList<Category> GetAllCategories(int storeId, bool showHidden = false, bool loadCacheableCopy = true) => GetAllCategoriesAsync(storeId, showHidden).Result;
+        IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false);
+
+        /// <summary>The category's path from the top, names joined by the separator.</summary>
+        string GetFormattedBreadCrumb(Category category, string separator = ">>");
         Task<Category> GetCategoryByIdAsync(int categoryId) => Task.FromResult(GetCategoryById(categoryId));
         Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false);
-        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0) =>
-            Task.FromResult(category?.Name ?? string.Empty);
+        Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0);
         Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false);
     }
 
@@ -108,9 +272,35 @@ namespace Nop.Services.Catalog
 
         public Category GetCategoryById(int categoryId) => _categoryRepository.GetById(categoryId);
 
+        public IList<Category> GetAllCategories(bool showHidden = false) =>
+            _categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published)).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList();
+
+        public IList<Category> GetAllCategoriesByParentCategoryId(int parentCategoryId, bool showHidden = false) =>
+            GetAllCategories(showHidden).Where(c => c.ParentCategoryId == parentCategoryId).ToList();
+
+        public string GetFormattedBreadCrumb(Category category, string separator = ">>")
+        {
+            var names = new List<string>();
+            for (var c = category; c != null && names.Count < 100; c = c.ParentCategoryId > 0 ? GetCategoryById(c.ParentCategoryId) : null)
+                names.Insert(0, c.Name);
+            return string.Join($" {separator} ", names);
+        }
         public Task<IList<Category>> GetAllCategoriesAsync(int storeId = 0, bool showHidden = false) =>
             Task.FromResult<IList<Category>>(_categoryRepository.Table.Where(c => !c.Deleted && (showHidden || c.Published))
-                .OrderBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+                .OrderBy(c => c.ParentCategoryId).ThenBy(c => c.DisplayOrder).ThenBy(c => c.Id).ToList());
+
+        public Task<string> GetFormattedBreadCrumbAsync(Category category, IList<Category> allCategories = null, string separator = ">>", int languageId = 0)
+        {
+            var names = new List<string>();
+            var seen = new HashSet<int>();
+            while (category != null && seen.Add(category.Id))
+            {
+                names.Insert(0, category.Name);
+                var parentId = category.ParentCategoryId;
+                category = allCategories?.FirstOrDefault(c => c.Id == parentId) ?? (parentId == 0 ? null : GetCategoryById(parentId));
+            }
+            return Task.FromResult(string.Join($" {separator} ", names));
+        }
 
         public Task<IList<ProductCategory>> GetProductCategoriesByProductIdAsync(int productId, bool showHidden = false) =>
             Task.FromResult<IList<ProductCategory>>((from pc in _productCategoryRepository.Table
@@ -123,10 +313,14 @@ namespace Nop.Services.Catalog
     public interface IManufacturerService
     {
         Manufacturer GetManufacturerById(int manufacturerId);
+        IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName, int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+            new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
-        Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, int pageIndex = 0,
-            int pageSize = int.MaxValue, bool showHidden = false);
+        Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
+        Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName, int storeId, int pageIndex, int pageSize, bool showHidden) =>
+            Task.FromResult(GetAllManufacturers(manufacturerName, storeId, pageIndex, pageSize, showHidden));
     }
 
     public class ManufacturerService : IManufacturerService
@@ -134,7 +328,8 @@ namespace Nop.Services.Catalog
         private readonly Nop.Core.Data.IRepository<Manufacturer> _manufacturerRepository;
         private readonly Nop.Core.Data.IRepository<ProductManufacturer> _productManufacturerRepository;
 
-        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository, Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
+        public ManufacturerService(Nop.Core.Data.IRepository<Manufacturer> manufacturerRepository,
+            Nop.Core.Data.IRepository<ProductManufacturer> productManufacturerRepository)
         {
             _manufacturerRepository = manufacturerRepository;
             _productManufacturerRepository = productManufacturerRepository;
@@ -142,11 +337,11 @@ namespace Nop.Services.Catalog
 
         public Manufacturer GetManufacturerById(int manufacturerId) => _manufacturerRepository.GetById(manufacturerId);
 
-        public Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, int pageIndex = 0,
-            int pageSize = int.MaxValue, bool showHidden = false) =>
-            Task.FromResult<IPagedList<Manufacturer>>(new PagedList<Manufacturer>(_manufacturerRepository.Table
-                .Where(m => !m.Deleted && (showHidden || m.Published) && (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName)))
-                .OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList(), pageIndex, pageSize));
+        public IList<Manufacturer> GetAllManufacturers(bool showHidden = false) =>
+            _manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published)).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList();
+        public Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false) =>
+            Task.FromResult<IList<Manufacturer>>(_manufacturerRepository.Table.Where(m => !m.Deleted && (showHidden || m.Published) &&
+                (string.IsNullOrEmpty(manufacturerName) || m.Name.Contains(manufacturerName))).OrderBy(m => m.DisplayOrder).ThenBy(m => m.Id).ToList());
 
         public Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false) =>
             Task.FromResult<IList<ProductManufacturer>>((from pm in _productManufacturerRepository.Table
@@ -159,6 +354,8 @@ namespace Nop.Services.Catalog
     public interface IPriceFormatter
     {
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
+            FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -253,8 +450,12 @@ namespace Nop.Services.Customers
     {
         Task UpdateCustomerAsync(Customer customer);
         Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName);
+        IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false);
+        CustomerRole GetCustomerRoleBySystemName(string systemName);
+        Task<Customer> GetCustomerByIdAsync(int customerId);
+        Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
-        Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false);
+        Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) => Task.FromResult(GetAllCustomerRoles(showHidden));
     }
 
     public class CustomerService : ICustomerService
@@ -273,20 +474,25 @@ namespace Nop.Services.Customers
 
         public Task UpdateCustomerAsync(Customer customer) => _customerRepository.UpdateAsync(customer);
 
+        public Task<Customer> GetCustomerByIdAsync(int customerId) => _customerRepository.GetByIdAsync(customerId);
+
         public Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false) =>
             Task.FromResult((from m in _mappingRepository.Table
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && (showHidden || r.Active)
                              select r.Id).ToArray());
 
-        public Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) =>
-            Task.FromResult<IList<CustomerRole>>(_roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Id).ToList());
-
         public Task<bool> IsInCustomerRoleAsync(Customer customer, string customerRoleSystemName) =>
             Task.FromResult((from m in _mappingRepository.Table
                              join r in _roleRepository.Table on m.CustomerRoleId equals r.Id
                              where m.CustomerId == customer.Id && r.Active && r.SystemName == customerRoleSystemName
                              select r).Any());
+
+        public IList<CustomerRole> GetAllCustomerRoles(bool showHidden = false) =>
+            _roleRepository.Table.Where(r => showHidden || r.Active).OrderBy(r => r.Name).ToList();
+
+        public CustomerRole GetCustomerRoleBySystemName(string systemName) =>
+            string.IsNullOrWhiteSpace(systemName) ? null : _roleRepository.Table.FirstOrDefault(r => r.SystemName == systemName);
     }
 }
 
@@ -294,10 +500,28 @@ namespace Nop.Services.Discounts
 {
     public interface IDiscountService
     {
-        Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null, string couponCode = null, string discountName = null,
-            bool showHidden = false, DateTime? startDateUtc = null, DateTime? endDateUtc = null, bool? isActive = null);
+        Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null);
+        IList<Discount> GetAllDiscounts(DiscountType? discountType = null, string couponCode = null, string discountName = null, bool showHidden = false) =>
+            GetAllDiscountsAsync(discountType).Result;
         Task InsertDiscountAsync(Discount discount);
-        Task<Discount> GetDiscountByIdAsync(int discountId);
+        Discount GetDiscountById(int discountId);
+        DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+        Task<Discount> GetDiscountByIdAsync(int discountId) => Task.FromResult(GetDiscountById(discountId));
+
+        /// <summary>The discounts of the type, by coupon code and name; isActive keeps those whose dates hold now.</summary>
+        async Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType, string couponCode, string discountName, bool showHidden,
+            DateTime? startDateUtc, DateTime? endDateUtc, bool? isActive)
+        {
+            var now = DateTime.UtcNow;
+            return (await GetAllDiscountsAsync(discountType)).Where(d => (string.IsNullOrEmpty(couponCode) || d.CouponCode == couponCode) &&
+                (string.IsNullOrEmpty(discountName) || d.Name.Contains(discountName)) &&
+                (isActive != true || (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now))).ToList();
+        }
+    }
+
+    public class DiscountValidationResult
+    {
+        public bool IsValid { get; set; }
     }
 
     public class DiscountService : IDiscountService
@@ -306,22 +530,27 @@ namespace Nop.Services.Discounts
 
         public DiscountService(IRepository<Discount> discountRepository) => _discountRepository = discountRepository;
 
-        public Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null, string couponCode = null, string discountName = null,
-            bool showHidden = false, DateTime? startDateUtc = null, DateTime? endDateUtc = null, bool? isActive = null)
+        public Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType = null)
         {
             var typeId = (int?)discountType;
-            var now = DateTime.UtcNow;
             return Task.FromResult<IList<Discount>>(_discountRepository.Table
-                .Where(d => typeId == null || d.DiscountTypeId == typeId).OrderBy(d => d.Id).ToList()
-                .Where(d => (string.IsNullOrEmpty(couponCode) || d.CouponCode == couponCode) &&
-                            (string.IsNullOrEmpty(discountName) || d.Name.Contains(discountName)) &&
-                            (isActive != true || (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now)))
-                .ToList());
+                .Where(d => typeId == null || d.DiscountTypeId == typeId).OrderBy(d => d.Id).ToList());
         }
 
-        public Task<Discount> GetDiscountByIdAsync(int discountId) => _discountRepository.GetByIdAsync(discountId);
-
         public Task InsertDiscountAsync(Discount discount) => _discountRepository.InsertAsync(discount);
+
+        public Discount GetDiscountById(int discountId) => _discountRepository.GetByIdAsync(discountId).Result;
+
+        /// <summary>Valid within its dates; the stand-in has no coupon codes and no other requirements.</summary>
+        public DiscountValidationResult ValidateDiscount(Discount discount, Customer customer)
+        {
+            var now = DateTime.UtcNow;
+            return new DiscountValidationResult
+            {
+                IsValid = discount != null && !discount.RequiresCouponCode &&
+                          (!discount.StartDateUtc.HasValue || discount.StartDateUtc <= now) && (!discount.EndDateUtc.HasValue || discount.EndDateUtc >= now)
+            };
+        }
     }
 }
 
@@ -330,7 +559,10 @@ namespace Nop.Services.Directory
     public interface ICurrencyService
     {
         Task<Currency> GetCurrencyByIdAsync(int currencyId);
+        Currency GetCurrencyById(int currencyId, bool loadCacheable = true) => GetCurrencyByIdAsync(currencyId).Result;
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
+        Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
+            Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
     }
 
     public class CurrencyService : ICurrencyService
@@ -353,13 +585,24 @@ namespace Nop.Services.Media
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
-        Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
-            Task.FromResult((picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture), picture));
         Task<Picture> GetPictureByIdAsync(int pictureId);
-        Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename);
-        Task DeletePictureAsync(Picture picture);
-        Task<string> GetPictureSeNameAsync(string name) =>
-            Task.FromResult(System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_-]+", "-"));
+        Picture GetPictureById(int pictureId) => GetPictureByIdAsync(pictureId).Result;
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        void DeletePicture(Picture picture);
+        Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true);
+        string GetPictureSeName(string name);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
+            (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
+        Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename) =>
+            Task.FromResult(InsertPicture(pictureBinary, mimeType, seoFilename));
+        Task DeletePictureAsync(Picture picture)
+        {
+            DeletePicture(picture);
+            return Task.CompletedTask;
+        }
+        Task<string> GetPictureSeNameAsync(string name) => Task.FromResult(GetPictureSeName(name));
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -388,21 +631,26 @@ namespace Nop.Services.Media
 
         public Task<Picture> GetPictureByIdAsync(int pictureId) => _pictureRepository.GetByIdAsync(pictureId);
 
-        public async Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename)
-        {
-            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
-            await _pictureRepository.InsertAsync(picture);
-            await EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary });
-            return picture;
-        }
-
-        public async Task DeletePictureAsync(Picture picture)
+        public void DeletePicture(Picture picture)
         {
             var binaries = EngineContext.Current.Resolve<IRepository<PictureBinary>>();
             foreach (var binary in binaries.Table.Where(b => b.PictureId == picture.Id).ToList())
-                await binaries.DeleteAsync(binary);
-            await _pictureRepository.DeleteAsync(picture);
+                binaries.DeleteAsync(binary).GetAwaiter().GetResult();
+            _pictureRepository.DeleteAsync(picture).GetAwaiter().GetResult();
         }
+
+        public Picture InsertPicture(byte[] pictureBinary, string mimeType, string seoFilename, string altAttribute = null, string titleAttribute = null,
+            bool isNew = true, bool validateBinary = true)
+        {
+            var picture = new Picture { MimeType = mimeType, SeoFilename = seoFilename };
+            _pictureRepository.InsertAsync(picture).GetAwaiter().GetResult();
+            EngineContext.Current.Resolve<IRepository<PictureBinary>>().InsertAsync(new PictureBinary { PictureId = picture.Id, BinaryData = pictureBinary }).GetAwaiter().GetResult();
+            return picture;
+        }
+
+        /// <summary>A file-name-safe lower-case form of the name.</summary>
+        public string GetPictureSeName(string name) =>
+            System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
@@ -437,6 +685,7 @@ namespace Nop.Services.Stores
     public interface IStoreService
     {
         IList<Store> GetAllStores(bool showHidden = false);
+        Store GetStoreById(int storeId);
         Task<IList<Store>> GetAllStoresAsync() => Task.FromResult(GetAllStores());
         Task<Store> GetStoreByIdAsync(int storeId) => Task.FromResult(GetAllStores().FirstOrDefault(s => s.Id == storeId));
     }
@@ -449,6 +698,8 @@ namespace Nop.Services.Stores
 
         public IList<Store> GetAllStores(bool showHidden = false) =>
             _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).ToList();
+
+        public Store GetStoreById(int storeId) => _storeRepository.GetByIdAsync(storeId).Result;
     }
 
     public interface IStoreMappingService
@@ -457,6 +708,7 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
         Task<IList<StoreMapping>> GetStoreMappingsAsync<T>(T entity) where T : BaseEntity, IStoreMappingSupported => Task.FromResult(GetStoreMappings(entity));
         Task InsertStoreMappingAsync<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported
         {
@@ -468,7 +720,6 @@ namespace Nop.Services.Stores
             DeleteStoreMapping(storeMapping);
             return Task.CompletedTask;
         }
-        Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -491,12 +742,13 @@ namespace Nop.Services.Stores
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
 
-        /// <summary>Keeps the entities open to all stores, or mapped to the store.</summary>
         public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
         {
+            if (storeId == 0)
+                return Task.FromResult(query);
             var name = typeof(TEntity).Name;
-            return Task.FromResult(storeId == 0 ? query : query.Where(e => !e.LimitedToStores ||
-                _storeMappingRepository.Table.Any(sm => sm.EntityName == name && sm.EntityId == e.Id && sm.StoreId == storeId)));
+            var allowed = _storeMappingRepository.Table.Where(sm => sm.EntityName == name && sm.StoreId == storeId).Select(sm => sm.EntityId).ToList();
+            return Task.FromResult(query.Where(e => !e.LimitedToStores || allowed.Contains(e.Id)));
         }
     }
 }
@@ -507,7 +759,8 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
-        Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0);
+        Task SaveAttributeAsync<TEntity, TPropType>(TEntity entity, string key, TPropType value, int storeId = 0) where TEntity : BaseEntity =>
+            SaveAttributeAsync<TEntity, TPropType>(entity.Id, key, value, storeId);
     }
 
     public class GenericAttributeService : IGenericAttributeService
@@ -530,23 +783,34 @@ namespace Nop.Services.Common
                 : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
         }
 
-        public Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0) =>
-            SaveAttributeAsync(typeof(TEntity).Name, entityId, key, value, storeId);
-
-        public Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0) =>
-            SaveAttributeAsync(entity.GetType().Name, entity.Id, key, value, storeId);
-
-        private async Task SaveAttributeAsync<TPropType>(string keyGroup, int entityId, string key, TPropType value, int storeId)
+        public async Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0)
         {
             var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
-            var attribute = _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entityId && a.KeyGroup == keyGroup && a.Key == key && a.StoreId == storeId);
+            var attribute = Find<TEntity>(entityId, key, storeId);
             if (attribute == null)
-                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = keyGroup, Key = key, Value = text, StoreId = storeId });
+                await _attributeRepository.InsertAsync(new GenericAttribute { EntityId = entityId, KeyGroup = typeof(TEntity).Name, Key = key, Value = text, StoreId = storeId });
             else
             {
                 attribute.Value = text;
                 await _attributeRepository.UpdateAsync(attribute);
             }
         }
+    }
+}
+
+namespace Nop.Services.Vendors
+{
+    public interface IVendorService
+    {
+        IList<Vendor> GetAllVendors(bool showHidden = false);
+    }
+
+    public class VendorService : IVendorService
+    {
+        private readonly Nop.Core.Data.IRepository<Vendor> _vendorRepository;
+
+        public VendorService(Nop.Core.Data.IRepository<Vendor> vendorRepository) => _vendorRepository = vendorRepository;
+
+        public IList<Vendor> GetAllVendors(bool showHidden = false) => _vendorRepository.Table.OrderBy(v => v.Name).ToList();
     }
 }

@@ -39,16 +39,12 @@ namespace Nop.Web.Models.Catalog
     /// <summary>A product box of a list.</summary>
     public partial record ProductOverviewModel : BaseNopEntityModel
     {
-        public string Name { get; set; }
-        public string ShortDescription { get; set; }
-        public string SeName { get; set; }
         public ProductPriceModel ProductPrice { get; set; } = new();
         public Nop.Web.Models.Media.PictureModel DefaultPictureModel { get; set; } = new();
     }
 
     public partial record ProductDetailsModel : BaseNopEntityModel
     {
-        public string Name { get; set; }
         public string SeName { get; set; }
         public ProductType ProductType { get; set; }
         public ProductPriceModel ProductPrice { get; set; } = new();
@@ -155,57 +151,6 @@ namespace Nop.Web.Factories
             foreach (var size in sizes)
                 pagingFilteringModel.PageSizeOptions.Add(new SelectListItem(size.ToString(), size.ToString(), size == command.PageSize));
             return Task.CompletedTask;
-        }
-    }
-}
-
-namespace Nop.Web.Areas.Admin.Models.Catalog
-{
-    public partial record ProductModel : BaseNopEntityModel
-    {
-        public string Name { get; set; }
-    }
-
-    public partial record CategoryModel : BaseNopEntityModel
-    {
-        public string Name { get; set; }
-    }
-
-    public partial record ManufacturerModel : BaseNopEntityModel
-    {
-        public string Name { get; set; }
-    }
-
-    /// <summary>The product search of an "add products" popup.</summary>
-    public partial record AddProductToCategorySearchModel : BaseSearchModel
-    {
-        public string SearchProductName { get; set; }
-        public int SearchCategoryId { get; set; }
-        public int SearchManufacturerId { get; set; }
-    }
-
-    public partial record AddProductToCategoryModel : BaseNopModel
-    {
-        public int CategoryId { get; set; }
-        public IList<int> SelectedProductIds { get; set; } = new List<int>();
-    }
-}
-
-namespace Nop.Web.Areas.Admin.Factories
-{
-    public interface ICategoryModelFactory
-    {
-        Task<Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(
-            Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel searchModel);
-    }
-
-    public class CategoryModelFactory : ICategoryModelFactory
-    {
-        public Task<Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(
-            Nop.Web.Areas.Admin.Models.Catalog.AddProductToCategorySearchModel searchModel)
-        {
-            searchModel.SetGridPageSize();
-            return Task.FromResult(searchModel);
         }
     }
 }

@@ -97,27 +97,38 @@ namespace Nop.Web.Framework.Mvc.Filters
     public class HttpsRequirementAttribute : Attribute, IFilterMetadata { }
 }
 
+namespace Nop.Web.Framework.Mvc
+{
+    /// <summary>An empty JSON answer.</summary>
+    public class NullJsonResult : JsonResult
+    {
+        public NullJsonResult() : base(null) { }
+    }
+}
+
 namespace Nop.Web.Framework.Controllers
 {
     public abstract class BaseController : Controller
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
-        protected virtual Task<IActionResult> AccessDeniedDataTablesJson() =>
-            Task.FromResult<IActionResult>(Json(new { error = "You do not have permission to perform the selected operation." }));
+        protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
+            new(new { error = "You do not have permission to perform the selected operation." });
 
-        /// <summary>Renders a partial view of this controller's context to text.</summary>
-        protected virtual async Task<string> RenderPartialViewToStringAsync(string viewName, object model)
+        protected virtual Task<string> RenderPartialViewToStringAsync(string viewName, object model) =>
+            Task.FromResult(RenderPartialViewToString(viewName, model));
+
+        /// <summary>Renders a view without its layout to text.</summary>
+        protected virtual string RenderPartialViewToString(string viewName, object model)
         {
+            ViewData.Model = model;
             var engine = HttpContext.RequestServices.GetRequiredService<Microsoft.AspNetCore.Mvc.ViewEngines.ICompositeViewEngine>();
             var result = engine.GetView(null, viewName, false);
             if (!result.Success)
                 result = engine.FindView(ControllerContext, viewName, false);
-            ViewData.Model = model;
-            await using var writer = new StringWriter();
-            var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer,
-                new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
-            await result.View.RenderAsync(context);
+            using var writer = new StringWriter();
+            var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer, new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
+            result.View.RenderAsync(context).GetAwaiter().GetResult();
             return writer.ToString();
         }
 
@@ -136,6 +147,31 @@ namespace Nop.Web.Framework.Controllers
     }
 
     public abstract class BasePluginController : BaseController { }
+
+    /// <summary>A grid's access-denied answer; the async-era callers await it.</summary>
+    public class AccessDeniedJsonResult : JsonResult
+    {
+        public AccessDeniedJsonResult(object value) : base(value) { }
+
+        public System.Runtime.CompilerServices.TaskAwaiter<IActionResult> GetAwaiter() => Task.FromResult<IActionResult>(this).GetAwaiter();
+    }
+
+    /// <summary>Chooses the action only for a posted form holding a field of one of the given names (the button pressed).</summary>
+    public class FormValueRequiredAttribute : Microsoft.AspNetCore.Mvc.ActionConstraints.ActionMethodSelectorAttribute
+    {
+        private readonly string[] _submitButtonNames;
+
+        public FormValueRequiredAttribute(params string[] submitButtonNames) => _submitButtonNames = submitButtonNames;
+
+        public override bool IsValidForRequest(Microsoft.AspNetCore.Routing.RouteContext routeContext, Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor action)
+        {
+            var request = routeContext.HttpContext.Request;
+            return request.HasFormContentType && _submitButtonNames.Any(name => request.Form.ContainsKey(name));
+        }
+    }
+
+    /// <summary>Asks an admin form post for the antiforgery token the form tag helper writes.</summary>
+    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute { }
 
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute

@@ -8,9 +8,26 @@ namespace Nop.Core.Domain.Customers
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
+        public string Phone { get; set; }
+        public int CountryId { get; set; }
+        public int StateProvinceId { get; set; }
         public bool Active { get; set; }
         public bool Deleted { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+
+        /// <summary>The customer's roles, loaded when read.</summary>
+        public IList<CustomerRole> CustomerRoles
+        {
+            get
+            {
+                var mappings = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<CustomerCustomerRoleMapping>>();
+                var roles = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<CustomerRole>>();
+                return (from m in mappings.Table
+                        join r in roles.Table on m.CustomerRoleId equals r.Id
+                        where m.CustomerId == Id
+                        select r).ToList();
+            }
+        }
     }
 
     public class CustomerRole : BaseEntity
