@@ -3,6 +3,7 @@
 using System.Net;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Media;
@@ -17,6 +18,7 @@ namespace Nop.Services.Catalog
     public interface IPriceCalculationService
     {
         Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
+        /// <summary>The price, or the tier price of the quantity when lower, less the largest active discount assigned to the product.</summary>
         Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
             Product product, Customer customer, Store store, decimal additionalCharge = decimal.Zero, bool includeDiscounts = true, int quantity = 1);
     }
@@ -64,6 +66,8 @@ namespace Nop.Services.Tax
     public interface ITaxService
     {
         Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price);
+        Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price, bool includingTax, Customer customer) =>
+            GetProductPriceAsync(product, price);
     }
 
     /// <summary>Prices are shown as they are stored: no tax is added.</summary>
@@ -78,6 +82,8 @@ namespace Nop.Services.Orders
     public interface IShoppingCartService
     {
         Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0);
+        async Task<(decimal unitPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetUnitPriceAsync(ShoppingCartItem shoppingCartItem, bool includeDiscounts) =>
+            ((await Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().GetByIdAsync(shoppingCartItem.ProductId))?.Price ?? 0, 0, new());
     }
 
     public class ShoppingCartService : IShoppingCartService
@@ -108,6 +114,19 @@ namespace Nop.Services.Security
         void InsertAclRecord<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported =>
             InsertAclRecordAsync(entity, customerRoleId).GetAwaiter().GetResult();
         void DeleteAclRecord(AclRecord aclRecord) => DeleteAclRecordAsync(aclRecord).GetAwaiter().GetResult();
+        Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<AclRecord>>().Table
+                .Where(a => a.EntityId == entityId && a.EntityName == entityName).Select(a => a.CustomerRoleId).ToArray());
+        async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, Customer customer) where TEntity : BaseEntity, IAclSupported
+        {
+            if (entity == null || customer == null)
+                return false;
+            if (!entity.SubjectToAcl)
+                return true;
+            var allowed = await GetCustomerRoleIdsWithAccessAsync(entity);
+            return Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table
+                .Any(m => m.CustomerId == customer.Id && allowed.Contains(m.CustomerRoleId));
+        }
     }
 
     public class AclService : IAclService
@@ -168,6 +187,8 @@ namespace Nop.Services.Messages
     public interface IQueuedEmailService
     {
         Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
+        Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<QueuedEmail>>().GetByIdAsync(queuedEmailId);
     }
 
     public class QueuedEmailService : IQueuedEmailService
@@ -206,6 +227,8 @@ namespace Nop.Services.Directory
     public interface ICountryService
     {
         Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
+        Task<Country> GetCountryByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Country>>().GetByIdAsync(address?.CountryId ?? 0);
     }
 
     public class CountryService : ICountryService
@@ -221,6 +244,8 @@ namespace Nop.Services.Directory
     public interface IStateProvinceService
     {
         Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false);
+        Task<StateProvince> GetStateProvinceByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<StateProvince>>().GetByIdAsync(address?.StateProvinceId ?? 0);
     }
 
     public class StateProvinceService : IStateProvinceService

@@ -1,4 +1,4 @@
-// Host stand-in: product sorting and the async query operators the parts call, written from the parts' callers.
+// Host stand-in: product sorting, written from the parts' callers.
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Localization;
 using Nop.Data;
@@ -18,18 +18,5 @@ namespace Nop.Services.Catalog
             ProductSortingEnum.CreatedOn => productsQuery.OrderByDescending(p => p.CreatedOnUtc),
             _ => productsQuery.OrderBy(p => p.DisplayOrder).ThenBy(p => p.Id)
         };
-    }
-}
-
-namespace System.Linq
-{
-    /// <summary>The async forms of the query operators the parts call.</summary>
-    public static class AsyncQueryableExtensions
-    {
-        public static Task<bool> AnyAsync<T>(this IQueryable<T> source, Expressions.Expression<Func<T, bool>> predicate = null) =>
-            Task.FromResult(predicate == null ? source.Any() : source.Any(predicate));
-
-        public static Task<T> FirstOrDefaultAsync<T>(this IQueryable<T> source, Expressions.Expression<Func<T, bool>> predicate = null) =>
-            Task.FromResult(predicate == null ? source.FirstOrDefault() : source.FirstOrDefault(predicate));
     }
 }

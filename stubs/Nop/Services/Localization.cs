@@ -60,6 +60,7 @@ namespace Nop.Services.Localization
     public interface ILocalizedEntityService
     {
         void SaveLocalizedValue<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity;
+
         Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity
         {
             SaveLocalizedValue(entity, keySelector, localeValue, languageId);
@@ -213,4 +214,3 @@ namespace Nop.Services.Localization
         }
     }
 }
-

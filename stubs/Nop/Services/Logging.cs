@@ -126,9 +126,15 @@ namespace Nop.Core.Caching
         CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
             new(string.Format(cacheKey.Key, cacheKeyParameters.Select(p => p is BaseEntity entity ? entity.Id : p).ToArray()), cacheKey.Prefixes.ToArray());
 
-        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Task.FromResult(Get(key.Key, () => acquire().GetAwaiter().GetResult()));
+        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Get(key.Key, acquire);
 
         Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+
+        Task RemoveAsync(CacheKey cacheKey, params object[] cacheKeyParameters)
+        {
+            RemoveByPrefix(PrepareKeyForDefaultCache(cacheKey, cacheKeyParameters).Key);
+            return Task.CompletedTask;
+        }
 
         Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
         {

@@ -112,6 +112,9 @@ namespace Nop.Web.Framework.Controllers
     {
         protected virtual IActionResult AccessDeniedView() => Forbid();
 
+        /// <summary>The error answer of a grid's call.</summary>
+        protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
+
         protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
             new(new { error = "You do not have permission to perform the selected operation." });
 

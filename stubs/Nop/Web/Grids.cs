@@ -151,6 +151,18 @@ namespace Nop.Web.Framework.Factories
         void PrepareModelCustomerRoles<TModel, TEntity>(TModel model, TEntity entity, bool ignoreAclMappings)
             where TModel : IAclSupportedModel where TEntity : BaseEntity, IAclSupported =>
             PrepareModelCustomerRolesAsync(model, entity, ignoreAclMappings).GetAwaiter().GetResult();
+        /// <summary>Offers the active roles and marks those the entity (the model's Id) is limited to.</summary>
+        Task PrepareModelCustomerRolesAsync<TModel>(TModel model, string entityName) where TModel : IAclSupportedModel
+        {
+            var entityId = (model as BaseNopEntityModel)?.Id ?? 0;
+            var acl = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<AclRecord>>().Table;
+            if (entityId > 0 && !model.SelectedCustomerRoleIds.Any())
+                model.SelectedCustomerRoleIds = acl.Where(a => a.EntityId == entityId && a.EntityName == entityName).Select(a => a.CustomerRoleId).ToList();
+            model.AvailableCustomerRoles = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerRole>>().Table.Where(r => r.Active)
+                .OrderBy(r => r.Name).ToList()
+                .Select(r => new SelectListItem { Text = r.Name, Value = r.Id.ToString(), Selected = model.SelectedCustomerRoleIds.Contains(r.Id) }).ToList();
+            return Task.CompletedTask;
+        }
     }
 
     public class AclSupportedModelFactory : IAclSupportedModelFactory
@@ -219,6 +231,13 @@ namespace Nop.Web.Areas.Admin.Factories
         Task PrepareStoresAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null);
         void PrepareStores(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null) =>
             PrepareStoresAsync(items, withSpecialDefaultItem, defaultItemText).GetAwaiter().GetResult();
+        async Task PrepareEmailAccountsAsync(IList<SelectListItem> items, bool withSpecialDefaultItem = true, string defaultItemText = null, bool loadDefaultItem = true)
+        {
+            foreach (var account in await Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Services.Messages.IEmailAccountService>().GetAllEmailAccountsAsync())
+                items.Add(new SelectListItem { Value = account.Id.ToString(), Text = $"{account.DisplayName} ({account.Email})" });
+            if (loadDefaultItem && withSpecialDefaultItem)
+                items.Insert(0, new SelectListItem { Value = "0", Text = defaultItemText ?? "---" });
+        }
     }
 
     public class BaseAdminModelFactory : IBaseAdminModelFactory

@@ -114,6 +114,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string TwoLetterIsoCode { get; set; }
     }
 
     public class StateProvince : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
@@ -122,6 +123,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string Abbreviation { get; set; }
     }
 }
 
@@ -140,5 +142,13 @@ namespace Nop.Core.Domain.Orders
         public int CustomerId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+        public DateTime UpdatedOnUtc { get; set; }
+        public ShoppingCartType ShoppingCartType
+        {
+            get => (ShoppingCartType)ShoppingCartTypeId;
+            set => ShoppingCartTypeId = (int)value;
+        }
     }
 }
