@@ -2,7 +2,13 @@ using System.Net;
 using System.Net.Http.Headers;
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using MelveVo.Plugin.Misc.SmartCampaigns.Extensions;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Infrastructure;
+using Nop.Services.Events;
+using Nop.Services.Messages;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.ScheduleTasks;
 
@@ -149,6 +155,126 @@ namespace Plugins.Tests
             Assert.Contains(_host.All<SmartCampaignUnsubscriber>(), u => u.Email == "reader@example.com" && u.StoreId == 1);
             Assert.Empty(_host.All<NewsLetterSubscription>());
             Assert.Contains("Wrong e-mail address.", await _host.GetAsync("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("not-an-address")));
+        }
+    
+        private static Task PublishAsync<TEvent>(TEvent eventMessage) =>
+            EngineContext.Current.RunInScopeAsync(services => services.GetRequiredService<IEventPublisher>().PublishAsync(eventMessage));
+
+        private SmartCampaign AddCampaign(SmartCampaignType type, string body = "Hello %Customer.Email%")
+        {
+            var campaign = new SmartCampaign
+            {
+                Name = type.ToString(), SmartCampaignType = type, IsActive = true, ForAllProduct = true, EmailAccountId = 1,
+                Subject = "News from %Store.Name%", Body = body, CreatedOnUtc = DateTime.UtcNow.AddDays(-1)
+            };
+            _host.Insert(campaign);
+            return campaign;
+        }
+
+        [Fact]
+        public async Task OrderEventsQueueOneEmailPerRecipientAndOrderFollowingRedirectsAndWriteTheReport()
+        {
+            var paid = AddCampaign(SmartCampaignType.AfterOrderPaid, "Order %Order.OrderNumber%: %MelveVoSmartCampaigns.items% <a href=\"%NewsLetterSubscription.ActionUrl%\">unsubscribe</a>");
+            var completed = AddCampaign(SmartCampaignType.AfterOrderCompletion, "Your order is complete");
+            _host.Insert(new SmartCampaignEmailRedirect { StoreId = 0, OldEmail = "admin@yourstore.com", NewEmail = "boss@example.com" });
+            var order = _host.All<Order>().Single();
+
+            await PublishAsync(new OrderPaidEvent(order));
+            await PublishAsync(new OrderPaidEvent(order));
+            order.OrderStatus = OrderStatus.Complete;
+            await PublishAsync(new OrderStatusChangedEvent(order, OrderStatus.Processing));
+
+            var emails = _host.All<QueuedEmail>();
+            Assert.Equal(2, emails.Count);
+            Assert.All(emails, e => Assert.Equal("boss@example.com", e.To));
+            var email = emails.Single(e => e.Body.StartsWith("Order"));
+            Assert.Equal("News from Your store name", email.Subject);
+            Assert.Contains($"Order {order.CustomOrderNumber}:", email.Body);
+            Assert.Contains("Notebook 14", email.Body);
+            Assert.Contains("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("admin@yourstore.com"), email.Body);
+            Assert.Contains(_host.All<MessageQueue>(), q => q.SmartCampaignId == paid.Id && q.OrderId == order.Id && q.MessageId == email.Id);
+            Assert.Contains(_host.All<SmartCampaignReport>(), r => r.SmartCampaignId == completed.Id && r.FullMessage.Contains("admin@yourstore.com"));
+        }
+
+        [Fact]
+        public async Task RegistrationQueuesTheWelcomeUnlessTheAddressUnsubscribed()
+        {
+            AddCampaign(SmartCampaignType.AfterCustomerRegistration);
+            _host.Insert(new SmartCampaignUnsubscriber { StoreId = 0, Email = "gone@example.com" });
+
+            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "new@example.com", RegisteredInStoreId = 1, Active = true }));
+            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "Gone@example.com", RegisteredInStoreId = 1, Active = true }));
+
+            var email = Assert.Single(_host.All<QueuedEmail>());
+            Assert.Equal("new@example.com", email.To);
+            Assert.Equal("Hello new@example.com", email.Body);
+        }
+    
+        private void AddOrderTotalRequirement(SmartCampaign campaign, string minimum)
+        {
+            var root = new SmartCampaignRequirement { SmartCampaignId = campaign.Id, IsGroup = true, RequirementCategory = "Root", InteractionType = GroupInteractionType.And };
+            _host.Insert(root);
+            _host.Insert(new SmartCampaignRequirement
+            {
+                SmartCampaignId = campaign.Id, ParentId = root.Id, RequirementCategory = nameof(RequirementCategory.Order),
+                RequirementProperty = nameof(OrderTotalOperators.OrderTotal), RequirementOperator = SmartCampaignRequirement.GREATER_THEN_OPERATOR, RequirementValue = minimum
+            });
+        }
+
+        [Fact]
+        public async Task OrderCampaignsFollowTheirRequirementsAndWaitTheirInterval()
+        {
+            var met = AddCampaign(SmartCampaignType.AfterOrderPlaced);
+            met.SendViaInterval = 2;
+            met.SendViaIntervalTypeId = (int)IntervalTypeAdjustment.Days;
+            _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<SmartCampaign>>().UpdateAsync(met).GetAwaiter().GetResult(); return 0; });
+            AddOrderTotalRequirement(met, "1000");
+            AddOrderTotalRequirement(AddCampaign(SmartCampaignType.AfterOrderPlaced), "2000");
+
+            await PublishAsync(new OrderPlacedEvent(_host.All<Order>().Single()));
+
+            var email = Assert.Single(_host.All<QueuedEmail>());
+            Assert.Equal(met.Id, _host.All<MessageQueue>().Single().SmartCampaignId);
+            Assert.InRange(email.DontSendBeforeDateUtc!.Value, DateTime.UtcNow.AddDays(2).AddMinutes(-5), DateTime.UtcNow.AddDays(2));
+        }
+
+        [Fact]
+        public async Task HostTokenListsGetTheUnsubscribeUrlAndTheOrderProductTable()
+        {
+            var tokens = new List<Token>();
+            var order = _host.All<Order>().Single();
+            await EngineContext.Current.RunInScopeAsync(s => s.GetRequiredService<IMessageTokenProvider>().AddOrderTokensAsync(tokens, order, 0));
+
+            Assert.Contains("Summer Novel", tokens.Single(t => t.Key == "MelveVoSmartCampaigns.items").Value.ToString());
+            Assert.DoesNotContain(tokens, t => t.Key == "Customer.Email");
+            var customerTokens = new List<Token>();
+            await EngineContext.Current.RunInScopeAsync(async s => s.GetRequiredService<IMessageTokenProvider>()
+                .AddCustomerTokensAsync(customerTokens, await s.GetRequiredService<Nop.Services.Customers.ICustomerService>().GetCustomerByIdAsync(order.CustomerId)));
+            Assert.EndsWith("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("admin@yourstore.com"),
+                customerTokens.Single(t => t.Key == "NewsLetterSubscription.ActionUrl").Value.ToString());
+        }
+
+        [Fact]
+        public async Task ScheduledRunCleansOldReportsAndSendsBirthdaysOnceADayWithinTheTrialCap()
+        {
+            var campaign = AddCampaign(SmartCampaignType.BirthdayCongratulation);
+            _host.Insert(new SmartCampaignReport { SmartCampaignId = campaign.Id, FullMessage = "old", CreatedOnUtc = DateTime.UtcNow.AddDays(-40) });
+            var registered = _host.All<CustomerRole>().Single(r => r.SystemName == NopCustomerDefaults.RegisteredRoleName);
+            for (var i = 0; i < 27; i++)
+            {
+                var customer = new Customer { Email = $"born{i}@example.com", Active = true, DateOfBirth = DateTime.UtcNow.AddYears(-30), CreatedOnUtc = DateTime.UtcNow };
+                _host.Insert(customer);
+                _host.Insert(new CustomerCustomerRoleMapping { CustomerId = customer.Id, CustomerRoleId = registered.Id });
+            }
+            var task = _host.All<ScheduleTask>().Single(t => t.Type == "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask");
+
+            await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
+            await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
+
+            Assert.Equal(25, _host.All<QueuedEmail>().Count);
+            Assert.Contains(_host.All<Nop.Core.Domain.Common.GenericAttribute>(), a => a.KeyGroup == nameof(SmartCampaign) && a.EntityId == campaign.Id && a.Key == "SmartCampaign.DateOfLastRun");
+            Assert.DoesNotContain(_host.All<SmartCampaignReport>(), r => r.FullMessage == "old");
+            Assert.Contains(_host.All<SmartCampaignReport>(), r => r.FullMessage.Contains("Trial version"));
         }
     }
 }

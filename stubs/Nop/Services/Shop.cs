@@ -604,8 +604,11 @@ namespace Nop.Services.Media
         string GetPictureSeName(string name);
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
             (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
-        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation) =>
-            ((storeLocation ?? "/").TrimEnd('/') + (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url, picture);
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation)
+        {
+            var url = (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url;
+            return (url.StartsWith('/') && storeLocation != null ? storeLocation.TrimEnd('/') + url : url, picture);
+        }
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
