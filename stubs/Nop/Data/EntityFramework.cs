@@ -149,3 +149,18 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             optionsBuilder.UseLazyLoadingProxies().UseSqlite(Nop.Data.NopDataConnection.ConnectionString);
     }
 }
+
+namespace Nop.Core.Data.Extensions
+{
+    public static class DataProviderExtensions
+    {
+        public static System.Data.Common.DbParameter GetOutputInt32Parameter(this Nop.Data.IDataProvider dataProvider, string parameterName)
+        {
+            var parameter = dataProvider.GetParameter();
+            parameter.ParameterName = parameterName;
+            parameter.Direction = System.Data.ParameterDirection.Output;
+            parameter.DbType = System.Data.DbType.Int32;
+            return parameter;
+        }
+    }
+}

@@ -13,6 +13,7 @@ namespace Nop.Services.Helpers
         Task<TimeZoneInfo> GetCurrentTimeZoneAsync() => Task.FromResult(CurrentTimeZone);
         Task<DateTime> ConvertToUserTimeAsync(DateTime dt, DateTimeKind sourceDateTimeKind) =>
             Task.FromResult(TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dt, sourceDateTimeKind), CurrentTimeZone));
+        DateTime ConvertToUserTime(DateTime dt, DateTimeKind sourceDateTimeKind) => ConvertToUserTimeAsync(dt, sourceDateTimeKind).Result;
     }
 
     public class DateTimeHelper : IDateTimeHelper

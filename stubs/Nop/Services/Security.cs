@@ -21,6 +21,8 @@ namespace Nop.Services.Security
         public static readonly PermissionRecord DisplayPrices = new() { Name = "Display prices", SystemName = "DisplayPrices", Category = "PublicStore" };
         public static readonly PermissionRecord ManageOrders = new() { Name = "Manage orders", SystemName = "ManageOrders", Category = "Orders" };
         public static readonly PermissionRecord ManageSettings = new() { Name = "Manage settings", SystemName = "ManageSettings", Category = "Configuration" };
+        public static readonly PermissionRecord ManageCustomers = new() { Name = "Manage customers", SystemName = "ManageCustomers", Category = "Customers" };
+        public static readonly PermissionRecord ManageCategories = new() { Name = "Manage categories", SystemName = "ManageCategories", Category = "Catalog" };
         public static readonly PermissionRecord ManageProducts = new() { Name = "Manage products", SystemName = "ManageProducts", Category = "Catalog" };
     }
 
@@ -28,6 +30,11 @@ namespace Nop.Services.Security
     {
         Task<bool> AuthorizeAsync(PermissionRecord permission);
         bool Authorize(PermissionRecord permission) => AuthorizeAsync(permission).GetAwaiter().GetResult();
+
+        /// <summary>A part's permissions: the stand-in grants every permission to the administrators, the defaults the parts name.</summary>
+        void InstallPermissions(IPermissionProvider permissionProvider) { }
+
+        void UninstallPermissions(IPermissionProvider permissionProvider) { }
         Task<bool> AuthorizeAsync(string permissionSystemName) => AuthorizeAsync(new PermissionRecord { SystemName = permissionSystemName });
     }
 

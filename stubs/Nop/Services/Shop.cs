@@ -20,6 +20,7 @@ namespace Nop.Services.Catalog
     {
         Task<Product> GetProductByIdAsync(int productId);
         Product GetProductById(int productId);
+        bool ProductIsAvailable(Product product) => product.Published && !product.Deleted;
         Product GetProductBySku(string sku);
         void UpdateProduct(Product product);
         int GetTotalStockQuantity(Product product);
@@ -302,7 +303,7 @@ namespace Nop.Services.Catalog
     {
         Manufacturer GetManufacturerById(int manufacturerId);
         IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
-        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName, int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
             new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
         Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
@@ -455,6 +456,8 @@ namespace Nop.Services.Customers
         Task<Customer> GetCustomerByIdAsync(int customerId);
         Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Customer GetCustomerById(int customerId) => GetCustomerByIdAsync(customerId).Result;
+        string FormatUsername(Customer customer) => customer.Email;
         Task<Customer> GetCustomerByEmailAsync(string email) =>
             Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table
                 .Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
@@ -592,6 +595,11 @@ namespace Nop.Services.Media
     {
         Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string storeLocation = null,
+            PictureType defaultPictureType = PictureType.Entity) => picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        string GetPictureUrl(int pictureId, int targetSize, bool showDefaultPicture, string storeLocation = null,
+            PictureType defaultPictureType = PictureType.Entity) => GetPictureUrl(pictureId, targetSize, showDefaultPicture);
+        Picture SetSeoFilename(int pictureId, string seoFilename);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
         Task<Picture> GetPictureByIdAsync(int pictureId);
@@ -616,10 +624,13 @@ namespace Nop.Services.Media
     {
         private readonly IRepository<Picture> _pictureRepository;
         private readonly IRepository<ProductPicture> _productPictureRepository;
+        private readonly IRepository<PictureBinary> _pictureBinaryRepository;
         private readonly IWebHelper _webHelper;
 
-        public PictureService(IRepository<Picture> pictureRepository, IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper)
+        public PictureService(IRepository<Picture> pictureRepository, IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper,
+            IRepository<PictureBinary> pictureBinaryRepository)
         {
+            _pictureBinaryRepository = pictureBinaryRepository;
             _pictureRepository = pictureRepository;
             _productPictureRepository = productPictureRepository;
             _webHelper = webHelper;
@@ -658,6 +669,17 @@ namespace Nop.Services.Media
         public string GetPictureSeName(string name) =>
             System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
+        public Picture SetSeoFilename(int pictureId, string seoFilename)
+        {
+            var picture = GetPictureByIdAsync(pictureId).Result;
+            if (picture != null)
+            {
+                picture.SeoFilename = seoFilename;
+                _pictureRepository.UpdateAsync(picture).GetAwaiter().GetResult();
+            }
+            return picture;
+        }
+
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
     }
@@ -668,6 +690,11 @@ namespace Nop.Services.Seo
     public interface IUrlRecordService
     {
         Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity;
+        string GetSeName<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity;
+        string GetActiveSlug(int entityId, string entityName, int languageId);
+        UrlRecord GetBySlug(string slug);
+        string ValidateSeName<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity;
+        void SaveSlug<T>(T entity, string slug, int languageId) where T : BaseEntity;
         Task<string> GetSeNameAsync<T>(T entity, int? languageId, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity =>
             GetSeNameAsync(entity);
     }
@@ -677,6 +704,63 @@ namespace Nop.Services.Seo
         private readonly IRepository<UrlRecord> _urlRecordRepository;
 
         public UrlRecordService(IRepository<UrlRecord> urlRecordRepository) => _urlRecordRepository = urlRecordRepository;
+
+        /// <summary>Lower-case letters, digits and dashes of the name.</summary>
+        public static string GetSeName(string name)
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace((name ?? string.Empty).Trim().ToLowerInvariant(), @"[^\p{L}\p{Nd}]+", "-");
+            return text.Trim('-');
+        }
+
+        public string GetActiveSlug(int entityId, string entityName, int languageId) =>
+            _urlRecordRepository.Table.Where(u => u.EntityId == entityId && u.EntityName == entityName && u.LanguageId == languageId && u.IsActive)
+                .OrderByDescending(u => u.Id).Select(u => u.Slug).FirstOrDefault() ?? string.Empty;
+
+        public string GetSeName<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity
+        {
+            var slug = languageId > 0 ? GetActiveSlug(entity.Id, typeof(T).Name, languageId.Value) : string.Empty;
+            return string.IsNullOrEmpty(slug) && returnDefaultValue ? GetActiveSlug(entity.Id, typeof(T).Name, 0) : slug;
+        }
+
+        public UrlRecord GetBySlug(string slug) =>
+            _urlRecordRepository.Table.Where(u => u.Slug == slug).OrderByDescending(u => u.IsActive).ThenBy(u => u.Id).FirstOrDefault();
+
+        /// <summary>The slug asked for (else the name's) made unique among the other entities' slugs.</summary>
+        public string ValidateSeName<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity
+        {
+            seName = GetSeName(string.IsNullOrWhiteSpace(seName) ? name : seName);
+            if (string.IsNullOrEmpty(seName) && ensureNotEmpty)
+                seName = entity.Id.ToString();
+            if (string.IsNullOrEmpty(seName))
+                return seName;
+            var entityName = typeof(T).Name;
+            var candidate = seName;
+            for (var i = 2; _urlRecordRepository.Table.Any(u => u.Slug == candidate && !(u.EntityId == entity.Id && u.EntityName == entityName)); i++)
+                candidate = $"{seName}-{i}";
+            return candidate;
+        }
+
+        /// <summary>Makes the slug the entity's active one in the language.</summary>
+        public void SaveSlug<T>(T entity, string slug, int languageId) where T : BaseEntity
+        {
+            var entityName = typeof(T).Name;
+            var records = _urlRecordRepository.Table.Where(u => u.EntityId == entity.Id && u.EntityName == entityName && u.LanguageId == languageId).ToList();
+            foreach (var record in records.Where(r => r.IsActive && r.Slug != slug))
+            {
+                record.IsActive = false;
+                _urlRecordRepository.UpdateAsync(record).GetAwaiter().GetResult();
+            }
+            if (string.IsNullOrWhiteSpace(slug))
+                return;
+            var existing = records.FirstOrDefault(r => r.Slug.Equals(slug, StringComparison.InvariantCultureIgnoreCase));
+            if (existing == null)
+                _urlRecordRepository.InsertAsync(new UrlRecord { EntityId = entity.Id, EntityName = entityName, Slug = slug, LanguageId = languageId, IsActive = true }).GetAwaiter().GetResult();
+            else if (!existing.IsActive)
+            {
+                existing.IsActive = true;
+                _urlRecordRepository.UpdateAsync(existing).GetAwaiter().GetResult();
+            }
+        }
 
         public Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity
         {
@@ -716,6 +800,7 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
     }
 
@@ -739,6 +824,9 @@ namespace Nop.Services.Stores
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
 
+        /// <summary>The stand-in has one store: an entity limited to stores must be mapped to it.</summary>
+        public bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported =>
+            entity != null && (!entity.LimitedToStores || GetStoreMappings(entity).Any());
         public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
         {
             if (storeId == 0)
@@ -756,6 +844,7 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+        TPropType GetAttribute<TPropType>(BaseEntity entity, string key, int storeId = 0);
         Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default)
         {
             var group = entity.GetType().Name;
@@ -786,6 +875,15 @@ namespace Nop.Services.Common
         private readonly IRepository<GenericAttribute> _attributeRepository;
 
         public GenericAttributeService(IRepository<GenericAttribute> attributeRepository) => _attributeRepository = attributeRepository;
+
+        public TPropType GetAttribute<TPropType>(BaseEntity entity, string key, int storeId = 0)
+        {
+            var group = entity.GetType().Name;
+            var attribute = _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            return attribute == null
+                ? default
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value);
+        }
 
         private GenericAttribute Find<TEntity>(int entityId, string key, int storeId)
         {
@@ -821,6 +919,7 @@ namespace Nop.Services.Vendors
     public interface IVendorService
     {
         IList<Vendor> GetAllVendors(bool showHidden = false);
+        Task<Vendor> GetVendorByIdAsync(int vendorId) => Task.FromResult(GetAllVendors(true).FirstOrDefault(v => v.Id == vendorId));
     }
 
     public class VendorService : IVendorService

@@ -361,6 +361,7 @@ namespace Nop.Web.Framework.Infrastructure
         public static string ProductDetailsBlock => "admin_product_details_block";
         public static string CategoryDetailsBlock => "admin_category_details_block";
         public static string ManufacturerDetailsBlock => "admin_manufacturer_details_block";
+        public static string CustomerDetailsBlock => "admin_customer_details_block";
     }
 }
 

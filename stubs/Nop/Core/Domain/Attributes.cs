@@ -60,6 +60,7 @@ namespace Nop.Core.Domain.Security
     public class CaptchaSettings : Nop.Core.Configuration.ISettings
     {
         public bool Enabled { get; set; }
+        public bool ShowOnBlogCommentPage { get; set; }
     }
 }
 
@@ -71,6 +72,7 @@ namespace Nop.Core.Domain.Media
         public int ProductDetailsPictureSize { get; set; } = 550;
         public int AssociatedProductPictureSize { get; set; } = 220;
         public int ImageSquarePictureSize { get; set; } = 32;
+        public int AvatarPictureSize { get; set; } = 120;
     }
 
     public class Download : BaseEntity

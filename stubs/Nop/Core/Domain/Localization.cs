@@ -151,6 +151,9 @@ namespace Nop.Core.Domain.Messages
         public DateTime? DontSendBeforeDateUtc { get; set; }
         public DateTime? SentOnUtc { get; set; }
         public DateTime CreatedOnUtc { get; set; }
+        public string CC { get; set; }
+        public string AttachmentFilePath { get; set; }
+        public string AttachmentFileName { get; set; }
     }
 }
 
