@@ -5,6 +5,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Logger
     public static class PluginLog
     {
         public static string SystemName => "Misc.Stickers";
+        public static string PluginFolder => SystemName;
         public static string SystemName2 => "MelveVo.Stickers";
         public static string SystemName2All => "MelveVo.---.All";
         public static string SystemName3 => "stickerssettings.serialnumber";

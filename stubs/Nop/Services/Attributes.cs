@@ -114,6 +114,11 @@ namespace Nop.Services.Security
         void InsertAclRecord<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported =>
             InsertAclRecordAsync(entity, customerRoleId).GetAwaiter().GetResult();
         void DeleteAclRecord(AclRecord aclRecord) => DeleteAclRecordAsync(aclRecord).GetAwaiter().GetResult();
+        int[] GetCustomerRoleIdsWithAccess<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported => GetCustomerRoleIdsWithAccessAsync(entity).Result;
+
+        /// <summary>Whether the current customer may see the entity.</summary>
+        bool Authorize<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported =>
+            AuthorizeAsync(entity, Nop.Core.Infrastructure.EngineContext.Current.Resolve<IWorkContext>().CurrentCustomer).Result;
         Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName) =>
             Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<AclRecord>>().Table
                 .Where(a => a.EntityId == entityId && a.EntityName == entityName).Select(a => a.CustomerRoleId).ToArray());
@@ -170,6 +175,8 @@ namespace Nop.Services.Messages
     {
         Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId);
         Task<IList<EmailAccount>> GetAllEmailAccountsAsync();
+        EmailAccount GetEmailAccountById(int emailAccountId) => GetEmailAccountByIdAsync(emailAccountId).Result;
+        IList<EmailAccount> GetAllEmailAccounts() => GetAllEmailAccountsAsync().Result;
     }
 
     public class EmailAccountService : IEmailAccountService
@@ -187,6 +194,7 @@ namespace Nop.Services.Messages
     public interface IQueuedEmailService
     {
         Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
+        void InsertQueuedEmail(QueuedEmail queuedEmail) => InsertQueuedEmailAsync(queuedEmail).GetAwaiter().GetResult();
         Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId) =>
             Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<QueuedEmail>>().GetByIdAsync(queuedEmailId);
     }

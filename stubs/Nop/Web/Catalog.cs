@@ -54,61 +54,6 @@ namespace Nop.Web.Models.Catalog
 
 namespace Nop.Web.Factories
 {
-    public interface IProductModelFactory
-    {
-        Task<IEnumerable<ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Product> products);
-        Task<ProductDetailsModel> PrepareProductDetailsModelAsync(Product product);
-    }
-
-    public class ProductModelFactory : IProductModelFactory
-    {
-        private readonly Nop.Services.Seo.IUrlRecordService _urlRecordService;
-        private readonly Nop.Services.Media.IPictureService _pictureService;
-        private readonly Nop.Services.Catalog.IPriceFormatter _priceFormatter;
-        private readonly IWorkContext _workContext;
-
-        public ProductModelFactory(Nop.Services.Seo.IUrlRecordService urlRecordService, Nop.Services.Media.IPictureService pictureService,
-            Nop.Services.Catalog.IPriceFormatter priceFormatter, IWorkContext workContext)
-        {
-            _urlRecordService = urlRecordService;
-            _pictureService = pictureService;
-            _priceFormatter = priceFormatter;
-            _workContext = workContext;
-        }
-
-        private async Task<ProductPriceModel> PriceAsync(Product product) => new()
-        {
-            PriceValue = product.Price,
-            Price = await _priceFormatter.FormatPriceAsync(product.Price, true, (await _workContext.GetWorkingCurrencyAsync()).CurrencyCode,
-                (await _workContext.GetWorkingLanguageAsync()).Id, false)
-        };
-
-        public async Task<IEnumerable<ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Product> products)
-        {
-            var models = new List<ProductOverviewModel>();
-            foreach (var product in products)
-            {
-                var picture = (await _pictureService.GetPicturesByProductIdAsync(product.Id, 1)).FirstOrDefault();
-                models.Add(new ProductOverviewModel
-                {
-                    Id = product.Id, Name = product.Name, ShortDescription = product.ShortDescription,
-                    SeName = await _urlRecordService.GetSeNameAsync(product), ProductPrice = await PriceAsync(product),
-                    DefaultPictureModel = new Nop.Web.Models.Media.PictureModel
-                    {
-                        ImageUrl = picture == null ? string.Empty : await _pictureService.GetPictureUrlAsync(picture.Id), AlternateText = product.Name, Title = product.Name
-                    }
-                });
-            }
-            return models;
-        }
-
-        public async Task<ProductDetailsModel> PrepareProductDetailsModelAsync(Product product) => new()
-        {
-            Id = product.Id, Name = product.Name, SeName = await _urlRecordService.GetSeNameAsync(product),
-            ProductType = product.ProductType, ProductPrice = await PriceAsync(product)
-        };
-    }
-
     public interface ICatalogModelFactory
     {
         Task PrepareSortingOptionsAsync(CatalogProductsModel pagingFilteringModel, CatalogProductsCommand command);

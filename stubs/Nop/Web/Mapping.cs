@@ -21,6 +21,17 @@ namespace Nop.Core.Infrastructure.Mapper
     }
 }
 
+namespace Nop.Web.Areas.Admin.Infrastructure.Mapper
+{
+    /// <summary>The host's own maps that parts use.</summary>
+    public class AdminMapperConfiguration : Profile, IOrderedMapperProfile
+    {
+        public AdminMapperConfiguration() => CreateMap<Nop.Core.Domain.Catalog.Product, Nop.Web.Areas.Admin.Models.Catalog.ProductModel>();
+
+        public int Order => 0;
+    }
+}
+
 namespace Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions
 {
     public static class MappingExtensions

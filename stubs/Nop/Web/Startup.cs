@@ -127,6 +127,12 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
                          (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ICacheManager), typeof(PerRequestCacheManager)),
+                         (typeof(Nop.Web.Factories.IProductModelFactory), typeof(Nop.Web.Factories.ProductModelFactory)),
+                         (typeof(Nop.Web.Factories.ICommonModelFactory), typeof(Nop.Web.Factories.CommonModelFactory)),
+                         (typeof(Nop.Services.Topics.ITopicService), typeof(Nop.Services.Topics.TopicService)),
+                         (typeof(Nop.Services.Topics.ITopicTemplateService), typeof(Nop.Services.Topics.TopicTemplateService)),
+                         (typeof(IWorkflowMessageService), typeof(WorkflowMessageService)), (typeof(IMessageTemplateService), typeof(MessageTemplateService)),
                          (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
                          (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
                          (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
@@ -144,7 +150,6 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
                          (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
                          (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory)),
-                         (typeof(Nop.Web.Factories.IProductModelFactory), typeof(Nop.Web.Factories.ProductModelFactory)),
                          (typeof(Nop.Web.Factories.ICatalogModelFactory), typeof(Nop.Web.Factories.CatalogModelFactory)),
                          (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
                          (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)),
@@ -206,11 +211,15 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
-            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
-                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
+            var routeProviders = _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority).ToList();
+            foreach (var routeProvider in routeProviders.Where(p => p.Priority >= 0))
                 routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+            // a negative priority asks to come after the host's own routes
+            foreach (var routeProvider in routeProviders.Where(p => p.Priority < 0))
+                routeProvider.RegisterRoutes(app);
         }
 
         /// <summary>Installs a plugin: its migrations, then its own install.</summary>

@@ -68,6 +68,7 @@ namespace Nop.Core.Domain.Customers
         public static string RegisteredRoleName => "Registered";
         public static string GuestsRoleName => "Guests";
         public static string LastContinueShoppingPageAttribute => "LastContinueShoppingPage";
+        public static string AvatarPictureIdAttribute => "AvatarPictureId";
     }
 }
 
@@ -76,6 +77,7 @@ namespace Nop.Core.Domain.Vendors
     public class Vendor : BaseEntity
     {
         public string Name { get; set; }
+        public string Email { get; set; }
     }
 }
 
