@@ -280,5 +280,50 @@ namespace Plugins.Tests
             Assert.True(_host.All<CustomerRequest>().Single().Deleted);
             Assert.DoesNotContain("jane@example.com", await _host.PostAsync("/Admin/CustomerRequestAdmin/List", new Dictionary<string, string> { ["Start"] = "0", ["Length"] = "15" }));
         }
+
+        [Fact]
+        public async Task DebugLogIsDownloadedAndClearedAndTheTrialWarns()
+        {
+            Assert.Contains("Misc.CustomerRequests: The plugin runs in trial mode", await _host.GetAsync("/Admin/Common/Warnings"));
+
+            await _host.PostAsync(Configure, new Dictionary<string, string> { ["Enabled"] = "true", ["ProductDetailsPictureSize"] = "300", ["showDebugInfo"] = "true", ["save"] = "" });
+            await CreateRequestTypeAsync("Ask for a discount", "productdetails_before_pictures");
+            await _host.GetAsync("/notebook-14");
+            Assert.Contains("WidgetZone: productdetails_before_pictures", await _host.GetAsync("/Admin/CustomerRequestSettings/GetLogFile"));
+
+            await _host.GetAsync("/Admin/CustomerRequestSettings/ClearLogFile");
+            Assert.DoesNotContain("WidgetZone", await _host.GetAsync("/Admin/CustomerRequestSettings/GetLogFile"));
+        }
+
+        [Fact]
+        public async Task StartUpdatesAnOlderVersionAndAddsMissingResources()
+        {
+            _host.Use(s =>
+            {
+                var settings = s.GetRequiredService<IRepository<Nop.Core.Domain.Configuration.Setting>>();
+                var version = settings.Table.Single(x => x.Name == "customerrequestssettings.version");
+                version.Value = "200";
+                settings.UpdateAsync(version).GetAwaiter().GetResult();
+                var resources = s.GetRequiredService<IRepository<LocaleStringResource>>();
+                resources.DeleteAsync(resources.Table.Single(r => r.ResourceName == "MelveVo.CustomerRequests.Subject")).GetAwaiter().GetResult();
+                return 0;
+            });
+            _host.Dispose();
+
+            using var restarted = new ShopHost(_host.DataFile);
+            Assert.Equal("209", restarted.Setting("customerrequestssettings.version"));
+            Assert.Contains(restarted.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
+        }
+
+        [Fact]
+        public async Task AdminCatalogPagesShowTheRequestTypeTab()
+        {
+            foreach (var (page, group) in new[] { ("Product", "Products"), ("Category", "Categories"), ("Manufacturer", "Manufacturers") })
+            {
+                var html = await _host.GetAsync($"/Admin/{page}/Edit/1");
+                Assert.Contains("tab-request-types", html);
+                Assert.Contains($"EntityGroup: '{group}', EntityId: '1'", html);
+            }
+        }
     }
 }
