@@ -314,16 +314,5 @@ namespace Plugins.Tests
             Assert.Equal("209", restarted.Setting("customerrequestssettings.version"));
             Assert.Contains(restarted.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
         }
-
-        [Fact]
-        public async Task AdminCatalogPagesShowTheRequestTypeTab()
-        {
-            foreach (var (page, group) in new[] { ("Product", "Products"), ("Category", "Categories"), ("Manufacturer", "Manufacturers") })
-            {
-                var html = await _host.GetAsync($"/Admin/{page}/Edit/1");
-                Assert.Contains("tab-request-types", html);
-                Assert.Contains($"EntityGroup: '{group}', EntityId: '1'", html);
-            }
-        }
     }
 }

@@ -108,6 +108,9 @@ namespace Nop.Services.Events
 
         public static void EntityDeleted<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
             eventPublisher.Publish(new EntityDeletedEvent<T>(entity));
+
+        public static void MessageTokensAdded<TToken>(this IEventPublisher eventPublisher, Nop.Core.Domain.Messages.MessageTemplate message, IList<TToken> tokens) =>
+            eventPublisher.Publish(new Nop.Services.Messages.MessageTokensAddedEvent<TToken>(message, tokens));
     }
 }
 

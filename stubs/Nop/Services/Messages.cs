@@ -79,6 +79,8 @@ namespace Nop.Services.Messages
         Task AddStoreTokensAsync(IList<Token> tokens, Store store, EmailAccount emailAccount);
         Task AddCustomerTokensAsync(IList<Token> tokens, Customer customer);
         Task AddOrderTokensAsync(IList<Token> tokens, Order order, int languageId, int vendorId = 0);
+        void AddStoreTokens(IList<Token> tokens, Store store, EmailAccount emailAccount) => AddStoreTokensAsync(tokens, store, emailAccount).GetAwaiter().GetResult();
+        void AddCustomerTokens(IList<Token> tokens, Customer customer) => AddCustomerTokensAsync(tokens, customer).GetAwaiter().GetResult();
     }
 
     public class MessageTokenProvider : IMessageTokenProvider

@@ -42,3 +42,54 @@ namespace Nop.Web.Areas.Admin.Factories
         }
     }
 }
+
+namespace Nop.Web.Factories
+{
+    public interface IProductModelFactory
+    {
+        IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
+            bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
+            bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false);
+    }
+
+    /// <summary>Product boxes: name, slug, short description and price.</summary>
+    public class ProductModelFactory : IProductModelFactory
+    {
+        private readonly Nop.Services.Seo.IUrlRecordService _urlRecordService;
+
+        public ProductModelFactory(Nop.Services.Seo.IUrlRecordService urlRecordService) => _urlRecordService = urlRecordService;
+
+        public IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
+            bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
+            bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false) =>
+            products.Select(p => new Nop.Web.Models.Catalog.ProductOverviewModel
+            {
+                Id = p.Id,
+                Name = p.Name,
+                SeName = _urlRecordService.GetSeName(p),
+                ShortDescription = p.ShortDescription,
+                Price = p.Price
+            }).ToList();
+    }
+
+    public interface ICommonModelFactory
+    {
+        Nop.Web.Models.Common.LogoModel PrepareLogoModel();
+    }
+
+    /// <summary>The store's name and the logo served from the site root.</summary>
+    public class CommonModelFactory : ICommonModelFactory
+    {
+        private readonly Nop.Core.IStoreContext _storeContext;
+        private readonly Nop.Core.IWebHelper _webHelper;
+
+        public CommonModelFactory(Nop.Core.IStoreContext storeContext, Nop.Core.IWebHelper webHelper)
+        {
+            _storeContext = storeContext;
+            _webHelper = webHelper;
+        }
+
+        public Nop.Web.Models.Common.LogoModel PrepareLogoModel() =>
+            new() { StoreName = _storeContext.CurrentStore.Name, LogoPath = _webHelper.GetStoreLocation() + "logo.png" };
+    }
+}

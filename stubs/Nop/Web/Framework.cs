@@ -93,7 +93,12 @@ namespace Nop.Web.Framework.Mvc.Filters
     }
 
     /// <summary>Asks for a secured connection; the stand-in serves plain loopback HTTP, so it asks for nothing.</summary>
-    public class HttpsRequirementAttribute : Attribute, IFilterMetadata { }
+    public class HttpsRequirementAttribute : Attribute, IFilterMetadata
+    {
+        public HttpsRequirementAttribute() { }
+
+        public HttpsRequirementAttribute(Nop.Web.Framework.Security.SslRequirement sslRequirement) { }
+    }
 }
 
 namespace Nop.Web.Framework.Mvc
@@ -114,6 +119,9 @@ namespace Nop.Web.Framework.Controllers
         /// <summary>The error answer of a grid's call.</summary>
         protected JsonResult ErrorJson(object errors) => Json(new { error = errors });
 
+        /// <summary>Shows the admin an edit link on the public page (kept for the layout).</summary>
+        protected virtual void DisplayEditLink(string editPageUrl) => HttpContext.Items["nop.EditPageUrl"] = editPageUrl;
+
         protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
             new(new { error = "You do not have permission to perform the selected operation." });
 
@@ -129,6 +137,17 @@ namespace Nop.Web.Framework.Controllers
             var context = new Microsoft.AspNetCore.Mvc.Rendering.ViewContext(ControllerContext, result.View, ViewData, TempData, writer, new Microsoft.AspNetCore.Mvc.ViewFeatures.HtmlHelperOptions());
             result.View.RenderAsync(context).GetAwaiter().GetResult();
             return writer.ToString();
+        }
+
+        protected virtual void AddLocales<TLocalizedModelLocal>(ILanguageService languageService, IList<TLocalizedModelLocal> locales,
+            Action<TLocalizedModelLocal, int> configure = null) where TLocalizedModelLocal : ILocalizedLocaleModel, new()
+        {
+            foreach (var language in languageService.GetAllLanguages(true))
+            {
+                var locale = new TLocalizedModelLocal { LanguageId = language.Id };
+                configure?.Invoke(locale, locale.LanguageId);
+                locales.Add(locale);
+            }
         }
 
         protected virtual async Task AddLocalesAsync<TLocalizedModelLocal>(ILanguageService languageService,
@@ -170,7 +189,10 @@ namespace Nop.Web.Framework.Controllers
     }
 
     /// <summary>Asks an admin form post for the antiforgery token the form tag helper writes.</summary>
-    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute { }
+    public class AdminAntiForgeryAttribute : ValidateAntiForgeryTokenAttribute
+    {
+        public AdminAntiForgeryAttribute(bool ignore = false) { }
+    }
 
     /// <summary>Sets an action's bool parameter from whether the posted form has a field of the given name.</summary>
     public class ParameterBasedOnFormNameAttribute : ActionFilterAttribute
@@ -200,7 +222,10 @@ namespace Nop.Web.Areas.Admin.Controllers
 
 namespace Nop.Web.Controllers
 {
-    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController { }
+    public abstract class BasePublicController : Nop.Web.Framework.Controllers.BaseController
+    {
+        protected virtual IActionResult InvokeHttp404() => NotFound();
+    }
 }
 
 namespace Nop.Web.Framework.Components
