@@ -262,6 +262,13 @@ namespace Plugins.Tests
             await CreateAsync("Tabbed");
             var id = StickerId("Tabbed").ToString();
             var hp = EntityId<Manufacturer>(m => m.Name == "HP").ToString();
+            _host.Use(s =>
+            {
+                //the page shows this part's tab only
+                var settings = s.GetRequiredService<Nop.Services.Configuration.ISettingService>();
+                settings.SaveSetting(new Nop.Core.Domain.Cms.WidgetSettings { ActiveWidgetSystemNames = new List<string> { "Misc.Stickers" } });
+                return 0;
+            });
             Assert.Contains("AdminTabStripContent?entitygroup=Manufacturers", await _host.GetAsync("/Admin/Manufacturer/Edit/" + hp));
             Assert.Contains("manufacturers-stickers-formcontent", await _host.GetAsync(Admin + $"AdminTabStripContent?entitygroup=Manufacturers&entityid={hp}"));
             Assert.Contains("stickers-grid", await _host.GetAsync(Admin + $"StickerAddPopup?entitygroup=Manufacturers&entityid={hp}"));

@@ -5,6 +5,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Logger
     public static class PluginLog
     {
         public static string SystemName => "MelveVo.PriceManager";
+        public static string PluginFolder => SystemName;
         public static string SystemName2 => "MelveVo.PriceManager";
         public static string SystemName2All => "MelveVo.---.All";
         public static string SystemName3 => "pricemanagersettings.serialnumber";

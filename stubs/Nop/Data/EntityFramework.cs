@@ -61,7 +61,18 @@ namespace Nop.Data
         }
     }
 
-    public interface INopDataProvider { }
+    public interface INopDataProvider
+    {
+        /// <summary>Runs a stored procedure: SQL Server only, the stand-in's SQLite file has none.</summary>
+        Task<IList<T>> QueryProcAsync<T>(string procedureName, params LinqToDB.Data.DataParameter[] parameters) =>
+            throw new NotSupportedException("Stored procedures run on SQL Server only.");
+    }
+
+    public static class SqlParameterHelper
+    {
+        public static LinqToDB.Data.DataParameter GetInt32Parameter(string parameterName, int? parameterValue) =>
+            new(parameterName, parameterValue, LinqToDB.DataType.Int32);
+    }
 
     /// <summary>The sync-era data provider: makes the parameters of a part's raw SQL.</summary>
     public interface IDataProvider
@@ -81,6 +92,7 @@ namespace Nop.Data.DataProviders
     /// <summary>SQL Server, which the stand-in doesn't run; code checks for it to choose its T-SQL paths.</summary>
     public class MsSqlNopDataProvider : Nop.Data.INopDataProvider
     {
+        protected LinqToDB.Data.DataConnection CreateDataConnection() => throw new NotSupportedException("The stand-in doesn't run SQL Server.");
         public void ExecuteSqlScript(string sql) => throw new NotSupportedException("The stand-in's database is SQLite.");
     }
 
@@ -135,5 +147,20 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         /// <summary>The stand-in's database is the shop's SQLite file, with lazy loading of virtual navigations.</summary>
         public static void UseSqlServerWithLazyLoading(this DbContextOptionsBuilder optionsBuilder, IServiceCollection services) =>
             optionsBuilder.UseLazyLoadingProxies().UseSqlite(Nop.Data.NopDataConnection.ConnectionString);
+    }
+}
+
+namespace Nop.Core.Data.Extensions
+{
+    public static class DataProviderExtensions
+    {
+        public static System.Data.Common.DbParameter GetOutputInt32Parameter(this Nop.Data.IDataProvider dataProvider, string parameterName)
+        {
+            var parameter = dataProvider.GetParameter();
+            parameter.ParameterName = parameterName;
+            parameter.Direction = System.Data.ParameterDirection.Output;
+            parameter.DbType = System.Data.DbType.Int32;
+            return parameter;
+        }
     }
 }

@@ -35,21 +35,43 @@ namespace Nop.Data.Migrations
             DateTime.ParseExact(dateTime, "yyyy/MM/dd HH:mm:ss:fffffff", CultureInfo.InvariantCulture).Ticks;
     }
 
+    /// <summary>The host's migration runner as the parts' migrations take it in.</summary>
+    public interface IMigrationManager { }
+
+    public class MigrationManager : IMigrationManager { }
+
     /// <summary>Runs the migrations of one assembly on the shop's file.</summary>
     public static class MigrationRunner
     {
         public static void MigrateUp(Assembly assembly, IServiceProvider services)
         {
+            using var provider = Runner(assembly, services);
+            provider?.GetRequiredService<IMigrationRunner>().MigrateUp();
+        }
+
+        /// <summary>The runner of the assembly's migrations; a migration's constructor takes the host's services.</summary>
+        private static ServiceProvider Runner(Assembly assembly, IServiceProvider services)
+        {
             if (!assembly.GetTypes().Any(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract))
-                return;
-            using var provider = new ServiceCollection()
+                return null;
+            var collection = new ServiceCollection();
+            foreach (var parameter in assembly.GetTypes().Where(t => typeof(IMigration).IsAssignableFrom(t) && !t.IsAbstract)
+                         .SelectMany(t => t.GetConstructors()).SelectMany(c => c.GetParameters()).Select(p => p.ParameterType).Distinct())
+                collection.AddTransient(parameter, _ => services.GetService(parameter));
+            return collection
                 .AddSingleton(services)
                 .AddFluentMigratorCore()
                 .ConfigureRunner(rb => rb.AddSQLite()
                     .WithGlobalConnectionString(Nop.Data.NopDataConnection.ConnectionString)
                     .ScanIn(assembly).For.Migrations())
                 .BuildServiceProvider(false);
-            provider.GetRequiredService<IMigrationRunner>().MigrateUp();
+        }
+
+        /// <summary>Takes back an uninstalled part's migrations (their Down), newest first.</summary>
+        public static void MigrateDown(Assembly assembly)
+        {
+            using var provider = Runner(assembly, Nop.Core.Infrastructure.EngineContext.Current.Provider);
+            provider?.GetRequiredService<IMigrationRunner>().MigrateDown(0);
         }
     }
 
@@ -84,6 +106,7 @@ namespace Nop.Data.Extensions
 {
     public static class FluentMigratorExtensions
     {
+        /// <summary>Makes the column a foreign key to the entity's table.</summary>
         public static ICreateTableColumnOptionOrForeignKeyCascadeOrWithColumnSyntax ForeignKey<TPrimary>(this ICreateTableColumnOptionOrWithColumnSyntax column,
             string primaryTableName = null, string primaryColumnName = null, System.Data.Rule onDelete = System.Data.Rule.Cascade) where TPrimary : BaseEntity =>
             column.Indexed().ForeignKey(primaryTableName ?? NameCompatibilityManager.GetTableName(typeof(TPrimary)), primaryColumnName ?? nameof(BaseEntity.Id))

@@ -3,6 +3,7 @@
 using System.Net;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Media;
@@ -17,12 +18,46 @@ namespace Nop.Services.Catalog
     public interface IPriceCalculationService
     {
         Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
+        /// <summary>The price, or the tier price of the quantity when lower, less the largest active discount assigned to the product.</summary>
+        Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+            Product product, Customer customer, Store store, decimal additionalCharge = decimal.Zero, bool includeDiscounts = true, int quantity = 1);
     }
 
     public class PriceCalculationService : IPriceCalculationService
     {
         public Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1) =>
             Task.FromResult(value.PriceAdjustment);
+
+        /// <summary>The price, or the tier price of the quantity when lower, less the largest active discount assigned to the product.</summary>
+        public async Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+            Product product, Customer customer, Store store, decimal additionalCharge = decimal.Zero, bool includeDiscounts = true, int quantity = 1)
+        {
+            var productService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IProductService>();
+            var price = product.Price;
+            if (product.HasTierPrices)
+                foreach (var tierPrice in (await productService.GetTierPricesAsync(product, customer, store)).Where(tp => tp.Quantity <= quantity))
+                    price = Math.Min(price, tierPrice.Price);
+            price += additionalCharge;
+            var applied = new List<Nop.Core.Domain.Discounts.Discount>();
+            var amount = decimal.Zero;
+            if (includeDiscounts && product.HasDiscountsApplied)
+            {
+                var now = DateTime.UtcNow;
+                var discountIds = (await productService.GetAllDiscountsAppliedToProductAsync(product.Id)).Select(m => m.DiscountId).ToList();
+                var discounts = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Nop.Core.Domain.Discounts.Discount>>().Table
+                    .Where(d => discountIds.Contains(d.Id)).ToList();
+                foreach (var discount in discounts.Where(d => d.DiscountType == Nop.Core.Domain.Discounts.DiscountType.AssignedToSkus &&
+                             (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now)))
+                {
+                    var discountAmount = Math.Min(price, discount.UsePercentage ? price * discount.DiscountPercentage / 100 : discount.DiscountAmount);
+                    if (discountAmount <= amount)
+                        continue;
+                    amount = discountAmount;
+                    applied = new List<Nop.Core.Domain.Discounts.Discount> { discount };
+                }
+            }
+            return (price, price - amount, amount, applied);
+        }
     }
 }
 
@@ -31,6 +66,8 @@ namespace Nop.Services.Tax
     public interface ITaxService
     {
         Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price);
+        Task<(decimal price, decimal taxRate)> GetProductPriceAsync(Product product, decimal price, bool includingTax, Customer customer) =>
+            GetProductPriceAsync(product, price);
     }
 
     /// <summary>Prices are shown as they are stored: no tax is added.</summary>
@@ -45,6 +82,8 @@ namespace Nop.Services.Orders
     public interface IShoppingCartService
     {
         Task<IList<ShoppingCartItem>> GetShoppingCartAsync(Customer customer, ShoppingCartType? shoppingCartType = null, int storeId = 0);
+        async Task<(decimal unitPrice, decimal discountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetUnitPriceAsync(ShoppingCartItem shoppingCartItem, bool includeDiscounts) =>
+            ((await Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().GetByIdAsync(shoppingCartItem.ProductId))?.Price ?? 0, 0, new());
     }
 
     public class ShoppingCartService : IShoppingCartService
@@ -75,6 +114,24 @@ namespace Nop.Services.Security
         void InsertAclRecord<TEntity>(TEntity entity, int customerRoleId) where TEntity : BaseEntity, IAclSupported =>
             InsertAclRecordAsync(entity, customerRoleId).GetAwaiter().GetResult();
         void DeleteAclRecord(AclRecord aclRecord) => DeleteAclRecordAsync(aclRecord).GetAwaiter().GetResult();
+        int[] GetCustomerRoleIdsWithAccess<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported => GetCustomerRoleIdsWithAccessAsync(entity).Result;
+
+        /// <summary>Whether the current customer may see the entity.</summary>
+        bool Authorize<TEntity>(TEntity entity) where TEntity : BaseEntity, IAclSupported =>
+            AuthorizeAsync(entity, Nop.Core.Infrastructure.EngineContext.Current.Resolve<IWorkContext>().CurrentCustomer).Result;
+        Task<int[]> GetCustomerRoleIdsWithAccessAsync(int entityId, string entityName) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<AclRecord>>().Table
+                .Where(a => a.EntityId == entityId && a.EntityName == entityName).Select(a => a.CustomerRoleId).ToArray());
+        async Task<bool> AuthorizeAsync<TEntity>(TEntity entity, Customer customer) where TEntity : BaseEntity, IAclSupported
+        {
+            if (entity == null || customer == null)
+                return false;
+            if (!entity.SubjectToAcl)
+                return true;
+            var allowed = await GetCustomerRoleIdsWithAccessAsync(entity);
+            return Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table
+                .Any(m => m.CustomerId == customer.Id && allowed.Contains(m.CustomerRoleId));
+        }
     }
 
     public class AclService : IAclService
@@ -118,6 +175,8 @@ namespace Nop.Services.Messages
     {
         Task<EmailAccount> GetEmailAccountByIdAsync(int emailAccountId);
         Task<IList<EmailAccount>> GetAllEmailAccountsAsync();
+        EmailAccount GetEmailAccountById(int emailAccountId) => GetEmailAccountByIdAsync(emailAccountId).Result;
+        IList<EmailAccount> GetAllEmailAccounts() => GetAllEmailAccountsAsync().Result;
     }
 
     public class EmailAccountService : IEmailAccountService
@@ -135,6 +194,9 @@ namespace Nop.Services.Messages
     public interface IQueuedEmailService
     {
         Task InsertQueuedEmailAsync(QueuedEmail queuedEmail);
+        void InsertQueuedEmail(QueuedEmail queuedEmail) => InsertQueuedEmailAsync(queuedEmail).GetAwaiter().GetResult();
+        Task<QueuedEmail> GetQueuedEmailByIdAsync(int queuedEmailId) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<QueuedEmail>>().GetByIdAsync(queuedEmailId);
     }
 
     public class QueuedEmailService : IQueuedEmailService
@@ -173,6 +235,8 @@ namespace Nop.Services.Directory
     public interface ICountryService
     {
         Task<IList<Country>> GetAllCountriesAsync(int languageId = 0, bool showHidden = false);
+        Task<Country> GetCountryByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Country>>().GetByIdAsync(address?.CountryId ?? 0);
     }
 
     public class CountryService : ICountryService
@@ -188,6 +252,8 @@ namespace Nop.Services.Directory
     public interface IStateProvinceService
     {
         Task<IList<StateProvince>> GetStateProvincesByCountryIdAsync(int countryId, int languageId = 0, bool showHidden = false);
+        Task<StateProvince> GetStateProvinceByAddressAsync(Address address) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<StateProvince>>().GetByIdAsync(address?.StateProvinceId ?? 0);
     }
 
     public class StateProvinceService : IStateProvinceService

@@ -45,6 +45,8 @@ namespace Nop.Services.Installation
                 Name = "US Dollar", CurrencyCode = "USD", Rate = 1, DisplayLocale = "en-US", Published = true, DisplayOrder = 1
             });
             await EngineContext.Current.Resolve<ISettingService>().SaveSettingAsync(new CurrencySettings { PrimaryStoreCurrencyId = currency.Id });
+            var emailAccount = await InsertAsync(new Nop.Core.Domain.Messages.EmailAccount { Email = "test@mail.com", DisplayName = "Store name" });
+            await EngineContext.Current.Resolve<ISettingService>().SaveSettingAsync(new Nop.Core.Domain.Messages.EmailAccountSettings { DefaultEmailAccountId = emailAccount.Id });
 
             var roles = new List<CustomerRole>();
             foreach (var name in new[] { NopCustomerDefaults.AdministratorsRoleName, NopCustomerDefaults.RegisteredRoleName, NopCustomerDefaults.GuestsRoleName })
@@ -68,9 +70,9 @@ namespace Nop.Services.Installation
             await SlugAsync(apple, "apple");
             await SlugAsync(hp, "hp");
 
-            var notebook = await InsertAsync(new Product { Name = "Notebook 14", ShortDescription = "A light 14-inch notebook.", FullDescription = "<p>A light notebook with a <b>14-inch</b> screen.</p>", Price = 1200m, ShowOnHomepage = true, Published = true, DisplayOrder = 1 });
-            var novel = await InsertAsync(new Product { Name = "Summer Novel", ShortDescription = "A novel for the holidays.", FullDescription = "<p>A story by the sea.</p>", Price = 25m, ShowOnHomepage = true, Published = true, DisplayOrder = 2 });
-            var phone = await InsertAsync(new Product { Name = "Smart Phone", ShortDescription = "A phone with a large screen.", FullDescription = "<p>A phone.</p>", Price = 650m, ShowOnHomepage = true, Published = true, DisplayOrder = 3 });
+            var notebook = await InsertAsync(new Product { Name = "Notebook 14", ShortDescription = "A light 14-inch notebook.", FullDescription = "<p>A light notebook with a <b>14-inch</b> screen.</p>", Price = 1200m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 1 });
+            var novel = await InsertAsync(new Product { Name = "Summer Novel", ShortDescription = "A novel for the holidays.", FullDescription = "<p>A story by the sea.</p>", Price = 25m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 2 });
+            var phone = await InsertAsync(new Product { Name = "Smart Phone", ShortDescription = "A phone with a large screen.", FullDescription = "<p>A phone.</p>", Price = 650m, ProductType = ProductType.SimpleProduct, ShowOnHomepage = true, Published = true, DisplayOrder = 3 });
             await SlugAsync(notebook, "notebook-14");
             await SlugAsync(novel, "summer-novel");
             await SlugAsync(phone, "smart-phone");

@@ -14,6 +14,7 @@ namespace Nop.Services.Localization
         IList<Language> GetAllLanguages(bool showHidden = false, int storeId = 0);
         Task<IList<Language>> GetAllLanguagesAsync(bool showHidden = false, int storeId = 0) => Task.FromResult(GetAllLanguages(showHidden, storeId));
         Language GetLanguageById(int languageId);
+        Language GetLanguageById(int languageId, bool loadCacheableCopy) => GetLanguageById(languageId);
         Task<Language> GetLanguageByIdAsync(int languageId) => Task.FromResult(GetLanguageById(languageId));
     }
 
@@ -60,6 +61,12 @@ namespace Nop.Services.Localization
     public interface ILocalizedEntityService
     {
         void SaveLocalizedValue<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity;
+
+        Task SaveLocalizedValueAsync<T>(T entity, Expression<Func<T, string>> keySelector, string localeValue, int languageId) where T : BaseEntity, ILocalizedEntity
+        {
+            SaveLocalizedValue(entity, keySelector, localeValue, languageId);
+            return Task.CompletedTask;
+        }
     }
 
     /// <summary>Stores an entity's value for a language; an empty value removes it.</summary>
@@ -208,4 +215,3 @@ namespace Nop.Services.Localization
         }
     }
 }
-

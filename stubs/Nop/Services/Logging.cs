@@ -12,6 +12,8 @@ namespace Nop.Services.Logging
     public interface ICustomerActivityService
     {
         ActivityLog InsertActivity(string systemKeyword, string comment, BaseEntity entity = null);
+        Task<ActivityLog> InsertActivityAsync(string systemKeyword, string comment, BaseEntity entity = null) =>
+            Task.FromResult(InsertActivity(systemKeyword, comment, entity));
     }
 
     public class CustomerActivityService : ICustomerActivityService
@@ -44,6 +46,11 @@ namespace Nop.Services.Logging
     public interface ILogger
     {
         void Error(string message, Exception exception = null, Customer customer = null);
+        Task ErrorAsync(string message, Exception exception = null, Customer customer = null)
+        {
+            Error(message, exception, customer);
+            return Task.CompletedTask;
+        }
     }
 
     public class DefaultLogger : ILogger
@@ -103,6 +110,9 @@ namespace Nop.Services.Events
 
         public static void EntityDeleted<T>(this IEventPublisher eventPublisher, T entity) where T : BaseEntity =>
             eventPublisher.Publish(new EntityDeletedEvent<T>(entity));
+
+        public static void MessageTokensAdded<TToken>(this IEventPublisher eventPublisher, Nop.Core.Domain.Messages.MessageTemplate message, IList<TToken> tokens) =>
+            eventPublisher.Publish(new Nop.Services.Messages.MessageTokensAddedEvent<TToken>(message, tokens));
     }
 }
 
@@ -119,9 +129,15 @@ namespace Nop.Core.Caching
         CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters) =>
             new(string.Format(cacheKey.Key, cacheKeyParameters.Select(p => p is BaseEntity entity ? entity.Id : p).ToArray()), cacheKey.Prefixes.ToArray());
 
-        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Task.FromResult(Get(key.Key, () => acquire().GetAwaiter().GetResult()));
+        Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire) => Get(key.Key, acquire);
 
         Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => Task.FromResult(Get(key.Key, acquire));
+
+        Task RemoveAsync(CacheKey cacheKey, params object[] cacheKeyParameters)
+        {
+            RemoveByPrefix(PrepareKeyForDefaultCache(cacheKey, cacheKeyParameters).Key);
+            return Task.CompletedTask;
+        }
 
         Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters)
         {
@@ -147,14 +163,29 @@ namespace Nop.Core.Caching
     public class MemoryCacheManager : IStaticCacheManager
     {
         private readonly ConcurrentDictionary<string, object> _values = new();
+        private readonly ConcurrentDictionary<string, List<string>> _prefixes = new();
 
         public T Get<T>(string key, Func<T> acquire) => (T)_values.GetOrAdd(key, _ => acquire());
 
+        public async Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire)
+        {
+            if (_values.TryGetValue(key.Key, out var value))
+                return (T)value;
+            var result = await acquire();
+            _prefixes[key.Key] = key.Prefixes;
+            _values[key.Key] = result;
+            return result;
+        }
+
+        public Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => GetAsync(key, () => Task.FromResult(acquire()));
+
         public bool IsSet(string key) => _values.ContainsKey(key);
 
+        /// <summary>Removes the keys that start with the prefix or were cached under a prefix that does.</summary>
         public void RemoveByPrefix(string prefix)
         {
-            foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
+            foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase) ||
+                         _prefixes.TryGetValue(k, out var prefixes) && prefixes.Any(p => p.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase))))
                 _values.TryRemove(key, out _);
         }
 

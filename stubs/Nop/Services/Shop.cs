@@ -20,6 +20,7 @@ namespace Nop.Services.Catalog
     {
         Task<Product> GetProductByIdAsync(int productId);
         Product GetProductById(int productId);
+        bool ProductIsAvailable(Product product) => product.Published && !product.Deleted;
         Product GetProductBySku(string sku);
         void UpdateProduct(Product product);
         int GetTotalStockQuantity(Product product);
@@ -36,6 +37,16 @@ namespace Nop.Services.Catalog
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
         Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex, int pageSize, IList<int> categoryIds, IList<int> manufacturerIds, int storeId = 0, int vendorId = 0) =>
+            Task.FromResult(SearchProducts(pageIndex, pageSize, categoryIds, manufacturerIds?.FirstOrDefault() ?? 0, storeId, vendorId));
+        Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId);
+        Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
+            Task.FromResult<IList<Product>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().Table
+                .Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
+        Task<IPagedList<ProductReview>> GetAllProductReviewsAsync(int customerId = 0, bool? approved = null, int productId = 0, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<ProductReview>>(new PagedList<ProductReview>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<ProductReview>>().Table
+                .Where(r => (customerId == 0 || r.CustomerId == customerId) && (approved == null || r.IsApproved == approved) && (productId == 0 || r.ProductId == productId))
+                .OrderBy(r => r.Id).ToList(), pageIndex, pageSize));
     }
 
     public class ProductService : IProductService
@@ -45,11 +56,13 @@ namespace Nop.Services.Catalog
         private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
         private readonly IRepository<StoreMapping> _storeMappingRepository;
         private readonly IRepository<TierPrice> _tierPriceRepository;
+        private readonly IRepository<DiscountProductMapping> _discountMappingRepository;
 
         public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
             IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
-            IRepository<TierPrice> tierPriceRepository)
+            IRepository<TierPrice> tierPriceRepository, IRepository<DiscountProductMapping> discountMappingRepository)
         {
+            _discountMappingRepository = discountMappingRepository;
             _productRepository = productRepository;
             _productCategoryRepository = productCategoryRepository;
             _productManufacturerRepository = productManufacturerRepository;
@@ -58,6 +71,15 @@ namespace Nop.Services.Catalog
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Task<IList<Product>> GetProductsByIdsAsync(int[] productIds)
+        {
+            var products = _productRepository.Table.Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList();
+            return Task.FromResult<IList<Product>>(productIds.Select(id => products.FirstOrDefault(p => p.Id == id)).Where(p => p != null).ToList());
+        }
+
+        public Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId) =>
+            Task.FromResult<IList<DiscountProductMapping>>(_discountMappingRepository.Table.Where(m => m.EntityId == productId).ToList());
 
         public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
 
@@ -116,6 +138,8 @@ namespace Nop.Services.Catalog
             Task.FromResult(GetProductAttributeMappingsByProductId(productId));
         Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
         Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+        Task<IList<ProductAttributeCombination>> GetAllProductAttributeCombinationsAsync(int productId) =>
+            Task.FromResult(GetAllProductAttributeCombinations(productId));
     }
 
     public class ProductAttributeService : IProductAttributeService
@@ -191,6 +215,16 @@ namespace Nop.Services.Catalog
         Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
             Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
         Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+        Task<IPagedList<SpecificationAttribute>> GetSpecificationAttributesAsync(int pageIndex, int pageSize) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        async Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId, int specificationAttributeOptionId,
+            bool? allowFiltering, bool? showOnProductPage, int? specificationAttributeGroupId) =>
+            (await GetProductSpecificationAttributesAsync(productId))
+            .Where(a => specificationAttributeOptionId == 0 || a.SpecificationAttributeOptionId == specificationAttributeOptionId).ToList();
+        Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) =>
+            Task.FromResult(GetSpecificationAttributes().FirstOrDefault(a => a.Id == specificationAttributeId));
     }
 
     public class SpecificationAttributeService : ISpecificationAttributeService
@@ -291,11 +325,13 @@ namespace Nop.Services.Catalog
     {
         Manufacturer GetManufacturerById(int manufacturerId);
         IList<Manufacturer> GetAllManufacturers(bool showHidden = false);
-        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName, int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
+        IPagedList<Manufacturer> GetAllManufacturers(string manufacturerName = "", int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false) =>
             new PagedList<Manufacturer>(GetAllManufacturersAsync(manufacturerName, storeId, showHidden).Result, pageIndex, pageSize);
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
         Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
+        Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName, int storeId, int pageIndex, int pageSize, bool showHidden) =>
+            Task.FromResult(GetAllManufacturers(manufacturerName, storeId, pageIndex, pageSize, showHidden));
     }
 
     public class ManufacturerService : IManufacturerService
@@ -331,6 +367,12 @@ namespace Nop.Services.Catalog
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, string currencyCode, int languageId, bool priceIncludesTax);
         Task<string> FormatPriceAsync(decimal price, bool showCurrency, bool showTax) =>
             FormatPriceAsync(price, showCurrency, string.Empty, 0, showTax);
+        Task<string> FormatPriceAsync(decimal price) => FormatPriceAsync(price, true, (Currency)null);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency, 0, false);
+        Task<string> FormatPriceAsync(decimal price, bool showCurrency, Currency targetCurrency, int languageId, bool priceIncludesTax) =>
+            FormatPriceAsync(price, showCurrency, targetCurrency?.CurrencyCode ?? Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .OrderBy(c => c.DisplayOrder).Select(c => c.CurrencyCode).FirstOrDefault(), languageId, priceIncludesTax);
     }
 
     public class PriceFormatter : IPriceFormatter
@@ -359,6 +401,11 @@ namespace Nop.Services.Orders
         Task<Order> GetOrderByIdAsync(int orderId);
         Task<IList<OrderItem>> GetOrderItemsAsync(int orderId);
         Task<IPagedList<Order>> SearchOrdersAsync(int storeId = 0, int customerId = 0, int pageIndex = 0, int pageSize = int.MaxValue);
+        Task<IPagedList<Order>> SearchOrdersAsync(int storeId, int customerId, DateTime? createdFromUtc, DateTime? createdToUtc, int pageIndex = 0, int pageSize = int.MaxValue) =>
+            Task.FromResult<IPagedList<Order>>(new PagedList<Order>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Order>>().Table
+                .Where(o => !o.Deleted && (storeId == 0 || o.StoreId == storeId) && (customerId == 0 || o.CustomerId == customerId) &&
+                            (createdFromUtc == null || o.CreatedOnUtc >= createdFromUtc) && (createdToUtc == null || o.CreatedOnUtc <= createdToUtc))
+                .OrderByDescending(o => o.CreatedOnUtc).ThenByDescending(o => o.Id).ToList(), pageIndex, pageSize));
     }
 
     public class OrderService : IOrderService
@@ -389,6 +436,9 @@ namespace Nop.Services.Orders
     {
         Task<IList<RewardPointsHistory>> GetRewardPointsHistoryAsync(int customerId = 0);
         Task<int> AddRewardPointsHistoryEntryAsync(Customer customer, int points, int storeId, string message = "");
+        Task<int> GetRewardPointsBalanceAsync(int customerId, int storeId) =>
+            Task.FromResult(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<RewardPointsHistory>>().Table
+                .Where(h => h.CustomerId == customerId && (storeId == 0 || h.StoreId == storeId)).Sum(h => (int?)h.Points) ?? 0);
     }
 
     public class RewardPointService : IRewardPointService
@@ -430,6 +480,27 @@ namespace Nop.Services.Customers
         Task<Customer> GetCustomerByIdAsync(int customerId);
         Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) => Task.FromResult(GetAllCustomerRoles(showHidden));
+        Customer GetCustomerById(int customerId) => GetCustomerByIdAsync(customerId).Result;
+        string FormatUsername(Customer customer) => customer.Email;
+        Task<Customer> GetCustomerByEmailAsync(string email) =>
+            Task.FromResult(string.IsNullOrWhiteSpace(email) ? null : Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table
+                .Where(c => c.Email == email.Trim()).OrderBy(c => c.Id).FirstOrDefault());
+        Task<CustomerRole> GetCustomerRoleBySystemNameAsync(string systemName) => Task.FromResult(GetCustomerRoleBySystemName(systemName));
+        Task<IPagedList<Customer>> GetAllCustomersAsync(int[] customerRoleIds = null, int dayOfBirth = 0, int monthOfBirth = 0, int pageIndex = 0, int pageSize = int.MaxValue)
+        {
+            var mappings = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<CustomerCustomerRoleMapping>>().Table;
+            var customers = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Customer>>().Table.Where(c => !c.Deleted);
+            if (customerRoleIds?.Length > 0)
+                customers = customers.Where(c => mappings.Any(m => m.CustomerId == c.Id && customerRoleIds.Contains(m.CustomerRoleId)));
+            var list = customers.OrderBy(c => c.Id).ToList()
+                .Where(c => (dayOfBirth == 0 || c.DateOfBirth?.Day == dayOfBirth) && (monthOfBirth == 0 || c.DateOfBirth?.Month == monthOfBirth)).ToList();
+            return Task.FromResult<IPagedList<Customer>>(new PagedList<Customer>(list, pageIndex, pageSize));
+        }
+        Task<Address> GetCustomerBillingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.BillingAddressId);
+        Task<Address> GetCustomerShippingAddressAsync(Customer customer) =>
+            Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Address>>().GetByIdAsync(customer.ShippingAddressId);
     }
 
     public class CustomerService : ICustomerService
@@ -480,6 +551,17 @@ namespace Nop.Services.Discounts
         Task InsertDiscountAsync(Discount discount);
         Discount GetDiscountById(int discountId);
         DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+        Task<Discount> GetDiscountByIdAsync(int discountId) => Task.FromResult(GetDiscountById(discountId));
+
+        /// <summary>The discounts of the type, by coupon code and name; isActive keeps those whose dates hold now.</summary>
+        async Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType, string couponCode, string discountName, bool showHidden,
+            DateTime? startDateUtc, DateTime? endDateUtc, bool? isActive)
+        {
+            var now = DateTime.UtcNow;
+            return (await GetAllDiscountsAsync(discountType)).Where(d => (string.IsNullOrEmpty(couponCode) || d.CouponCode == couponCode) &&
+                (string.IsNullOrEmpty(discountName) || d.Name.Contains(discountName)) &&
+                (isActive != true || (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now))).ToList();
+        }
     }
 
     public class DiscountValidationResult
@@ -526,6 +608,9 @@ namespace Nop.Services.Directory
         decimal ConvertCurrency(decimal amount, decimal exchangeRate);
         Task<decimal> ConvertFromPrimaryStoreCurrencyAsync(decimal amount, Currency targetCurrency) =>
             Task.FromResult(ConvertCurrency(amount, targetCurrency?.Rate ?? 1m));
+        Task<IList<Currency>> GetAllCurrenciesAsync(bool showHidden = false, int storeId = 0) =>
+            Task.FromResult<IList<Currency>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Currency>>().Table
+                .Where(c => showHidden || c.Published).OrderBy(c => c.DisplayOrder).ToList());
     }
 
     public class CurrencyService : ICurrencyService
@@ -546,6 +631,11 @@ namespace Nop.Services.Media
     {
         Task<IList<Picture>> GetPicturesByProductIdAsync(int productId, int recordsToReturn = 0);
         string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true);
+        string GetPictureUrl(Picture picture, int targetSize = 0, bool showDefaultPicture = true, string storeLocation = null,
+            PictureType defaultPictureType = PictureType.Entity) => picture == null ? string.Empty : GetPictureUrl(picture.Id, targetSize, showDefaultPicture);
+        string GetPictureUrl(int pictureId, int targetSize, bool showDefaultPicture, string storeLocation = null,
+            PictureType defaultPictureType = PictureType.Entity) => GetPictureUrl(pictureId, targetSize, showDefaultPicture);
+        Picture SetSeoFilename(int pictureId, string seoFilename);
         Task<string> GetPictureUrlAsync(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             Task.FromResult(GetPictureUrl(pictureId, targetSize, showDefaultPicture));
         Task<Picture> GetPictureByIdAsync(int pictureId);
@@ -558,6 +648,19 @@ namespace Nop.Services.Media
         string GetPictureSeName(string name);
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
             (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
+        Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename) =>
+            Task.FromResult(InsertPicture(pictureBinary, mimeType, seoFilename));
+        Task DeletePictureAsync(Picture picture)
+        {
+            DeletePicture(picture);
+            return Task.CompletedTask;
+        }
+        Task<string> GetPictureSeNameAsync(string name) => Task.FromResult(GetPictureSeName(name));
+        async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation)
+        {
+            var url = (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url;
+            return (url.StartsWith('/') && storeLocation != null ? storeLocation.TrimEnd('/') + url : url, picture);
+        }
     }
 
     /// <summary>Pictures are served whole from /images/{id}; the size asked for is not applied.</summary>
@@ -565,10 +668,13 @@ namespace Nop.Services.Media
     {
         private readonly IRepository<Picture> _pictureRepository;
         private readonly IRepository<ProductPicture> _productPictureRepository;
+        private readonly IRepository<PictureBinary> _pictureBinaryRepository;
         private readonly IWebHelper _webHelper;
 
-        public PictureService(IRepository<Picture> pictureRepository, IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper)
+        public PictureService(IRepository<Picture> pictureRepository, IRepository<ProductPicture> productPictureRepository, IWebHelper webHelper,
+            IRepository<PictureBinary> pictureBinaryRepository)
         {
+            _pictureBinaryRepository = pictureBinaryRepository;
             _pictureRepository = pictureRepository;
             _productPictureRepository = productPictureRepository;
             _webHelper = webHelper;
@@ -607,6 +713,17 @@ namespace Nop.Services.Media
         public string GetPictureSeName(string name) =>
             System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim().ToLowerInvariant(), "[^a-z0-9_.-]+", "-");
 
+        public Picture SetSeoFilename(int pictureId, string seoFilename)
+        {
+            var picture = GetPictureByIdAsync(pictureId).Result;
+            if (picture != null)
+            {
+                picture.SeoFilename = seoFilename;
+                _pictureRepository.UpdateAsync(picture).GetAwaiter().GetResult();
+            }
+            return picture;
+        }
+
         public string GetPictureUrl(int pictureId, int targetSize = 0, bool showDefaultPicture = true) =>
             !_pictureRepository.Table.Any(p => p.Id == pictureId) ? string.Empty : $"{_webHelper.GetStoreLocation()}images/{pictureId}";
     }
@@ -617,6 +734,13 @@ namespace Nop.Services.Seo
     public interface IUrlRecordService
     {
         Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity;
+        string GetSeName<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity;
+        string GetActiveSlug(int entityId, string entityName, int languageId);
+        UrlRecord GetBySlug(string slug);
+        string ValidateSeName<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity;
+        void SaveSlug<T>(T entity, string slug, int languageId) where T : BaseEntity;
+        Task<string> GetSeNameAsync<T>(T entity, int? languageId, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity =>
+            GetSeNameAsync(entity);
     }
 
     public class UrlRecordService : IUrlRecordService
@@ -624,6 +748,63 @@ namespace Nop.Services.Seo
         private readonly IRepository<UrlRecord> _urlRecordRepository;
 
         public UrlRecordService(IRepository<UrlRecord> urlRecordRepository) => _urlRecordRepository = urlRecordRepository;
+
+        /// <summary>Lower-case letters, digits and dashes of the name.</summary>
+        public static string GetSeName(string name)
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace((name ?? string.Empty).Trim().ToLowerInvariant(), @"[^\p{L}\p{Nd}]+", "-");
+            return text.Trim('-');
+        }
+
+        public string GetActiveSlug(int entityId, string entityName, int languageId) =>
+            _urlRecordRepository.Table.Where(u => u.EntityId == entityId && u.EntityName == entityName && u.LanguageId == languageId && u.IsActive)
+                .OrderByDescending(u => u.Id).Select(u => u.Slug).FirstOrDefault() ?? string.Empty;
+
+        public string GetSeName<T>(T entity, int? languageId = null, bool returnDefaultValue = true, bool ensureTwoPublishedLanguages = true) where T : BaseEntity
+        {
+            var slug = languageId > 0 ? GetActiveSlug(entity.Id, typeof(T).Name, languageId.Value) : string.Empty;
+            return string.IsNullOrEmpty(slug) && returnDefaultValue ? GetActiveSlug(entity.Id, typeof(T).Name, 0) : slug;
+        }
+
+        public UrlRecord GetBySlug(string slug) =>
+            _urlRecordRepository.Table.Where(u => u.Slug == slug).OrderByDescending(u => u.IsActive).ThenBy(u => u.Id).FirstOrDefault();
+
+        /// <summary>The slug asked for (else the name's) made unique among the other entities' slugs.</summary>
+        public string ValidateSeName<T>(T entity, string seName, string name, bool ensureNotEmpty) where T : BaseEntity
+        {
+            seName = GetSeName(string.IsNullOrWhiteSpace(seName) ? name : seName);
+            if (string.IsNullOrEmpty(seName) && ensureNotEmpty)
+                seName = entity.Id.ToString();
+            if (string.IsNullOrEmpty(seName))
+                return seName;
+            var entityName = typeof(T).Name;
+            var candidate = seName;
+            for (var i = 2; _urlRecordRepository.Table.Any(u => u.Slug == candidate && !(u.EntityId == entity.Id && u.EntityName == entityName)); i++)
+                candidate = $"{seName}-{i}";
+            return candidate;
+        }
+
+        /// <summary>Makes the slug the entity's active one in the language.</summary>
+        public void SaveSlug<T>(T entity, string slug, int languageId) where T : BaseEntity
+        {
+            var entityName = typeof(T).Name;
+            var records = _urlRecordRepository.Table.Where(u => u.EntityId == entity.Id && u.EntityName == entityName && u.LanguageId == languageId).ToList();
+            foreach (var record in records.Where(r => r.IsActive && r.Slug != slug))
+            {
+                record.IsActive = false;
+                _urlRecordRepository.UpdateAsync(record).GetAwaiter().GetResult();
+            }
+            if (string.IsNullOrWhiteSpace(slug))
+                return;
+            var existing = records.FirstOrDefault(r => r.Slug.Equals(slug, StringComparison.InvariantCultureIgnoreCase));
+            if (existing == null)
+                _urlRecordRepository.InsertAsync(new UrlRecord { EntityId = entity.Id, EntityName = entityName, Slug = slug, LanguageId = languageId, IsActive = true }).GetAwaiter().GetResult();
+            else if (!existing.IsActive)
+            {
+                existing.IsActive = true;
+                _urlRecordRepository.UpdateAsync(existing).GetAwaiter().GetResult();
+            }
+        }
 
         public Task<string> GetSeNameAsync<T>(T entity) where T : BaseEntity
         {
@@ -663,7 +844,19 @@ namespace Nop.Services.Stores
         IList<StoreMapping> GetStoreMappings<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         void InsertStoreMapping<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported;
         void DeleteStoreMapping(StoreMapping storeMapping);
+        bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
+        Task<IList<StoreMapping>> GetStoreMappingsAsync<T>(T entity) where T : BaseEntity, IStoreMappingSupported => Task.FromResult(GetStoreMappings(entity));
+        Task InsertStoreMappingAsync<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported
+        {
+            InsertStoreMapping(entity, storeId);
+            return Task.CompletedTask;
+        }
+        Task DeleteStoreMappingAsync(StoreMapping storeMapping)
+        {
+            DeleteStoreMapping(storeMapping);
+            return Task.CompletedTask;
+        }
     }
 
     public class StoreMappingService : IStoreMappingService
@@ -686,6 +879,9 @@ namespace Nop.Services.Stores
 
         public void DeleteStoreMapping(StoreMapping storeMapping) => _storeMappingRepository.Delete(storeMapping);
 
+        /// <summary>The stand-in has one store: an entity limited to stores must be mapped to it.</summary>
+        public bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported =>
+            entity != null && (!entity.LimitedToStores || GetStoreMappings(entity).Any());
         public Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported
         {
             if (storeId == 0)
@@ -703,6 +899,30 @@ namespace Nop.Services.Common
     {
         Task<TPropType> GetAttributeAsync<TEntity, TPropType>(int entityId, string key, int storeId = 0, TPropType defaultValue = default);
         Task SaveAttributeAsync<TEntity, TPropType>(int entityId, string key, TPropType value, int storeId = 0);
+        TPropType GetAttribute<TPropType>(BaseEntity entity, string key, int storeId = 0);
+        Task<TPropType> GetAttributeAsync<TPropType>(BaseEntity entity, string key, int storeId = 0, TPropType defaultValue = default)
+        {
+            var group = entity.GetType().Name;
+            var attribute = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>().Table
+                .FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            return Task.FromResult(attribute == null
+                ? defaultValue
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value));
+        }
+        async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)
+        {
+            var repository = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<GenericAttribute>>();
+            var group = entity.GetType().Name;
+            var text = System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
+            var attribute = repository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            if (attribute == null)
+                await repository.InsertAsync(new GenericAttribute { EntityId = entity.Id, KeyGroup = group, Key = key, Value = text, StoreId = storeId });
+            else
+            {
+                attribute.Value = text;
+                await repository.UpdateAsync(attribute);
+            }
+        }
     }
 
     public class GenericAttributeService : IGenericAttributeService
@@ -710,6 +930,15 @@ namespace Nop.Services.Common
         private readonly IRepository<GenericAttribute> _attributeRepository;
 
         public GenericAttributeService(IRepository<GenericAttribute> attributeRepository) => _attributeRepository = attributeRepository;
+
+        public TPropType GetAttribute<TPropType>(BaseEntity entity, string key, int storeId = 0)
+        {
+            var group = entity.GetType().Name;
+            var attribute = _attributeRepository.Table.FirstOrDefault(a => a.EntityId == entity.Id && a.KeyGroup == group && a.Key == key && a.StoreId == storeId);
+            return attribute == null
+                ? default
+                : (TPropType)System.ComponentModel.TypeDescriptor.GetConverter(typeof(TPropType)).ConvertFromInvariantString(attribute.Value);
+        }
 
         private GenericAttribute Find<TEntity>(int entityId, string key, int storeId)
         {
@@ -745,6 +974,7 @@ namespace Nop.Services.Vendors
     public interface IVendorService
     {
         IList<Vendor> GetAllVendors(bool showHidden = false);
+        Task<Vendor> GetVendorByIdAsync(int vendorId) => Task.FromResult(GetAllVendors(true).FirstOrDefault(v => v.Id == vendorId));
     }
 
     public class VendorService : IVendorService

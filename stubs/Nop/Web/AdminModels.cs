@@ -105,3 +105,20 @@ namespace Nop.Web.Models.Catalog
         }
     }
 }
+
+namespace Nop.Web.Areas.Admin.Models.Customers
+{
+    public partial record CustomerModel : Nop.Web.Framework.Models.BaseNopEntityModel
+    {
+        public string Email { get; set; }
+    }
+}
+
+namespace Nop.Web.Models.Common
+{
+    public partial record LogoModel : Nop.Web.Framework.Models.BaseNopModel
+    {
+        public string StoreName { get; set; }
+        public string LogoPath { get; set; }
+    }
+}

@@ -17,6 +17,8 @@ namespace Nop.Web.Areas.Admin.Factories
     {
         AddProductToCategorySearchModel PrepareAddProductToCategorySearchModel(AddProductToCategorySearchModel searchModel);
         AddProductToCategoryListModel PrepareAddProductToCategoryListModel(AddProductToCategorySearchModel searchModel);
+        Task<AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(AddProductToCategorySearchModel searchModel) =>
+            Task.FromResult(PrepareAddProductToCategorySearchModel(searchModel));
     }
 
     /// <summary>The "add products" popup's search and its grid of products.</summary>
@@ -40,5 +42,59 @@ namespace Nop.Web.Areas.Admin.Factories
             return new AddProductToCategoryListModel().PrepareToGrid(searchModel, products, () =>
                 products.Select(p => new ProductModel { Id = p.Id, Name = p.Name, Published = p.Published, Price = p.Price }));
         }
+    }
+}
+
+namespace Nop.Web.Factories
+{
+    public interface IProductModelFactory
+    {
+        IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
+            bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
+            bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false);
+        Task<IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Nop.Core.Domain.Catalog.Product> products) =>
+            Task.FromResult(PrepareProductOverviewModels(products));
+    }
+
+    /// <summary>Product boxes: name, slug, short description and price.</summary>
+    public class ProductModelFactory : IProductModelFactory
+    {
+        private readonly Nop.Services.Seo.IUrlRecordService _urlRecordService;
+
+        public ProductModelFactory(Nop.Services.Seo.IUrlRecordService urlRecordService) => _urlRecordService = urlRecordService;
+
+        public IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
+            bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
+            bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false) =>
+            products.Select(p => new Nop.Web.Models.Catalog.ProductOverviewModel
+            {
+                Id = p.Id,
+                Name = p.Name,
+                SeName = _urlRecordService.GetSeName(p),
+                ShortDescription = p.ShortDescription,
+                Price = p.Price,
+                ProductPrice = new Nop.Web.Models.Catalog.ProductPriceModel { PriceValue = p.Price, Price = p.Price.ToString("N2") }
+            }).ToList();
+    }
+
+    public interface ICommonModelFactory
+    {
+        Nop.Web.Models.Common.LogoModel PrepareLogoModel();
+    }
+
+    /// <summary>The store's name and the logo served from the site root.</summary>
+    public class CommonModelFactory : ICommonModelFactory
+    {
+        private readonly Nop.Core.IStoreContext _storeContext;
+        private readonly Nop.Core.IWebHelper _webHelper;
+
+        public CommonModelFactory(Nop.Core.IStoreContext storeContext, Nop.Core.IWebHelper webHelper)
+        {
+            _storeContext = storeContext;
+            _webHelper = webHelper;
+        }
+
+        public Nop.Web.Models.Common.LogoModel PrepareLogoModel() =>
+            new() { StoreName = _storeContext.CurrentStore.Name, LogoPath = _webHelper.GetStoreLocation() + "logo.png" };
     }
 }

@@ -107,6 +107,9 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             builder.RegisterType<ThemeContext>().As<IThemeContext>().SingleInstance();
             builder.RegisterType<MemoryCacheManager>().As<IStaticCacheManager>().SingleInstance();
             builder.RegisterType<MemoryLocker>().As<ILocker>().SingleInstance();
+            builder.RegisterType<MigrationManager>().As<IMigrationManager>().SingleInstance();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeService<,>)).As(typeof(Nop.Services.Attributes.IAttributeService<,>)).InstancePerLifetimeScope();
+            builder.RegisterGeneric(typeof(Nop.Services.Attributes.AttributeParser<,>)).As(typeof(Nop.Services.Attributes.IAttributeParser<,>)).InstancePerLifetimeScope();
             builder.RegisterType<SqLiteNopDataProvider>().As<INopDataProvider>().As<IDataProvider>().SingleInstance();
             foreach (var (service, implementation) in new[]
                      {
@@ -124,6 +127,12 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
                          (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
+                         (typeof(ICacheManager), typeof(PerRequestCacheManager)),
+                         (typeof(Nop.Web.Factories.IProductModelFactory), typeof(Nop.Web.Factories.ProductModelFactory)),
+                         (typeof(Nop.Web.Factories.ICommonModelFactory), typeof(Nop.Web.Factories.CommonModelFactory)),
+                         (typeof(Nop.Services.Topics.ITopicService), typeof(Nop.Services.Topics.TopicService)),
+                         (typeof(Nop.Services.Topics.ITopicTemplateService), typeof(Nop.Services.Topics.TopicTemplateService)),
+                         (typeof(IWorkflowMessageService), typeof(WorkflowMessageService)), (typeof(IMessageTemplateService), typeof(MessageTemplateService)),
                          (typeof(ISpecificationAttributeService), typeof(SpecificationAttributeService)),
                          (typeof(Nop.Services.Vendors.IVendorService), typeof(Nop.Services.Vendors.VendorService)),
                          (typeof(Nop.Services.Helpers.IDateTimeHelper), typeof(Nop.Services.Helpers.DateTimeHelper)),
@@ -140,7 +149,15 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Web.Factories.ICustomerModelFactory), typeof(Nop.Web.Factories.CustomerModelFactory)),
                          (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
                          (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
-                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory))
+                         (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory)),
+                         (typeof(Nop.Web.Factories.ICatalogModelFactory), typeof(Nop.Web.Factories.CatalogModelFactory)),
+                         (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
+                         (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)),
+                         (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),
+                         (typeof(IOrderTotalCalculationService), typeof(OrderTotalCalculationService)),
+                         (typeof(IProductAttributeParser), typeof(ProductAttributeParser)), (typeof(IProductAttributeFormatter), typeof(ProductAttributeFormatter)),
+                         (typeof(ITokenizer), typeof(Tokenizer)), (typeof(IMessageTokenProvider), typeof(MessageTokenProvider)),
+                         (typeof(INewsLetterSubscriptionService), typeof(NewsLetterSubscriptionService))
                      })
                 builder.RegisterType(implementation).As(service).InstancePerLifetimeScope();
 
@@ -168,7 +185,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             EngineContext.Current.RunInScopeAsync(async provider =>
             {
                 MigrationRunner.MigrateUp(typeof(BaseEntity).Assembly, provider);
-                var request = app.Urls.FirstOrDefault() ?? "http://localhost:5000";
+                var request = app.Urls.FirstOrDefault() ?? app.Configuration["urls"]?.Split(';')[0] ?? "http://localhost:5000";
                 await Nop.Services.Installation.InstallationService.InstallDataAsync(request.TrimEnd('/') + "/");
             }).GetAwaiter().GetResult();
 
@@ -194,11 +211,15 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             foreach (var startup in _startups)
                 startup.Configure(app);
             mapHostRoutes(app);
-            foreach (var routeProvider in _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
-                         .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority))
+            var routeProviders = _typeFinder.FindClassesOfType<Nop.Web.Framework.Mvc.Routing.IRouteProvider>()
+                .Select(t => (Nop.Web.Framework.Mvc.Routing.IRouteProvider)Activator.CreateInstance(t)).OrderByDescending(p => p.Priority).ToList();
+            foreach (var routeProvider in routeProviders.Where(p => p.Priority >= 0))
                 routeProvider.RegisterRoutes(app);
             app.MapControllerRoute("areaRoute", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
             app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+            // a negative priority asks to come after the host's own routes
+            foreach (var routeProvider in routeProviders.Where(p => p.Priority < 0))
+                routeProvider.RegisterRoutes(app);
         }
 
         /// <summary>Installs a plugin: its migrations, then its own install.</summary>
@@ -212,6 +233,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
         {
             await descriptor.Instance<IPlugin>().UninstallAsync();
+            MigrationRunner.MigrateDown(descriptor.Assembly);
             PluginService.SaveInstalled(descriptor, false);
         }
 

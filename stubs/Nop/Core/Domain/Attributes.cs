@@ -32,6 +32,7 @@ namespace Nop.Core.Domain.Catalog
     {
         public bool IgnoreAcl { get; set; }
         public bool IgnoreStoreLimitations { get; set; }
+        public bool UseAjaxCatalogProductsLoading { get; set; }
     }
 
     public static class ProductAttributeExtensions
@@ -60,6 +61,7 @@ namespace Nop.Core.Domain.Security
     public class CaptchaSettings : Nop.Core.Configuration.ISettings
     {
         public bool Enabled { get; set; }
+        public bool ShowOnBlogCommentPage { get; set; }
     }
 }
 
@@ -71,6 +73,7 @@ namespace Nop.Core.Domain.Media
         public int ProductDetailsPictureSize { get; set; } = 550;
         public int AssociatedProductPictureSize { get; set; } = 220;
         public int ImageSquarePictureSize { get; set; } = 32;
+        public int AvatarPictureSize { get; set; } = 120;
     }
 
     public class Download : BaseEntity
@@ -113,6 +116,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string TwoLetterIsoCode { get; set; }
     }
 
     public class StateProvince : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
@@ -121,6 +125,7 @@ namespace Nop.Core.Domain.Directory
         public string Name { get; set; }
         public bool Published { get; set; }
         public int DisplayOrder { get; set; }
+        public string Abbreviation { get; set; }
     }
 }
 
@@ -139,5 +144,13 @@ namespace Nop.Core.Domain.Orders
         public int CustomerId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public DateTime CreatedOnUtc { get; set; }
+        public DateTime UpdatedOnUtc { get; set; }
+        public ShoppingCartType ShoppingCartType
+        {
+            get => (ShoppingCartType)ShoppingCartTypeId;
+            set => ShoppingCartTypeId = (int)value;
+        }
     }
 }

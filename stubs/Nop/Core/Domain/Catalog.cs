@@ -1,8 +1,15 @@
 // Host stand-in: catalog, order and discount entities, written from the parts' callers.
 namespace Nop.Core.Domain.Catalog
 {
-    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity
+    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity, Nop.Core.Domain.Stores.IStoreMappingSupported, Nop.Core.Domain.Security.IAclSupported
     {
+        public bool VisibleIndividually { get; set; } = true;
+        public DateTime? AvailableStartDateTimeUtc { get; set; }
+        public DateTime? AvailableEndDateTimeUtc { get; set; }
+        public bool MarkAsNew { get; set; }
+        public DateTime? MarkAsNewStartDateTimeUtc { get; set; }
+        public DateTime? MarkAsNewEndDateTimeUtc { get; set; }
+        public bool SubjectToAcl { get; set; }
         public string Name { get; set; }
         public string ShortDescription { get; set; }
         public string FullDescription { get; set; }
@@ -131,6 +138,13 @@ namespace Nop.Core.Domain.Catalog
         public int ImageSquaresPictureId { get; set; }
         public bool IsPreSelected { get; set; }
         public int DisplayOrder { get; set; }
+        public int AssociatedProductId { get; set; }
+        public int AttributeValueTypeId { get; set; }
+        public AttributeValueType AttributeValueType
+        {
+            get => (AttributeValueType)AttributeValueTypeId;
+            set => AttributeValueTypeId = (int)value;
+        }
     }
 
     public class ProductAttributeCombination : BaseEntity
@@ -255,6 +269,18 @@ namespace Nop.Core.Domain.Orders
         public int StoreId { get; set; }
         public int CustomerId { get; set; }
         public int PaymentStatusId { get; set; }
+        public int OrderStatusId { get; set; } = 10;
+        public int ShippingStatusId { get; set; } = 20;
+        public int BillingAddressId { get; set; }
+        public int? ShippingAddressId { get; set; }
+        public int CustomerLanguageId { get; set; }
+        public decimal OrderSubtotalInclTax { get; set; }
+        public decimal OrderSubtotalExclTax { get; set; }
+        public string CustomValuesXml { get; set; }
+        public string CheckoutAttributesXml { get; set; }
+        public string PaymentMethodSystemName { get; set; }
+        public string ShippingMethod { get; set; }
+        public string ShippingRateComputationMethodSystemName { get; set; }
         public int CustomerTaxDisplayTypeId { get; set; }
         public string CustomerCurrencyCode { get; set; }
         public decimal CurrencyRate { get; set; }
@@ -268,6 +294,16 @@ namespace Nop.Core.Domain.Orders
             set => PaymentStatusId = (int)value;
         }
 
+        public OrderStatus OrderStatus
+        {
+            get => (OrderStatus)OrderStatusId;
+            set => OrderStatusId = (int)value;
+        }
+        public Nop.Core.Domain.Shipping.ShippingStatus ShippingStatus
+        {
+            get => (Nop.Core.Domain.Shipping.ShippingStatus)ShippingStatusId;
+            set => ShippingStatusId = (int)value;
+        }
         public Nop.Core.Domain.Tax.TaxDisplayType CustomerTaxDisplayType
         {
             get => (Nop.Core.Domain.Tax.TaxDisplayType)CustomerTaxDisplayTypeId;
@@ -280,6 +316,8 @@ namespace Nop.Core.Domain.Orders
         public int OrderId { get; set; }
         public int ProductId { get; set; }
         public int Quantity { get; set; }
+        public string AttributesXml { get; set; }
+        public string AttributeDescription { get; set; }
         public decimal UnitPriceInclTax { get; set; }
         public decimal UnitPriceExclTax { get; set; }
         public decimal PriceInclTax { get; set; }
@@ -299,6 +337,13 @@ namespace Nop.Core.Domain.Discounts
     {
         Unlimited,
         NTimesOnly
+    }
+
+    /// <summary>A discount assigned to a product (EntityId).</summary>
+    public class DiscountProductMapping : BaseEntity
+    {
+        public int DiscountId { get; set; }
+        public int EntityId { get; set; }
     }
 
     public class Discount : BaseEntity

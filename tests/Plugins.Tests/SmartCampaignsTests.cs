@@ -1,0 +1,280 @@
+using System.Net;
+using System.Net.Http.Headers;
+using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
+using MelveVo.Plugin.Misc.SmartCampaigns.Extensions;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Localization;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Infrastructure;
+using Nop.Services.Events;
+using Nop.Services.Messages;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.ScheduleTasks;
+
+namespace Plugins.Tests
+{
+    /// <summary>Part 004: smart campaigns — install, settings, unsubscribers, redirects, the unsubscribe link, the event and scheduled e-mails.</summary>
+    public class SmartCampaignsTests : IDisposable
+    {
+        private const string Configure = "/Admin/SmartCampaignSettings/Configure";
+        private const string Unsubscribers = "/Admin/SmartCampaignUnsubscriberAdmin";
+        private const string Redirects = "/Admin/SmartCampaignEmailRedirectAdmin";
+        private readonly ShopHost _host = new();
+
+        public void Dispose() => _host.Dispose();
+
+        private static Dictionary<string, string> Form(params (string Key, string Value)[] values) => values.ToDictionary(v => v.Key, v => v.Value);
+
+        [Fact]
+        public async Task InstallCreatesTablesTaskSettingsAndResourcesAndUninstallRemovesThem()
+        {
+            Assert.Empty(_host.All<SmartCampaign>());
+            Assert.Equal("323", _host.Setting("smartcampaignsettings.version"));
+            Assert.Contains(_host.All<ScheduleTask>(), t => t.Type == "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask" && t.Seconds == 900);
+            Assert.Contains(_host.All<LocaleStringResource>(), r => r.ResourceName == "SmartCampaigns.Menu");
+
+            await _host.PostAsync("/Admin/Plugin/Uninstall", Form(("systemName", "MelveVoSmartCampaigns")));
+
+            Assert.Null(_host.Setting("smartcampaignsettings.version"));
+            Assert.DoesNotContain(_host.All<ScheduleTask>(), t => t.Type.Contains("SmartCampaign"));
+            Assert.DoesNotContain(_host.All<LocaleStringResource>(), r => r.ResourceName == "SmartCampaigns.Menu");
+        }
+
+        [Fact]
+        public async Task ConfigurePageShowsTheTrialAndSavesTheSettings()
+        {
+            var page = await _host.GetAsync(Configure);
+            Assert.Contains("Unregistered", page);
+            Assert.Contains("runs in trial mode", page);
+
+            page = await _host.PostAsync(Configure, Form(("ProductPictureSize", "120"), ("LimitOfMessagas", "7"), ("showDebugInfo", "true"), ("SerialNumber", "")));
+
+            Assert.Contains("class=\"alert alert-success\"", page);
+            Assert.Equal("120", _host.Setting("smartcampaignsettings.productpicturesize"));
+            Assert.Equal("True", _host.Setting("smartcampaignsettings.showdebuginfo"));
+        }
+
+        [Fact]
+        public async Task TrialRenewalIsRefusedAndTheDebugLogKeepsItUntilCleared()
+        {
+            await _host.PostAsync(Configure, Form(("showDebugInfo", "true")));
+
+            var page = await _host.GetAsync("/Admin/SmartCampaignSettings/ExtendTrial");
+            Assert.Contains("The trial period could not be extended", page);
+
+            var client = _host.CreateClient();
+            var log = await client.GetAsync("/Admin/SmartCampaignSettings/GetLogFile");
+            Assert.Equal("text/plain", log.Content.Headers.ContentType?.MediaType);
+            Assert.Contains("trial renewal: no licence server", await log.Content.ReadAsStringAsync());
+
+            await _host.GetAsync("/Admin/SmartCampaignSettings/ClearLogFile");
+            log = await client.GetAsync("/Admin/SmartCampaignSettings/GetLogFile");
+            Assert.Equal("text/html", log.Content.Headers.ContentType?.MediaType);
+        }
+
+        [Fact]
+        public async Task TheTrialWarningAndTheMenuLeadToThePartsScreens()
+        {
+            var warnings = await _host.GetAsync("/Admin/Common/Warnings");
+            Assert.Contains("MelveVoSmartCampaigns:", warnings);
+
+            var home = await _host.GetAsync("/Admin");
+            foreach (var url in new[] { Configure, Unsubscribers + "/List", Redirects + "/List" })
+            {
+                Assert.Contains($"href=\"{url}\"", home);
+                await _host.GetAsync(url);
+            }
+        }
+    
+        private async Task<HttpResponseMessage> ImportAsync(string controller, string csv)
+        {
+            var content = new MultipartFormDataContent();
+            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(csv));
+            file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
+            content.Add(file, "importcsvfile", "import.csv");
+            return await _host.CreateClient().PostAsync(controller + "/ImportCsv", content);
+        }
+
+        private Task<string> GridAsync(string controller, params (string Key, string Value)[] filters) =>
+            _host.PostAsync(controller + "/List", Form([("Page", "1"), ("PageSize", "50"), .. filters]));
+
+        [Fact]
+        public async Task UnsubscribersAreListedFilteredEditedImportedExportedAndCleared()
+        {
+            await _host.PostAsync(Unsubscribers + "/UnsubscriberInsert", Form(("StoreId", "0"), ("Email", "first@example.com")));
+            await _host.PostAsync(Unsubscribers + "/UnsubscriberInsert", Form(("StoreId", "0"), ("Email", "first@example.com")));
+            (await ImportAsync(Unsubscribers, "second@example.com,1\nsecond@example.com,1\nfirst@example.com\n")).EnsureSuccessStatusCode();
+
+            Assert.Equal(2, _host.All<SmartCampaignUnsubscriber>().Count);
+            Assert.Contains("second@example.com", await GridAsync(Unsubscribers, ("SearchStoreId", "1")));
+            Assert.DoesNotContain("first@example.com", await GridAsync(Unsubscribers, ("SearchEmail", "second")));
+
+            var first = _host.All<SmartCampaignUnsubscriber>().Single(u => u.Email == "first@example.com");
+            await _host.PostAsync(Unsubscribers + "/UnsubscriberUpdate", Form(("Id", first.Id.ToString()), ("Email", "renamed@example.com")));
+            var csv = await _host.PostAsync(Unsubscribers + "/List", Form(("exporttocsv", "")));
+            Assert.Contains("renamed@example.com,0", csv);
+            Assert.Contains("second@example.com,1", csv);
+
+            await _host.PostAsync(Unsubscribers + "/UnsubscriberDelete", Form(("id", first.Id.ToString())));
+            Assert.Single(_host.All<SmartCampaignUnsubscriber>());
+            await _host.PostAsync(Unsubscribers + "/List", Form(("clearall", "")));
+            Assert.Empty(_host.All<SmartCampaignUnsubscriber>());
+        }
+
+        [Fact]
+        public async Task RedirectsRefuseADuplicateOldAddressAndImportUpdatesByOldAddress()
+        {
+            Assert.Contains("\"result\":true", await _host.PostAsync(Redirects + "/EmailRedirectInsert", Form(("StoreId", "1"), ("OldEmail", "old@example.com"), ("NewEmail", "new@example.com"))));
+            var duplicate = await _host.PostAsync(Redirects + "/EmailRedirectInsert", Form(("StoreId", "1"), ("OldEmail", "old@example.com"), ("NewEmail", "other@example.com")));
+            Assert.Contains("A redirect for this old address already exists", duplicate);
+
+            (await ImportAsync(Redirects, "old@example.com,newer@example.com,1\nmore@example.com,most@example.com\n")).EnsureSuccessStatusCode();
+            var redirects = _host.All<SmartCampaignEmailRedirect>();
+            Assert.Equal(2, redirects.Count);
+            Assert.Equal("newer@example.com", redirects.Single(r => r.OldEmail == "old@example.com").NewEmail);
+            Assert.Contains("most@example.com", await GridAsync(Redirects, ("SearchStoreId", "0")));
+
+            var redirect = redirects.Single(r => r.OldEmail == "more@example.com");
+            await _host.PostAsync(Redirects + "/EmailRedirectUpdate", Form(("Id", redirect.Id.ToString()), ("OldEmail", "more@example.com"), ("NewEmail", "moved@example.com")));
+            Assert.Contains("more@example.com,moved@example.com,0", await _host.PostAsync(Redirects + "/List", Form(("exporttocsv", ""))));
+            await _host.PostAsync(Redirects + "/EmailRedirectDelete", Form(("id", redirect.Id.ToString())));
+            Assert.Single(_host.All<SmartCampaignEmailRedirect>());
+            await _host.PostAsync(Redirects + "/List", Form(("clearall", "")));
+            Assert.Empty(_host.All<SmartCampaignEmailRedirect>());
+        }
+
+        [Fact]
+        public async Task UnsubscribeLinkAddsTheStoreUnsubscriberAndDropsTheNewsletterSubscription()
+        {
+            _host.Insert(new NewsLetterSubscription { Email = "reader@example.com", StoreId = 1, Active = true, NewsLetterSubscriptionGuid = Guid.NewGuid(), CreatedOnUtc = DateTime.UtcNow });
+
+            var page = await _host.GetAsync("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("Reader@example.com"));
+
+            Assert.Contains("You have been unsubscribed", page);
+            Assert.Contains(_host.All<SmartCampaignUnsubscriber>(), u => u.Email == "reader@example.com" && u.StoreId == 1);
+            Assert.Empty(_host.All<NewsLetterSubscription>());
+            Assert.Contains("Wrong e-mail address.", await _host.GetAsync("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("not-an-address")));
+        }
+    
+        private static Task PublishAsync<TEvent>(TEvent eventMessage) =>
+            EngineContext.Current.RunInScopeAsync(services => services.GetRequiredService<IEventPublisher>().PublishAsync(eventMessage));
+
+        private SmartCampaign AddCampaign(SmartCampaignType type, string body = "Hello %Customer.Email%")
+        {
+            var campaign = new SmartCampaign
+            {
+                Name = type.ToString(), SmartCampaignType = type, IsActive = true, ForAllProduct = true, EmailAccountId = 1,
+                Subject = "News from %Store.Name%", Body = body, CreatedOnUtc = DateTime.UtcNow.AddDays(-1)
+            };
+            _host.Insert(campaign);
+            return campaign;
+        }
+
+        [Fact]
+        public async Task OrderEventsQueueOneEmailPerRecipientAndOrderFollowingRedirectsAndWriteTheReport()
+        {
+            var paid = AddCampaign(SmartCampaignType.AfterOrderPaid, "Order %Order.OrderNumber%: %MelveVoSmartCampaigns.items% <a href=\"%NewsLetterSubscription.ActionUrl%\">unsubscribe</a>");
+            var completed = AddCampaign(SmartCampaignType.AfterOrderCompletion, "Your order is complete");
+            _host.Insert(new SmartCampaignEmailRedirect { StoreId = 0, OldEmail = "admin@yourstore.com", NewEmail = "boss@example.com" });
+            var order = _host.All<Order>().Single();
+
+            await PublishAsync(new OrderPaidEvent(order));
+            await PublishAsync(new OrderPaidEvent(order));
+            order.OrderStatus = OrderStatus.Complete;
+            await PublishAsync(new OrderStatusChangedEvent(order, OrderStatus.Processing));
+
+            var emails = _host.All<QueuedEmail>();
+            Assert.Equal(2, emails.Count);
+            Assert.All(emails, e => Assert.Equal("boss@example.com", e.To));
+            var email = emails.Single(e => e.Body.StartsWith("Order"));
+            Assert.Equal("News from Your store name", email.Subject);
+            Assert.Contains($"Order {order.CustomOrderNumber}:", email.Body);
+            Assert.Contains("Notebook 14", email.Body);
+            Assert.Contains("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("admin@yourstore.com"), email.Body);
+            Assert.Contains(_host.All<MessageQueue>(), q => q.SmartCampaignId == paid.Id && q.OrderId == order.Id && q.MessageId == email.Id);
+            Assert.Contains(_host.All<SmartCampaignReport>(), r => r.SmartCampaignId == completed.Id && r.FullMessage.Contains("admin@yourstore.com"));
+        }
+
+        [Fact]
+        public async Task RegistrationQueuesTheWelcomeUnlessTheAddressUnsubscribed()
+        {
+            AddCampaign(SmartCampaignType.AfterCustomerRegistration);
+            _host.Insert(new SmartCampaignUnsubscriber { StoreId = 0, Email = "gone@example.com" });
+
+            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "new@example.com", RegisteredInStoreId = 1, Active = true }));
+            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "Gone@example.com", RegisteredInStoreId = 1, Active = true }));
+
+            var email = Assert.Single(_host.All<QueuedEmail>());
+            Assert.Equal("new@example.com", email.To);
+            Assert.Equal("Hello new@example.com", email.Body);
+        }
+    
+        private void AddOrderTotalRequirement(SmartCampaign campaign, string minimum)
+        {
+            var root = new SmartCampaignRequirement { SmartCampaignId = campaign.Id, IsGroup = true, RequirementCategory = "Root", InteractionType = GroupInteractionType.And };
+            _host.Insert(root);
+            _host.Insert(new SmartCampaignRequirement
+            {
+                SmartCampaignId = campaign.Id, ParentId = root.Id, RequirementCategory = nameof(RequirementCategory.Order),
+                RequirementProperty = nameof(OrderTotalOperators.OrderTotal), RequirementOperator = SmartCampaignRequirement.GREATER_THEN_OPERATOR, RequirementValue = minimum
+            });
+        }
+
+        [Fact]
+        public async Task OrderCampaignsFollowTheirRequirementsAndWaitTheirInterval()
+        {
+            var met = AddCampaign(SmartCampaignType.AfterOrderPlaced);
+            met.SendViaInterval = 2;
+            met.SendViaIntervalTypeId = (int)IntervalTypeAdjustment.Days;
+            _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<SmartCampaign>>().UpdateAsync(met).GetAwaiter().GetResult(); return 0; });
+            AddOrderTotalRequirement(met, "1000");
+            AddOrderTotalRequirement(AddCampaign(SmartCampaignType.AfterOrderPlaced), "2000");
+
+            await PublishAsync(new OrderPlacedEvent(_host.All<Order>().Single()));
+
+            var email = Assert.Single(_host.All<QueuedEmail>());
+            Assert.Equal(met.Id, _host.All<MessageQueue>().Single().SmartCampaignId);
+            Assert.InRange(email.DontSendBeforeDateUtc!.Value, DateTime.UtcNow.AddDays(2).AddMinutes(-5), DateTime.UtcNow.AddDays(2));
+        }
+
+        [Fact]
+        public async Task HostTokenListsGetTheUnsubscribeUrlAndTheOrderProductTable()
+        {
+            var tokens = new List<Token>();
+            var order = _host.All<Order>().Single();
+            await EngineContext.Current.RunInScopeAsync(s => s.GetRequiredService<IMessageTokenProvider>().AddOrderTokensAsync(tokens, order, 0));
+
+            Assert.Contains("Summer Novel", tokens.Single(t => t.Key == "MelveVoSmartCampaigns.items").Value.ToString());
+            Assert.DoesNotContain(tokens, t => t.Key == "Customer.Email");
+            var customerTokens = new List<Token>();
+            await EngineContext.Current.RunInScopeAsync(async s => s.GetRequiredService<IMessageTokenProvider>()
+                .AddCustomerTokensAsync(customerTokens, await s.GetRequiredService<Nop.Services.Customers.ICustomerService>().GetCustomerByIdAsync(order.CustomerId)));
+            Assert.EndsWith("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("admin@yourstore.com"),
+                customerTokens.Single(t => t.Key == "NewsLetterSubscription.ActionUrl").Value.ToString());
+        }
+
+        [Fact]
+        public async Task ScheduledRunCleansOldReportsAndSendsBirthdaysOnceADayWithinTheTrialCap()
+        {
+            var campaign = AddCampaign(SmartCampaignType.BirthdayCongratulation);
+            _host.Insert(new SmartCampaignReport { SmartCampaignId = campaign.Id, FullMessage = "old", CreatedOnUtc = DateTime.UtcNow.AddDays(-40) });
+            var registered = _host.All<CustomerRole>().Single(r => r.SystemName == NopCustomerDefaults.RegisteredRoleName);
+            for (var i = 0; i < 27; i++)
+            {
+                var customer = new Customer { Email = $"born{i}@example.com", Active = true, DateOfBirth = DateTime.UtcNow.AddYears(-30), CreatedOnUtc = DateTime.UtcNow };
+                _host.Insert(customer);
+                _host.Insert(new CustomerCustomerRoleMapping { CustomerId = customer.Id, CustomerRoleId = registered.Id });
+            }
+            var task = _host.All<ScheduleTask>().Single(t => t.Type == "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask");
+
+            await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
+            await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
+
+            Assert.Equal(25, _host.All<QueuedEmail>().Count);
+            Assert.Contains(_host.All<Nop.Core.Domain.Common.GenericAttribute>(), a => a.KeyGroup == nameof(SmartCampaign) && a.EntityId == campaign.Id && a.Key == "SmartCampaign.DateOfLastRun");
+            Assert.DoesNotContain(_host.All<SmartCampaignReport>(), r => r.FullMessage == "old");
+            Assert.Contains(_host.All<SmartCampaignReport>(), r => r.FullMessage.Contains("Trial version"));
+        }
+    }
+}
