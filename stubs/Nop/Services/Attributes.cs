@@ -18,15 +18,46 @@ namespace Nop.Services.Catalog
     public interface IPriceCalculationService
     {
         Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1);
-        /// <summary>The stand-in's final price is the product's price.</summary>
-        Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(Product product, Customer customer, Store store) =>
-            Task.FromResult((product.Price, product.Price, 0m, new List<Nop.Core.Domain.Discounts.Discount>()));
+        /// <summary>The price, or the tier price of the quantity when lower, less the largest active discount assigned to the product.</summary>
+        Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+            Product product, Customer customer, Store store, decimal additionalCharge = decimal.Zero, bool includeDiscounts = true, int quantity = 1);
     }
 
     public class PriceCalculationService : IPriceCalculationService
     {
         public Task<decimal> GetProductAttributeValuePriceAdjustmentAsync(Product product, ProductAttributeValue value, Customer customer, Store store, decimal? productPrice = null, int quantity = 1) =>
             Task.FromResult(value.PriceAdjustment);
+
+        /// <summary>The price, or the tier price of the quantity when lower, less the largest active discount assigned to the product.</summary>
+        public async Task<(decimal priceWithoutDiscounts, decimal finalPrice, decimal appliedDiscountAmount, List<Nop.Core.Domain.Discounts.Discount> appliedDiscounts)> GetFinalPriceAsync(
+            Product product, Customer customer, Store store, decimal additionalCharge = decimal.Zero, bool includeDiscounts = true, int quantity = 1)
+        {
+            var productService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IProductService>();
+            var price = product.Price;
+            if (product.HasTierPrices)
+                foreach (var tierPrice in (await productService.GetTierPricesAsync(product, customer, store)).Where(tp => tp.Quantity <= quantity))
+                    price = Math.Min(price, tierPrice.Price);
+            price += additionalCharge;
+            var applied = new List<Nop.Core.Domain.Discounts.Discount>();
+            var amount = decimal.Zero;
+            if (includeDiscounts && product.HasDiscountsApplied)
+            {
+                var now = DateTime.UtcNow;
+                var discountIds = (await productService.GetAllDiscountsAppliedToProductAsync(product.Id)).Select(m => m.DiscountId).ToList();
+                var discounts = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Nop.Core.Domain.Discounts.Discount>>().Table
+                    .Where(d => discountIds.Contains(d.Id)).ToList();
+                foreach (var discount in discounts.Where(d => d.DiscountType == Nop.Core.Domain.Discounts.DiscountType.AssignedToSkus &&
+                             (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now)))
+                {
+                    var discountAmount = Math.Min(price, discount.UsePercentage ? price * discount.DiscountPercentage / 100 : discount.DiscountAmount);
+                    if (discountAmount <= amount)
+                        continue;
+                    amount = discountAmount;
+                    applied = new List<Nop.Core.Domain.Discounts.Discount> { discount };
+                }
+            }
+            return (price, price - amount, amount, applied);
+        }
     }
 }
 

@@ -12,6 +12,8 @@ namespace Nop.Services.Logging
     public interface ICustomerActivityService
     {
         ActivityLog InsertActivity(string systemKeyword, string comment, BaseEntity entity = null);
+        Task<ActivityLog> InsertActivityAsync(string systemKeyword, string comment, BaseEntity entity = null) =>
+            Task.FromResult(InsertActivity(systemKeyword, comment, entity));
     }
 
     public class CustomerActivityService : ICustomerActivityService
@@ -161,14 +163,29 @@ namespace Nop.Core.Caching
     public class MemoryCacheManager : IStaticCacheManager
     {
         private readonly ConcurrentDictionary<string, object> _values = new();
+        private readonly ConcurrentDictionary<string, List<string>> _prefixes = new();
 
         public T Get<T>(string key, Func<T> acquire) => (T)_values.GetOrAdd(key, _ => acquire());
 
+        public async Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire)
+        {
+            if (_values.TryGetValue(key.Key, out var value))
+                return (T)value;
+            var result = await acquire();
+            _prefixes[key.Key] = key.Prefixes;
+            _values[key.Key] = result;
+            return result;
+        }
+
+        public Task<T> GetAsync<T>(CacheKey key, Func<T> acquire) => GetAsync(key, () => Task.FromResult(acquire()));
+
         public bool IsSet(string key) => _values.ContainsKey(key);
 
+        /// <summary>Removes the keys that start with the prefix or were cached under a prefix that does.</summary>
         public void RemoveByPrefix(string prefix)
         {
-            foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase)))
+            foreach (var key in _values.Keys.Where(k => k.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase) ||
+                         _prefixes.TryGetValue(k, out var prefixes) && prefixes.Any(p => p.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase))))
                 _values.TryRemove(key, out _);
         }
 

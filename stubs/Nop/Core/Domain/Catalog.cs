@@ -1,8 +1,14 @@
 // Host stand-in: catalog, order and discount entities, written from the parts' callers.
 namespace Nop.Core.Domain.Catalog
 {
-    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity, Nop.Core.Domain.Security.IAclSupported, Nop.Core.Domain.Stores.IStoreMappingSupported
+    public class Product : BaseEntity, Nop.Core.Domain.Localization.ILocalizedEntity, Nop.Core.Domain.Stores.IStoreMappingSupported, Nop.Core.Domain.Security.IAclSupported
     {
+        public bool VisibleIndividually { get; set; } = true;
+        public DateTime? AvailableStartDateTimeUtc { get; set; }
+        public DateTime? AvailableEndDateTimeUtc { get; set; }
+        public bool MarkAsNew { get; set; }
+        public DateTime? MarkAsNewStartDateTimeUtc { get; set; }
+        public DateTime? MarkAsNewEndDateTimeUtc { get; set; }
         public bool SubjectToAcl { get; set; }
         public string Name { get; set; }
         public string ShortDescription { get; set; }
@@ -22,7 +28,7 @@ namespace Nop.Core.Domain.Catalog
         public decimal OldPrice { get; set; }
         public decimal ProductCost { get; set; }
         public bool HasTierPrices { get; set; }
-        public int ProductTypeId { get; set; }
+        public int ProductTypeId { get; set; } = (int)ProductType.SimpleProduct;
         public int VendorId { get; set; }
         public bool LimitedToStores { get; set; }
         public int ManageInventoryMethodId { get; set; }
@@ -331,6 +337,13 @@ namespace Nop.Core.Domain.Discounts
     {
         Unlimited,
         NTimesOnly
+    }
+
+    /// <summary>A discount assigned to a product (EntityId).</summary>
+    public class DiscountProductMapping : BaseEntity
+    {
+        public int DiscountId { get; set; }
+        public int EntityId { get; set; }
     }
 
     public class Discount : BaseEntity
