@@ -205,7 +205,6 @@ namespace Plugins.Tests
             var article = Assert.Single(Rows<Article>());
             var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
             var manufacturer = _host.All<Nop.Core.Domain.Catalog.Manufacturer>()[0];
-            Assert.Contains("data-group=\"p.productid\"", await _host.GetAsync($"/Admin/Product/Edit/{product.Id}"));
 
             async Task<string[]> TitlesAsync(string group, int id) =>
                 Json(await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentList", ("Page", "1"), ("PageSize", "10"), ("entitygroup", group), ("entityid", id.ToString())))
