@@ -17,10 +17,10 @@ namespace MelveVo.Plugin.Misc.Articles
     {
         public void RegisterRoutes(IRouteBuilder routeBuilder)
         {
-			routeBuilder.MapLocalizedRoute("ArticlePost", "{SeName}",
+			routeBuilder.MapLocalizedRoute("ArticlePostSlug", "{SeName}",
 					new { controller = "ArticleRead", action = "ArticlePostSlug" });
 
-			routeBuilder.MapLocalizedRoute("ArticleGroupPost", "{SeName}",
+			routeBuilder.MapLocalizedRoute("ArticleGroupPostSlug", "{SeName}",
 					new { controller = "ArticleRead", action = "ArticleGroupPostSlug" });
 
          }

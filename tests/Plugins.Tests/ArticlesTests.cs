@@ -22,7 +22,7 @@ namespace Plugins.Tests
             _host.Use(s => s.GetRequiredService<Nop.Core.Data.IRepository<TEntity>>().Table.ToList());
 
         private Task<string> PostAsync(string url, params (string Key, string Value)[] form) =>
-            _host.PostAsync(url, form.ToDictionary(f => f.Key, f => f.Value));
+            _host.PostAsync(url, form.GroupBy(f => f.Key).ToDictionary(f => f.Key, f => f.Last().Value));
 
         private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
 
@@ -253,6 +253,114 @@ namespace Plugins.Tests
             await PostAsync("/Admin/ArticleAdmin/ArticleGroupInsert", ("ArticleId", id), ("GroupId", group.Id.ToString()));
             var groups = Json(await PostAsync("/Admin/ArticleAdmin/ArticleGroupList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
             Assert.Equal("Guides", Assert.Single(groups.GetProperty("data").EnumerateArray()).GetProperty("group").GetString());
+        }
+
+        /// <summary>A group "News" (slug news) with a subgroup "Sport", and the articles "First news" (in News, tag "city") and "Second news" (in Sport).</summary>
+        private async Task<(ArticleGroup News, ArticleGroup Sport)> PublicCatalogAsync()
+        {
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "News"), ("Published", "true"), ("SeName", "news"), ("save", ""));
+            var news = Rows<ArticleGroup>().Single();
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Sport"), ("ParentGroupId", news.Id.ToString()), ("Published", "true"), ("SeName", "sport"), ("save", ""));
+            var sport = Rows<ArticleGroup>().Single(g => g.Name == "Sport");
+            await CreateArticleAsync("First news", ("SeName", "first-news"), ("Tags", "city"), ("AllowComments", "true"), ("IncludeInSitemap", "true"), ("ShowOnHomePage", "true"));
+            await CreateArticleAsync("Second news", ("SeName", "second-news"), ("Body", "Goal scored"));
+            foreach (var (title, group) in new[] { ("First news", news), ("Second news", sport) })
+                await PostAsync("/Admin/ArticleAdmin/ArticleGroupInsert", ("ArticleId", Rows<Article>().Single(a => a.Title == title).Id.ToString()), ("GroupId", group.Id.ToString()));
+            return (news, sport);
+        }
+
+        [Fact]
+        public async Task AllArticlesAndGroupPagesListTheirArticlesBySlugAndAMissingGroupIsNotFound()
+        {
+            await PublicCatalogAsync();
+            var all = await _host.GetAsync("/articles/");
+            Assert.Contains("href=\"/first-news\"", all);
+            Assert.Contains("href=\"/second-news\"", all);
+            var news = await _host.GetAsync("/news");
+            Assert.Contains("<h1>News</h1>", news);
+            Assert.Contains("First news", news);
+            Assert.DoesNotContain("Second news</a>\n", news);
+            Assert.Contains("Second news", await _host.GetAsync("/sport"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, (await _host.CreateClient().GetAsync("/articles/List/999")).StatusCode);
+        }
+
+        [Fact]
+        public async Task AnArticlePageShowsOpenGraphAndJsonLdHasAPrintViewAndOldUrlsRedirect()
+        {
+            await PublicCatalogAsync();
+            var page = await _host.GetAsync("/first-news");
+            Assert.Contains("<h1>First news</h1>", page);
+            Assert.Equal("First news", ShopHost.Meta(page, "og:title"));
+            Assert.Contains("application/ld+json", page);
+            Assert.Contains("window.print()", await _host.GetAsync("/first-news?command=print"));
+            var client = _host.CreateClient(new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var old = await client.GetAsync("/article/first-news");
+            Assert.Equal(System.Net.HttpStatusCode.MovedPermanently, old.StatusCode);
+            Assert.Equal("/first-news", old.Headers.Location?.OriginalString);
+        }
+
+        [Fact]
+        public async Task ACommentIsAddedCountedAndNotifiedWithTheTrialFooterAndAnEmptyOneIsRefused()
+        {
+            await PublicCatalogAsync();
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string> { ["Enabled"] = "true", ["NotifyAboutNewBlogComments"] = "true" });
+            var article = Rows<Article>().Single(a => a.Title == "First news");
+            var client = _host.CreateClient();
+            async Task<string> CommentAsync(string text) => await _host.PostAsync($"/ArticleRead/ArticlePost?articleId={article.Id}", new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = Token(await _host.GetAsync("/first-news", client)), ["AddNewComment.CommentText"] = text, ["add-comment"] = ""
+            }, client);
+
+            Assert.Contains("validation-summary-errors", await CommentAsync(""));
+            Assert.Empty(Rows<ArticleComment>());
+            Assert.Contains("Nice", await CommentAsync("Nice"));
+            Assert.Equal(1, Rows<Article>().Single(a => a.Id == article.Id).CommentCount);
+            var email = Assert.Single(_host.All<QueuedEmail>(), e => e.Subject.Contains("Article Comment notification"));
+            Assert.EndsWith("-- Create By Nop.Plugin.Misc.Articles", email.Body.TrimEnd());
+        }
+
+        [Fact]
+        public async Task SearchFindsByKeywordInAGroupAndItsSubgroupsAndWarnsOfShortTerms()
+        {
+            var (news, _) = await PublicCatalogAsync();
+            Assert.Contains("Search term minimum length is 3 characters", await _host.GetAsync("/articles/search/?q=ne"));
+            var byTitle = await _host.GetAsync("/articles/search/?q=news");
+            Assert.Contains("href=\"/first-news\"", byTitle);
+            Assert.Contains("href=\"/second-news\"", byTitle);
+            Assert.DoesNotContain("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?q=news&adv=true&cid={news.Id}"));
+            Assert.Contains("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?q=news&adv=true&cid={news.Id}&isc=true"));
+            Assert.Contains("href=\"/second-news\"", await _host.GetAsync("/articles/search/?q=goal&adv=true&sid=true"));
+        }
+
+        [Fact]
+        public async Task TagPageAndTagCloudListTheTaggedArticles()
+        {
+            await PublicCatalogAsync();
+            var tagged = await _host.GetAsync("/article/tag/city");
+            Assert.Contains("href=\"/first-news\"", tagged);
+            Assert.DoesNotContain("href=\"/second-news\"", tagged);
+            Assert.Contains("href=\"/article/tag/city\"", await _host.GetAsync("/news"));
+        }
+
+        [Fact]
+        public async Task TheRssFeedListsTheArticlesWhenEnabled()
+        {
+            await PublicCatalogAsync();
+            Assert.DoesNotContain("<item>", await _host.GetAsync("/articles/rss/1"));
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string> { ["Enabled"] = "true", ["ShowHeaderRssUrl"] = "true" });
+            var feed = await _host.GetAsync("/articles/rss/1");
+            Assert.Contains("<title>First news</title>", feed);
+            Assert.Contains("/first-news</link>", feed);
+        }
+
+        [Fact]
+        public async Task TheSitemapListsTheArticlesMarkedForIt()
+        {
+            await PublicCatalogAsync();
+            var sitemap = await _host.GetAsync("/sitemap.xml");
+            Assert.Contains("/first-news</loc>", sitemap);
+            Assert.DoesNotContain("/second-news</loc>", sitemap);
+            Assert.Contains("/notebook-14</loc>", sitemap);
         }
     }
 }

@@ -117,13 +117,13 @@ namespace MelveVo.Plugin.Misc.Articles.Components
                         {
                             Id = rag.Id,
                             Name = _localizationService.GetLocalized(rag, y => y.Name),
-                            SeName = Url.RouteUrl("ArticleGroup", new { SeName = _urlRecordService.GetSeName(rag) })
+                            SeName = Url.RouteUrl("ArticleGroupPostSlug", new { SeName = _urlRecordService.GetSeName(rag) })
                         });
                     }
                 }
                 else
                 {
-                    listArticleGroup.Add(new ArticleGroupSimpleModel() { Id = 0, Name = _localizationService.GetResource("ArticleGroupPageTitle"), SeName = Url.RouteUrl("ArticleGroup") });
+                    listArticleGroup.Add(new ArticleGroupSimpleModel() { Id = 0, Name = _localizationService.GetResource("ArticleGroupPageTitle"), SeName = Url.RouteUrl("ArticlesHome") });
                 }
                 return listArticleGroup;
             });

@@ -169,7 +169,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
 
             if (urlRecordforArticle == null)
             {
-                return RedirectToAction("Index", "Blog");
+                return RedirectToRoute("ArticlesHome");
             }
 
             if (showDebugInfo)
@@ -177,7 +177,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
 
             if (!urlRecordforArticle.EntityName.Equals("ArticleGroup"))
             {
-                return RedirectToAction("Index", "Blog");
+                return RedirectToRoute("ArticlesHome");
             }
 
             //ensure that article group slug is the same as active slug for this id
@@ -198,7 +198,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
                     return RedirectToRoute("ArticleGroupPostSlug", new { SeName = activeSlug });
                 }
 
-                return RedirectToAction("Index", "Blog");
+                return RedirectToRoute("ArticlesHome");
             }
 
             return List(urlRecordforArticle.EntityId, command);
@@ -229,7 +229,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
             //'Admin area > Categories > Manage Category Products'
             if (articlegroupId != 0 && _permissionService.Authorize(StandardPermissionProvider.AccessAdminPanel) && _permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
             {
-                DisplayEditLink(Url.Action("Edit", "ArticleGroups", new { id = articlegroupId, area = "Admin" }));
+                DisplayEditLink(Url.Action("Edit", "ArticleGroup", new { id = articlegroupId, area = "Admin" }));
             }
 
             //prepare model
@@ -301,7 +301,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
 
             var article = _articleService.GetArticleById(articleId);
             if (article == null || article.Deleted )
-                return RedirectToRoute("ArticleGroupsAll");
+                return RedirectToRoute("ArticlesHome");
 
             //Published
             if (!article.Published && !_permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
@@ -316,7 +316,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
 
             if (_permissionService.Authorize(StandardPermissionProvider.AccessAdminPanel) && _permissionService.Authorize(ArticlePermissionProvider.AccessManageArticle))
             {
-                DisplayEditLink(Url.Action("Edit", "Articles", new { id = article.Id, area = "Admin" }));
+                DisplayEditLink(Url.Action("Edit", "ArticleAdmin", new { id = article.Id, area = "Admin" }));
             }
 
             var model = new ArticleDetailsModel();
@@ -433,7 +433,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
         {
             var result = new List<int>();
 
-            foreach (var category in articleGroups)
+            foreach (var category in articleGroups.Where(g => g.ParentGroupId == parentCategoryId))
             {
                 result.Add(category.Id);
                 result.AddRange(GetChildArticleGroupIds(category.Id, articleGroups));

@@ -190,7 +190,7 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
             var author = model.Author;
             if (string.IsNullOrWhiteSpace(author))
                 author = _storeContext.CurrentStore.Name;
-            var url = urlHelper.RouteUrl("Article", new { SeName = model.SeName }, _webHelper.IsCurrentConnectionSecured() ? "https" : "http");
+            var url = urlHelper.RouteUrl("ArticlePostSlug", new { SeName = model.SeName }, _webHelper.IsCurrentConnectionSecured() ? "https" : "http");
             sb.AppendLine(string.Format("\"author\": \"{0}\",", XClean(author, '"')));
             sb.AppendLine(string.Format("\"datePublished\": \"{0}\",", XClean(article.CreatedOnUtc.ToString("yyyy-MM-dd"), '"')));
             sb.AppendLine(string.Format("\"dateModified\": \"{0}\",", XClean(article.UpdatedOnUtc.ToString("yyyy-MM-dd"), '"')));

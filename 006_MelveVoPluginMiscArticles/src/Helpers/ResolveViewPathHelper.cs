@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Misc.Articles.Helpers
                     }
                 }
     
-                return p;
+                return "~/" + p;
             });
         }
 

@@ -82,7 +82,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                         (storeMap.Contains(p.Id))
                         select p;
 
-                query = query.GroupBy(a => a.Id).OrderBy(a => a.Key).Select(a => a.FirstOrDefault());
+                query = query.Distinct();
             }
 
             #endregion

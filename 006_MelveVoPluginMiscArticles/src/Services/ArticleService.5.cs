@@ -40,11 +40,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                         where !p.LimitedToStores || storeMap.Contains(p.Id)
                         select pp;
 
-                query = from pp in query
-                        group pp by pp.Id
-                        into ppGroup
-                        orderby ppGroup.Key
-                        select ppGroup.FirstOrDefault();
+                query = query.Distinct();
                 query = query.OrderBy(pr => pr.DisplayOrder);
             }
 

@@ -24,8 +24,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             {
                 var storeId = _storeContext.CurrentStore.Id;
                 var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("ArticleGroup", storeId);
-                var groupedQuery = query.Where(m => !m.LimitedToStores || storeMap.Contains(m.Id)).GroupBy(m => m.Id).OrderBy(m => m.Key);
-                query = groupedQuery.Select(m => m.FirstOrDefault());
+                query = query.Where(m => !m.LimitedToStores || storeMap.Contains(m.Id)).Distinct();
             }
 
             query = query.OrderBy(m => m.DisplayOrder);
@@ -145,8 +144,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 {
                     var storeId = _storeContext.CurrentStore.Id;
                     var storeMap = _storeMappingService.GetALLStoreMappingEntityIds("Article", storeId);
-                    var groupedQuery = query.Where(m => !m.LimitedToStores || storeMap.Contains(m.Id)).GroupBy(m => m.Id).OrderBy(m => m.Key);
-                    query = groupedQuery.Select(m => m.FirstOrDefault());
+                    query = query.Where(m => !m.LimitedToStores || storeMap.Contains(m.Id)).Distinct();
                 }
 
                 return query

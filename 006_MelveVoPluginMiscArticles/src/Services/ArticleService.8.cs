@@ -49,6 +49,9 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                 }
             }
 
+            if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
+                return RelatedProductsFromRepositories(articleId);
+
             var pArticleId = _dataProvider.GetParameter();
 
             pArticleId.ParameterName = "ArticleId";
@@ -130,6 +133,9 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
+
+                if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
+                    return ArticleReadFromRepositories(articleGroupId, pageIndex, pageSize, orderBy);
 
                 articles = _staticCacheManager.Get(key, () =>
                 {
@@ -245,6 +251,9 @@ namespace MelveVo.Plugin.Misc.Articles.Services
                     pageSize,
                     orderBy,
                     commaSeparatedAllowedCustomerRoleIds);
+
+                if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
+                    return HomePageArticlesFromRepositories(pageIndex, pageSize, orderBy);
 
                 articles = _staticCacheManager.Get(key, () =>
                 {

@@ -90,6 +90,8 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
             if (pageSize == int.MaxValue)
                 pageSize--;
+            if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
+                return SearchArticlesFromRepositories(articleGroupIds, keywords, searchDescriptions, searchLocalizedValue ? languageId : 0, orderBy, showHidden, pageIndex, pageSize);
             //prepare parameters
             var pCommaSeparatedArticleGroupIds = _dataProvider.GetParameter();
             pCommaSeparatedArticleGroupIds.ParameterName = "CommaSeparatedArticleGroupIds";

@@ -14,6 +14,8 @@ namespace Nop.Web.Infrastructure
                 endpoints.MapControllerRoute(entity, "{SeName}", new { controller = "Catalog", action = entity },
                     new { SeName = new SlugConstraint(entity) });
             endpoints.MapControllerRoute("ShoppingCart", "cart", new { controller = "ShoppingCart", action = "Cart" });
+            endpoints.MapDynamicControllerRoute<Nop.Web.Framework.Seo.GenericPathRouteTransformer>("{SeName}");
+            endpoints.MapGet("sitemap.xml", (Nop.Services.Seo.ISitemapGenerator sitemapGenerator) => Results.Content(sitemapGenerator.Generate(null), "text/xml"));
             endpoints.MapControllerRoute("CheckoutCompleted", "checkout/completed/{orderId:int}", new { controller = "Checkout", action = "Completed" });
             endpoints.MapControllerRoute("OrderDetails", "orderdetails/{orderId:int}", new { controller = "Order", action = "Details" });
             endpoints.MapGet("images/{pictureId:int}", (int pictureId, IRepository<Picture> pictures, IRepository<PictureBinary> binaries) =>

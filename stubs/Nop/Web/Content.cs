@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
 using Nop.Web.Framework.Models;
 
@@ -166,6 +167,31 @@ namespace Nop.Core.Html
             if (!allowHtml)
                 text = System.Net.WebUtility.HtmlEncode(text);
             return convertPlainTextToHtml ? text.Replace("\r\n", "<br />").Replace("\n", "<br />") : text;
+        }
+    }
+}
+
+namespace Nop.Web.Framework.Seo
+{
+    /// <summary>
+    /// The generic slug route: a slug of an entity the host has no page for raises CustomUrlRecordEntityNameRequestedEvent,
+    /// and the consumer that sets the controller and action gets the request.
+    /// </summary>
+    public class GenericPathRouteTransformer : Microsoft.AspNetCore.Mvc.Routing.DynamicRouteValueTransformer
+    {
+        private static readonly string[] _hostEntities = { "Product", "Category", "Manufacturer" };
+
+        public override ValueTask<RouteValueDictionary> TransformAsync(Microsoft.AspNetCore.Http.HttpContext httpContext, RouteValueDictionary values)
+        {
+            var slug = values["SeName"]?.ToString();
+            var urlRecord = string.IsNullOrEmpty(slug) ? null : httpContext.RequestServices.GetRequiredService<Nop.Core.Data.IRepository<Nop.Core.Domain.Seo.UrlRecord>>()
+                .Table.Where(u => u.Slug == slug).OrderByDescending(u => u.IsActive).ThenBy(u => u.Id).FirstOrDefault();
+            if (urlRecord == null || _hostEntities.Contains(urlRecord.EntityName))
+                return new ValueTask<RouteValueDictionary>((RouteValueDictionary)null);
+            var routeData = new RouteData(new RouteValueDictionary(values));
+            httpContext.RequestServices.GetRequiredService<Nop.Services.Events.IEventPublisher>()
+                .Publish(new CustomUrlRecordEntityNameRequestedEvent(routeData, urlRecord));
+            return new ValueTask<RouteValueDictionary>(routeData.Values.ContainsKey("controller") && routeData.Values.ContainsKey("action") ? routeData.Values : null);
         }
     }
 }

@@ -68,6 +68,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
 
             var services = builder.Services;
             services.AddHttpContextAccessor();
+            services.AddSingleton<Nop.Web.Framework.Seo.GenericPathRouteTransformer>();
             services.AddHttpClient();
             services.AddSingleton<Microsoft.AspNetCore.Mvc.Infrastructure.IActionContextAccessor, Microsoft.AspNetCore.Mvc.Infrastructure.ActionContextAccessor>();
             var mvc = services.AddControllersWithViews(options =>
@@ -127,7 +128,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(INewsService), typeof(NewsService)), (typeof(IBlogService), typeof(BlogService)),
                          (typeof(ICustomerActivityService), typeof(CustomerActivityService)), (typeof(ILogger), typeof(DefaultLogger)),
                          (typeof(IDbContext), typeof(NopObjectContext)), (typeof(IProductAttributeService), typeof(ProductAttributeService)),
-                         (typeof(ICacheManager), typeof(PerRequestCacheManager)),
+                         (typeof(ICacheManager), typeof(PerRequestCacheManager)), (typeof(ISitemapGenerator), typeof(SitemapGenerator)),
                          (typeof(Nop.Web.Factories.IProductModelFactory), typeof(Nop.Web.Factories.ProductModelFactory)),
                          (typeof(Nop.Web.Factories.ICommonModelFactory), typeof(Nop.Web.Factories.CommonModelFactory)),
                          (typeof(Nop.Services.Topics.ITopicService), typeof(Nop.Services.Topics.TopicService)),

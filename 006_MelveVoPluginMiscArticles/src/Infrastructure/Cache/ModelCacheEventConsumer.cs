@@ -14,7 +14,7 @@ namespace MelveVo.Plugin.Misc.Articles.Infrastructure.Cache
         /// {0} : view path
         /// {1} : theme
         /// </remarks>
-        public const string THEMES_PATH = "MelveVo.Themes_Path-{0}-{1}";
+        public const string THEMES_PATH = "MelveVo.Articles.Themes_Path-{0}-{1}";
         /// <summary>
         /// Key for article template model
         /// </summary>
