@@ -1,7 +1,9 @@
 using MelveVo.Plugin.Misc.StickerManager.Domain;
 using Microsoft.Data.Sqlite;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Discounts;
 using Nop.Core.Domain.Localization;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Plugins.Tests
 {
@@ -105,6 +107,189 @@ namespace Plugins.Tests
             Assert.Single(home.Split("zendatra_stbl_topleft")[1..]);
             Assert.Contains("SALE", await _host.GetAsync("/notebook-14"));
             Assert.DoesNotContain("SALE", await _host.GetAsync("/summer-novel"));
+        }
+
+        private StickerRecord Sticker(string systemName) => _host.All<StickerRecord>().Single(s => s.SystemName == systemName);
+
+        private async Task MapProductAsync(StickerRecord sticker, params int[] productIds)
+        {
+            var form = new List<KeyValuePair<string, string>> { new("stickerId", sticker.Id.ToString()), new("save", "") };
+            form.AddRange(productIds.Select(id => new KeyValuePair<string, string>("SelectedProductIds", id.ToString())));
+            (await _host.CreateClient().PostAsync(Admin + "ProductAddPopup", new FormUrlEncodedContent(form))).EnsureSuccessStatusCode();
+        }
+
+        [Fact]
+        public async Task SampleDataDebugLogAndTrialWarning()
+        {
+            var page = await _host.GetAsync("/Admin/StickerManagerSettings/CreateSampleData");
+            Assert.Contains("<h1>Sticker manager</h1>", page);
+            var samples = _host.All<StickerRecord>();
+            Assert.Equal(new[] { "sticker_custom", "sticker_discount", "sticker_new", "sticker_sale" }, samples.Select(s => s.SystemName).OrderBy(n => n));
+            Assert.All(samples, s => Assert.True(s.PictureId > 0));
+            Assert.NotEmpty(_host.All<StickerProduct>());
+
+            Assert.Contains("Sticker manager runs unregistered", await _host.GetAsync("/Admin/Common/Warnings"));
+
+            await _host.PostAsync("/Admin/StickerManagerSettings/Configure", new Dictionary<string, string>
+            {
+                ["Enabled"] = "true", ["TopMenuWidgetZone"] = "header_menu_before", ["PageSize"] = "4", ["PageSizeOptions"] = "4", ["showDebugInfo"] = "true"
+            });
+            await _host.GetAsync("/");
+            Assert.Contains("PrepareStickerBlockModelAsync", await _host.GetAsync("/Admin/StickerManagerSettings/GetLogFile"));
+            await _host.GetAsync("/Admin/StickerManagerSettings/ClearLogFile");
+            Assert.DoesNotContain("PrepareStickerBlockModelAsync", await _host.GetAsync("/Admin/StickerManagerSettings/GetLogFile"));
+        }
+
+        [Fact]
+        public async Task CategoriesConditionsAndGalleryOfASticker()
+        {
+            await CreateStickerAsync("mapped", ("TextMessage", "MAPPED"));
+            var sticker = Sticker("mapped");
+            var books = _host.All<Category>().Single(c => c.Name == "Books");
+            await _host.PostAsync(Admin + "CategoryInsert", new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["CategoryId"] = books.Id.ToString(), ["Published"] = "true" });
+            var categories = await _host.PostAsync(Admin + "CategoryList", new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" });
+            Assert.Contains("\"category\":\"Books\"", categories);
+            Assert.Contains("MAPPED", await _host.GetAsync("/summer-novel"));
+            Assert.DoesNotContain("MAPPED", await _host.GetAsync("/notebook-14"));
+
+            var properties = await _host.PostAsync(Admin + "GetConditionProperties", new Dictionary<string, string> { ["conditionTypeId"] = "1" });
+            Assert.Contains("{\"id\":3,\"name\":\"Price\"}", properties);
+            var operators = await _host.PostAsync(Admin + "GetConditionOperators", new Dictionary<string, string> { ["conditionTypeId"] = "1", ["conditionPropertyId"] = "6" });
+            var table = System.Text.Json.JsonDocument.Parse(operators).RootElement.GetProperty("tableView").GetString();
+            Assert.Contains("<option value=\"1\">true</option>", table);
+
+            Assert.Contains("name=\"SticketId\"", await _host.GetAsync($"{Admin}ConditionEditPopup?stickerConditionId=0&stickerId={sticker.Id}"));
+            await _host.PostAsync(Admin + "ConditionEditPopup", new Dictionary<string, string>
+            {
+                ["SticketId"] = sticker.Id.ToString(), ["Id"] = "0", ["ConditionGroupId"] = "1", ["ConditionTypeId"] = "1",
+                ["ConditionPropertyId"] = "3", ["ConditionOperatorId"] = "3", ["ConditionValueId"] = "100", ["save"] = ""
+            });
+            Assert.Contains("\"conditionOperator\":\"is greater than\"", await _host.PostAsync(Admin + "ConditionList",
+                new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" }));
+            Assert.DoesNotContain("MAPPED", await _host.GetAsync("/summer-novel"));
+
+            var gallery = await _host.PostAsync(Admin + "PictureGaleryList", new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" });
+            Assert.Contains("sticker_hot.png", gallery);
+            await _host.GetAsync($"{Admin}AddPictureFromGalery?stickerId={sticker.Id}&pictureFileName=sticker_hot.png");
+            Assert.True(Sticker("mapped").PictureId > 0);
+        }
+
+        [Fact]
+        public async Task StickersTabOfTheAdminProductPage()
+        {
+            await CreateStickerAsync("tabbed");
+            var notebook = _host.All<Product>().Single(p => p.Name == "Notebook 14");
+            Assert.Contains("id=\"product-stickers-formcontent\"", await _host.GetAsync($"{Admin}AdminTabStripContent?entitygroup=Product&entityid={notebook.Id}"));
+            Assert.Contains("name=\"SelectedStickerIds\"", await _host.GetAsync($"{Admin}StickerAddPopup?entitygroup=Product&entityid={notebook.Id}"));
+
+            await _host.PostAsync(Admin + "StickerAddPopup", new Dictionary<string, string>
+            {
+                ["EntityGroup"] = "Product", ["EntityId"] = notebook.Id.ToString(), ["SelectedStickerIds"] = Sticker("tabbed").Id.ToString(), ["save"] = ""
+            });
+            var list = await _host.PostAsync(Admin + "AdminTabStripContentList", new Dictionary<string, string>
+            {
+                ["EntityGroup"] = "Product", ["EntityId"] = notebook.Id.ToString(), ["Start"] = "0", ["Length"] = "15"
+            });
+            Assert.Contains("\"systemName\":\"tabbed\"", list);
+        }
+
+        [Fact]
+        public async Task TopMenuVirtualCategoryAndCarousel()
+        {
+            await CreateStickerAsync("hot", ("IncludeInTopMenu", "true"), ("TopMenuName", "Hot deals"));
+            var notebook = _host.All<Product>().Single(p => p.Name == "Notebook 14");
+            await MapProductAsync(Sticker("hot"), notebook.Id);
+
+            Assert.Contains("<a href=\"/stickers/virtualcategory/hot\">Hot deals</a>", await _host.GetAsync("/"));
+            var category = await _host.GetAsync("/stickers/virtualcategory/hot");
+            Assert.Contains("<h1>hot</h1>", category);
+            Assert.Contains("Notebook 14", category);
+            Assert.DoesNotContain("Summer Novel", category);
+            Assert.Contains("Notebook 14", await _host.GetAsync($"/StickerManager/GetCategoryProducts?stickerRecordId={Sticker("hot").Id}&pagenumber=1"));
+            Assert.Contains("Notebook 14", await _host.GetAsync("/StickerManager/Content_JCarouse?systemName=hot"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, (await _host.CreateClient().GetAsync("/stickers/virtualcategory/none")).StatusCode);
+        }
+
+        [Fact]
+        public async Task DiscountChangesReachTheStickersAndEditsClearTheCache()
+        {
+            _host.Insert(new Discount { Name = "Summer", DiscountType = DiscountType.AssignedToSkus, UsePercentage = true, DiscountPercentage = 10 });
+            var discount = _host.All<Discount>().Single();
+            var novel = _host.All<Product>().Single(p => p.Name == "Summer Novel");
+            _host.Insert(new DiscountProductMapping { DiscountId = discount.Id, EntityId = novel.Id });
+            _host.Use(s =>
+            {
+                novel.HasDiscountsApplied = true;
+                return s.GetRequiredService<Nop.Data.IRepository<Product>>().UpdateAsync(novel);
+            }).GetAwaiter().GetResult();
+            await CreateStickerAsync("summer", ("DiscountId", discount.Id.ToString()), ("TextMessage", "SUMMER %discount%"));
+            Assert.Contains("SUMMER -10%", await _host.GetAsync("/summer-novel"));
+            Assert.DoesNotContain("SUMMER", await _host.GetAsync("/notebook-14"));
+
+            var end = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            _host.Use(s =>
+            {
+                var repository = s.GetRequiredService<Nop.Data.IRepository<Discount>>();
+                discount.EndDateUtc = end;
+                repository.UpdateAsync(discount).GetAwaiter().GetResult();
+                Assert.Equal(end, Sticker("summer").DatenEndUtc);
+                repository.DeleteAsync(discount).GetAwaiter().GetResult();
+                return 0;
+            });
+            var sticker = Sticker("summer");
+            Assert.False(sticker.Published);
+            Assert.Equal(0, sticker.DiscountId);
+            Assert.DoesNotContain("SUMMER", await _host.GetAsync("/summer-novel"));
+        }
+
+        [Fact]
+        public async Task DateWindowHidesStickersOutsideIt()
+        {
+            await CreateStickerAsync("later", ("TextMessage", "LATER"), ("DatenStartUtc", DateTime.UtcNow.AddDays(2).ToString("yyyy-MM-ddTHH:mm")));
+            await CreateStickerAsync("over", ("TextMessage", "OVER"), ("DatenEndUtc", DateTime.UtcNow.AddDays(-2).ToString("yyyy-MM-ddTHH:mm")));
+            await CreateStickerAsync("now", ("TextMessage", "NOW"), ("DatenEndUtc", DateTime.UtcNow.AddDays(2).ToString("yyyy-MM-ddTHH:mm")));
+            var page = await _host.GetAsync("/notebook-14");
+            Assert.DoesNotContain("LATER", page);
+            Assert.DoesNotContain("OVER", page);
+            Assert.Contains("NOW", page);
+        }
+
+        [Fact]
+        public async Task AtMostSixProductsPerStickerUnregistered()
+        {
+            await CreateStickerAsync("many");
+            var ids = new List<int>();
+            for (var i = 0; i < 7; i++)
+            {
+                var product = new Product { Name = "Extra " + i, Price = 10, Published = true };
+                _host.Insert(product);
+                ids.Add(product.Id);
+            }
+            await MapProductAsync(Sticker("many"), ids.ToArray());
+            Assert.Equal(6, _host.All<StickerProduct>().Count);
+        }
+
+        [Fact]
+        public async Task UpdateFrom300RecomputesTheMappingFlags()
+        {
+            await CreateStickerAsync("old");
+            _host.Use(s =>
+            {
+                var sticker = Sticker("old");
+                sticker.HasProducts = true;
+                s.GetRequiredService<Nop.Data.IRepository<StickerRecord>>().UpdateAsync(sticker).GetAwaiter().GetResult();
+                var settings = s.GetRequiredService<MelveVo.Plugin.Misc.StickerManager.StickerManagerSettings>();
+                settings.Version = 300;
+                s.GetRequiredService<Nop.Services.Configuration.ISettingService>().SaveSetting(settings, x => x.Version);
+                return 0;
+            });
+            var installed = _host.DataFile + ".plugins.json";
+            File.WriteAllText(installed, File.ReadAllText(installed).Replace("\"Misc.StickerManager\":\"3.03\"", "\"Misc.StickerManager\":\"3.00\""));
+            _host.Dispose();
+
+            using var restarted = new ShopHost(_host.DataFile);
+            Assert.Equal("303", restarted.Setting("stickermanagersettings.version"));
+            Assert.False(restarted.All<StickerRecord>().Single().HasProducts);
         }
 
         [Fact]

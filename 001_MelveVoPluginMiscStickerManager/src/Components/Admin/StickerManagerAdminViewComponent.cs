@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Components.Admin
 
         private string GetViewPath(string viewName)
         {
-            return PluginLog.Folder + "/Areas/Admin/Views/" + viewName + ".cshtml";
+            return PluginLog.Folder + "Areas/Admin/Views/" + viewName + ".cshtml";
         }
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData = null)

@@ -165,7 +165,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Areas.Admin.Factories
         productPageId = searchModel.EntityId;
       if (categoryId == 0 && manufacturerId == 0 && productPageId == 0)
         return new StickerListModel();
-      IPagedList<StickerRecord> stickers = await this._stickerService.GetAllStickerRecordsAsync(categoryId, manufacturerId, productPageId, 0, searchModel.Page - 1, searchModel.PageSize, true);
+      IPagedList<StickerRecord> stickers = await this._stickerService.GetAllStickerRecordsAsync(productPageId, categoryId, manufacturerId, 0, searchModel.Page - 1, searchModel.PageSize, true);
       return await ModelExtensions.PrepareToGridAsync<StickerListModel, StickerRecordModel, StickerRecord>(new StickerListModel(), (BaseSearchModel) searchModel, stickers, (Func<IAsyncEnumerable<StickerRecordModel>>) (() => stickers.SelectAwait<StickerRecord, StickerRecordModel>((Func<StickerRecord, ValueTask<StickerRecordModel>>) (async x =>
       {
         StickerRecordModel stickerModel = x.ToModel<StickerRecordModel>();
@@ -541,14 +541,14 @@ namespace MelveVo.Plugin.Misc.StickerManager.Areas.Admin.Factories
             model.AvailableConditionValues.Add(new SelectListItem()
             {
               Text = "true",
-              Value = "True",
-              Selected = model.ConditionOperatorId == 0
+              Value = "1",
+              Selected = model.ConditionValueId == 1
             });
             model.AvailableConditionValues.Add(new SelectListItem()
             {
               Text = "false",
-              Value = "False",
-              Selected = 1 == model.ConditionOperatorId
+              Value = "0",
+              Selected = model.ConditionValueId == 0
             });
             model.ConditionValueComboBox = true;
             break;
