@@ -1,8 +1,11 @@
+using System.Text.Json;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Seo;
+using Nop.Core.Domain.Stores;
 
 namespace Plugins.Tests
 {
@@ -13,10 +16,19 @@ namespace Plugins.Tests
 
         public void Dispose() => _host.Dispose();
 
-        private T Service<T>() where T : notnull => _host.Use(s => s.GetRequiredService<T>());
+        private string SeName(Article article) => _host.Use(s => s.GetRequiredService<Nop.Services.Seo.IUrlRecordService>().GetSeName(article));
 
         private List<TEntity> Rows<TEntity>() where TEntity : Nop.Core.BaseEntity =>
             _host.Use(s => s.GetRequiredService<Nop.Core.Data.IRepository<TEntity>>().Table.ToList());
+
+        private Task<string> PostAsync(string url, params (string Key, string Value)[] form) =>
+            _host.PostAsync(url, form.ToDictionary(f => f.Key, f => f.Value));
+
+        private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
+
+        private Task<string> CreateArticleAsync(string title, params (string Key, string Value)[] values) =>
+            PostAsync("/Admin/ArticleAdmin/Create", new[] { ("Title", title), ("Body", "Text of " + title), ("Published", "true"), ("DateUtc", "2026-01-02"), ("save", "") }
+                .Concat(values).ToArray());
 
         [Fact]
         public async Task InstallCreatesTablesSettingsResourcesTemplatesAndUninstallDropsThem()
@@ -31,8 +43,216 @@ namespace Plugins.Tests
 
             Assert.Null(_host.Setting("articlessettings.version"));
             Assert.DoesNotContain("MelveVo-Articles", _host.Setting("widgetsettings.activewidgetsystemnames") ?? "");
-            Assert.Empty(Rows<MessageTemplate>().Where(t => t.Name == "Articles.ArticleCommentStoreOwnerNotification"));
+            Assert.DoesNotContain(Rows<MessageTemplate>(), t => t.Name == "Articles.ArticleCommentStoreOwnerNotification");
             Assert.ThrowsAny<Exception>(() => Rows<Article>());
+        }
+
+        [Fact]
+        public async Task SettingsPageShowsTheTrialAndSavesPerStoreOverrides()
+        {
+            var page = await _host.GetAsync("/Admin/ArticlesSettings/Configure");
+            Assert.Contains("name=\"PageSize\"", page);
+            Assert.Contains("The plugin is not registered", page);
+
+            _host.Insert(new Store { Name = "Second store", Url = "http://second/", DisplayOrder = 2 });
+            var second = _host.All<Store>().Single(s => s.Name == "Second store");
+            var client = _host.CreateClient();
+            await _host.PostAsync("/Admin/Setting/ChangeStoreScopeConfiguration", new Dictionary<string, string> { ["storeId"] = second.Id.ToString() }, client);
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string>
+            {
+                ["Enabled"] = "true", ["PageSize"] = "7", ["PageSize_OverrideForStore"] = "true", ["NumberOfTags"] = "9"
+            }, client);
+
+            Assert.Equal("7", _host.Setting("articlessettings.pagesize", second.Id));
+            Assert.Equal("10", _host.Setting("articlessettings.pagesize"));
+            Assert.Null(_host.Setting("articlessettings.numberoftags", second.Id));
+        }
+
+        [Fact]
+        public async Task SampleDataCreatesNestedGroupsAndArticlesWithSlugs()
+        {
+            await _host.GetAsync("/Admin/ArticlesSettings/CreateSampleData");
+
+            var groups = Rows<ArticleGroup>();
+            Assert.Equal(11, groups.Count);
+            Assert.Contains(groups, g => g.ParentGroupId > 0);
+            Assert.Equal(3, Rows<Article>().Count);
+            Assert.All(Rows<Article>(), a => Assert.Contains(_host.All<UrlRecord>(), u => u.EntityName == "Article" && u.EntityId == a.Id));
+            var list = Json(await PostAsync("/Admin/ArticleAdmin/List", ("Page", "1"), ("PageSize", "10")));
+            Assert.Equal(3, list.GetProperty("total").GetInt32());
+        }
+
+        [Fact]
+        public async Task ArticlesAreCreatedEditedAndDeletedWithSlugAndLocales()
+        {
+            Assert.Contains("name=\"Title\"", await _host.GetAsync("/Admin/ArticleAdmin/Create"));
+            await CreateArticleAsync("First news", ("SeName", "first-news"), ("Locales[0].LanguageId", "1"), ("Locales[0].Title", "Erste"));
+            var article = Assert.Single(Rows<Article>());
+            Assert.Equal("first-news", SeName(article));
+            Assert.Contains(_host.All<LocalizedProperty>(), p => p.LocaleKeyGroup == "Article" && p.LocaleKey == "Title" && p.LocaleValue == "Erste");
+
+            Assert.Contains("First news", await _host.GetAsync($"/Admin/ArticleAdmin/Edit/{article.Id}"));
+            await PostAsync("/Admin/ArticleAdmin/Edit", ("Id", article.Id.ToString()), ("Title", "Renamed"), ("Body", "b"), ("DateUtc", "2026-01-02"),
+                ("SeName", "renamed"), ("save", ""));
+            Assert.Equal("Renamed", Assert.Single(Rows<Article>()).Title);
+            Assert.Equal("renamed", SeName(Rows<Article>()[0]));
+
+            await PostAsync($"/Admin/ArticleAdmin/Delete/{article.Id}");
+            Assert.Empty(Rows<Article>());
+        }
+
+        [Fact]
+        public async Task AnEmptyTitleIsRefusedAndTheTrialStopsAt25Articles()
+        {
+            var refused = await CreateArticleAsync("");
+            Assert.Contains("validation-summary-errors", refused);
+            Assert.Empty(Rows<Article>());
+
+            for (var i = 0; i < 25; i++)
+                _host.Use(s => { s.GetRequiredService<IArticleService>().InsertArticle(new Article { Title = $"A{i}", Body = "b", Published = true, DateUtc = DateTime.UtcNow }); return 0; });
+            var page = await CreateArticleAsync("Twenty-sixth");
+            Assert.Contains("The trial version allows at most 25 articles.", page);
+            Assert.Equal(25, Rows<Article>().Count);
+        }
+
+        private static string Token(string html) =>
+            System.Text.RegularExpressions.Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+        [Fact]
+        public async Task GroupsAreCreatedEditedWithTheirArticlesAndDeleted()
+        {
+            Assert.Contains("name=\"Name\"", await _host.GetAsync("/Admin/ArticleGroup/Create"));
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "News"), ("Published", "true"), ("SeName", "news"), ("save", ""));
+            var root = Assert.Single(Rows<ArticleGroup>());
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Sport"), ("ParentGroupId", root.Id.ToString()), ("Published", "true"), ("save", ""));
+            var child = Rows<ArticleGroup>().Single(g => g.Name == "Sport");
+            Assert.Equal(root.Id, child.ParentGroupId);
+
+            var list = Json(await PostAsync("/Admin/ArticleGroup/List", ("Page", "1"), ("PageSize", "10")));
+            Assert.Contains(list.GetProperty("data").EnumerateArray(), g => g.GetProperty("breadcrumb").GetString() == "News/Sport");
+
+            var client = _host.CreateClient();
+            var edit = await _host.GetAsync($"/Admin/ArticleGroup/Edit/{child.Id}", client);
+            await _host.PostAsync("/Admin/ArticleGroup/Edit", new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = Token(edit), ["Id"] = child.Id.ToString(), ["Name"] = "Football", ["ParentGroupId"] = root.Id.ToString(),
+                ["Published"] = "true", ["save"] = ""
+            }, client);
+            Assert.Equal("Football", Rows<ArticleGroup>().Single(g => g.Id == child.Id).Name);
+
+            await CreateArticleAsync("Match report");
+            var article = Assert.Single(Rows<Article>());
+            Assert.Contains("value=\"" + child.Id + "\"", await _host.GetAsync($"/Admin/ArticleGroup/ArticleAddPopup?groupId={child.Id}"));
+            await PostAsync("/Admin/ArticleGroup/ArticleAddPopup", ("GroupId", child.Id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
+            var articles = Json(await PostAsync("/Admin/ArticleGroup/ArticleList", ("Page", "1"), ("PageSize", "10"), ("articlegroupId", child.Id.ToString())));
+            Assert.Equal("Match report", Assert.Single(articles.GetProperty("data").EnumerateArray()).GetProperty("articleTitle").GetString());
+
+            await PostAsync($"/Admin/ArticleGroup/Delete/{child.Id}");
+            Assert.DoesNotContain(Rows<ArticleGroup>(), g => g.Id == child.Id && !g.Deleted);
+        }
+
+        [Fact]
+        public async Task TemplatesAreListedAddedUpdatedAndDeleted()
+        {
+            Assert.Contains("article-templates", await _host.GetAsync("/Admin/ArticleTemplate/ArticleTemplates"));
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateAdd", ("Name", "Wide"), ("ViewPath", "WidePage"), ("DisplayOrder", "2"));
+            var list = Json(await PostAsync("/Admin/ArticleTemplate/ArticleTemplates", ("Start", "0"), ("Length", "15")));
+            Assert.Equal(2, list.GetProperty("recordsTotal").GetInt32());
+            var wide = Rows<ArticleTemplate>().Single(t => t.Name == "Wide");
+
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateUpdate", ("Id", wide.Id.ToString()), ("Name", "Wider"), ("ViewPath", "WidePage"), ("DisplayOrder", "3"));
+            Assert.Equal("Wider", Rows<ArticleTemplate>().Single(t => t.Id == wide.Id).Name);
+            Assert.Contains("error", await PostAsync("/Admin/ArticleTemplate/ArticleTemplateAdd", ("Name", ""), ("ViewPath", "")));
+
+            await PostAsync("/Admin/ArticleTemplate/ArticleTemplateDelete", ("id", wide.Id.ToString()));
+            Assert.Single(Rows<ArticleTemplate>());
+        }
+
+        [Fact]
+        public async Task CommentsAreListedPageByPageFilteredAndDeletedWithTheCountKept()
+        {
+            await CreateArticleAsync("First");
+            await CreateArticleAsync("Second");
+            var (first, second) = (Rows<Article>().Single(a => a.Title == "First"), Rows<Article>().Single(a => a.Title == "Second"));
+            var customerId = _host.All<Nop.Core.Domain.Customers.Customer>()[0].Id;
+            _host.Use(s =>
+            {
+                var comments = s.GetRequiredService<Nop.Core.Data.IRepository<ArticleComment>>();
+                foreach (var (article, text) in new[] { (first, "one"), (first, "two"), (second, "three") })
+                    comments.Insert(new ArticleComment { ArticleId = article.Id, CustomerId = customerId, CommentText = text, CreatedOnUtc = DateTime.UtcNow });
+                return 0;
+            });
+            Assert.Contains("id=\"comments\"", await _host.GetAsync("/Admin/ArticleAdmin/Comments"));
+
+            var page2 = Json(await PostAsync("/Admin/ArticleAdmin/Comments", ("Page", "2"), ("PageSize", "2")));
+            Assert.Equal(3, page2.GetProperty("total").GetInt32());
+            Assert.Single(page2.GetProperty("data").EnumerateArray());
+            var ofFirst = Json(await PostAsync("/Admin/ArticleAdmin/Comments", ("Page", "1"), ("PageSize", "10"), ("filterByArticleId", first.Id.ToString())));
+            Assert.Equal(new[] { "one", "two" }, ofFirst.GetProperty("data").EnumerateArray().Select(c => c.GetProperty("comment").GetString()));
+
+            var ids = Rows<ArticleComment>().Where(c => c.ArticleId == first.Id).Select(c => c.Id).ToList();
+            await PostAsync("/Admin/ArticleAdmin/CommentDelete", ("id", ids[0].ToString()));
+            Assert.Equal(1, Rows<Article>().Single(a => a.Id == first.Id).CommentCount);
+            await PostAsync("/Admin/ArticleAdmin/DeleteSelectedComments", ("selectedIds", ids[1].ToString()));
+            Assert.Equal(0, Rows<Article>().Single(a => a.Id == first.Id).CommentCount);
+            Assert.Single(Rows<ArticleComment>());
+        }
+
+        [Fact]
+        public async Task EntityTabsListAddAndRemoveTheArticlesOfAProductAndAManufacturer()
+        {
+            await CreateArticleAsync("Review");
+            var article = Assert.Single(Rows<Article>());
+            var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
+            var manufacturer = _host.All<Nop.Core.Domain.Catalog.Manufacturer>()[0];
+
+            async Task<string[]> TitlesAsync(string group, int id) =>
+                Json(await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentList", ("Page", "1"), ("PageSize", "10"), ("entitygroup", group), ("entityid", id.ToString())))
+                    .GetProperty("data").EnumerateArray().Select(a => a.GetProperty("title").GetString()).ToArray();
+            foreach (var (group, id) in new[] { ("p.productid", product.Id), ("p.manufacturerid", manufacturer.Id) })
+            {
+                Assert.Contains($"value=\"{group}\"", await _host.GetAsync($"/Admin/ArticleAdmin/ArticleAddPopup?entitygroup={group}&entityid={id}"));
+                await PostAsync("/Admin/ArticleAdmin/ArticleAddPopup", ("EntityGroup", group), ("EntityId", id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
+                Assert.Equal(new[] { "Review" }, await TitlesAsync(group, id));
+            }
+            Assert.Empty(await TitlesAsync("c.categoryid", _host.All<Nop.Core.Domain.Catalog.Category>()[0].Id));
+
+            await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentDelete", ("id", article.Id.ToString()), ("entitygroup", "p.productid"), ("entityid", product.Id.ToString()));
+            Assert.Empty(await TitlesAsync("p.productid", product.Id));
+            Assert.Single(Rows<ArticleManufacturer>());
+        }
+
+        [Fact]
+        public async Task AnArticlesProductsCategoriesManufacturersAndGroupsAreEditedInItsGrids()
+        {
+            await CreateArticleAsync("Guide");
+            var article = Assert.Single(Rows<Article>());
+            var id = article.Id.ToString();
+            var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
+            Assert.Contains("id=\"search-products\"", await _host.GetAsync($"/Admin/ArticleAdmin/ProductAddPopup?articleid={id}"));
+            var found = Json(await PostAsync("/Admin/ArticleAdmin/ProductAddPopupList", ("Page", "1"), ("PageSize", "10"), ("SearchProductName", product.Name)));
+            Assert.Equal(product.Id, Assert.Single(found.GetProperty("data").EnumerateArray()).GetProperty("id").GetInt32());
+            await PostAsync("/Admin/ArticleAdmin/ProductAddPopup", ("ArticleId", id), ("SelectedProductIds", product.Id.ToString()), ("save", ""));
+            var mapping = Assert.Single(Rows<ArticleProduct>());
+            await PostAsync("/Admin/ArticleAdmin/ProductUpdate", ("Id", mapping.Id.ToString()), ("DisplayOrder1", "5"));
+            var products = Json(await PostAsync("/Admin/ArticleAdmin/ProductList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal(5, Assert.Single(products.GetProperty("data").EnumerateArray()).GetProperty("displayOrder1").GetInt32());
+            await PostAsync("/Admin/ArticleAdmin/ProductDelete", ("id", mapping.Id.ToString()));
+            Assert.Empty(Rows<ArticleProduct>());
+
+            var category = _host.All<Nop.Core.Domain.Catalog.Category>()[0];
+            await PostAsync("/Admin/ArticleAdmin/ArticleCategoryInsert", ("ArticleId", id), ("CategoryId", category.Id.ToString()), ("DisplayOrder2", "1"));
+            var categories = Json(await PostAsync("/Admin/ArticleAdmin/ArticleCategoryList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal(category.Name, Assert.Single(categories.GetProperty("data").EnumerateArray()).GetProperty("category").GetString());
+            var manufacturer = _host.All<Nop.Core.Domain.Catalog.Manufacturer>()[0];
+            await PostAsync("/Admin/ArticleAdmin/ArticleManufacturerInsert", ("ArticleId", id), ("ManufacturerId", manufacturer.Id.ToString()));
+            Assert.Equal(manufacturer.Id, Assert.Single(Rows<ArticleManufacturer>()).ManufacturerId);
+
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Guides"), ("Published", "true"), ("save", ""));
+            var group = Assert.Single(Rows<ArticleGroup>());
+            await PostAsync("/Admin/ArticleAdmin/ArticleGroupInsert", ("ArticleId", id), ("GroupId", group.Id.ToString()));
+            var groups = Json(await PostAsync("/Admin/ArticleAdmin/ArticleGroupList", ("Page", "1"), ("PageSize", "10"), ("articleId", id)));
+            Assert.Equal("Guides", Assert.Single(groups.GetProperty("data").EnumerateArray()).GetProperty("group").GetString());
         }
     }
 }
