@@ -35,7 +35,7 @@ namespace MelveVo.Plugin.Misc.Articles
     {
         #region Constants
 
-        private const string WIDGET_ZONES_CACHE_KEY = "MelveVo.Articles.Widget.storeid-{0}";
+        private const string WIDGET_ZONES_CACHE_KEY = "MelveVo.Articles.ArticleRead.Widget.storeid-{0}";
 
         #endregion
 
@@ -96,7 +96,7 @@ namespace MelveVo.Plugin.Misc.Articles
                 res.Add("footer");
                 if (_articlesSettings.ShowArticleOnHomePage)
                 {
-                    res.Add("body_start_html_tag_after");
+                    res.Add("body_start_html_tag_before");
                 }
                 if (_articlesSettings.ShowHeaderRssUrl)
                 {

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using MelveVo.Plugin.Misc.Articles;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -361,6 +362,51 @@ namespace Plugins.Tests
             Assert.Contains("/first-news</loc>", sitemap);
             Assert.DoesNotContain("/second-news</loc>", sitemap);
             Assert.Contains("/notebook-14</loc>", sitemap);
+        }
+
+        [Fact]
+        public async Task WidgetsShowHomePageArticlesNewslineNavigationAndRelatedArticlesAndProducts()
+        {
+            await PublicCatalogAsync();
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string>
+            {
+                ["Enabled"] = "true", ["ShowArticleOnHomePage"] = "true", ["HomePageArticlesPerPage"] = "1", ["EnablePagerOfArticlesOnHomePage"] = "true",
+                ["Newsline_Enable"] = "true", ["Newsline_WidgetZone"] = "home_page_top", ["Newsline_PageSize"] = "4", ["ProductPageArticlesPerPage"] = "4",
+                ["ArticlePageProductsPerPage"] = "4", ["ShowArticleGroupArticleNumber"] = "true"
+            });
+            var product = _host.All<Nop.Core.Domain.Catalog.Product>().Single(p => p.Name == "Notebook 14");
+            var first = Rows<Article>().Single(a => a.Title == "First news");
+            await PostAsync("/Admin/ArticleAdmin/ProductAddPopup", ("ArticleId", first.Id.ToString()), ("SelectedProductIds", product.Id.ToString()), ("save", ""));
+
+            var home = await _host.GetAsync("/");
+            Assert.Contains("home-page-articles", home);
+            Assert.Contains("class=\"newsline\"", home);
+            var more = Json(await PostAsync("/ArticleRead/HomePage_Ajax", ("pagenomer", "1")));
+            Assert.Contains("/first-news", more.GetProperty("htmlmessage").GetString());
+
+            Assert.Contains("href=\"/first-news\"", await _host.GetAsync("/notebook-14"));
+            var article = await _host.GetAsync("/first-news");
+            Assert.Contains("href=\"/notebook-14\"", article);
+            var navigation = await _host.GetAsync("/news");
+            Assert.Contains("href=\"/sport\"", navigation);
+        }
+
+        [Fact]
+        public void TheStartupTaskUpgradesAnOlderVersionOnTheNextStart()
+        {
+            _host.Use(s =>
+            {
+                var settings = s.GetRequiredService<Nop.Services.Configuration.ISettingService>();
+                var articles = settings.LoadSetting<ArticlesSettings>(0);
+                articles.Version = 205;
+                settings.SaveSetting(articles);
+                return 0;
+            });
+            _host.Dispose();
+
+            using var restarted = new ShopHost(_host.DataFile);
+            Assert.Equal("302", restarted.Setting("articlessettings.version"));
+            Assert.Empty(restarted.Use(s => s.GetRequiredService<Nop.Core.Data.IRepository<Article>>().Table.ToList()));
         }
     }
 }

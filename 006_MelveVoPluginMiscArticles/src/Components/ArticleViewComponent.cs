@@ -234,7 +234,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
                 DebugLog(string.Format("widgetZone==\"{0}\"", widgetZone));
             }
 
-            if (widgetZone == "header_links_after")
+            if (widgetZone == "head_html_tag")
             {
                 return HeaderRssLinks();
             }
