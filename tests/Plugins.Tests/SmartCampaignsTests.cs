@@ -97,7 +97,7 @@ namespace Plugins.Tests
         }
 
         private Task<string> GridAsync(string controller, params (string Key, string Value)[] filters) =>
-            _host.PostAsync(controller + "/List", Form([("Page", "1"), ("PageSize", "50"), .. filters]));
+            _host.PostAsync(controller.EndsWith("EmailLog") ? controller : controller + "/List", Form([("Start", "0"), ("Length", "50"), .. filters]));
 
         [Fact]
         public async Task UnsubscribersAreListedFilteredEditedImportedExportedAndCleared()
@@ -275,6 +275,123 @@ namespace Plugins.Tests
             Assert.Contains(_host.All<Nop.Core.Domain.Common.GenericAttribute>(), a => a.KeyGroup == nameof(SmartCampaign) && a.EntityId == campaign.Id && a.Key == "SmartCampaign.DateOfLastRun");
             Assert.DoesNotContain(_host.All<SmartCampaignReport>(), r => r.FullMessage == "old");
             Assert.Contains(_host.All<SmartCampaignReport>(), r => r.FullMessage.Contains("Trial version"));
+        }
+    
+        private const string Campaigns = "/Admin/SmartCampaign";
+
+        private static (string, string)[] CampaignForm(string name, string subject, SmartCampaignType type = SmartCampaignType.ByAllNewsSubscribers) =>
+            [("Name", name), ("Subject", subject), ("Body", "Hello %Customer.Email%"), ("SmartCampaignTypeId", ((int)type).ToString()),
+             ("IsActive", "true"), ("EmailAccountId", "1"), ("StoreId", "0")];
+
+        private async Task<SmartCampaign> CreateCampaignAsync(string name, SmartCampaignType type = SmartCampaignType.ByAllNewsSubscribers)
+        {
+            await _host.PostAsync(Campaigns + "/Create", Form(CampaignForm(name, "Subject of " + name, type)));
+            return _host.All<SmartCampaign>().Single(c => c.Name == name);
+        }
+
+        [Fact]
+        public async Task CampaignsAreListedCreatedValidatedEditedAndDeleted()
+        {
+            Assert.Contains("Smart campaigns", await _host.GetAsync(Campaigns + "/List"));
+            Assert.Contains("Enter the name of the campaign", await _host.PostAsync(Campaigns + "/Create", Form(CampaignForm("", "A subject"))));
+            Assert.Contains("Enter the subject of the e-mail", await _host.PostAsync(Campaigns + "/Create", Form(CampaignForm("No subject", ""))));
+            Assert.Empty(_host.All<SmartCampaign>());
+
+            var edit = await _host.PostAsync(Campaigns + "/Create", Form(CampaignForm("Spring sale", "Spring is here")));
+            Assert.Contains("value=\"Spring sale\"", edit);
+            var campaign = _host.All<SmartCampaign>().Single();
+            Assert.Equal(SmartCampaignType.ByAllNewsSubscribers, campaign.SmartCampaignType);
+            Assert.Contains("Spring sale", await GridAsync(Campaigns, ("SearchSmartCampaignTypeId", ((int)SmartCampaignType.ByAllNewsSubscribers).ToString())));
+            Assert.DoesNotContain("Spring sale", await GridAsync(Campaigns, ("SearchSmartCampaignName", "Autumn")));
+
+            await _host.PostAsync(Campaigns + "/Edit", Form([("Id", campaign.Id.ToString()), .. CampaignForm("Summer sale", "Summer is here")]));
+            Assert.Equal("Summer is here", _host.All<SmartCampaign>().Single().Subject);
+            await _host.PostAsync(Campaigns + "/Delete", Form(("id", campaign.Id.ToString())));
+            Assert.Empty(_host.All<SmartCampaign>());
+        }
+
+        [Fact]
+        public async Task RequirementGroupChoosesTheRecipientsOfTheNextRun()
+        {
+            var campaign = await CreateCampaignAsync("Loyal", SmartCampaignType.ByAllCustomers);
+            var registered = _host.All<CustomerRole>().Single(r => r.SystemName == NopCustomerDefaults.RegisteredRoleName);
+            foreach (var (email, points) in new[] { ("rich@example.com", 50), ("poor@example.com", 5) })
+            {
+                var customer = new Customer { Email = email, Active = true, CreatedOnUtc = DateTime.UtcNow };
+                _host.Insert(customer);
+                _host.Insert(new CustomerCustomerRoleMapping { CustomerId = customer.Id, CustomerRoleId = registered.Id });
+                _host.Insert(new RewardPointsHistory { CustomerId = customer.Id, StoreId = 1, Points = points, CreatedOnUtc = DateTime.UtcNow });
+            }
+
+            var group = await _host.PostAsync(Campaigns + "/AddRequirementGroup", Form(("smartCampaignId", campaign.Id.ToString()), ("groupName", "Points"), ("interactionTypeId", "0")));
+            var groupId = System.Text.Json.JsonDocument.Parse(group).RootElement.GetProperty("id").GetString();
+            foreach (var (op, value) in new[] { (SmartCampaignRequirement.GREATER_THEN_OPERATOR, "10"), (SmartCampaignRequirement.LESS_THEN_OPERATOR, "1000") })
+                await _host.PostAsync(Campaigns + "/AddRequirement", Form(("smartCampaignId", campaign.Id.ToString()), ("requirementGroupId", groupId),
+                    ("RequirementCategory", "Order"), ("RequirementProperty", "PointsBalance"), ("RequirementOperator", op), ("RequirementValue", value)));
+            Assert.Contains("PointsBalance", await _host.GetAsync(Campaigns + "/RequirementProperties?requirementCategory=Order"));
+
+            await _host.PostAsync(Campaigns + "/SendNow", Form(("id", campaign.Id.ToString())));
+
+            Assert.Equal(["rich@example.com"], _host.All<QueuedEmail>().Select(e => e.To));
+        }
+
+        [Fact]
+        public async Task ProductsAreAddedListedAndDeleted()
+        {
+            var campaign = await CreateCampaignAsync("Books", SmartCampaignType.ByBuyersOfTheProduct);
+            foreach (var product in _host.All<Nop.Core.Domain.Catalog.Product>().Where(p => p.Name is "Summer Novel" or "Smart Phone"))
+                await _host.PostAsync(Campaigns + "/ProductAdd", Form(("smartCampaignId", campaign.Id.ToString()), ("productId", product.Id.ToString())));
+
+            var grid = await _host.PostAsync(Campaigns + "/ProductList", Form(("SmartCampaignId", campaign.Id.ToString()), ("Start", "0"), ("Length", "10")));
+            Assert.Contains("Summer Novel", grid);
+            Assert.Contains("Smart Phone", grid);
+
+            await _host.PostAsync(Campaigns + "/ProductDelete", Form(("id", _host.All<SmartCampaignProduct>().First().Id.ToString())));
+            Assert.Single(_host.All<SmartCampaignProduct>());
+        }
+
+        [Fact]
+        public async Task SendNowQueuesSubscribersWithinTheTrialCapAndTheTestAndManualListQueueTheirs()
+        {
+            var campaign = await CreateCampaignAsync("Newsletter");
+            for (var i = 0; i < 27; i++)
+                _host.Insert(new NewsLetterSubscription { Email = $"reader{i}@example.com", StoreId = 1, Active = true, NewsLetterSubscriptionGuid = Guid.NewGuid(), CreatedOnUtc = DateTime.UtcNow });
+            _host.Insert(new SmartCampaignUnsubscriber { StoreId = 0, Email = "reader0@example.com" });
+
+            await _host.PostAsync(Campaigns + "/SendNow", Form(("id", campaign.Id.ToString())));
+
+            var queued = _host.All<QueuedEmail>();
+            Assert.Equal(25, queued.Count);
+            Assert.DoesNotContain(queued, e => e.To == "reader0@example.com");
+            var id = ("SmartCampaignId", campaign.Id.ToString());
+            Assert.Contains("25 e-mail(s) queued in total.", await _host.PostAsync(Campaigns + "/ReportList", Form(id, ("Start", "0"), ("Length", "10"))));
+            Assert.Contains("reader1@example.com", await _host.PostAsync(Campaigns + "/MessageQueueList", Form(id, ("Start", "0"), ("Length", "100"))));
+
+            await _host.PostAsync(Campaigns + "/SendTestEmail", Form(("id", campaign.Id.ToString()), ("testEmail", "tester@example.com")));
+            var manual = await CreateCampaignAsync("Manual", SmartCampaignType.ByManualEmailList);
+            await _host.PostAsync(Campaigns + "/SendToManualList", Form(("id", manual.Id.ToString()), ("manualEmailList", "one@example.com; two@example.com")));
+
+            var to = _host.All<QueuedEmail>().Select(e => e.To).ToList();
+            Assert.Contains("tester@example.com", to);
+            Assert.Contains("one@example.com", to);
+            Assert.Contains("two@example.com", to);
+        }
+
+        [Fact]
+        public async Task EmailLogFiltersByLevelAndDateAndIsCleared()
+        {
+            var campaign = AddCampaign(SmartCampaignType.ByAllNewsSubscribers);
+            _host.Insert(new SmartCampaignReport { SmartCampaignId = campaign.Id, ReportLevel = ReportLevel.Error, FullMessage = "went wrong", CreatedOnUtc = DateTime.UtcNow });
+            _host.Insert(new SmartCampaignReport { SmartCampaignId = campaign.Id, ReportLevel = ReportLevel.Success, FullMessage = "went well", CreatedOnUtc = DateTime.UtcNow.AddDays(-10) });
+
+            Assert.Contains("E-mail log", await _host.GetAsync(Campaigns + "/EmailLog"));
+            var errors = await GridAsync(Campaigns + "/EmailLog", ("ReportLevelId", ((int)ReportLevel.Error).ToString()));
+            Assert.Contains("went wrong", errors);
+            Assert.DoesNotContain("went well", errors);
+            Assert.DoesNotContain("went well", await GridAsync(Campaigns + "/EmailLog", ("CreatedOnFrom", DateTime.UtcNow.AddDays(-2).ToString("yyyy-MM-dd"))));
+
+            await _host.PostAsync(Campaigns + "/ClearReports", Form());
+            Assert.Empty(_host.All<SmartCampaignReport>());
         }
     }
 }

@@ -318,7 +318,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
             model.HasAttachedDownload = model.AttachedDownloadId > 0;
 
             //prepare available smart campaign types
-            model.AvailableSmartCampaignTypes = (await ((SmartCampaignType)model.SendViaIntervalTypeId).ToSelectListAsync(true)).ToList();
+            model.AvailableSmartCampaignTypes = (await ((SmartCampaignType)model.SmartCampaignTypeId).ToSelectListAsync(true)).ToList();
 
             //prepare available message tokens
             model.AllowedTokens = GetString(_messageTokenProvider.GetListOfSmartCampaignAllowedTokens());
@@ -558,7 +558,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
 
                     if (mqModel.OrderId != 0)
                     {
-                        mqModel.OrderHTML = $"{separator} {urlHelper.Content("~/Admin/Order/Edit/" + mqModel.OrderId.ToString())}\">{orderCaption}{mqModel.OrderId}</a>";
+                        mqModel.OrderHTML = $"{separator} <a href=\"{urlHelper.Content("~/Admin/Order/Edit/" + mqModel.OrderId.ToString())}\">{orderCaption}{mqModel.OrderId}</a>";
                     }
                     if (mqModel.MessageId != 0)
                     {
@@ -579,7 +579,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Factories
                         {
                             messageCaption += " (deleted)";
                         }
-                        mqModel.MessageHTML = $"{separator} {urlHelper.Content("~/Admin/QueuedEmail/Edit/" + mqModel.MessageId.ToString())}\">{messageCaption}</a>";
+                        mqModel.MessageHTML = $"{separator} <a href=\"{urlHelper.Content("~/Admin/QueuedEmail/Edit/" + mqModel.MessageId.ToString())}\">{messageCaption}</a>";
                     }
 
                     return mqModel;
