@@ -37,6 +37,9 @@ namespace Nop.Services.Catalog
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, bool showHidden = false);
         Task<IList<TierPrice>> GetTierPricesAsync(Product product, Customer customer, Store store);
         Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+        Task<IPagedList<Product>> SearchProductsAsync(int pageIndex, int pageSize, IList<int> categoryIds, IList<int> manufacturerIds, int storeId = 0, int vendorId = 0) =>
+            Task.FromResult(SearchProducts(pageIndex, pageSize, categoryIds, manufacturerIds?.FirstOrDefault() ?? 0, storeId, vendorId));
+        Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId);
         Task<IList<Product>> GetProductsByIdsAsync(int[] productIds) =>
             Task.FromResult<IList<Product>>(Nop.Core.Infrastructure.EngineContext.Current.Resolve<IRepository<Product>>().Table
                 .Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList());
@@ -53,11 +56,13 @@ namespace Nop.Services.Catalog
         private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
         private readonly IRepository<StoreMapping> _storeMappingRepository;
         private readonly IRepository<TierPrice> _tierPriceRepository;
+        private readonly IRepository<DiscountProductMapping> _discountMappingRepository;
 
         public ProductService(IRepository<Product> productRepository, IRepository<ProductCategory> productCategoryRepository,
             IRepository<ProductManufacturer> productManufacturerRepository, IRepository<StoreMapping> storeMappingRepository,
-            IRepository<TierPrice> tierPriceRepository)
+            IRepository<TierPrice> tierPriceRepository, IRepository<DiscountProductMapping> discountMappingRepository)
         {
+            _discountMappingRepository = discountMappingRepository;
             _productRepository = productRepository;
             _productCategoryRepository = productCategoryRepository;
             _productManufacturerRepository = productManufacturerRepository;
@@ -66,6 +71,15 @@ namespace Nop.Services.Catalog
         }
 
         public Task<Product> GetProductByIdAsync(int productId) => _productRepository.GetByIdAsync(productId);
+
+        public Task<IList<Product>> GetProductsByIdsAsync(int[] productIds)
+        {
+            var products = _productRepository.Table.Where(p => productIds.Contains(p.Id) && !p.Deleted).ToList();
+            return Task.FromResult<IList<Product>>(productIds.Select(id => products.FirstOrDefault(p => p.Id == id)).Where(p => p != null).ToList());
+        }
+
+        public Task<IList<DiscountProductMapping>> GetAllDiscountsAppliedToProductAsync(int productId) =>
+            Task.FromResult<IList<DiscountProductMapping>>(_discountMappingRepository.Table.Where(m => m.EntityId == productId).ToList());
 
         public Product GetProductById(int productId) => GetProductByIdAsync(productId).Result;
 
@@ -124,6 +138,8 @@ namespace Nop.Services.Catalog
             Task.FromResult(GetProductAttributeMappingsByProductId(productId));
         Task<IList<ProductAttributeValue>> GetProductAttributeValuesAsync(int productAttributeMappingId);
         Task<IList<ProductAttributeValuePicture>> GetProductAttributeValuePicturesAsync(int valueId);
+        Task<IList<ProductAttributeCombination>> GetAllProductAttributeCombinationsAsync(int productId) =>
+            Task.FromResult(GetAllProductAttributeCombinations(productId));
     }
 
     public class ProductAttributeService : IProductAttributeService
@@ -199,6 +215,12 @@ namespace Nop.Services.Catalog
         Task<IList<SpecificationAttributeOption>> GetSpecificationAttributeOptionsBySpecificationAttributeAsync(int specificationAttributeId) =>
             Task.FromResult(GetSpecificationAttributeOptionsBySpecificationAttribute(specificationAttributeId));
         Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId = 0);
+        Task<IPagedList<SpecificationAttribute>> GetSpecificationAttributesAsync(int pageIndex, int pageSize) =>
+            Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
+        async Task<IList<ProductSpecificationAttribute>> GetProductSpecificationAttributesAsync(int productId, int specificationAttributeOptionId,
+            bool? allowFiltering, bool? showOnProductPage, int? specificationAttributeGroupId) =>
+            (await GetProductSpecificationAttributesAsync(productId))
+            .Where(a => specificationAttributeOptionId == 0 || a.SpecificationAttributeOptionId == specificationAttributeOptionId).ToList();
         Task<IPagedList<SpecificationAttribute>> GetAllSpecificationAttributesAsync(int pageIndex = 0, int pageSize = int.MaxValue) =>
             Task.FromResult(GetSpecificationAttributes(pageIndex, pageSize));
         Task<SpecificationAttribute> GetSpecificationAttributeByIdAsync(int specificationAttributeId) =>
@@ -308,6 +330,8 @@ namespace Nop.Services.Catalog
         Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => Task.FromResult(GetManufacturerById(manufacturerId));
         Task<IList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName = "", int storeId = 0, bool showHidden = false);
         Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId, bool showHidden = false);
+        Task<IPagedList<Manufacturer>> GetAllManufacturersAsync(string manufacturerName, int storeId, int pageIndex, int pageSize, bool showHidden) =>
+            Task.FromResult(GetAllManufacturers(manufacturerName, storeId, pageIndex, pageSize, showHidden));
     }
 
     public class ManufacturerService : IManufacturerService
@@ -456,6 +480,7 @@ namespace Nop.Services.Customers
         Task<Customer> GetCustomerByIdAsync(int customerId);
         Task<bool> IsRegisteredAsync(Customer customer) => IsInCustomerRoleAsync(customer, NopCustomerDefaults.RegisteredRoleName);
         Task<int[]> GetCustomerRoleIdsAsync(Customer customer, bool showHidden = false);
+        Task<IList<CustomerRole>> GetAllCustomerRolesAsync(bool showHidden = false) => Task.FromResult(GetAllCustomerRoles(showHidden));
         Customer GetCustomerById(int customerId) => GetCustomerByIdAsync(customerId).Result;
         string FormatUsername(Customer customer) => customer.Email;
         Task<Customer> GetCustomerByEmailAsync(string email) =>
@@ -526,6 +551,17 @@ namespace Nop.Services.Discounts
         Task InsertDiscountAsync(Discount discount);
         Discount GetDiscountById(int discountId);
         DiscountValidationResult ValidateDiscount(Discount discount, Customer customer);
+        Task<Discount> GetDiscountByIdAsync(int discountId) => Task.FromResult(GetDiscountById(discountId));
+
+        /// <summary>The discounts of the type, by coupon code and name; isActive keeps those whose dates hold now.</summary>
+        async Task<IList<Discount>> GetAllDiscountsAsync(DiscountType? discountType, string couponCode, string discountName, bool showHidden,
+            DateTime? startDateUtc, DateTime? endDateUtc, bool? isActive)
+        {
+            var now = DateTime.UtcNow;
+            return (await GetAllDiscountsAsync(discountType)).Where(d => (string.IsNullOrEmpty(couponCode) || d.CouponCode == couponCode) &&
+                (string.IsNullOrEmpty(discountName) || d.Name.Contains(discountName)) &&
+                (isActive != true || (d.StartDateUtc == null || d.StartDateUtc <= now) && (d.EndDateUtc == null || d.EndDateUtc >= now))).ToList();
+        }
     }
 
     public class DiscountValidationResult
@@ -612,6 +648,14 @@ namespace Nop.Services.Media
         string GetPictureSeName(string name);
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize = 0, bool showDefaultPicture = true) =>
             (picture == null ? string.Empty : await GetPictureUrlAsync(picture.Id, targetSize, showDefaultPicture), picture);
+        Task<Picture> InsertPictureAsync(byte[] pictureBinary, string mimeType, string seoFilename) =>
+            Task.FromResult(InsertPicture(pictureBinary, mimeType, seoFilename));
+        Task DeletePictureAsync(Picture picture)
+        {
+            DeletePicture(picture);
+            return Task.CompletedTask;
+        }
+        Task<string> GetPictureSeNameAsync(string name) => Task.FromResult(GetPictureSeName(name));
         async Task<(string Url, Picture Picture)> GetPictureUrlAsync(Picture picture, int targetSize, bool showDefaultPicture, string storeLocation)
         {
             var url = (await GetPictureUrlAsync(picture, targetSize, showDefaultPicture)).Url;
@@ -802,6 +846,17 @@ namespace Nop.Services.Stores
         void DeleteStoreMapping(StoreMapping storeMapping);
         bool Authorize<T>(T entity) where T : BaseEntity, IStoreMappingSupported;
         Task<IQueryable<TEntity>> ApplyStoreMapping<TEntity>(IQueryable<TEntity> query, int storeId) where TEntity : BaseEntity, IStoreMappingSupported;
+        Task<IList<StoreMapping>> GetStoreMappingsAsync<T>(T entity) where T : BaseEntity, IStoreMappingSupported => Task.FromResult(GetStoreMappings(entity));
+        Task InsertStoreMappingAsync<T>(T entity, int storeId) where T : BaseEntity, IStoreMappingSupported
+        {
+            InsertStoreMapping(entity, storeId);
+            return Task.CompletedTask;
+        }
+        Task DeleteStoreMappingAsync(StoreMapping storeMapping)
+        {
+            DeleteStoreMapping(storeMapping);
+            return Task.CompletedTask;
+        }
     }
 
     public class StoreMappingService : IStoreMappingService

@@ -17,6 +17,8 @@ namespace Nop.Web.Areas.Admin.Factories
     {
         AddProductToCategorySearchModel PrepareAddProductToCategorySearchModel(AddProductToCategorySearchModel searchModel);
         AddProductToCategoryListModel PrepareAddProductToCategoryListModel(AddProductToCategorySearchModel searchModel);
+        Task<AddProductToCategorySearchModel> PrepareAddProductToCategorySearchModelAsync(AddProductToCategorySearchModel searchModel) =>
+            Task.FromResult(PrepareAddProductToCategorySearchModel(searchModel));
     }
 
     /// <summary>The "add products" popup's search and its grid of products.</summary>
@@ -50,6 +52,8 @@ namespace Nop.Web.Factories
         IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel> PrepareProductOverviewModels(IEnumerable<Nop.Core.Domain.Catalog.Product> products,
             bool preparePriceModel = true, bool preparePictureModel = true, int? productThumbPictureSize = null,
             bool prepareSpecificationAttributes = false, bool forceRedirectionAfterAddingToCart = false);
+        Task<IEnumerable<Nop.Web.Models.Catalog.ProductOverviewModel>> PrepareProductOverviewModelsAsync(IEnumerable<Nop.Core.Domain.Catalog.Product> products) =>
+            Task.FromResult(PrepareProductOverviewModels(products));
     }
 
     /// <summary>Product boxes: name, slug, short description and price.</summary>
@@ -68,7 +72,8 @@ namespace Nop.Web.Factories
                 Name = p.Name,
                 SeName = _urlRecordService.GetSeName(p),
                 ShortDescription = p.ShortDescription,
-                Price = p.Price
+                Price = p.Price,
+                ProductPrice = new Nop.Web.Models.Catalog.ProductPriceModel { PriceValue = p.Price, Price = p.Price.ToString("N2") }
             }).ToList();
     }
 

@@ -19,7 +19,13 @@ using Nop.Web.Framework.Models;
 
 namespace Nop.Web.Framework.Models
 {
-    public partial record BaseSearchModel : BaseNopModel
+    public interface IPagingRequestModel
+    {
+        int Page { get; }
+        int PageSize { get; }
+    }
+
+    public partial record BaseSearchModel : BaseNopModel, IPagingRequestModel
     {
         public int Page => Length > 0 ? Start / Length + 1 : 1;
         public int PageSize => Length;
@@ -59,8 +65,11 @@ namespace Nop.Web.Framework.Models
 
 namespace Nop.Web.Framework.Models.Extensions
 {
-    public static class PagedListModelExtensions
+    public static class ModelExtensions
     {
+        public static IPagedList<T> ToPagedList<T>(this IList<T> list, IPagingRequestModel pagingRequestModel) =>
+            new PagedList<T>(list, pagingRequestModel.Page - 1, pagingRequestModel.PageSize);
+
         public static IPagedList<T> ToPagedList<T>(this IList<T> list, BaseSearchModel searchModel) =>
             new PagedList<T>(list, searchModel.Page - 1, searchModel.PageSize);
 

@@ -150,6 +150,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
                          (typeof(Nop.Core.Plugins.IPluginFinder), typeof(Nop.Core.Plugins.PluginFinder)),
                          (typeof(ILocalizedEntityService), typeof(LocalizedEntityService)),
                          (typeof(Nop.Web.Areas.Admin.Factories.ICategoryModelFactory), typeof(Nop.Web.Areas.Admin.Factories.CategoryModelFactory)),
+                         (typeof(Nop.Web.Factories.ICatalogModelFactory), typeof(Nop.Web.Factories.CatalogModelFactory)),
                          (typeof(Nop.Services.Common.IAddressService), typeof(Nop.Services.Common.AddressService)),
                          (typeof(Nop.Services.Gdpr.IGdprService), typeof(Nop.Services.Gdpr.GdprService)),
                          (typeof(Nop.Services.ScheduleTasks.IScheduleTaskService), typeof(Nop.Services.ScheduleTasks.ScheduleTaskService)),

@@ -32,6 +32,7 @@ namespace Nop.Core.Domain.Catalog
     {
         public bool IgnoreAcl { get; set; }
         public bool IgnoreStoreLimitations { get; set; }
+        public bool UseAjaxCatalogProductsLoading { get; set; }
     }
 
     public static class ProductAttributeExtensions
