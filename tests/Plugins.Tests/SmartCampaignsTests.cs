@@ -339,8 +339,11 @@ namespace Plugins.Tests
         public async Task ProductsAreAddedListedAndDeleted()
         {
             var campaign = await CreateCampaignAsync("Books", SmartCampaignType.ByBuyersOfTheProduct);
-            foreach (var product in _host.All<Nop.Core.Domain.Catalog.Product>().Where(p => p.Name is "Summer Novel" or "Smart Phone"))
-                await _host.PostAsync(Campaigns + "/ProductAdd", Form(("smartCampaignId", campaign.Id.ToString()), ("productId", product.Id.ToString())));
+            foreach (var name in new[] { "Novel", "Phone" })
+            {
+                var found = System.Text.Json.JsonDocument.Parse(await _host.GetAsync(Campaigns + "/ProductSearch?keywords=" + name)).RootElement;
+                await _host.PostAsync(Campaigns + "/ProductAdd", Form(("smartCampaignId", campaign.Id.ToString()), ("productId", found[0].GetProperty("id").GetString())));
+            }
 
             var grid = await _host.PostAsync(Campaigns + "/ProductList", Form(("SmartCampaignId", campaign.Id.ToString()), ("Start", "0"), ("Length", "10")));
             Assert.Contains("Summer Novel", grid);

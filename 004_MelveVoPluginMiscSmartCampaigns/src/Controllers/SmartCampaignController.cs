@@ -38,6 +38,7 @@ public class SmartCampaignController : BaseAdminController
     private readonly IAttributeService<CheckoutAttribute, CheckoutAttributeValue> _checkoutAttributeService;
     private readonly IAttributeService<CustomerAttribute, CustomerAttributeValue> _customerAttributeService;
     private readonly TestDataPlugin _testDataPlugin;
+    private readonly IProductService _productService;
 
     #endregion
 
@@ -54,8 +55,10 @@ public class SmartCampaignController : BaseAdminController
         ISpecificationAttributeService specificationAttributeService,
         IAttributeService<CheckoutAttribute, CheckoutAttributeValue> checkoutAttributeService,
         IAttributeService<CustomerAttribute, CustomerAttributeValue> customerAttributeService,
-        TestDataPlugin testDataPlugin)
+        TestDataPlugin testDataPlugin,
+        IProductService productService)
     {
+        _productService = productService;
         _smartCampaignModelFactory = smartCampaignModelFactory;
         _smartCampaignService = smartCampaignService;
         _smartCampaignProcessingService = smartCampaignProcessingService;
@@ -380,6 +383,11 @@ public class SmartCampaignController : BaseAdminController
     [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
     public async Task<IActionResult> ProductList(SmartCampaignProductSearchModel searchModel) =>
         Json(await _smartCampaignModelFactory.PrepareSmartCampaignProductListModelAsync(searchModel));
+
+    [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
+    public IActionResult ProductSearch(string keywords) =>
+        Json(_productService.SearchProducts(0, 20, keywords: keywords, showHidden: true)
+            .Select(product => new JueryAnswer { id = product.Id.ToString(), name = product.Name }).ToList());
 
     [HttpPost]
     [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
