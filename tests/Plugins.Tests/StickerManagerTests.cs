@@ -49,6 +49,8 @@ namespace Plugins.Tests
             Assert.Contains("Admin/StickerManagerSettings/Configure", plugins);
             var menu = await _host.GetAsync("/Admin");
             Assert.Contains("/Admin/StickerManagerAdmin/List", menu);
+            Assert.Contains("/Admin/StickerManagerSettings/Configure", menu);
+            Assert.DoesNotContain("/Admin/StickerType/List", menu);
 
             var page = await _host.GetAsync("/Admin/StickerManagerSettings/Configure");
             Assert.Contains("The serial number is not valid for this store.", page);
@@ -208,6 +210,13 @@ namespace Plugins.Tests
             Assert.Contains("Notebook 14", await _host.GetAsync($"/StickerManager/GetCategoryProducts?stickerRecordId={Sticker("hot").Id}&pagenumber=1"));
             Assert.Contains("Notebook 14", await _host.GetAsync("/StickerManager/Content_JCarouse?systemName=hot"));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, (await _host.CreateClient().GetAsync("/stickers/virtualcategory/none")).StatusCode);
+
+            await _host.PostAsync("/Admin/StickerManagerSettings/Configure", new Dictionary<string, string>
+            {
+                ["Enabled"] = "true", ["TopMenuWidgetZone"] = "home_page_top", ["PageSize"] = "4", ["PageSizeOptions"] = "4"
+            });
+            var home = await _host.GetAsync("/");
+            Assert.InRange(home.IndexOf("Hot deals"), 0, home.IndexOf("<h1>Featured products</h1>"));
         }
 
         [Fact]

@@ -72,7 +72,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         var stickerTypeMenuItem = new AdminMenuItem
         {
             Title = await _localizationService.GetResourceAsync("MelveVo.StickerManager.Admin.Sticker"),
-            Url = "/Admin/StickerType/List",
+            Url = StickerPluginConstant.Plugin_Menu_URL_StickerManagement,
             Visible = true,
             SystemName = $"{StickerManagerDefaults.Menu.Complete}.Stickertype",
             IconClass = "far fa-circle",
@@ -83,7 +83,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         var imageUploadMenuItem = new AdminMenuItem
         {
             Title = await _localizationService.GetResourceAsync("MelveVo.StickerManager.Admin.Stick"),
-            Url = "/Admin/ImageUploader/List",
+            Url = StickerPluginConstant.Plugin_Menu_URL_StickerSettings,
             Visible = true,
             SystemName = $"{StickerManagerDefaults.Menu.Complete}.Imageuploader",
             IconClass = "far fa-circle",

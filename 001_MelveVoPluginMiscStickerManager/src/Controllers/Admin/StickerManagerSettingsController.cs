@@ -167,6 +167,8 @@ public partial class StickerManagerSettingsController : BasePluginController
         _settings.PageSize = model.PageSize;
         _settings.TopMenuWidgetZone = model.TopMenuWidgetZone;
         await _settingService.SaveSettingAsync(_settings);
+        //the plugin's widget zones include the top-menu zone
+        await EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>().RemoveByPrefixAsync(Nop.Web.Framework.Models.Cms.WidgetModelDefaults.WidgetPrefixCacheKey);
 
         await _TestData.RefreshRegisterAsync();
 
