@@ -70,6 +70,18 @@ namespace Plugins.Tests
         }
 
         [Fact]
+        public async Task DebugLogIsDownloadedAndCleared()
+        {
+            await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string> { ["Enabled"] = "true", ["PageSize"] = "10", ["showDebugInfo"] = "true" });
+            await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentList", ("Page", "1"), ("PageSize", "10"), ("entitygroup", "p.productid"), ("entityid", "1"));
+
+            Assert.Contains("AdminTabStripContentList 1: entitygroup=p.productid", await _host.GetAsync("/Admin/ArticlesSettings/GetLogFile"));
+
+            await _host.GetAsync("/Admin/ArticlesSettings/ClearLogFile");
+            Assert.DoesNotContain("AdminTabStripContentList", await _host.GetAsync("/Admin/ArticlesSettings/GetLogFile"));
+        }
+
+        [Fact]
         public async Task SampleDataCreatesNestedGroupsAndArticlesWithSlugs()
         {
             await _host.GetAsync("/Admin/ArticlesSettings/CreateSampleData");

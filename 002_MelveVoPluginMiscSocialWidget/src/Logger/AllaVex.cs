@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Logger
                 _fileName = "NewPlugin";
             
             var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
-            _logFilePath = _fileProvider.MapPath("~/Plugins/" + _fileName + "/" + _fileName + ".log");
+            _logFilePath = _fileProvider.MapPath("~/Plugins/" + PluginLog.PluginFolder + "/" + _fileName + ".log");
         }
         /// <summary>
         /// Log a message to the debug log
