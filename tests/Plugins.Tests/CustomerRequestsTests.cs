@@ -314,5 +314,33 @@ namespace Plugins.Tests
             Assert.Equal("209", restarted.Setting("customerrequestssettings.version"));
             Assert.Contains(restarted.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
         }
+
+        [Fact]
+        public async Task AnAttributeWhoseConditionIsNotMetIsLeftOutOfTheRequest()
+        {
+            var id = await CreateRequestTypeAsync();
+            await _host.PostAsync("/Admin/RequestType/AttributeCreate", new Dictionary<string, string>
+                { ["RequestTypeId"] = id.ToString(), ["Name"] = "Colour", ["AttributeControlTypeId"] = "2" });
+            await _host.PostAsync("/Admin/RequestType/AttributeCreate", new Dictionary<string, string>
+                { ["RequestTypeId"] = id.ToString(), ["Name"] = "Engraving", ["AttributeControlTypeId"] = "4" });
+            var colour = _host.All<RequestTypeAttribute>().Single(a => a.Name == "Colour");
+            var engraving = _host.All<RequestTypeAttribute>().Single(a => a.Name == "Engraving");
+            foreach (var name in new[] { "Red", "Blue" })
+                await _host.PostAsync("/Admin/RequestType/ValuePopup", new Dictionary<string, string> { ["RequestTypeAttributeId"] = colour.Id.ToString(), ["Name"] = name });
+            var values = _host.All<RequestTypeAttributeValue>();
+            await _host.PostAsync("/Admin/RequestType/AttributeEdit", new Dictionary<string, string>
+            {
+                ["Id"] = engraving.Id.ToString(), ["RequestTypeId"] = id.ToString(), ["Name"] = "Engraving", ["AttributeControlTypeId"] = "4",
+                ["ConditionModel.EnableCondition"] = "true", ["ConditionModel.SelectedAttributeId"] = colour.Id.ToString(),
+                [$"ConditionAttributeValues_{colour.Id}"] = values.Single(v => v.Name == "Red").Id.ToString()
+            });
+
+            foreach (var value in values)
+                await _host.PostAsync(FormUrl(id, 0), new Dictionary<string, string> { ["Name"] = "Jane", ["EmailAddress"] = "jane@example.com",
+                    [$"request_type_attribute_{colour.Id}"] = value.Id.ToString(), [$"request_type_attribute_{engraving.Id}"] = "J.D." });
+
+            var messages = _host.All<CustomerRequest>().Select(r => r.CustomerMessage).ToList();
+            Assert.Equal(new[] { "Colour : Red<br />Engraving : J.D.", "Colour : Blue" }, messages);
+        }
     }
 }

@@ -206,7 +206,7 @@ public class CustomerRequestsViewComponent : NopViewComponent
                 {
                     try
                     {
-                        productId = (int)routeData.Values["productId"];
+                        productId = Convert.ToInt32(routeData.Values["productId"]);
                     }
                     catch
                     {
@@ -219,7 +219,7 @@ public class CustomerRequestsViewComponent : NopViewComponent
                 {
                     try
                     {
-                        categoryId = (int)routeData.Values["categoryId"];
+                        categoryId = Convert.ToInt32(routeData.Values["categoryId"]);
                     }
                     catch
                     {
@@ -232,7 +232,7 @@ public class CustomerRequestsViewComponent : NopViewComponent
                 {
                     try
                     {
-                        manufacturerId = (int)routeData.Values["manufacturerId"];
+                        manufacturerId = Convert.ToInt32(routeData.Values["manufacturerId"]);
                     }
                     catch
                     {
