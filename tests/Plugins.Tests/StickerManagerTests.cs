@@ -316,6 +316,7 @@ namespace Plugins.Tests
             Assert.DoesNotContain("Misc.StickerManager", _host.Setting("widgetsettings.activewidgetsystemnames") ?? "");
             Assert.DoesNotContain(_host.All<LocaleStringResource>(), r => r.ResourceName.Contains("StickerManager."));
             Assert.DoesNotContain(Tables(), t => t.StartsWith("FXNSticker"));
+            Assert.Contains("StickerRecord", Tables());
 
             await _host.PostAsync("/Admin/Plugin/Install", new Dictionary<string, string> { ["systemName"] = "Misc.StickerManager" });
             Assert.Contains("FXNStickerCondition", Tables());
