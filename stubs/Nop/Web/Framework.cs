@@ -13,6 +13,7 @@ namespace Nop.Web.Framework
     public static class AreaNames
     {
         public const string Admin = "Admin";
+        public const string ADMIN = Admin;
     }
 }
 
@@ -124,6 +125,9 @@ namespace Nop.Web.Framework.Controllers
 
         protected virtual AccessDeniedJsonResult AccessDeniedDataTablesJson() =>
             new(new { error = "You do not have permission to perform the selected operation." });
+
+        protected virtual Task<string> RenderPartialViewToStringAsync(string viewName, object model) =>
+            Task.FromResult(RenderPartialViewToString(viewName, model));
 
         /// <summary>Renders a view without its layout to text.</summary>
         protected virtual string RenderPartialViewToString(string viewName, object model)
@@ -254,5 +258,6 @@ namespace Nop.Web.Framework.Infrastructure
     public static class PublicWidgetZones
     {
         public static string HeadHtmlTag => "head_html_tag";
+        public static string HeaderMenuBefore => "header_menu_before";
     }
 }

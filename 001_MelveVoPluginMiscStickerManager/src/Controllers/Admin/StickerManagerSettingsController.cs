@@ -167,6 +167,8 @@ public partial class StickerManagerSettingsController : BasePluginController
         _settings.PageSize = model.PageSize;
         _settings.TopMenuWidgetZone = model.TopMenuWidgetZone;
         await _settingService.SaveSettingAsync(_settings);
+        //the plugin's widget zones include the top-menu zone
+        await EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>().RemoveByPrefixAsync(Nop.Web.Framework.Models.Cms.WidgetModelDefaults.WidgetPrefixCacheKey);
 
         await _TestData.RefreshRegisterAsync();
 
@@ -388,7 +390,7 @@ public partial class StickerManagerSettingsController : BasePluginController
                 ProductId = productId4
             });
 
-        return RedirectToAction("ListLog", "StickerManagerLog", new { area = AreaNames.ADMIN });
+        return RedirectToAction("Configure", "StickerManagerSettings", new { area = AreaNames.ADMIN });
     }
 
     public async Task<IActionResult> ClearLogFile()
@@ -398,7 +400,7 @@ public partial class StickerManagerSettingsController : BasePluginController
 
         _Log.ClearLogFile();
 
-        return RedirectToAction("ListLog", "StickerManagerLog", new { area = AreaNames.ADMIN });
+        return RedirectToAction("Configure", "StickerManagerSettings", new { area = AreaNames.ADMIN });
     }
 
     public async Task<IActionResult> GetLogFile()
