@@ -113,6 +113,6 @@ public class StickerManagerEventConsumer : IConsumer<EntityUpdatedEvent<Product>
         if (stock == null)
             return;
         //cache
-        await _cacheManager.RemoveByPrefixAsync($"Nop.Stickermanager.stickers.getproductstock:{stock.ProductId}");
+        await _cacheManager.RemoveByPrefixAsync($"Nop.Stickermanager.stickers.getproductstickers:{stock.ProductId}");
     }
 }

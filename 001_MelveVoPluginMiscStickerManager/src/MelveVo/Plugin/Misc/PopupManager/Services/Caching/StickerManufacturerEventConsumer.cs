@@ -13,6 +13,6 @@ public class StickerManufacturerEventConsumer : CacheEventConsumer<StickerManage
     /// <param name="entity">Entity</param>
     protected override async Task ClearCacheAsync(StickerManager.Domain.StickerManufacturer entity)
     {
-        await RemoveByPrefixAsync($"WELVETO-NOP.StickerManager.manufacturerbyid.");
+        await RemoveByPrefixAsync(StickerManager.Services.Caching.StickerModelCacheDefaults.StickerManufacturerPrefix);
     }
 }
