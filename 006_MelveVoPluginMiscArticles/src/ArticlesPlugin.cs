@@ -367,6 +367,12 @@ namespace MelveVo.Plugin.Misc.Articles
                 sampleTemplates.ForEach(ct => articleTemplateRepository.Insert(ct));
             }
 
+            //activity log types of the keywords the part logs
+            var activityLogTypeRepository = EngineContext.Current.Resolve<IRepository<Nop.Core.Domain.Logging.ActivityLogType>>();
+            foreach (var keyword in new[] { "AddNewArticle", "EditArticle", "DeleteArticle", "AddNewArticleGroup", "EditArticleGroup", "DeleteArticleGroup", "PublicStore.AddArticleComment" })
+                if (!activityLogTypeRepository.Table.Any(t => t.SystemKeyword == keyword))
+                    activityLogTypeRepository.Insert(new Nop.Core.Domain.Logging.ActivityLogType { SystemKeyword = keyword, Name = keyword, Enabled = true });
+
             //Email templates
             var messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
             var eas = EngineContext.Current.Resolve<EmailAccountSettings>();

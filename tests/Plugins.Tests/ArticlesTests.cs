@@ -39,6 +39,7 @@ namespace Plugins.Tests
             Assert.Contains(_host.All<LocaleStringResource>(), r => r.ResourceName == "Plugins.Misc.Articles.Menu.Articles");
             Assert.Equal("ArticlePage", Assert.Single(Rows<ArticleTemplate>()).ViewPath);
             Assert.Single(Rows<MessageTemplate>(), t => t.Name == "Articles.ArticleCommentStoreOwnerNotification");
+            Assert.Contains(Rows<Nop.Core.Domain.Logging.ActivityLogType>(), t => t.SystemKeyword == "PublicStore.AddArticleComment" && t.Enabled);
 
             await _host.PostAsync("/Admin/Plugin/Uninstall", new Dictionary<string, string> { ["systemName"] = "MelveVo-Articles" });
 
@@ -90,6 +91,7 @@ namespace Plugins.Tests
             Assert.Equal(11, groups.Count);
             Assert.Contains(groups, g => g.ParentGroupId > 0);
             Assert.Equal(3, Rows<Article>().Count);
+            Assert.All(Rows<Article>(), a => Assert.NotEqual(0, a.PictureId));
             Assert.All(Rows<Article>(), a => Assert.Contains(_host.All<UrlRecord>(), u => u.EntityName == "Article" && u.EntityId == a.Id));
             var list = Json(await PostAsync("/Admin/ArticleAdmin/List", ("Page", "1"), ("PageSize", "10")));
             Assert.Equal(3, list.GetProperty("total").GetInt32());
@@ -241,6 +243,8 @@ namespace Plugins.Tests
             await CreateArticleAsync("Guide");
             var article = Assert.Single(Rows<Article>());
             var id = article.Id.ToString();
+            var editPage = await _host.GetAsync($"/Admin/ArticleAdmin/Edit/{id}");
+            Assert.All(new[] { "CategoryId", "ManufacturerId", "GroupId" }, field => Assert.Contains($"<select name=\"{field}\">", editPage));
             var product = _host.All<Nop.Core.Domain.Catalog.Product>()[0];
             Assert.Contains("id=\"search-products\"", await _host.GetAsync($"/Admin/ArticleAdmin/ProductAddPopup?articleid={id}"));
             var found = Json(await PostAsync("/Admin/ArticleAdmin/ProductAddPopupList", ("Page", "1"), ("PageSize", "10"), ("SearchProductName", product.Name)));
