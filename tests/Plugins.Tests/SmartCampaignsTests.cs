@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using MelveVo.Plugin.Misc.SmartCampaigns.Extensions;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Orders;
@@ -339,15 +340,26 @@ namespace Plugins.Tests
         public async Task ProductsAreAddedListedAndDeleted()
         {
             var campaign = await CreateCampaignAsync("Books", SmartCampaignType.ByBuyersOfTheProduct);
+            var color = new ProductAttribute { Name = "Color" };
+            _host.Insert(color);
+            var phoneColor = new ProductAttributeMapping { ProductId = _host.All<Product>().Single(p => p.Name == "Smart Phone").Id, ProductAttributeId = color.Id, AttributeControlType = AttributeControlType.DropdownList };
+            _host.Insert(phoneColor);
+            foreach (var name in new[] { "Black", "White" })
+                _host.Insert(new ProductAttributeValue { ProductAttributeMappingId = phoneColor.Id, Name = name });
+            var white = _host.All<ProductAttributeValue>().Single(v => v.Name == "White");
             foreach (var name in new[] { "Novel", "Phone" })
             {
                 var found = System.Text.Json.JsonDocument.Parse(await _host.GetAsync(Campaigns + "/ProductSearch?keywords=" + name)).RootElement;
-                await _host.PostAsync(Campaigns + "/ProductAdd", Form(("smartCampaignId", campaign.Id.ToString()), ("productId", found[0].GetProperty("id").GetString())));
+                var productId = found[0].GetProperty("id").GetString();
+                Assert.Equal(name == "Phone", (await _host.GetAsync(Campaigns + "/ProductAttributes?productId=" + productId)).Contains("Black"));
+                await _host.PostAsync(Campaigns + "/ProductAdd", Form(("smartCampaignId", campaign.Id.ToString()), ("productId", productId), ($"product_attribute_{phoneColor.Id}", white.Id.ToString())));
             }
 
             var grid = await _host.PostAsync(Campaigns + "/ProductList", Form(("SmartCampaignId", campaign.Id.ToString()), ("Start", "0"), ("Length", "10")));
             Assert.Contains("Summer Novel", grid);
             Assert.Contains("Smart Phone", grid);
+            Assert.Contains("Color: White", grid);
+            Assert.Single(_host.All<SmartCampaignProduct>(), p => !string.IsNullOrEmpty(p.AttributesXml));
 
             await _host.PostAsync(Campaigns + "/ProductDelete", Form(("id", _host.All<SmartCampaignProduct>().First().Id.ToString())));
             Assert.Single(_host.All<SmartCampaignProduct>());

@@ -3,6 +3,7 @@ using MelveVo.Plugin.Misc.SmartCampaigns.Factories;
 using MelveVo.Plugin.Misc.SmartCampaigns.Logger;
 using MelveVo.Plugin.Misc.SmartCampaigns.Models;
 using MelveVo.Plugin.Misc.SmartCampaigns.Services;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Attributes;
 using Nop.Services.Catalog;
@@ -39,6 +40,8 @@ public class SmartCampaignController : BaseAdminController
     private readonly IAttributeService<CustomerAttribute, CustomerAttributeValue> _customerAttributeService;
     private readonly TestDataPlugin _testDataPlugin;
     private readonly IProductService _productService;
+    private readonly IProductAttributeService _productAttributeService;
+    private readonly IProductAttributeParser _productAttributeParser;
 
     #endregion
 
@@ -56,9 +59,13 @@ public class SmartCampaignController : BaseAdminController
         IAttributeService<CheckoutAttribute, CheckoutAttributeValue> checkoutAttributeService,
         IAttributeService<CustomerAttribute, CustomerAttributeValue> customerAttributeService,
         TestDataPlugin testDataPlugin,
-        IProductService productService)
+        IProductService productService,
+        IProductAttributeService productAttributeService,
+        IProductAttributeParser productAttributeParser)
     {
         _productService = productService;
+        _productAttributeService = productAttributeService;
+        _productAttributeParser = productAttributeParser;
         _smartCampaignModelFactory = smartCampaignModelFactory;
         _smartCampaignService = smartCampaignService;
         _smartCampaignProcessingService = smartCampaignProcessingService;
@@ -389,12 +396,22 @@ public class SmartCampaignController : BaseAdminController
         Json(_productService.SearchProducts(0, 20, keywords: keywords, showHidden: true)
             .Select(product => new JueryAnswer { id = product.Id.ToString(), name = product.Name }).ToList());
 
+    [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
+    public async Task<IActionResult> ProductAttributes(int productId) =>
+        Json((await _smartCampaignModelFactory.PrepareSmartCampaignProductModelAsync(new SmartCampaignProduct { ProductId = productId })).ProductAttributes);
+
     [HttpPost]
     [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
-    public async Task<IActionResult> ProductAdd(int smartCampaignId, int productId, string attributesXml)
+    public async Task<IActionResult> ProductAdd(int smartCampaignId, int productId, IFormCollection form)
     {
         if (await _smartCampaignService.GetSmartCampaignByIdAsync(smartCampaignId) == null || productId <= 0)
             return ErrorJson("Wrong campaign or product");
+
+        //the values picked in the product's attribute picker
+        var attributesXml = string.Empty;
+        foreach (var mapping in await _productAttributeService.GetProductAttributeMappingsByProductIdAsync(productId))
+            foreach (var value in form[$"product_attribute_{mapping.Id}"].Where(value => !string.IsNullOrEmpty(value)))
+                attributesXml = _productAttributeParser.AddProductAttribute(attributesXml, mapping, value);
 
         var smartCampaignProduct = new SmartCampaignProduct { SmartCampaignId = smartCampaignId, ProductId = productId, AttributesXml = attributesXml };
         await _smartCampaignService.InsertSmartCampaignProductAsync(smartCampaignProduct);

@@ -5,6 +5,7 @@ using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Services.Attributes;
+using System.Xml.Linq;
 
 namespace Nop.Services.Catalog
 {
@@ -12,6 +13,7 @@ namespace Nop.Services.Catalog
     {
         Task<IList<ProductAttributeValue>> ParseProductAttributeValuesAsync(string attributesXml, int productAttributeMappingId = 0);
         Task<bool> AreProductAttributesEqualAsync(string attributesXml1, string attributesXml2, bool ignoreNonCombinableAttributes, bool ignoreQuantity = true);
+        string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value);
     }
 
     public class ProductAttributeParser : IProductAttributeParser
@@ -34,6 +36,17 @@ namespace Nop.Services.Catalog
 
         public Task<bool> AreProductAttributesEqualAsync(string attributesXml1, string attributesXml2, bool ignoreNonCombinableAttributes, bool ignoreQuantity = true) =>
             Task.FromResult(Parse(attributesXml1).SequenceEqual(Parse(attributesXml2)));
+
+        /// <summary>Adds the value to the mapping's attribute element, creating the element where it is missing.</summary>
+        public string AddProductAttribute(string attributesXml, ProductAttributeMapping productAttributeMapping, string value)
+        {
+            var document = string.IsNullOrWhiteSpace(attributesXml) ? new XDocument(new XElement("Attributes")) : XDocument.Parse(attributesXml);
+            var attribute = document.Root.Elements("Attribute").FirstOrDefault(a => (int?)a.Attribute("ID") == productAttributeMapping.Id);
+            if (attribute == null)
+                document.Root.Add(attribute = new XElement("Attribute", new XAttribute("ID", productAttributeMapping.Id)));
+            attribute.Add(new XElement("ProductAttributeValue", new XElement("Value", value)));
+            return document.Root.ToString(SaveOptions.DisableFormatting);
+        }
     }
 
     public interface IProductAttributeFormatter
