@@ -214,7 +214,7 @@ namespace Plugins.Tests
         }
 
         [Fact]
-        public async Task EntityTabsListAddAndRemoveTheArticlesOfAProductAndAManufacturer()
+        public async Task EntityTabsListAddAndRemoveTheArticlesOfAProductAndAManufacturerAndTheCustomerTabListsTheirComments()
         {
             await CreateArticleAsync("Review");
             var article = Assert.Single(Rows<Article>());
@@ -226,6 +226,7 @@ namespace Plugins.Tests
                     .GetProperty("data").EnumerateArray().Select(a => a.GetProperty("title").GetString()).ToArray();
             foreach (var (group, id) in new[] { ("p.productid", product.Id), ("p.manufacturerid", manufacturer.Id) })
             {
+                Assert.Contains($"data-group=\"{group}\"", await _host.GetAsync($"/Admin/ArticleAdmin/AdminTabStripContent?entitygroup={group}&entityid={id}"));
                 Assert.Contains($"value=\"{group}\"", await _host.GetAsync($"/Admin/ArticleAdmin/ArticleAddPopup?entitygroup={group}&entityid={id}"));
                 await PostAsync("/Admin/ArticleAdmin/ArticleAddPopup", ("EntityGroup", group), ("EntityId", id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
                 Assert.Equal(new[] { "Review" }, await TitlesAsync(group, id));
@@ -235,6 +236,13 @@ namespace Plugins.Tests
             await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentDelete", ("id", article.Id.ToString()), ("entitygroup", "p.productid"), ("entityid", product.Id.ToString()));
             Assert.Empty(await TitlesAsync("p.productid", product.Id));
             Assert.Single(Rows<ArticleManufacturer>());
+
+            var customerId = _host.All<Nop.Core.Domain.Customers.Customer>()[0].Id;
+            _host.Use(s => { s.GetRequiredService<Nop.Core.Data.IRepository<ArticleComment>>().Insert(new ArticleComment { ArticleId = article.Id, CustomerId = customerId, CommentText = "Well said", CreatedOnUtc = DateTime.UtcNow }); return 0; });
+            Assert.Contains("AdminTabStripContentCustomerList", await _host.GetAsync($"/Admin/Customer/Edit/{customerId}"));
+            Assert.Contains("AdminTabStripContentCustomerList", await _host.GetAsync($"/Admin/ArticleAdmin/AdminTabStripContentCustomer?entitygroup=admin_customer_details_block&entityid={customerId}"));
+            var comments = Json(await PostAsync("/Admin/ArticleAdmin/AdminTabStripContentCustomerList", ("Page", "1"), ("PageSize", "10"), ("entityid", customerId.ToString())));
+            Assert.Equal("Review", Assert.Single(comments.GetProperty("data").EnumerateArray()).GetProperty("articleTitle").GetString());
         }
 
         [Fact]

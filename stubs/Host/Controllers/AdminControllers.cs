@@ -44,7 +44,7 @@ namespace Nop.Web.Areas.Admin.Controllers
         }
     }
 
-    /// <summary>The edit pages of products, categories and manufacturers, as far as they render the admin widget zones and tab strip.</summary>
+    /// <summary>The edit pages of products, categories, manufacturers and customers, as far as they render the admin widget zones and tab strip.</summary>
     public class ProductController : BaseAdminController
     {
         public IActionResult Edit(int id, [FromServices] IRepository<Product> repository) =>
@@ -66,6 +66,14 @@ namespace Nop.Web.Areas.Admin.Controllers
         public IActionResult Edit(int id, [FromServices] IRepository<Manufacturer> repository) =>
             repository.Table.FirstOrDefault(m => m.Id == id) is { } manufacturer
                 ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ManufacturerModel { Id = manufacturer.Id, Name = manufacturer.Name })
+                : NotFound();
+    }
+
+    public class CustomerController : BaseAdminController
+    {
+        public IActionResult Edit(int id, [FromServices] IRepository<Nop.Core.Domain.Customers.Customer> repository) =>
+            repository.Table.FirstOrDefault(c => c.Id == id) is { } customer
+                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new Nop.Web.Areas.Admin.Models.Customers.CustomerModel { Id = customer.Id, Email = customer.Email })
                 : NotFound();
     }
 
