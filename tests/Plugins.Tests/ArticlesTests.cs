@@ -342,6 +342,8 @@ namespace Plugins.Tests
             Assert.Equal(1, Rows<Article>().Single(a => a.Id == article.Id).CommentCount);
             var email = Assert.Single(_host.All<QueuedEmail>(), e => e.Subject.Contains("Article Comment notification"));
             Assert.EndsWith("-- Create By Nop.Plugin.Misc.Articles", email.Body.TrimEnd());
+            Assert.Contains("Article name: First news", email.Body);
+            Assert.Contains("Comment text:Nice", email.Body);
         }
 
         [Fact]

@@ -19,6 +19,10 @@ namespace MelveVo.Plugin.Misc.Articles.Extensions
             IList<Token> tokens, ArticleComment articleComment)
         {
             tokens.Add(new Token("Comment.ArticleTitle", articleComment.Article.Title));
+            //the names the installed comment notification template reads
+            tokens.Add(new Token("Article.ArticleID", articleComment.ArticleId));
+            tokens.Add(new Token("Article.Title", articleComment.Article.Title));
+            tokens.Add(new Token("ArticleComment.CommentText", articleComment.CommentText));
         }
     }
 }
