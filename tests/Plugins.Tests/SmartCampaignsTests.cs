@@ -40,6 +40,10 @@ namespace Plugins.Tests
             Assert.Null(_host.Setting("smartcampaignsettings.version"));
             Assert.DoesNotContain(_host.All<ScheduleTask>(), t => t.Type.Contains("SmartCampaign"));
             Assert.DoesNotContain(_host.All<LocaleStringResource>(), r => r.ResourceName == "SmartCampaigns.Menu");
+            Assert.ThrowsAny<Exception>(() => _host.All<SmartCampaign>());
+
+            await _host.PostAsync("/Admin/Plugin/Install", Form(("systemName", "MelveVoSmartCampaigns")));
+            Assert.Empty(_host.All<SmartCampaign>());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using FluentMigrator;
+using Nop.Data.Mapping;
 using Nop.Data.Migrations;
 using MelveVo.Plugin.Misc.SmartCampaigns.Domain;
 using static Nop.Data.Extensions.FluentMigratorExtensions;
@@ -58,27 +59,27 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Data
 
         private void DropTables()
         {
-            if (Schema.Table(nameof(SmartCampaignRequirement)).Column(nameof(SmartCampaignRequirement.ForAllCart)).Exists())
-                this.Delete.Table(nameof(SmartCampaignRequirement));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignRequirement))).Column(nameof(SmartCampaignRequirement.ForAllCart)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignRequirement)));
 
-            if (Schema.Table(nameof(SmartCampaignReport)).Column(nameof(SmartCampaignReport.SmartCampaignId)).Exists())
-                this.Delete.Table(nameof(SmartCampaignReport));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignReport))).Column(nameof(SmartCampaignReport.SmartCampaignId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignReport)));
 
-            if (Schema.Table(nameof(SmartCampaignProduct)).Column(nameof(SmartCampaignProduct.SmartCampaignId)).Exists())
-                this.Delete.Table(nameof(SmartCampaignProduct));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignProduct))).Column(nameof(SmartCampaignProduct.SmartCampaignId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignProduct)));
 
-            if (Schema.Table(nameof(SmartCampaign)).Column(nameof(SmartCampaign.AttachedDownloadId)).Exists())
-                this.Delete.Table(nameof(SmartCampaign));
-
-
-            if (Schema.Table(nameof(MessageQueue)).Column(nameof(MessageQueue.OrderId)).Exists())
-                this.Delete.Table(nameof(MessageQueue));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaign))).Column(nameof(SmartCampaign.AttachedDownloadId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaign)));
 
 
-            if (Schema.Table(nameof(SmartCampaignUnsubscriber)).Column(nameof(SmartCampaignUnsubscriber.StoreId)).Exists())
-                this.Delete.Table(nameof(SmartCampaignUnsubscriber));
-            if (Schema.Table(nameof(SmartCampaignEmailRedirect)).Column(nameof(SmartCampaignEmailRedirect.StoreId)).Exists())
-                this.Delete.Table(nameof(SmartCampaignEmailRedirect));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(MessageQueue))).Column(nameof(MessageQueue.OrderId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(MessageQueue)));
+
+
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignUnsubscriber))).Column(nameof(SmartCampaignUnsubscriber.StoreId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignUnsubscriber)));
+            if (Schema.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignEmailRedirect))).Column(nameof(SmartCampaignEmailRedirect.StoreId)).Exists())
+                this.Delete.Table(NameCompatibilityManager.GetTableName(typeof(SmartCampaignEmailRedirect)));
         }
     }
 }
