@@ -231,20 +231,19 @@ namespace Plugins.Tests
                 novel.HasDiscountsApplied = true;
                 return s.GetRequiredService<Nop.Data.IRepository<Product>>().UpdateAsync(novel);
             }).GetAwaiter().GetResult();
-            await CreateStickerAsync("summer", ("DiscountId", discount.Id.ToString()), ("TextMessage", "SUMMER %discount%"));
-            Assert.Contains("SUMMER -10%", await _host.GetAsync("/summer-novel"));
+            await CreateStickerAsync("summer", ("DiscountId", discount.Id.ToString()), ("TextMessage", "SUMMER %discount% %stock%"));
+            Assert.Contains("SUMMER -10% 0", await _host.GetAsync("/summer-novel"));
             Assert.DoesNotContain("SUMMER", await _host.GetAsync("/notebook-14"));
+            await _host.PostAsync($"/Admin/Product/Edit/{novel.Id}", new Dictionary<string, string> { ["StockQuantity"] = "9" });
+            Assert.Contains("SUMMER -10% 9", await _host.GetAsync("/summer-novel"));
 
-            var end = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            _host.Use(s =>
+            Assert.Contains($"/Admin/Discount/Edit/{discount.Id}", await _host.GetAsync("/Admin/Discount/List"));
+            await _host.PostAsync($"/Admin/Discount/Edit/{discount.Id}", new Dictionary<string, string>
             {
-                var repository = s.GetRequiredService<Nop.Data.IRepository<Discount>>();
-                discount.EndDateUtc = end;
-                repository.UpdateAsync(discount).GetAwaiter().GetResult();
-                Assert.Equal(end, Sticker("summer").DatenEndUtc);
-                repository.DeleteAsync(discount).GetAwaiter().GetResult();
-                return 0;
+                ["Name"] = "Summer", ["DiscountPercentage"] = "10", ["EndDateUtc"] = "2030-01-01T00:00"
             });
+            Assert.Equal(new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc), Sticker("summer").DatenEndUtc);
+            await _host.PostAsync($"/Admin/Discount/Delete/{discount.Id}", new Dictionary<string, string>());
             var sticker = Sticker("summer");
             Assert.False(sticker.Published);
             Assert.Equal(0, sticker.DiscountId);

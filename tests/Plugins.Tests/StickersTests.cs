@@ -299,10 +299,11 @@ namespace Plugins.Tests
 
             var home = await _host.GetAsync("/");
             Assert.Contains("Only 0 left", Box(home, "notebook-14"));
-            UpdateProduct("Notebook 14", p => p.StockQuantity = 7);
+            await _host.PostAsync($"/Admin/Product/Edit/{EntityId<Product>(p => p.Name == "Notebook 14")}", new Dictionary<string, string> { ["StockQuantity"] = "7" });
             home = await _host.GetAsync("/");
 
             Assert.Contains("Only 7 left", Box(home, "notebook-14"));
+            Assert.Contains("Only 7 left", await _host.GetAsync("/notebook-14"));
             Assert.DoesNotContain("Cheap", Box(home, "notebook-14"));
             Assert.Contains("Cheap", Box(home, "smart-phone"));
             Assert.Contains("Sale -20%", Box(home, "summer-novel"));
@@ -361,24 +362,15 @@ namespace Plugins.Tests
             var id = StickerId("Weekly");
             var start = new DateTime(2030, 1, 1);
 
-            _host.Use(s =>
+            await _host.PostAsync($"/Admin/Discount/Edit/{discountId}", new Dictionary<string, string>
             {
-                var repository = s.GetRequiredService<Nop.Data.IRepository<Nop.Core.Domain.Discounts.Discount>>();
-                var discount = repository.Table.Single(d => d.Id == discountId);
-                (discount.StartDateUtc, discount.EndDateUtc) = (start, start.AddDays(7));
-                repository.UpdateAsync(discount).GetAwaiter().GetResult();
-                return 0;
+                ["Name"] = "Week", ["DiscountPercentage"] = "10", ["StartDateUtc"] = "2030-01-01T00:00", ["EndDateUtc"] = "2030-01-08T00:00"
             });
 
             var sticker = Service(s => s.GetStickerRecordById(id));
             Assert.Equal((start, start.AddDays(7)), (sticker.DatenStartUtc, sticker.DatenEndUtc));
 
-            _host.Use(s =>
-            {
-                var repository = s.GetRequiredService<Nop.Data.IRepository<Nop.Core.Domain.Discounts.Discount>>();
-                repository.DeleteAsync(repository.Table.Single(d => d.Id == discountId)).GetAwaiter().GetResult();
-                return 0;
-            });
+            await _host.PostAsync($"/Admin/Discount/Delete/{discountId}", new Dictionary<string, string>());
 
             sticker = Service(s => s.GetStickerRecordById(id));
             Assert.Equal((false, 0), (sticker.Published, sticker.DiscountId));

@@ -30,6 +30,7 @@ namespace Nop.Web.Areas.Admin.Components
             configuration.ChildNodes.Add(new SiteMapNode { SystemName = "Local plugins", Title = "Local plugins", ControllerName = "Plugin", ActionName = "List" });
             configuration.ChildNodes.Add(new SiteMapNode { SystemName = "Schedule tasks", Title = "Schedule tasks", ControllerName = "ScheduleTask", ActionName = "List" });
             root.ChildNodes.Add(configuration);
+            root.ChildNodes.Add(new SiteMapNode { SystemName = "Discounts", Title = "Discounts", ControllerName = "Discount", ActionName = "List" });
             root.ChildNodes.Add(new SiteMapNode { SystemName = "System warnings", Title = "System warnings", ControllerName = "Common", ActionName = "Warnings" });
             root.ChildNodes.Add(new SiteMapNode { SystemName = "Third party plugins", Title = "Plugins" });
             foreach (var plugin in _pluginService.GetPlugins<IAdminMenuPlugin>())

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Discounts;
 using Nop.Data;
 using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Services.Common;
@@ -49,8 +50,53 @@ namespace Nop.Web.Areas.Admin.Controllers
     {
         public IActionResult Edit(int id, [FromServices] IRepository<Product> repository) =>
             repository.Table.FirstOrDefault(p => p.Id == id) is { } product
-                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ProductModel { Id = product.Id, Name = product.Name, Price = product.Price, Published = product.Published })
+                ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ProductModel { Id = product.Id, Name = product.Name, Price = product.Price, Published = product.Published, StockQuantity = product.StockQuantity })
                 : NotFound();
+
+        /// <summary>Saves the stock quantity; a change is written to the stock-quantity history.</summary>
+        [HttpPost]
+        public async Task<IActionResult> Edit(int id, int stockQuantity, [FromServices] IRepository<Product> repository, [FromServices] IRepository<StockQuantityHistory> history)
+        {
+            if (repository.Table.FirstOrDefault(p => p.Id == id) is not { } product)
+                return NotFound();
+            if (product.StockQuantity != stockQuantity)
+            {
+                await history.InsertAsync(new StockQuantityHistory { ProductId = id, QuantityAdjustment = stockQuantity - product.StockQuantity, StockQuantity = stockQuantity, CreatedOnUtc = DateTime.UtcNow });
+                product.StockQuantity = stockQuantity;
+                await repository.UpdateAsync(product);
+            }
+            return RedirectToAction(nameof(Edit), new { id });
+        }
+    }
+
+    /// <summary>The shop's discounts: list, edit (name, percentage, dates) and delete, raising the discount's entity events.</summary>
+    public class DiscountController : BaseAdminController
+    {
+        private readonly IRepository<Discount> _repository;
+
+        public DiscountController(IRepository<Discount> repository) => _repository = repository;
+
+        public IActionResult List() => View(_repository.Table.ToList());
+
+        public IActionResult Edit(int id) => _repository.Table.FirstOrDefault(d => d.Id == id) is { } discount ? View(discount) : NotFound();
+
+        [HttpPost]
+        public async Task<IActionResult> Edit(Discount model)
+        {
+            if (_repository.Table.FirstOrDefault(d => d.Id == model.Id) is not { } discount)
+                return NotFound();
+            (discount.Name, discount.DiscountPercentage, discount.StartDateUtc, discount.EndDateUtc) = (model.Name, model.DiscountPercentage, model.StartDateUtc, model.EndDateUtc);
+            await _repository.UpdateAsync(discount);
+            return RedirectToAction(nameof(List));
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Delete(int id)
+        {
+            if (_repository.Table.FirstOrDefault(d => d.Id == id) is { } discount)
+                await _repository.DeleteAsync(discount);
+            return RedirectToAction(nameof(List));
+        }
     }
 
     public class CategoryController : BaseAdminController

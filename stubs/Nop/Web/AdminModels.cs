@@ -60,6 +60,7 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
     {
         public decimal Price { get; set; }
         public bool Published { get; set; }
+        public int StockQuantity { get; set; }
     }
 
     public partial record AddProductToCategorySearchModel : Nop.Web.Framework.Models.BaseSearchModel
