@@ -179,18 +179,23 @@ namespace Plugins.Tests
         [Fact]
         public async Task OrderEventsQueueOneEmailPerRecipientAndOrderFollowingRedirectsAndWriteTheReport()
         {
+            var placed = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Thanks for your order");
             var paid = AddCampaign(SmartCampaignType.AfterOrderPaid, "Order %Order.OrderNumber%: %MelveVoSmartCampaigns.items% <a href=\"%NewsLetterSubscription.ActionUrl%\">unsubscribe</a>");
             var completed = AddCampaign(SmartCampaignType.AfterOrderCompletion, "Your order is complete");
+            var delivered = AddCampaign(SmartCampaignType.AfterOrderDelivered, "Your order is delivered");
             _host.Insert(new SmartCampaignEmailRedirect { StoreId = 0, OldEmail = "admin@yourstore.com", NewEmail = "boss@example.com" });
-            var order = _host.All<Order>().Single();
 
+            await _host.PostAsync("/ShoppingCart/AddProductToCart?productId=" + _host.All<Product>().Single(p => p.Name == "Notebook 14").Id, Form(("quantity", "1")));
+            Assert.Contains("Thank you", await _host.PostAsync("/ShoppingCart/PlaceOrder", Form()));
+            var order = _host.All<Order>().OrderBy(o => o.Id).Last();
+            await _host.PostAsync($"/Admin/Order/MarkAsPaid/{order.Id}", Form());
             await PublishAsync(new OrderPaidEvent(order));
-            await PublishAsync(new OrderPaidEvent(order));
-            order.OrderStatus = OrderStatus.Complete;
-            await PublishAsync(new OrderStatusChangedEvent(order, OrderStatus.Processing));
+            await _host.PostAsync($"/Admin/Order/ChangeOrderStatus/{order.Id}", Form(("orderStatus", nameof(OrderStatus.Complete))));
+            await _host.PostAsync($"/Admin/Order/Ship/{order.Id}", Form());
+            await _host.PostAsync("/Admin/Order/Deliver?shipmentId=" + _host.All<Nop.Core.Domain.Shipping.Shipment>().Single().Id, Form());
 
             var emails = _host.All<QueuedEmail>();
-            Assert.Equal(2, emails.Count);
+            Assert.Equal(4, emails.Count);
             Assert.All(emails, e => Assert.Equal("boss@example.com", e.To));
             var email = emails.Single(e => e.Body.StartsWith("Order"));
             Assert.Equal("News from Your store name", email.Subject);
@@ -199,6 +204,7 @@ namespace Plugins.Tests
             Assert.Contains("/smartcampaignunsubscriber/unsubscribe/" + HexadecimalEncoding.ToHexString("admin@yourstore.com"), email.Body);
             Assert.Contains(_host.All<MessageQueue>(), q => q.SmartCampaignId == paid.Id && q.OrderId == order.Id && q.MessageId == email.Id);
             Assert.Contains(_host.All<SmartCampaignReport>(), r => r.SmartCampaignId == completed.Id && r.FullMessage.Contains("admin@yourstore.com"));
+            Assert.Equal(new[] { placed.Id, paid.Id, completed.Id, delivered.Id }, _host.All<MessageQueue>().Where(q => q.OrderId == order.Id).Select(q => q.SmartCampaignId).Order());
         }
 
         [Fact]
@@ -207,8 +213,8 @@ namespace Plugins.Tests
             AddCampaign(SmartCampaignType.AfterCustomerRegistration);
             _host.Insert(new SmartCampaignUnsubscriber { StoreId = 0, Email = "gone@example.com" });
 
-            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "new@example.com", RegisteredInStoreId = 1, Active = true }));
-            await PublishAsync(new CustomerRegisteredEvent(new Customer { Email = "Gone@example.com", RegisteredInStoreId = 1, Active = true }));
+            await _host.PostAsync("/register", Form(("email", "new@example.com")));
+            await _host.PostAsync("/register", Form(("email", "Gone@example.com")));
 
             var email = Assert.Single(_host.All<QueuedEmail>());
             Assert.Equal("new@example.com", email.To);

@@ -1,4 +1,4 @@
-// Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope).
+// Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope, order edit).
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
@@ -138,6 +138,87 @@ namespace Nop.Web.Areas.Admin.Controllers
         {
             await _genericAttributeService.SaveAttributeAsync<Customer, int>((await _workContext.GetCurrentCustomerAsync()).Id, WebStoreContext.StoreScopeAttribute, storeId);
             return Url.IsLocalUrl(returnUrl) ? Redirect(returnUrl) : RedirectToAction("Index", "Home");
+        }
+    }
+
+    /// <summary>The order edit page: mark as paid, change the status, ship and deliver, each raising the host's order or shipment event.</summary>
+    public class OrderController : BaseAdminController
+    {
+        private readonly IRepository<Nop.Core.Domain.Orders.Order> _orderRepository;
+        private readonly IRepository<Nop.Core.Domain.Shipping.Shipment> _shipmentRepository;
+        private readonly IEventPublisher _eventPublisher;
+
+        public OrderController(IRepository<Nop.Core.Domain.Orders.Order> orderRepository, IRepository<Nop.Core.Domain.Shipping.Shipment> shipmentRepository,
+            IEventPublisher eventPublisher)
+        {
+            _orderRepository = orderRepository;
+            _shipmentRepository = shipmentRepository;
+            _eventPublisher = eventPublisher;
+        }
+
+        public async Task<IActionResult> Edit(int id, [FromServices] Nop.Services.Orders.IOrderService orderService)
+        {
+            var order = await orderService.GetOrderByIdAsync(id);
+            if (order == null || order.Deleted)
+                return NotFound();
+            ViewBag.Items = await orderService.GetOrderItemsAsync(order.Id);
+            ViewBag.Shipments = _shipmentRepository.Table.Where(s => s.OrderId == order.Id).OrderBy(s => s.Id).ToList();
+            return View(order);
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> MarkAsPaid(int id)
+        {
+            if (await _orderRepository.GetByIdAsync(id) is { PaymentStatus: not Nop.Core.Domain.Payments.PaymentStatus.Paid } order)
+            {
+                order.PaymentStatus = Nop.Core.Domain.Payments.PaymentStatus.Paid;
+                await _orderRepository.UpdateAsync(order);
+                await _eventPublisher.PublishAsync(new Nop.Core.Domain.Orders.OrderPaidEvent(order));
+            }
+            return RedirectToAction(nameof(Edit), new { id });
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> ChangeOrderStatus(int id, Nop.Core.Domain.Orders.OrderStatus orderStatus)
+        {
+            if (await _orderRepository.GetByIdAsync(id) is { } order && order.OrderStatus != orderStatus)
+            {
+                var previousOrderStatus = order.OrderStatus;
+                order.OrderStatus = orderStatus;
+                await _orderRepository.UpdateAsync(order);
+                await _eventPublisher.PublishAsync(new Nop.Core.Domain.Orders.OrderStatusChangedEvent(order, previousOrderStatus));
+            }
+            return RedirectToAction(nameof(Edit), new { id });
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Ship(int id)
+        {
+            if (await _orderRepository.GetByIdAsync(id) is { ShippingStatus: Nop.Core.Domain.Shipping.ShippingStatus.NotYetShipped } order)
+            {
+                await _shipmentRepository.InsertAsync(new Nop.Core.Domain.Shipping.Shipment { OrderId = order.Id, CreatedOnUtc = DateTime.UtcNow });
+                order.ShippingStatus = Nop.Core.Domain.Shipping.ShippingStatus.Shipped;
+                await _orderRepository.UpdateAsync(order);
+            }
+            return RedirectToAction(nameof(Edit), new { id });
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> Deliver(int shipmentId)
+        {
+            var shipment = await _shipmentRepository.GetByIdAsync(shipmentId);
+            if (shipment == null)
+                return NotFound();
+            if (shipment.DeliveryDateUtc == null)
+            {
+                shipment.DeliveryDateUtc = DateTime.UtcNow;
+                await _shipmentRepository.UpdateAsync(shipment);
+                var order = await _orderRepository.GetByIdAsync(shipment.OrderId);
+                order.ShippingStatus = Nop.Core.Domain.Shipping.ShippingStatus.Delivered;
+                await _orderRepository.UpdateAsync(order);
+                await _eventPublisher.PublishAsync(new Nop.Core.Domain.Shipping.ShipmentDeliveredEvent(shipment));
+            }
+            return RedirectToAction(nameof(Edit), new { id = shipment.OrderId });
         }
     }
 }

@@ -14,6 +14,7 @@ namespace Nop.Web.Infrastructure
                 endpoints.MapControllerRoute(entity, "{SeName}", new { controller = "Catalog", action = entity },
                     new { SeName = new SlugConstraint(entity) });
             endpoints.MapControllerRoute("ShoppingCart", "cart", new { controller = "ShoppingCart", action = "Cart" });
+            endpoints.MapControllerRoute("Register", "register", new { controller = "Customer", action = "Register" });
             endpoints.MapDynamicControllerRoute<Nop.Web.Framework.Seo.GenericPathRouteTransformer>("{SeName}");
             endpoints.MapGet("sitemap.xml", (Nop.Services.Seo.ISitemapGenerator sitemapGenerator) => Results.Content(sitemapGenerator.Generate(null), "text/xml"));
             endpoints.MapControllerRoute("CheckoutCompleted", "checkout/completed/{orderId:int}", new { controller = "Checkout", action = "Completed" });
