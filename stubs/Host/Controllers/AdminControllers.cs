@@ -1,4 +1,4 @@
-// Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope, order edit).
+// Host stand-in: the admin pages the parts plug into (dashboard with the menu, plugin list, system warnings, store scope, discounts, order edit).
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
