@@ -27,6 +27,9 @@ namespace Plugins.Tests
 
         private static JsonElement Json(string text) => JsonDocument.Parse(text).RootElement;
 
+        private static string Value(string html, string name) =>
+            System.Text.RegularExpressions.Regex.Match(html, $"name=\"{System.Text.RegularExpressions.Regex.Escape(name)}\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+
         private Task<string> CreateArticleAsync(string title, params (string Key, string Value)[] values) =>
             PostAsync("/Admin/ArticleAdmin/Create", new[] { ("Title", title), ("Body", "Text of " + title), ("Published", "true"), ("DateUtc", "2026-01-02"), ("save", "") }
                 .Concat(values).ToArray());
@@ -106,11 +109,13 @@ namespace Plugins.Tests
             Assert.Equal("first-news", SeName(article));
             Assert.Contains(_host.All<LocalizedProperty>(), p => p.LocaleKeyGroup == "Article" && p.LocaleKey == "Title" && p.LocaleValue == "Erste");
 
-            Assert.Contains("First news", await _host.GetAsync($"/Admin/ArticleAdmin/Edit/{article.Id}"));
+            var editPage = await _host.GetAsync($"/Admin/ArticleAdmin/Edit/{article.Id}");
+            Assert.Contains("First news", editPage);
             await PostAsync("/Admin/ArticleAdmin/Edit", ("Id", article.Id.ToString()), ("Title", "Renamed"), ("Body", "b"), ("DateUtc", "2026-01-02"),
-                ("SeName", "renamed"), ("save", ""));
+                ("SeName", Value(editPage, "SeName")), ("save", ""));
             Assert.Equal("Renamed", Assert.Single(Rows<Article>()).Title);
-            Assert.Equal("renamed", SeName(Rows<Article>()[0]));
+            Assert.Equal("first-news", SeName(Rows<Article>()[0]));
+            Assert.Contains("<h1>Renamed</h1>", await _host.GetAsync("/first-news"));
 
             await PostAsync($"/Admin/ArticleAdmin/Delete/{article.Id}");
             Assert.Empty(Rows<Article>());
@@ -139,7 +144,7 @@ namespace Plugins.Tests
             Assert.Contains("name=\"Name\"", await _host.GetAsync("/Admin/ArticleGroup/Create"));
             await PostAsync("/Admin/ArticleGroup/Create", ("Name", "News"), ("Published", "true"), ("SeName", "news"), ("save", ""));
             var root = Assert.Single(Rows<ArticleGroup>());
-            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Sport"), ("ParentGroupId", root.Id.ToString()), ("Published", "true"), ("save", ""));
+            await PostAsync("/Admin/ArticleGroup/Create", ("Name", "Sport"), ("ParentGroupId", root.Id.ToString()), ("Published", "true"), ("SeName", "my-sport"), ("save", ""));
             var child = Rows<ArticleGroup>().Single(g => g.Name == "Sport");
             Assert.Equal(root.Id, child.ParentGroupId);
 
@@ -151,9 +156,11 @@ namespace Plugins.Tests
             await _host.PostAsync("/Admin/ArticleGroup/Edit", new Dictionary<string, string>
             {
                 ["__RequestVerificationToken"] = Token(edit), ["Id"] = child.Id.ToString(), ["Name"] = "Football", ["ParentGroupId"] = root.Id.ToString(),
-                ["Published"] = "true", ["save"] = ""
+                ["Published"] = "true", ["SeName"] = Value(edit, "SeName"), ["save"] = ""
             }, client);
             Assert.Equal("Football", Rows<ArticleGroup>().Single(g => g.Id == child.Id).Name);
+            Assert.Equal("my-sport", _host.All<UrlRecord>().Single(u => u.EntityName == "ArticleGroup" && u.EntityId == child.Id && u.IsActive).Slug);
+            Assert.Contains("<h1>Football</h1>", await _host.GetAsync("/my-sport"));
 
             await CreateArticleAsync("Match report");
             var article = Assert.Single(Rows<Article>());
@@ -299,9 +306,11 @@ namespace Plugins.Tests
         {
             await PublicCatalogAsync();
             var all = await _host.GetAsync("/articles/");
+            Assert.Contains("<title>Articles</title>", all);
             Assert.Contains("href=\"/first-news\"", all);
             Assert.Contains("href=\"/second-news\"", all);
             var news = await _host.GetAsync("/news");
+            Assert.Contains("<title>News</title>", news);
             Assert.Contains("<h1>News</h1>", news);
             Assert.Contains("First news", news);
             Assert.DoesNotContain("Second news</a>\n", news);
@@ -315,9 +324,13 @@ namespace Plugins.Tests
             await PublicCatalogAsync();
             var page = await _host.GetAsync("/first-news");
             Assert.Contains("<h1>First news</h1>", page);
-            Assert.Equal("First news", ShopHost.Meta(page, "og:title"));
-            Assert.Contains("application/ld+json", page);
-            Assert.Contains("window.print()", await _host.GetAsync("/first-news?command=print"));
+            var head = page[..page.IndexOf("</head>")];
+            Assert.Contains("<title>First news</title>", head);
+            Assert.Equal("First news", ShopHost.Meta(head, "og:title"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(page, "<script type=\"application/ld\\+json\">"));
+            var print = await _host.GetAsync("/first-news?command=print");
+            Assert.Contains("window.print()", print);
+            Assert.DoesNotContain("<header>", print);
             var client = _host.CreateClient(new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
             var old = await client.GetAsync("/article/first-news");
             Assert.Equal(System.Net.HttpStatusCode.MovedPermanently, old.StatusCode);
@@ -344,6 +357,7 @@ namespace Plugins.Tests
             Assert.EndsWith("-- Create By Nop.Plugin.Misc.Articles", email.Body.TrimEnd());
             Assert.Contains("Article name: First news", email.Body);
             Assert.Contains("Comment text:Nice", email.Body);
+            Assert.Contains("&lt;b&gt;bold&lt;/b&gt;", await CommentAsync("<b>bold</b>"));
         }
 
         [Fact]
@@ -354,9 +368,11 @@ namespace Plugins.Tests
             var byTitle = await _host.GetAsync("/articles/search/?q=news");
             Assert.Contains("href=\"/first-news\"", byTitle);
             Assert.Contains("href=\"/second-news\"", byTitle);
-            Assert.DoesNotContain("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?q=news&adv=true&cid={news.Id}"));
-            Assert.Contains("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?q=news&adv=true&cid={news.Id}&isc=true"));
-            Assert.Contains("href=\"/second-news\"", await _host.GetAsync("/articles/search/?q=goal&adv=true&sid=true"));
+            Assert.Contains("<title>Search articles</title>", byTitle);
+            var adv = Value(await _host.GetAsync("/articles/search/"), "adv");
+            Assert.DoesNotContain("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?adv={adv}&q=news&cid={news.Id}&isc=false"));
+            Assert.Contains("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?adv={adv}&q=news&cid={news.Id}&isc=true&isc=false"));
+            Assert.Contains("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?adv={adv}&q=goal&cid=0&sid=true&sid=false"));
         }
 
         [Fact]
@@ -377,7 +393,9 @@ namespace Plugins.Tests
             await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string> { ["Enabled"] = "true", ["ShowHeaderRssUrl"] = "true" });
             var feed = await _host.GetAsync("/articles/rss/1");
             Assert.Contains("<title>First news</title>", feed);
-            Assert.Contains("/first-news</link>", feed);
+            var link = System.Text.RegularExpressions.Regex.Match(feed, "<item>.*?<link>([^<]*)</link>", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
+            Assert.StartsWith("http://localhost/", link);
+            Assert.Contains("<h1>First news</h1>", await _host.GetAsync(link));
         }
 
         [Fact]

@@ -462,7 +462,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers
             var articles = _articleService.GetAllArticleRead(0, 0, maxResult, ArticleSortingEnum.Default);
             foreach (var article in articles)
             {
-                var productUrl = Url.RouteUrl("ArticlePostSlug", new { SeName = _urlRecordService.GetSeName(article, languageId, true, false) }, "");
+                var productUrl = Url.RouteUrl("ArticlePostSlug", new { SeName = _urlRecordService.GetSeName(article, languageId, true, false) }, _webHelper.IsCurrentConnectionSecured() ? "https" : "http");
 
                 var model = _articleModelFactory.PrepareArticleOverviewModels(new List<Article> { article }, true).FirstOrDefault();
 

@@ -1,7 +1,9 @@
 using AutoMapper;
 using MelveVo.Plugin.Misc.Articles.Domain;
 using MelveVo.Plugin.Misc.Articles.Models.Admin;
+using Nop.Core.Infrastructure;
 using Nop.Core.Infrastructure.Mapper;
+using Nop.Services.Seo;
 
 namespace MelveVo.Plugin.Misc.Articles.Infrastructure.Mapper
 {
@@ -13,7 +15,7 @@ namespace MelveVo.Plugin.Misc.Articles.Infrastructure.Mapper
         public ArticlesMapperConfiguration()
         {
             CreateMap<Article, ArticleModel>()
-                .ForMember(dest => dest.SeName, mo => mo.Ignore())
+                .ForMember(dest => dest.SeName, mo => mo.MapFrom(src => EngineContext.Current.Resolve<IUrlRecordService>().GetSeName(src, 0, true, false)))
                 .ForMember(dest => dest.Locales, mo => mo.Ignore())
                 .ForMember(dest => dest.Comments, mo => mo.Ignore())
                 .ForMember(dest => dest.Stores, mo => mo.Ignore())
@@ -33,7 +35,7 @@ namespace MelveVo.Plugin.Misc.Articles.Infrastructure.Mapper
                 .ForMember(dest => dest.ArticleCommentRecords, mo => mo.Ignore());
 
             CreateMap<ArticleGroup, ArticleGroupModel>()
-                .ForMember(dest => dest.SeName, mo => mo.Ignore())
+                .ForMember(dest => dest.SeName, mo => mo.MapFrom(src => EngineContext.Current.Resolve<IUrlRecordService>().GetSeName(src, 0, true, false)))
                 .ForMember(dest => dest.Locales, mo => mo.Ignore())
                 .ForMember(dest => dest.Breadcrumb, mo => mo.Ignore())
                 .ForMember(dest => dest.PathView, mo => mo.Ignore());
