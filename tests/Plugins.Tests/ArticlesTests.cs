@@ -398,7 +398,7 @@ namespace Plugins.Tests
             {
                 ["Enabled"] = "true", ["ShowArticleOnHomePage"] = "true", ["HomePageArticlesPerPage"] = "1", ["EnablePagerOfArticlesOnHomePage"] = "true",
                 ["Newsline_Enable"] = "true", ["Newsline_WidgetZone"] = "home_page_top", ["Newsline_PageSize"] = "4", ["ProductPageArticlesPerPage"] = "4",
-                ["ArticlePageProductsPerPage"] = "4", ["ShowArticleGroupArticleNumber"] = "true"
+                ["ArticlePageProductsPerPage"] = "4", ["ShowArticleGroupArticleNumber"] = "true", ["ArticleMenuEnabled"] = "true"
             });
             var product = _host.All<Nop.Core.Domain.Catalog.Product>().Single(p => p.Name == "Notebook 14");
             var first = Rows<Article>().Single(a => a.Title == "First news");
@@ -415,6 +415,10 @@ namespace Plugins.Tests
             Assert.Contains("href=\"/notebook-14\"", article);
             var navigation = await _host.GetAsync("/news");
             Assert.Contains("href=\"/sport\"", navigation);
+
+            var category = await _host.GetAsync("/computers");
+            Assert.Contains("class=\"article-menu\"", category);
+            Assert.Contains("href=\"/articles", category);
         }
 
         [Fact]
@@ -424,14 +428,17 @@ namespace Plugins.Tests
             {
                 var settings = s.GetRequiredService<Nop.Services.Configuration.ISettingService>();
                 var articles = settings.LoadSetting<ArticlesSettings>(0);
-                articles.Version = 205;
+                articles.Version = 200;
                 settings.SaveSetting(articles);
+                var templates = s.GetRequiredService<Nop.Data.IRepository<MessageTemplate>>();
+                templates.DeleteAsync(templates.Table.Single(t => t.Name == MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION)).GetAwaiter().GetResult();
                 return 0;
             });
             _host.Dispose();
 
             using var restarted = new ShopHost(_host.DataFile);
             Assert.Equal("302", restarted.Setting("articlessettings.version"));
+            Assert.Contains(restarted.All<MessageTemplate>(), t => t.Name == MessageTemplateSystemNames.ARTICLES_ARTICLECOMMENTNOTIFICATION);
             Assert.Empty(restarted.Use(s => s.GetRequiredService<Nop.Core.Data.IRepository<Article>>().Table.ToList()));
         }
     }

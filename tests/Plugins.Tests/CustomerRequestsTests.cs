@@ -22,17 +22,23 @@ namespace Plugins.Tests
             Assert.Contains("Misc.CustomerRequests", _host.Setting("widgetsettings.activewidgetsystemnames"));
             Assert.Contains(_host.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
             Assert.Empty(_host.All<RequestType>());
+            await CreateRequestTypeAsync("Ask for a discount", "order_summary_content_before");
+            _host.Insert(new Nop.Core.Domain.Orders.ShoppingCartItem { StoreId = 1, CustomerId = 1, ProductId = 1, Quantity = 1, ShoppingCartType = Nop.Core.Domain.Orders.ShoppingCartType.ShoppingCart });
+            await _host.GetAsync("/cart");
 
             await _host.PostAsync("/Admin/Plugin/Uninstall", new Dictionary<string, string> { ["systemName"] = "Misc.CustomerRequests" });
 
             Assert.Null(_host.Setting("customerrequestssettings.enabled"));
             Assert.DoesNotContain("Misc.CustomerRequests", _host.Setting("widgetsettings.activewidgetsystemnames") ?? "");
             Assert.DoesNotContain(_host.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
+            Assert.Contains("The plugin settings were saved.", await _host.PostAsync("/Admin/SmartCampaignSettings/Configure",
+                new Dictionary<string, string> { ["ProductPictureSize"] = "120", ["LimitOfMessagas"] = "7" }));
             Assert.Equal(0, _host.Use(s => s.GetRequiredService<NopDataConnection>().Execute<int>(
                 "SELECT COUNT(*) FROM sqlite_master WHERE name LIKE 'RequestType%' OR name = 'CustomerRequest'")));
 
             await _host.PostAsync("/Admin/Plugin/Install", new Dictionary<string, string> { ["systemName"] = "Misc.CustomerRequests" });
             Assert.Empty(_host.All<RequestType>());
+            await _host.GetAsync("/cart");
         }
 
         [Fact]
@@ -206,6 +212,9 @@ namespace Plugins.Tests
             var request = _host.All<CustomerRequest>().Single();
             Assert.Equal((id, 1, CustomerRequestStatus.Pending, "jane@example.com"), (request.RequestTypeId, request.ProductId, request.RequestStatus, request.CustomerEmail));
             Assert.Contains("drawing.txt", request.CustomerMessage);
+            var edit = await _host.GetAsync($"/Admin/CustomerRequestAdmin/Edit/{request.Id}");
+            var link = System.Text.RegularExpressions.Regex.Match(edit, "href=\"http[^\"]*?(/download/getfileupload/[^\"]+)\"").Groups[1].Value;
+            Assert.Equal("a drawing", await _host.GetAsync(link));
             var emails = _host.All<Nop.Core.Domain.Messages.QueuedEmail>();
             Assert.Equal(new[] { "jane@example.com", "test@mail.com" }, emails.Select(e => e.To).ToArray());
             Assert.All(emails, e => Assert.Equal($"Your request #{request.Id} - Notebook 14", e.Subject));

@@ -24,6 +24,13 @@ namespace Nop.Web.Infrastructure
                 var binary = binaries.Table.FirstOrDefault(b => b.PictureId == pictureId);
                 return picture == null || binary == null ? Results.NotFound() : Results.File(binary.BinaryData, picture.MimeType);
             });
+            endpoints.MapGet("download/getfileupload/{downloadId?}", async (HttpContext context, Nop.Services.Media.IDownloadService downloadService) =>
+            {
+                Guid.TryParse(context.GetRouteValue("downloadId")?.ToString() ?? context.Request.Query["downloadId"], out var downloadGuid);
+                var download = await downloadService.GetDownloadByGuidAsync(downloadGuid);
+                return download?.DownloadBinary == null ? Results.NotFound() : Results.File(download.DownloadBinary,
+                    string.IsNullOrEmpty(download.ContentType) ? "application/octet-stream" : download.ContentType, download.Filename + download.Extension);
+            });
         }
 
         /// <summary>Matches a slug of the given entity.</summary>

@@ -87,6 +87,12 @@ namespace Nop.Data
     {
         private static MappingSchema _mappingSchema;
 
+        /// <summary>A string comparison with a StringComparison, as the parts' queries write it: the ignore-case kinds compare lower-cased.</summary>
+        static NopDataConnection() =>
+            LinqToDB.Linq.Expressions.MapMember((string text, string value, StringComparison comparison) => text.Equals(value, comparison),
+                (text, value, comparison) => comparison == StringComparison.OrdinalIgnoreCase || comparison == StringComparison.InvariantCultureIgnoreCase ||
+                                             comparison == StringComparison.CurrentCultureIgnoreCase ? text.ToLower() == value.ToLower() : text == value);
+
         public static string ConnectionString { get; set; }
 
         private static MappingSchema Schema

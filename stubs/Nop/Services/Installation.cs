@@ -39,7 +39,9 @@ namespace Nop.Services.Installation
                 return;
 
             var store = await InsertAsync(new Store { Name = "Your store name", Url = storeUrl, DisplayOrder = 1 });
-            await InsertAsync(new Language { Name = "English", LanguageCulture = "en-US", Published = true, DisplayOrder = 1 });
+            var language = await InsertAsync(new Language { Name = "English", LanguageCulture = "en-US", Published = true, DisplayOrder = 1 });
+            foreach (var (name, value) in HostLocaleResources.Values)
+                await InsertAsync(new LocaleStringResource { LanguageId = language.Id, ResourceName = name, ResourceValue = value });
             var currency = await InsertAsync(new Currency
             {
                 Name = "US Dollar", CurrencyCode = "USD", Rate = 1, DisplayLocale = "en-US", Published = true, DisplayOrder = 1

@@ -229,6 +229,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             MigrationRunner.MigrateUp(descriptor.Assembly, provider);
             await descriptor.Instance<IPlugin>().InstallAsync();
             PluginService.SaveInstalled(descriptor, true);
+            EngineContext.Current.Resolve<IStaticCacheManager>().Clear();
         }
 
         public static async Task UninstallPluginAsync(PluginDescriptor descriptor)
@@ -236,6 +237,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             await descriptor.Instance<IPlugin>().UninstallAsync();
             MigrationRunner.MigrateDown(descriptor.Assembly);
             PluginService.SaveInstalled(descriptor, false);
+            EngineContext.Current.Resolve<IStaticCacheManager>().Clear();
         }
 
         /// <summary>An installed plugin's update path: pending migrations, then its update when its version changed.</summary>
