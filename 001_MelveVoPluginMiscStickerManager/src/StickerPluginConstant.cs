@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.StickerManager
 
         public static class Menu
         {
-            public const string Complete = "Misc.StickerManager.Menu";
+            public const string Complete = "Sticker manager";
         }
     }
 

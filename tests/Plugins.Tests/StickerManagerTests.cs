@@ -51,6 +51,7 @@ namespace Plugins.Tests
             Assert.Contains("/Admin/StickerManagerAdmin/List", menu);
             Assert.Contains("/Admin/StickerManagerSettings/Configure", menu);
             Assert.DoesNotContain("/Admin/StickerType/List", menu);
+            Assert.DoesNotContain(">Misc.StickerManager.Menu<", menu);
 
             var page = await _host.GetAsync("/Admin/StickerManagerSettings/Configure");
             Assert.Contains("The serial number is not valid for this store.", page);
@@ -205,6 +206,8 @@ namespace Plugins.Tests
             Assert.Contains("<a href=\"/stickers/virtualcategory/hot\">Hot deals</a>", await _host.GetAsync("/"));
             var category = await _host.GetAsync("/stickers/virtualcategory/hot");
             Assert.Contains("<h1>hot</h1>", category);
+            Assert.Contains("<title>hot</title>", category);
+            Assert.Contains("<header>", category);
             Assert.Contains("Notebook 14", category);
             Assert.DoesNotContain("Summer Novel", category);
             Assert.Contains("Notebook 14", await _host.GetAsync($"/StickerManager/GetCategoryProducts?stickerRecordId={Sticker("hot").Id}&pagenumber=1"));
