@@ -77,6 +77,16 @@ namespace Plugins.Tests
         {
             var page = await _host.GetAsync("/Admin/RequestType/Create");
             Assert.Contains("productdetails_before_pictures", page);
+            var refused = await _host.PostAsync("/Admin/RequestType/Create", new Dictionary<string, string>
+            {
+                ["Name"] = "", ["Widget"] = "productdetails_top", ["ButtonCaption"] = "Ask", ["PageTitle"] = "Ask us", ["ButtonSendCaption"] = "Send",
+                ["SelectedStoreIds"] = "1", ["SelectedCustomerRoleIds"] = "1", ["save"] = ""
+            });
+            Assert.Empty(_host.All<RequestType>());
+            Assert.Contains("<option selected=\"selected\" value=\"productdetails_top\">", refused);
+            Assert.Contains("test@mail.com</option>", refused);
+            Assert.Contains("<option selected=\"selected\" value=\"1\">Administrators</option>", refused);
+            Assert.Contains("<option selected=\"selected\" value=\"1\">Your store name</option>", refused);
 
             var id = await CreateRequestTypeAsync("Ask for a discount", "productdetails_top", ("Locales[0].LanguageId", "1"), ("Locales[0].ButtonCaption", "Fragen"));
             Assert.Contains("\"name\":\"Ask for a discount\"", await _host.PostAsync("/Admin/RequestType/List", new Dictionary<string, string> { ["Start"] = "0", ["Length"] = "15" }));
@@ -330,7 +340,7 @@ namespace Plugins.Tests
             var values = _host.All<RequestTypeAttributeValue>();
             await _host.PostAsync("/Admin/RequestType/AttributeEdit", new Dictionary<string, string>
             {
-                ["Id"] = engraving.Id.ToString(), ["RequestTypeId"] = id.ToString(), ["Name"] = "Engraving", ["AttributeControlTypeId"] = "4",
+                ["Id"] = engraving.Id.ToString(), ["RequestTypeId"] = id.ToString(), ["Name"] = "Engraving", ["AttributeControlTypeId"] = "4", ["IsRequired"] = "true",
                 ["ConditionModel.EnableCondition"] = "true", ["ConditionModel.SelectedAttributeId"] = colour.Id.ToString(),
                 [$"ConditionAttributeValues_{colour.Id}"] = values.Single(v => v.Name == "Red").Id.ToString()
             });
@@ -339,8 +349,12 @@ namespace Plugins.Tests
                 await _host.PostAsync(FormUrl(id, 0), new Dictionary<string, string> { ["Name"] = "Jane", ["EmailAddress"] = "jane@example.com",
                     [$"request_type_attribute_{colour.Id}"] = value.Id.ToString(), [$"request_type_attribute_{engraving.Id}"] = "J.D." });
 
+            foreach (var value in values)
+                await _host.PostAsync(FormUrl(id, 0), new Dictionary<string, string> { ["Name"] = "Jane", ["EmailAddress"] = "jane@example.com",
+                    [$"request_type_attribute_{colour.Id}"] = value.Id.ToString() });
+
             var messages = _host.All<CustomerRequest>().Select(r => r.CustomerMessage).ToList();
-            Assert.Equal(new[] { "Colour : Red<br />Engraving : J.D.", "Colour : Blue" }, messages);
+            Assert.Equal(new[] { "Colour : Red<br />Engraving : J.D.", "Colour : Blue", "Colour : Blue" }, messages);
         }
     }
 }

@@ -250,6 +250,9 @@ public class RequestTypeAttributeParser : IRequestTypeAttributeParser
         {
             if (!a2.IsRequired) continue;
 
+            //an attribute whose condition is not met is not asked for
+            if (await IsConditionMetAsync(a2, attributesXml) == false) continue;
+
             var found = false;
             //selected attributes
             foreach (var a1 in attributes1)

@@ -13,6 +13,10 @@ public class RequestTypeValidator : BaseNopValidator<RequestTypeModel>
     public RequestTypeValidator(ILocalizationService localizationService)
     {
         //set validation rules
+        RuleFor(model => model.Name)
+            .NotEmpty()
+            .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.Plugin.Misc.CustomerRequests.Admin.RequestType.Name.Required"));
+
         RuleFor(model => model.ButtonCaption)
             .NotEmpty()
             .WithMessageAwait(localizationService.GetResourceAsync("MelveVo.Plugin.Misc.CustomerRequests.Admin.RequestType.ButtonCaption.Required"));

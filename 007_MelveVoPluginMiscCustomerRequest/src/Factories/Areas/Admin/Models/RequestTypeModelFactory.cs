@@ -263,56 +263,56 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
 
                 //prepare localized models
                 model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync(localizedModelConfiguration);
+            }
 
-                model.EnabledCaptcha = _captchaSettings.Enabled;
+            model.EnabledCaptcha = _captchaSettings.Enabled;
 
-                foreach (var themeName in GetWidgetThemes())
+            foreach (var themeName in GetWidgetThemes())
+            {
+                model.AvailableWidgets.Add(new SelectListItem
                 {
-                    model.AvailableWidgets.Add(new SelectListItem
-                    {
-                        Text = themeName,
-                        Value = themeName
-                    });
-                }
+                    Text = themeName,
+                    Value = themeName
+                });
+            }
 
-                foreach (var emailAccount in await _emailAccountService.GetAllEmailAccountsAsync())
+            foreach (var emailAccount in await _emailAccountService.GetAllEmailAccountsAsync())
+            {
+                model.AvailableEmailAccounts.Add(new SelectListItem
                 {
-                    model.AvailableEmailAccounts.Add(new SelectListItem
-                    {
-                        Text = emailAccount.Email,
-                        Value = emailAccount.Id.ToString(),
-                        Selected = emailAccount.Id == model.EmailAccountId
-                    });
-                }
+                    Text = emailAccount.Email,
+                    Value = emailAccount.Id.ToString(),
+                    Selected = emailAccount.Id == model.EmailAccountId
+                });
+            }
 
-                //customer roles services
-                await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, requestType, excludeProperties);
+            //customer roles services
+            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, requestType, excludeProperties);
 
-                //stores
-                await _storeMappingSupportedModelFactory.PrepareModelStoresAsync(model, requestType, excludeProperties);
-                //categories
-                var allCategories = await _categoryService.GetAllCategoriesAsync(showHidden: true);
-                model.NumberOfAvailableCategories = allCategories.Count;
-                foreach (var c in allCategories)
+            //stores
+            await _storeMappingSupportedModelFactory.PrepareModelStoresAsync(model, requestType, excludeProperties);
+            //categories
+            var allCategories = await _categoryService.GetAllCategoriesAsync(showHidden: true);
+            model.NumberOfAvailableCategories = allCategories.Count;
+            foreach (var c in allCategories)
+            {
+                model.AvailableCategories.Add(new SelectListItem
                 {
-                    model.AvailableCategories.Add(new SelectListItem
-                    {
-                        Value = c.Id.ToString(),
-                        Text = await _categoryService.GetFormattedBreadCrumbAsync(c, allCategories)
-                    });
-                }
+                    Value = c.Id.ToString(),
+                    Text = await _categoryService.GetFormattedBreadCrumbAsync(c, allCategories)
+                });
+            }
 
-                //manufacturers
-                var manufacturers = await  _manufacturerService.GetAllManufacturersAsync(showHidden: true);
-                model.NumberOfAvailableManufacturers = manufacturers.Count;
-                foreach (var m in manufacturers)
+            //manufacturers
+            var manufacturers = await  _manufacturerService.GetAllManufacturersAsync(showHidden: true);
+            model.NumberOfAvailableManufacturers = manufacturers.Count;
+            foreach (var m in manufacturers)
+            {
+                model.AvailableManufacturers.Add(new SelectListItem
                 {
-                    model.AvailableManufacturers.Add(new SelectListItem
-                    {
-                        Value = m.Id.ToString(),
-                        Text = m.Name
-                    });
-                }
+                    Value = m.Id.ToString(),
+                    Text = m.Name
+                });
             }
 
             return model;
