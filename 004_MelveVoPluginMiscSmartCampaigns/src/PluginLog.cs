@@ -17,8 +17,8 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns
 
         public static string ResourceUri => $"~/{Folder}/Locales/Resources.xml";
         public static string SettingURL => "Admin/SmartCampaignSettings/Configure";
-        public static string BackupWarehouseSchedule => SmartCampaignDefaults.TaskType;
-        public static string BackupSchedule => SmartCampaignDefaults.TaskType;
+        public static string BackupWarehouseSchedule => SmartCampaignDefaults.OldTaskType;
+        public static string BackupSchedule => BackupWarehouseSchedule;
         public static string BackupWarehouseName => SmartCampaignDefaults.TaskName;
     }
 }

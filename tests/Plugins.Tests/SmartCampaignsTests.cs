@@ -25,6 +25,8 @@ namespace Plugins.Tests
 
         public void Dispose() => _host.Dispose();
 
+        private const string TaskType = "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask, MelveVo.Plugin.Misc.SmartCampaigns";
+
         private static Dictionary<string, string> Form(params (string Key, string Value)[] values) => values.ToDictionary(v => v.Key, v => v.Value);
 
         [Fact]
@@ -32,7 +34,7 @@ namespace Plugins.Tests
         {
             Assert.Empty(_host.All<SmartCampaign>());
             Assert.Equal("323", _host.Setting("smartcampaignsettings.version"));
-            Assert.Contains(_host.All<ScheduleTask>(), t => t.Type == "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask" && t.Seconds == 900);
+            Assert.Contains(_host.All<ScheduleTask>(), t => t.Type == TaskType && t.Seconds == 900);
             Assert.Contains(_host.All<LocaleStringResource>(), r => r.ResourceName == "SmartCampaigns.Menu");
 
             await _host.PostAsync("/Admin/Plugin/Uninstall", Form(("systemName", "MelveVoSmartCampaigns")));
@@ -183,6 +185,9 @@ namespace Plugins.Tests
             var completed = AddCampaign(SmartCampaignType.AfterOrderCompletion, "Your order is complete");
             _host.Insert(new SmartCampaignEmailRedirect { StoreId = 0, OldEmail = "admin@yourstore.com", NewEmail = "boss@example.com" });
             var order = _host.All<Order>().Single();
+            var billingAddress = new Nop.Core.Domain.Common.Address { Email = "admin@yourstore.com", CreatedOnUtc = DateTime.UtcNow };
+            _host.Insert(billingAddress);
+            order.BillingAddressId = billingAddress.Id;
 
             await PublishAsync(new OrderPaidEvent(order));
             await PublishAsync(new OrderPaidEvent(order));
@@ -239,6 +244,7 @@ namespace Plugins.Tests
             await PublishAsync(new OrderPlacedEvent(_host.All<Order>().Single()));
 
             var email = Assert.Single(_host.All<QueuedEmail>());
+            Assert.Equal("Hello admin@yourstore.com", email.Body);
             Assert.Equal(met.Id, _host.All<MessageQueue>().Single().SmartCampaignId);
             Assert.InRange(email.DontSendBeforeDateUtc!.Value, DateTime.UtcNow.AddDays(2).AddMinutes(-5), DateTime.UtcNow.AddDays(2));
         }
@@ -271,7 +277,7 @@ namespace Plugins.Tests
                 _host.Insert(customer);
                 _host.Insert(new CustomerCustomerRoleMapping { CustomerId = customer.Id, CustomerRoleId = registered.Id });
             }
-            var task = _host.All<ScheduleTask>().Single(t => t.Type == "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask");
+            var task = _host.All<ScheduleTask>().Single(t => t.Type == TaskType);
 
             await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
             await _host.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
@@ -280,6 +286,26 @@ namespace Plugins.Tests
             Assert.Contains(_host.All<Nop.Core.Domain.Common.GenericAttribute>(), a => a.KeyGroup == nameof(SmartCampaign) && a.EntityId == campaign.Id && a.Key == "SmartCampaign.DateOfLastRun");
             Assert.DoesNotContain(_host.All<SmartCampaignReport>(), r => r.FullMessage == "old");
             Assert.Contains(_host.All<SmartCampaignReport>(), r => r.FullMessage.Contains("Trial version"));
+
+            _host.Use(s =>
+            {
+                var settings = s.GetRequiredService<Nop.Data.IRepository<Nop.Core.Domain.Configuration.Setting>>();
+                var version = settings.Table.Single(x => x.Name == "smartcampaignsettings.version");
+                version.Value = "322";
+                settings.UpdateAsync(version).GetAwaiter().GetResult();
+                task.Type = "MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask";
+                s.GetRequiredService<Nop.Data.IRepository<ScheduleTask>>().UpdateAsync(task).GetAwaiter().GetResult();
+                return 0;
+            });
+            var installed = _host.DataFile + ".plugins.json";
+            File.WriteAllText(installed, File.ReadAllText(installed).Replace("\"MelveVoSmartCampaigns\":\"3.23\"", "\"MelveVoSmartCampaigns\":\"3.22\""));
+            _host.Dispose();
+
+            using var restarted = new ShopHost(_host.DataFile);
+            Assert.Equal("323", restarted.Setting("smartcampaignsettings.version"));
+            Assert.Contains("<td>Smart Campaign</td>", await restarted.GetAsync("/Admin/ScheduleTask/List"));
+            await restarted.PostAsync($"/Admin/ScheduleTask/RunNow?id={task.Id}", Form());
+            Assert.NotNull(restarted.All<ScheduleTask>().Single(t => t.Id == task.Id && t.Type == TaskType).LastSuccessUtc);
         }
     
         private const string Campaigns = "/Admin/SmartCampaign";
@@ -320,7 +346,7 @@ namespace Plugins.Tests
         {
             var campaign = await CreateCampaignAsync("Loyal", SmartCampaignType.ByAllCustomers);
             var registered = _host.All<CustomerRole>().Single(r => r.SystemName == NopCustomerDefaults.RegisteredRoleName);
-            foreach (var (email, points) in new[] { ("rich@example.com", 50), ("poor@example.com", 5) })
+            foreach (var (email, points) in new[] { ("rich@example.com", 50), ("poor@example.com", 5), ("middle@example.com", 20) })
             {
                 var customer = new Customer { Email = email, Active = true, CreatedOnUtc = DateTime.UtcNow };
                 _host.Insert(customer);
@@ -328,16 +354,32 @@ namespace Plugins.Tests
                 _host.Insert(new RewardPointsHistory { CustomerId = customer.Id, StoreId = 1, Points = points, CreatedOnUtc = DateTime.UtcNow });
             }
 
-            var group = await _host.PostAsync(Campaigns + "/AddRequirementGroup", Form(("smartCampaignId", campaign.Id.ToString()), ("groupName", "Points"), ("interactionTypeId", "0")));
+            var or = System.Text.RegularExpressions.Regex.Match(await _host.GetAsync(Campaigns + "/Edit/" + campaign.Id), "<option value=\"(\\d+)\">Or</option>").Groups[1].Value;
+            var group = await _host.PostAsync(Campaigns + "/AddRequirementGroup", Form(("smartCampaignId", campaign.Id.ToString()), ("groupName", "Points"), ("interactionTypeId", or)));
             var groupId = System.Text.Json.JsonDocument.Parse(group).RootElement.GetProperty("id").GetString();
-            foreach (var (op, value) in new[] { (SmartCampaignRequirement.GREATER_THEN_OPERATOR, "10"), (SmartCampaignRequirement.LESS_THEN_OPERATOR, "1000") })
+            foreach (var (op, value) in new[] { (SmartCampaignRequirement.GREATER_THEN_OPERATOR, "40"), (SmartCampaignRequirement.LESS_THEN_OPERATOR, "10") })
                 await _host.PostAsync(Campaigns + "/AddRequirement", Form(("smartCampaignId", campaign.Id.ToString()), ("requirementGroupId", groupId),
                     ("RequirementCategory", "Order"), ("RequirementProperty", "PointsBalance"), ("RequirementOperator", op), ("RequirementValue", value)));
             Assert.Contains("PointsBalance", await _host.GetAsync(Campaigns + "/RequirementProperties?requirementCategory=Order"));
 
             await _host.PostAsync(Campaigns + "/SendNow", Form(("id", campaign.Id.ToString())));
 
-            Assert.Equal(["rich@example.com"], _host.All<QueuedEmail>().Select(e => e.To));
+            Assert.Equal(["admin@yourstore.com", "poor@example.com", "rich@example.com"], _host.All<QueuedEmail>().Select(e => e.To).Order());
+            Assert.Contains("RequirementList", await _host.GetAsync(Campaigns + "/Edit/" + campaign.Id));
+            async Task<string[]> RequirementsAsync() => System.Text.Json.JsonDocument.Parse(await _host.PostAsync(Campaigns + "/RequirementList",
+                Form(("SmartCampaignId", campaign.Id.ToString())))).RootElement.GetProperty("data").EnumerateArray().Select(r => r.GetProperty("name").GetString()).ToArray();
+            var saved = await RequirementsAsync();
+            Assert.Equal(3, saved.Length);
+            Assert.Contains("Points (Or)", saved);
+            Assert.Contains(saved, name => name.EndsWith($"PointsBalance {SmartCampaignRequirement.LESS_THEN_OPERATOR} 10"));
+            var lessThan = _host.All<SmartCampaignRequirement>().Single(r => r.RequirementValue == "10");
+            await _host.PostAsync(Campaigns + "/DeleteRequirement", Form(("id", lessThan.Id.ToString())));
+            Assert.DoesNotContain(await RequirementsAsync(), name => name.EndsWith($"PointsBalance {SmartCampaignRequirement.LESS_THEN_OPERATOR} 10"));
+
+            var administrators = _host.All<CustomerRole>().Single(r => r.SystemName == NopCustomerDefaults.AdministratorsRoleName);
+            await _host.PostAsync(Campaigns + "/Create", Form([.. CampaignForm("Staff", "For the staff", SmartCampaignType.ByAllCustomers), ("SelectedCustomerRoleIds", administrators.Id.ToString())]));
+            await _host.PostAsync(Campaigns + "/SendNow", Form(("id", _host.All<SmartCampaign>().Single(c => c.Name == "Staff").Id.ToString())));
+            Assert.Equal(["admin@yourstore.com"], _host.All<QueuedEmail>().Skip(3).Select(e => e.To));
         }
 
         [Fact]

@@ -101,6 +101,7 @@ public class SmartCampaignController : BaseAdminController
         smartCampaign.StartDateTimeUtc = await ToUtcAsync(model.StartDateTime);
         smartCampaign.EndDateTimeUtc = await ToUtcAsync(model.EndDateTime);
         smartCampaign.DontSendBeforeDateUtc = await ToUtcAsync(model.DontSendBeforeDate);
+        smartCampaign.SubjectToAcl = model.SelectedCustomerRoleIds?.Any() == true;
 
         if (smartCampaign.Id == 0)
         {
@@ -370,6 +371,23 @@ public class SmartCampaignController : BaseAdminController
         };
         await _smartCampaignService.InsertRequirementAsync(requirement);
         return Json(new JueryAnswer { id = requirement.Id.ToString(), name = await requirement.GetRequirementNameAsync(_localizationService) });
+    }
+
+    [HttpPost]
+    [CheckPermission(StandardPermission.Promotions.CAMPAIGNS_CREATE_EDIT)]
+    public async Task<IActionResult> RequirementList(int smartCampaignId)
+    {
+        var requirements = await _smartCampaignService.GetRequirementsBySmartCampaignIdAsync(smartCampaignId);
+        return Json(new
+        {
+            data = await requirements.Where(requirement => requirement.ParentId.HasValue).SelectAwait(async requirement => new
+            {
+                id = requirement.Id,
+                group = requirements.FirstOrDefault(parent => parent.Id == requirement.ParentId)?.RequirementCategory,
+                name = requirement.IsGroup ? $"{requirement.RequirementCategory} ({requirement.InteractionType})"
+                    : $"{await requirement.GetRequirementNameAsync(_localizationService)}: {requirement.RequirementProperty} {requirement.RequirementOperator} {requirement.RequirementValue}"
+            }).ToListAsync()
+        });
     }
 
     [HttpPost]

@@ -216,12 +216,12 @@ public partial class SmartCampaignProcessingService
 
         var tokens = new List<Token>();
         await _messageTokenProvider.AddStoreTokensAsync(tokens, store, emailAccount);
+        if (order != null)
+            await _messageTokenProvider.AddOrderTokensAsync(tokens, order, languageId);
         if (customer != null)
             await _messageTokenProvider.AddCustomerTokensAsync(tokens, customer);
         else
             _messageTokenProvider.AddEmptyCustomerTokens(tokens, to);
-        if (order != null)
-            await _messageTokenProvider.AddOrderTokensAsync(tokens, order, languageId);
         await _messageTokenProvider.AddRewardPointTotalTokensAsync(tokens, store, customer);
         await _messageTokenProvider.AddSmartCampaignTokensAsync(tokens, customer, store, smartCampaign, to, order);
         await _messageTokenProvider.AddSmartSubscriptionTokensAsync(tokens, to, store);

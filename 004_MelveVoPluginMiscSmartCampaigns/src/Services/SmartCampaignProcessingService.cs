@@ -202,7 +202,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         // First seting
         _isMultilingual = languageService.GetAllLanguagesAsync(storeId: 0).Result.Count >= 2;
 
-        var allTasks = scheduleTaskService.GetTaskByTypeAsync(SmartCampaignDefaults.TaskType);
+        var allTasks = scheduleTaskService.GetTaskByTypeAsync(PluginLog.BackupWarehouseSchedule);
         var ttask = allTasks.Result;
 
         if (ttask != null)
