@@ -265,55 +265,55 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories.Areas.Admin.Models
                 model.Locales = await _localizedModelFactory.PrepareLocalizedModelsAsync(localizedModelConfiguration);
             }
 
-            model.EnabledCaptcha = _captchaSettings.Enabled;
+                model.EnabledCaptcha = _captchaSettings.Enabled;
 
-            foreach (var themeName in GetWidgetThemes())
-            {
-                model.AvailableWidgets.Add(new SelectListItem
+                foreach (var themeName in GetWidgetThemes())
                 {
-                    Text = themeName,
-                    Value = themeName
-                });
-            }
+                    model.AvailableWidgets.Add(new SelectListItem
+                    {
+                        Text = themeName,
+                        Value = themeName
+                    });
+                }
 
-            foreach (var emailAccount in await _emailAccountService.GetAllEmailAccountsAsync())
-            {
-                model.AvailableEmailAccounts.Add(new SelectListItem
+                foreach (var emailAccount in await _emailAccountService.GetAllEmailAccountsAsync())
                 {
-                    Text = emailAccount.Email,
-                    Value = emailAccount.Id.ToString(),
-                    Selected = emailAccount.Id == model.EmailAccountId
-                });
-            }
+                    model.AvailableEmailAccounts.Add(new SelectListItem
+                    {
+                        Text = emailAccount.Email,
+                        Value = emailAccount.Id.ToString(),
+                        Selected = emailAccount.Id == model.EmailAccountId
+                    });
+                }
 
-            //customer roles services
-            await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, requestType, excludeProperties);
+                //customer roles services
+                await _aclSupportedModelFactory.PrepareModelCustomerRolesAsync(model, requestType, excludeProperties);
 
-            //stores
-            await _storeMappingSupportedModelFactory.PrepareModelStoresAsync(model, requestType, excludeProperties);
-            //categories
-            var allCategories = await _categoryService.GetAllCategoriesAsync(showHidden: true);
-            model.NumberOfAvailableCategories = allCategories.Count;
-            foreach (var c in allCategories)
-            {
-                model.AvailableCategories.Add(new SelectListItem
+                //stores
+                await _storeMappingSupportedModelFactory.PrepareModelStoresAsync(model, requestType, excludeProperties);
+                //categories
+                var allCategories = await _categoryService.GetAllCategoriesAsync(showHidden: true);
+                model.NumberOfAvailableCategories = allCategories.Count;
+                foreach (var c in allCategories)
                 {
-                    Value = c.Id.ToString(),
-                    Text = await _categoryService.GetFormattedBreadCrumbAsync(c, allCategories)
-                });
-            }
+                    model.AvailableCategories.Add(new SelectListItem
+                    {
+                        Value = c.Id.ToString(),
+                        Text = await _categoryService.GetFormattedBreadCrumbAsync(c, allCategories)
+                    });
+                }
 
-            //manufacturers
-            var manufacturers = await  _manufacturerService.GetAllManufacturersAsync(showHidden: true);
-            model.NumberOfAvailableManufacturers = manufacturers.Count;
-            foreach (var m in manufacturers)
-            {
-                model.AvailableManufacturers.Add(new SelectListItem
+                //manufacturers
+                var manufacturers = await  _manufacturerService.GetAllManufacturersAsync(showHidden: true);
+                model.NumberOfAvailableManufacturers = manufacturers.Count;
+                foreach (var m in manufacturers)
                 {
-                    Value = m.Id.ToString(),
-                    Text = m.Name
-                });
-            }
+                    model.AvailableManufacturers.Add(new SelectListItem
+                    {
+                        Value = m.Id.ToString(),
+                        Text = m.Name
+                    });
+                }
 
             return model;
         }
