@@ -33,12 +33,26 @@ namespace Plugins.Tests
             Assert.DoesNotContain(_host.All<LocaleStringResource>(), r => r.ResourceName == "MelveVo.CustomerRequests.Subject");
             Assert.Contains("The plugin settings were saved.", await _host.PostAsync("/Admin/SmartCampaignSettings/Configure",
                 new Dictionary<string, string> { ["ProductPictureSize"] = "120", ["LimitOfMessagas"] = "7" }));
-            Assert.Equal(0, _host.Use(s => s.GetRequiredService<NopDataConnection>().Execute<int>(
-                "SELECT COUNT(*) FROM sqlite_master WHERE name LIKE 'RequestType%' OR name = 'CustomerRequest'")));
+            Assert.DoesNotContain("CustomerRequests", await _host.GetAsync("/Admin"));
+            Assert.DoesNotContain("Misc.CustomerRequests", await _host.GetAsync("/Admin/Common/Warnings"));
+            _host.Dispose();
 
-            await _host.PostAsync("/Admin/Plugin/Install", new Dictionary<string, string> { ["systemName"] = "Misc.CustomerRequests" });
-            Assert.Empty(_host.All<RequestType>());
-            await _host.GetAsync("/cart");
+            using var restarted = new ShopHost(_host.DataFile);
+            Assert.Equal(0, restarted.Use(s => s.GetRequiredService<NopDataConnection>().Execute<int>(
+                "SELECT COUNT(*) FROM sqlite_master WHERE name LIKE 'RequestType%' OR name = 'CustomerRequest'")));
+            Assert.Contains("\"Misc.CustomerRequests\":null", File.ReadAllText(_host.DataFile + ".plugins.json"));
+            Assert.DoesNotContain("CustomerRequests", await restarted.GetAsync("/Admin"));
+
+            await restarted.PostAsync("/Admin/Plugin/Install", new Dictionary<string, string> { ["systemName"] = "Misc.CustomerRequests" });
+            Assert.Empty(restarted.All<RequestType>());
+            Assert.Contains("/Admin/CustomerRequestAdmin/List", await restarted.GetAsync("/Admin"));
+            Assert.Contains("Misc.CustomerRequests: ", await restarted.GetAsync("/Admin/Common/Warnings"));
+            await restarted.PostAsync("/Admin/RequestType/Create", new Dictionary<string, string>
+            {
+                ["Name"] = "Ask again", ["Widget"] = "productdetails_before_pictures", ["ButtonCaption"] = "Ask", ["PageTitle"] = "Ask us",
+                ["ButtonSendCaption"] = "Send", ["Published"] = "true", ["save"] = ""
+            });
+            Assert.Contains(FormUrl(restarted.All<RequestType>().Single().Id, 3), await restarted.GetAsync("/smart-phone"));
         }
 
         [Fact]

@@ -173,6 +173,9 @@ namespace Plugins.Tests
             Assert.Equal(5m, discount.DiscountPercentage);
             Assert.True(discount.EndDateUtc > DateTime.UtcNow.AddDays(13));
             Assert.Contains("already shares a reward", second);
+            Assert.Contains("Enter the name.", await _host.PostAsync($"/Admin/Discount/Edit/{discount.Id}",
+                new Dictionary<string, string> { ["Name"] = "", ["DiscountPercentage"] = "5" }));
+            Assert.Equal("[Network]: FaceBook/[Order Id]: 1", Assert.Single(_host.All<Discount>()).Name);
             Assert.DoesNotContain("ShareOrderIFrame", await _host.GetAsync("/orderdetails/1"));
         }
 

@@ -239,12 +239,19 @@ namespace Plugins.Tests
             Assert.DoesNotContain("SUMMER", await _host.GetAsync("/notebook-14"));
             await _host.PostAsync($"/Admin/Product/Edit/{novel.Id}", new Dictionary<string, string> { ["StockQuantity"] = "9" });
             Assert.Contains("SUMMER -10% 9", await _host.GetAsync("/summer-novel"));
+            Assert.Contains("The value &#x27;abc&#x27; is not valid.", await _host.PostAsync($"/Admin/Product/Edit/{novel.Id}", new Dictionary<string, string> { ["StockQuantity"] = "abc" }));
+            Assert.Equal(9, Assert.Single(_host.All<StockQuantityHistory>()).StockQuantity);
+            Assert.Contains("SUMMER -10% 9", await _host.GetAsync("/summer-novel"));
 
             Assert.Contains($"/Admin/Discount/Edit/{discount.Id}", await _host.GetAsync("/Admin/Discount/List"));
             await _host.PostAsync($"/Admin/Discount/Edit/{discount.Id}", new Dictionary<string, string>
             {
                 ["Name"] = "Summer", ["DiscountPercentage"] = "10", ["EndDateUtc"] = "2030-01-01T00:00"
             });
+            Assert.Equal(new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc), Sticker("summer").DatenEndUtc);
+            Assert.Contains("The value &#x27;not-a-date&#x27; is not valid for EndDateUtc.", await _host.PostAsync($"/Admin/Discount/Edit/{discount.Id}",
+                new Dictionary<string, string> { ["Name"] = "Summer", ["DiscountPercentage"] = "10", ["EndDateUtc"] = "not-a-date" }));
+            Assert.Equal(new DateTime(2030, 1, 1), _host.All<Discount>().Single().EndDateUtc);
             Assert.Equal(new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc), Sticker("summer").DatenEndUtc);
             await _host.PostAsync($"/Admin/Discount/Delete/{discount.Id}", new Dictionary<string, string>());
             var sticker = Sticker("summer");

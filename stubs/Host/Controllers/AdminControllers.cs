@@ -53,12 +53,14 @@ namespace Nop.Web.Areas.Admin.Controllers
                 ? View("~/Areas/Admin/Views/Catalog/Edit.cshtml", new ProductModel { Id = product.Id, Name = product.Name, Price = product.Price, Published = product.Published, StockQuantity = product.StockQuantity })
                 : NotFound();
 
-        /// <summary>Saves the stock quantity; a change is written to the stock-quantity history.</summary>
+        /// <summary>Saves the stock quantity, refusing one that is no whole number; a change is written to the stock-quantity history.</summary>
         [HttpPost]
         public async Task<IActionResult> Edit(int id, int stockQuantity, [FromServices] IRepository<Product> repository, [FromServices] IRepository<StockQuantityHistory> history)
         {
             if (repository.Table.FirstOrDefault(p => p.Id == id) is not { } product)
                 return NotFound();
+            if (!ModelState.IsValid)
+                return Edit(id, repository);
             if (product.StockQuantity != stockQuantity)
             {
                 await history.InsertAsync(new StockQuantityHistory { ProductId = id, QuantityAdjustment = stockQuantity - product.StockQuantity, StockQuantity = stockQuantity, CreatedOnUtc = DateTime.UtcNow });
@@ -69,7 +71,7 @@ namespace Nop.Web.Areas.Admin.Controllers
         }
     }
 
-    /// <summary>The shop's discounts: list, edit (name, percentage, dates) and delete, raising the discount's entity events.</summary>
+    /// <summary>The shop's discounts: list, edit (name, percentage, dates; a missing name or a value that doesn't parse is refused) and delete, raising the discount's entity events.</summary>
     public class DiscountController : BaseAdminController
     {
         private readonly IRepository<Discount> _repository;
@@ -85,6 +87,10 @@ namespace Nop.Web.Areas.Admin.Controllers
         {
             if (_repository.Table.FirstOrDefault(d => d.Id == model.Id) is not { } discount)
                 return NotFound();
+            if (string.IsNullOrWhiteSpace(model.Name))
+                ModelState.AddModelError(nameof(model.Name), "Enter the name.");
+            if (!ModelState.IsValid)
+                return View(model);
             (discount.Name, discount.DiscountPercentage, discount.StartDateUtc, discount.EndDateUtc) = (model.Name, model.DiscountPercentage, model.StartDateUtc, model.EndDateUtc);
             await _repository.UpdateAsync(discount);
             return RedirectToAction(nameof(List));

@@ -43,14 +43,15 @@ namespace Nop.Services.Events
         void Publish<TEvent>(TEvent @event) => PublishAsync(@event).GetAwaiter().GetResult();
     }
 
-    /// <summary>Hands an event to every registered consumer of its type.</summary>
+    /// <summary>Hands an event to every registered consumer of its type, but for one whose plugin is not installed.</summary>
     public class EventPublisher : IEventPublisher
     {
         public async Task PublishAsync<TEvent>(TEvent @event)
         {
             var provider = EngineContext.Current.Provider;
             foreach (var consumer in provider.GetServices<IConsumer<TEvent>>())
-                await consumer.HandleEventAsync(@event);
+                if (Plugins.PluginService.Descriptors.FirstOrDefault(d => d.Assembly == consumer.GetType().Assembly) is not { Installed: false })
+                    await consumer.HandleEventAsync(@event);
         }
     }
 }

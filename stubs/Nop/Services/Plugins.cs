@@ -106,12 +106,12 @@ namespace Nop.Services.Plugins
                 var descriptor = JsonSerializer.Deserialize<PluginDescriptor>(File.ReadAllText(file));
                 descriptor.Assembly = Assembly.Load(Path.GetFileNameWithoutExtension(descriptor.FileName));
                 descriptor.PluginType = descriptor.Assembly.GetTypes().First(t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract);
-                descriptor.Installed = installed.ContainsKey(descriptor.SystemName);
+                descriptor.Installed = installed.GetValueOrDefault(descriptor.SystemName) != null;
                 _descriptors.Add(descriptor);
             }
         }
 
-        /// <summary>System names of the installed plugins with the version they were installed or updated at.</summary>
+        /// <summary>System names of the recorded plugins with the version they were installed or updated at; null for one uninstalled.</summary>
         public static Dictionary<string, string> LoadInstalled() =>
             File.Exists(InstalledPluginsFile)
                 ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(InstalledPluginsFile))
@@ -120,10 +120,7 @@ namespace Nop.Services.Plugins
         public static void SaveInstalled(PluginDescriptor descriptor, bool installed)
         {
             var record = LoadInstalled();
-            if (installed)
-                record[descriptor.SystemName] = descriptor.Version;
-            else
-                record.Remove(descriptor.SystemName);
+            record[descriptor.SystemName] = installed ? descriptor.Version : null;
             descriptor.Installed = installed;
             File.WriteAllText(InstalledPluginsFile, JsonSerializer.Serialize(record));
         }

@@ -191,9 +191,10 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             }).GetAwaiter().GetResult();
 
             var installed = PluginService.LoadInstalled();
-            foreach (var descriptor in PluginService.Descriptors)
-                EngineContext.Current.RunInScopeAsync(provider => installed.TryGetValue(descriptor.SystemName, out var version)
-                    ? UpdatePluginAsync(descriptor, version, provider)
+            // a plugin never recorded is installed; one recorded as uninstalled stays so
+            foreach (var descriptor in PluginService.Descriptors.Where(d => !installed.TryGetValue(d.SystemName, out var version) || version != null))
+                EngineContext.Current.RunInScopeAsync(provider => descriptor.Installed
+                    ? UpdatePluginAsync(descriptor, installed[descriptor.SystemName], provider)
                     : InstallPluginAsync(descriptor, provider)).GetAwaiter().GetResult();
 
             EngineContext.Current.RunInScopeAsync(async _ =>
