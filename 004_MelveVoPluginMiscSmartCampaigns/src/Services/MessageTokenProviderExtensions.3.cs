@@ -32,7 +32,7 @@ using System.Threading.Tasks;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 {
-    public static class MessageTokenProviderExtensions
+    public static partial class MessageTokenProviderExtensions
     {
         public static async Task<string> BuildOrderItemsTableAsync(this IMessageTokenProvider messageTokenProvider, Order order, IList<OrderItem> orderItems, string template)
         {
@@ -111,7 +111,8 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
             foreach (var item in tableItems)
             {
-                (decimal oldPrice, decimal finalPrice, decimal discount, _) = await priceCalculationService.GetFinalPriceAsync(new Product { Id =  Convert.ToInt32(item.ProductId) }, customer, store, includeDiscounts: false);
+                var priceProduct = await productService.GetProductByIdAsync(Convert.ToInt32(item.ProductId)) ?? new Product { Id = Convert.ToInt32(item.ProductId) };
+                (decimal oldPrice, decimal finalPrice, decimal discount, _) = await priceCalculationService.GetFinalPriceAsync(priceProduct, customer, store, includeDiscounts: false);
                 // Old, unit and line prices are filled only when an old price exists, is positive
                 // and differs from the final price. Otherwise these cells render empty, and Price
                 // and PriceLine stay only in the JSON data.
@@ -200,7 +201,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                                 (decimal finalPriceBase, _) = await taxService.GetProductPriceAsync(product, (await priceCalculationService.GetFinalPriceAsync(product, customer, store, quantity: tierPrice.Quantity)).Item2, false, customer);
                                 // Tier prices are formatted in the order's customer currency,
                                 // while the other price columns use the formatter's default.
-                                var price = await priceFormatter.FormatPriceAsync(finalPriceBase, true, currency);
+                                var price = await priceFormatter.FormatPriceAsync(currencyService.ConvertCurrency(finalPriceBase, order.CurrencyRate), true, currency);
                                 text += displayFromQuantity
                                     ? await localizationService.GetResourceAsync("Products.TierPrices.For.FromQuantity", language.Id, defaultValue: "From {0} {1} for {2}")
                                     : await localizationService.GetResourceAsync("Products.TierPrices.For.WithoutQuantity", language.Id, defaultValue: "for {2}");
@@ -208,8 +209,6 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                                     tierPrice.Quantity.ToString(),
                                     product != null ? await localizationService.GetLocalizedAsync(product, x => x.Name, language.Id) : null,
                                     price);
-                                text += "<br />";
-                                text = price;
                                 text += "<br />";
                             }
                             // The last six characters are the trailing "<br />", which this
@@ -261,7 +260,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 {
                     // The data-product-Id attribute is what the click handler reads to request the
                     // details.
-                    builder.Append("<td class=\"align-right\" style=\"text-align:left;padding:0.0em 0.0em;border-top:1px solid #EEEEEE;\">" + "<span class=\"k-button k-button-solid-warning\" id=\"btnopenDetail\" " + $"data-product-Id=\"{item.ProductId}\" " + ">Details</span>");
+                    builder.Append("<td class=\"align-right\" style=\"text-align:left;padding:0.0em 0.0em;border-top:1px solid #EEEEEE;\">" + "<span class=\"k-button k-button-solid-warning btnopenDetail\" " + $"data-product-Id=\"{item.ProductId}\" " + ">Details</span>");
 
                     builder.Append("</td>");
                 }
@@ -306,7 +305,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
             builder.Append(" setup();");
             builder.Append("async function setup() { ");
             builder.Append("const readline = await import('https://kendo.cdn.telerik.com/2023.3.1114/js/jquery.min.js'); ");
-            builder.Append("        $('#btnopenDetail').on('click', function (event) ");
+            builder.Append("        $('.btnopenDetail').on('click', function (event) ");
             builder.Append("         {");
             builder.Append("          event.stopPropagation(); ");
             builder.Append("            var productId = parseInt($(this).data('product-id')); ");
