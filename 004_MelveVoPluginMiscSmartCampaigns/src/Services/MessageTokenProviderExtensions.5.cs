@@ -21,7 +21,7 @@ using Nop.Services.Tax;
 
 namespace MelveVo.Plugin.Misc.SmartCampaigns.Services;
 
-public static class MessageTokenProviderExtensions
+public static partial class MessageTokenProviderExtensions
 {
 
     /// <summary>
@@ -55,8 +55,9 @@ public static class MessageTokenProviderExtensions
 
         var currencyService = EngineContext.Current.Resolve<ICurrencyService>();
         // The currency is looked up by code, not taken from the customer; if it does not exist,
-        // the null value is passed on to the conversion and formatting calls.
+        // the working currency is used for the conversion and formatting calls.
         var currency = await currencyService.GetCurrencyByCodeAsync("BGN");
+        currency ??= await EngineContext.Current.Resolve<IWorkContext>().GetWorkingCurrencyAsync();
 
         // The store URL is handed to the template as the base for product and picture links.
         var storePath = store.Url;
