@@ -21,7 +21,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         DateTime? createdFromUtc = null,
         DateTime? createdToUtc = null)
     {
-        var o = akz.Table.Where(o => !o.Deleted && o.StoreId == storeId);
+        var o = _orderRepository.Table.Where(o => !o.Deleted && o.StoreId == storeId);
 
         if (customerId > 0)
             o = o.Where(o => o.CustomerId == customerId);
@@ -41,7 +41,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         if (!string.IsNullOrEmpty(billingEmail))
         {
             o = o
-                .Join(alb.Table, o => o.BillingAddressId, oba => oba.Id, (o, oba) => new { o, oba })
+                .Join(_addressRepository.Table, o => o.BillingAddressId, oba => oba.Id, (o, oba) => new { o, oba })
                 .Where(o => !string.IsNullOrEmpty(o.oba.Email) && o.oba.Email.Contains(billingEmail))
                 .Select(o => o.o);
         }
@@ -49,7 +49,7 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         if (productId > 0)
         {
             o = o
-                .Join(ala.Table, o => o.Id, oi => oi.OrderId, (o, oi) => new { o, oi })
+                .Join(_orderItemRepository.Table, o => o.Id, oi => oi.OrderId, (o, oi) => new { o, oi })
                 .Where(o => o.oi.ProductId == productId)
                 .Select(o => o.o).Distinct();
         }

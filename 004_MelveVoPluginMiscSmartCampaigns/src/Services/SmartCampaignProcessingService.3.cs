@@ -49,11 +49,11 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
 
     private string GetMappedValue(string value)
     {
-        if (string.IsNullOrWhiteSpace(value) || av == null || av.Count == 0)
+        if (string.IsNullOrWhiteSpace(value) || _emailRedirects == null || _emailRedirects.Count == 0)
             return value;
 
         var key = value.Trim().ToLower();
-        if (av.TryGetValue(key, out var mappedValue) && !string.IsNullOrWhiteSpace(mappedValue))
+        if (_emailRedirects.TryGetValue(key, out var mappedValue) && !string.IsNullOrWhiteSpace(mappedValue))
             return mappedValue;
 
         return value;
@@ -104,12 +104,12 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
 
         if (smartCampaign.StoreId != 0)
         {
-            var store = await alr.GetStoreByIdAsync(smartCampaign.StoreId);
+            var store = await _storeService.GetStoreByIdAsync(smartCampaign.StoreId);
             if (store != null)
                 stores.Add(store);
         }
         else
-            stores = await alr.GetAllStoresAsync();
+            stores = await _storeService.GetAllStoresAsync();
         return stores;
     }
 
@@ -122,10 +122,10 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
         if (days > 0)
         {
             var fromDate = DateTime.UtcNow.AddDays(-days);
-            var reports = await alc.GetAllReportsAsync(null, fromDate, null, 0, 0, int.MaxValue - 1);
+            var reports = await _smartCampaignService.GetAllReportsAsync(null, fromDate, null, 0, 0, int.MaxValue - 1);
 
             if (reports.Any())
-                await alc.DeleteReportsAsync(reports);
+                await _smartCampaignService.DeleteReportsAsync(reports);
         }
 
         await ExecuteSmartCampaignsAsync();

@@ -179,7 +179,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 case SmartCampaignType.WishlistReminder:
                     var startDateTimeUtc = GetAbandonmentDateTimeUtc(smartCampaign);
 
-                    if (_licenseVerificationEnabled)
+                    if (_showDebugInfo)
                     {
                         await LogMessageAsync($"From {startDateTimeUtc} to {startDateTimeUtc.AddSeconds(_countRecipientsToSend)}");
                     }
@@ -290,7 +290,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 case SmartCampaignType.BirthdayCongratulation:
                     var birthdayDate = DateTime.UtcNow.AddDays(smartCampaign.DaysBeforeBirthday);
 
-                    if (_licenseVerificationEnabled)
+                    if (_showDebugInfo)
                     {
                         await LogMessageAsync($"Expected birthdays for: {birthdayDate}");
                     }
@@ -307,7 +307,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                     pointDate = new DateTime(pointDate.Year, pointDate.Month, pointDate.Day);
                     pointDate = pointDate.AddDays(smartCampaign.DaysBeforeBirthday);
 
-                    if (_licenseVerificationEnabled)
+                    if (_showDebugInfo)
                     {
                         await LogMessageAsync($"Will expire points until: {pointDate}");
                     }
@@ -351,7 +351,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 }
             }
 
-            if (_licenseVerificationEnabled)
+            if (_showDebugInfo)
             {
                 var logItems = new StringBuilder();
                 logItems.AppendLine($"Campaign ({smartCampaign.Id}) sending emails:");

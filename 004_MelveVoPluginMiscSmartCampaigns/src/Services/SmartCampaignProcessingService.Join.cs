@@ -19,11 +19,6 @@ public partial class SmartCampaignProcessingService
 {
     #region Fields the pieces name differently
 
-    private IRepository<Order> akz => _orderRepository;
-    private IRepository<Address> alb => _addressRepository;
-    private IRepository<OrderItem> ala => _orderItemRepository;
-    private IStoreService alr => _storeService;
-    private ISmartCampaignService alc => _smartCampaignService;
     private ISmartCampaignService _messageQueueService => _smartCampaignService;
     private ISmartCampaignEmailRedirectService _emailRedirectService => _smartCampaignEmailRedirectService;
     private ISmartCampaignUnsubscriberService _unsubRepository => _smartCampaignUnsubscriberService;
@@ -40,14 +35,12 @@ public partial class SmartCampaignProcessingService
     private bool Debug => _showDebugInfo;
     private bool displayLog => _showDebugInfo;
     private bool _debugMode => _showDebugInfo;
-    private bool _licenseVerificationEnabled => _showDebugInfo;
     private bool _enableExtensiveLogging => _showDebugInfo;
     private bool _allowLogging => _showDebugInfo;
 
     /// <summary>The e-mail redirects (old address → new address) of the store last loaded</summary>
     private IDictionary<string, string> _emailRedirects;
     private int _redirectStoreId = -1;
-    private IDictionary<string, string> av => _emailRedirects;
     private IDictionary<string, string> emailRedirects { get => _emailRedirects; set => _emailRedirects = value; }
     private IDictionary<string, string> _emailCache { get => _emailRedirects; set => _emailRedirects = value; }
     private int storeId { get => _redirectStoreId; set => _redirectStoreId = value; }
