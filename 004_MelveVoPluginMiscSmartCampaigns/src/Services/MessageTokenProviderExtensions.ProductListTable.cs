@@ -78,7 +78,6 @@ public static partial class MessageTokenProviderExtensions
 
         var priceFormatter = EngineContext.Current.Resolve<IPriceFormatter>();
         var priceCalculationService = EngineContext.Current.Resolve<IPriceCalculationService>();
-        var currencyServiz = EngineContext.Current.Resolve<ICurrencyService>();
         var taxService = EngineContext.Current.Resolve<ITaxService>();
 
         var tableProducts = new List<ProductTableModel>();
@@ -123,13 +122,13 @@ public static partial class MessageTokenProviderExtensions
                     ProductPrice = smartCampaignSettings.edit_109
                         ? await priceFormatter.FormatPriceAsync((await priceCalculationService.GetFinalPriceAsync(product, customer, store, null, includeDiscounts: false)).finalPrice, true, false)
                         : await priceFormatter.FormatPriceAsync(
-                            await currencyServiz.ConvertFromPrimaryStoreCurrencyAsync(
+                            await currencyService.ConvertFromPrimaryStoreCurrencyAsync(
                                 (await taxService.GetProductPriceAsync(product, (await priceCalculationService.GetFinalPriceAsync(product, customer, store)).finalPrice))
                                 .price, currency), true, currency),
                     OldPrice = smartCampaignSettings.edit_109
                         ? await priceFormatter.FormatPriceAsync((await priceCalculationService.GetFinalPriceAsync(product, customer, store, null, includeDiscounts: false)).finalPrice, true, true)
                         : await priceFormatter.FormatPriceAsync(
-                            await currencyServiz.ConvertFromPrimaryStoreCurrencyAsync((await taxService.GetProductPriceAsync(product, product.OldPrice)).price, currency), true,
+                            await currencyService.ConvertFromPrimaryStoreCurrencyAsync((await taxService.GetProductPriceAsync(product, product.OldPrice)).price, currency), true,
                             currency)
                 },
             };
