@@ -117,10 +117,10 @@ public class SmartCampaignPlugin : BasePlugin, IMiscPlugin
 
             //3. The settings remain the same.
             settings.Version = 323;
-            await settingService.SaveSettingAsync(settings);
 
             //4. Deleted field in database   
             await dataProvider.UpdateAsync(settings.Version);
+            await settingService.SaveSettingAsync(settings);
 
             //5. Task name changed
             var task = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignTask");

@@ -30,22 +30,22 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns
             if (settings.Version < 108)
             {
                 settings.Version = 108;
-                settingService.SaveSetting(settings);
                 context.UpdateInstallationScript(settings.Version);
+                settingService.SaveSetting(settings);
             }
 
             if (settings.Version < 200)
             {
                 settings.Version = 200;
-                settingService.SaveSetting(settings);
                 context.UpdateInstallationScript(settings.Version);
+                settingService.SaveSetting(settings);
             }
 
             if (settings.Version < 214)
             {
                 settings.Version = 214;
-                settingService.SaveSetting(settings);
                 context.UpdateInstallationScript(settings.Version);
+                settingService.SaveSetting(settings);
             }
 
             // Removing obsolated RunMessageQueueTask added for older versions
@@ -53,8 +53,8 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns
             if (settings.Version < 319)
             {
                 settings.Version = 319;
-                settingService.SaveSetting(settings);
                 context.UpdateInstallationScript(settings.Version);
+                settingService.SaveSetting(settings);
 
                 var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
 

@@ -31,10 +31,10 @@ namespace MelveVo.Plugin.Misc.Stickers
             if (setting.Version < 204)
             {
                 setting.Version = 204;
-                // Settings are saved before the database script runs, so a failing script still
-                // leaves version 204 stored.
-                settingService.SaveSetting(setting);
+                // The database script runs before the settings are saved, so a failing script
+                // leaves the old version stored and runs again at the next start.
                 dbContext.UpdateInstallationScript(setting.Version);
+                settingService.SaveSetting(setting);
             }
         }
 

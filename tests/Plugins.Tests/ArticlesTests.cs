@@ -168,6 +168,10 @@ namespace Plugins.Tests
             await PostAsync("/Admin/ArticleGroup/ArticleAddPopup", ("GroupId", child.Id.ToString()), ("SelectedArticleIds", article.Id.ToString()), ("save", ""));
             var articles = Json(await PostAsync("/Admin/ArticleGroup/ArticleList", ("Page", "1"), ("PageSize", "10"), ("articlegroupId", child.Id.ToString())));
             Assert.Equal("Match report", Assert.Single(articles.GetProperty("data").EnumerateArray()).GetProperty("articleTitle").GetString());
+            var mappingId = Assert.Single(articles.GetProperty("data").EnumerateArray()).GetProperty("id").GetInt32();
+            Assert.Equal(System.Net.HttpStatusCode.MethodNotAllowed, (await _host.CreateClient().GetAsync($"/Admin/ArticleGroup/ArticleDelete?id={mappingId}")).StatusCode);
+            await PostAsync("/Admin/ArticleGroup/ArticleDelete", ("id", mappingId.ToString()));
+            Assert.Empty(Json(await PostAsync("/Admin/ArticleGroup/ArticleList", ("Page", "1"), ("PageSize", "10"), ("articlegroupId", child.Id.ToString()))).GetProperty("data").EnumerateArray());
 
             await PostAsync($"/Admin/ArticleGroup/Delete/{child.Id}");
             Assert.DoesNotContain(Rows<ArticleGroup>(), g => g.Id == child.Id && !g.Deleted);

@@ -63,6 +63,8 @@ namespace Plugins.Tests
             return response;
         }
 
+        private bool Running() => _host.Use(s => s.GetRequiredService<MelveVo.Plugin.Misc.PriceManager.Service.IAsyncRunner>()).IsRunning();
+
         /// <summary>Waits for the background task to give the expected state.</summary>
         private static async Task Until(Func<bool> done)
         {
@@ -200,6 +202,10 @@ namespace Plugins.Tests
             await Until(() => Product("Smart Phone").Price != 650m);
             Assert.Equal(new[] { 1050m, 568.8m, 25m }, new[] { Product("Notebook 14").Price, Product("Smart Phone").Price, Product("Summer Novel").Price });
             Assert.Equal(("True", "12.5"), (_host.Setting("pricemanagersettings.usepercentage"), _host.Setting("pricemanagersettings.pricepercentage")));
+
+            await Until(() => !Running());
+            await _client.PostAsync("/plugins/MelveVo.PriceManager/RunTask/", new FormUrlEncodedContent(new Dictionary<string, string> { ["typetask"] = "Update" }));
+            Assert.Equal(1050m, Product("Notebook 14").Price);
         }
 
         [Fact]
@@ -229,6 +235,16 @@ namespace Plugins.Tests
             Assert.Equal(1125m, _host.All<ProductAttributeCombination>().Single().OverriddenPrice);
             Assert.Equal(new[] { 72m, 0m }, _host.All<ProductAttributeValue>().OrderBy(v => v.Id).Select(v => v.PriceAdjustment));
             Assert.Equal(1200m, Product("Notebook 14").Price);
+
+            await Until(() => !Running());
+            await PostAsync("MassUpdate", new Dictionary<string, string>(form)
+            {
+                ["SearchProductName"] = "", ["SearchCategoryId"] = _host.All<Category>().Single(c => c.Name == "Computers").Id.ToString(), ["AnotherSourcePricing"] = "true",
+                ["MassUpdateFromPriceKey"] = "TiersPrice", ["MassUpdateFromTierQuantity"] = "3", ["MassUpdateToPriceKey"] = "Price"
+            });
+            await Until(() => Product("Notebook 14").Price != 1200m);
+            await Until(() => !Running());
+            Assert.Equal((971.99m, 650m), (Product("Notebook 14").Price, Product("Smart Phone").Price));
         }
 
         [Fact]

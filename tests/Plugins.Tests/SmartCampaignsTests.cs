@@ -167,14 +167,16 @@ namespace Plugins.Tests
         private static Task PublishAsync<TEvent>(TEvent eventMessage) =>
             EngineContext.Current.RunInScopeAsync(services => services.GetRequiredService<IEventPublisher>().PublishAsync(eventMessage));
 
-        private SmartCampaign AddCampaign(SmartCampaignType type, string body = "Hello %Customer.Email%")
+        private SmartCampaign AddCampaign(SmartCampaignType type, string body = "Hello %Customer.Email%", params string[] products)
         {
             var campaign = new SmartCampaign
             {
-                Name = type.ToString(), SmartCampaignType = type, IsActive = true, ForAllProduct = true, EmailAccountId = 1,
-                Subject = "News from %Store.Name%", Body = body, CreatedOnUtc = DateTime.UtcNow.AddDays(-1)
+                Name = type.ToString(), SmartCampaignType = type, IsActive = true, ForAllProduct = products.Length == 0, EmailAccountId = 1,
+                Subject = "News from %Store.Name%", Body = body, CreatedOnUtc = DateTime.UtcNow.AddDays(-1), FiltersConditionBetweenProducts = "AND"
             };
             _host.Insert(campaign);
+            foreach (var name in products)
+                _host.Insert(new SmartCampaignProduct { SmartCampaignId = campaign.Id, ProductId = _host.All<Product>().Single(p => p.Name == name).Id });
             return campaign;
         }
 
@@ -248,12 +250,39 @@ namespace Plugins.Tests
             _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<SmartCampaign>>().UpdateAsync(met).GetAwaiter().GetResult(); return 0; });
             AddOrderTotalRequirement(met, "1000");
             AddOrderTotalRequirement(AddCampaign(SmartCampaignType.AfterOrderPlaced), "2000");
+            var bothProducts = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Both products", "Notebook 14", "Summer Novel");
+            AddCampaign(SmartCampaignType.AfterOrderPlaced, "Three products", "Notebook 14", "Summer Novel", "Smart Phone");
+            var deletedConsent = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Deleted consent");
+            deletedConsent.RequiredGdprConsentId = 999;
+            _host.Use(s =>
+            {
+                s.GetRequiredService<Nop.Data.IRepository<SmartCampaign>>().UpdateAsync(deletedConsent).GetAwaiter().GetResult();
+                var settings = s.GetRequiredService<Nop.Services.Configuration.ISettingService>();
+                var smartCampaignSettings = settings.LoadSetting<MelveVo.Plugin.Misc.SmartCampaigns.SmartCampaignSettings>();
+                smartCampaignSettings.RespectGdprConsent = true;
+                settings.SaveSetting(smartCampaignSettings);
+                settings.SaveSetting(new Nop.Core.Domain.Gdpr.GdprSettings { GdprEnabled = true });
+                return 0;
+            });
+            var level = new CustomerAttribute { Name = "Level", AttributeControlTypeId = 4 };
+            _host.Insert(level);
+            var admin = _host.All<Customer>().Single(c => c.Email == "admin@yourstore.com");
+            admin.CustomCustomerAttributesXML = $"<Attributes><Attribute ID=\"{level.Id}\"><AttributeValue><Value>Gold</Value></AttributeValue></Attribute></Attributes>";
+            _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<Customer>>().UpdateAsync(admin).GetAwaiter().GetResult(); return 0; });
+            var gold = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Gold level");
+            var root = new SmartCampaignRequirement { SmartCampaignId = gold.Id, IsGroup = true, RequirementCategory = "Root", InteractionType = GroupInteractionType.And };
+            _host.Insert(root);
+            _host.Insert(new SmartCampaignRequirement
+            {
+                SmartCampaignId = gold.Id, ParentId = root.Id, RequirementCategory = nameof(RequirementCategory.CustomerAttributes),
+                RequirementProperty = level.Id.ToString(), RequirementOperator = SmartCampaignRequirement.EQUALS_OPERATOR, RequirementValue = "Gold"
+            });
 
             await PublishAsync(new OrderPlacedEvent(_host.All<Order>().Single()));
 
-            var email = Assert.Single(_host.All<QueuedEmail>());
+            var email = Assert.Single(_host.All<QueuedEmail>(), e => e.Body.StartsWith("Hello"));
             Assert.Equal("Hello admin@yourstore.com", email.Body);
-            Assert.Equal(met.Id, _host.All<MessageQueue>().Single().SmartCampaignId);
+            Assert.Equal(new[] { met.Id, bothProducts.Id, deletedConsent.Id, gold.Id }, _host.All<MessageQueue>().Select(q => q.SmartCampaignId).Order());
             Assert.InRange(email.DontSendBeforeDateUtc!.Value, DateTime.UtcNow.AddDays(2).AddMinutes(-5), DateTime.UtcNow.AddDays(2));
         }
 
@@ -444,6 +473,23 @@ namespace Plugins.Tests
             Assert.Contains("tester@example.com", to);
             Assert.Contains("one@example.com", to);
             Assert.Contains("two@example.com", to);
+
+            foreach (var name in new[] { "Notebook 14", "Smart Phone" })
+                await _host.PostAsync("/ShoppingCart/AddProductToCart?productId=" + _host.All<Product>().Single(p => p.Name == name).Id, Form(("quantity", "1")));
+            var cart = AddCampaign(SmartCampaignType.ByCustomerHasTheProductInTheCart, "In your cart: %ShoppingCart.CartProducts%%ProductList%", "Smart Phone");
+            await _host.PostAsync(Campaigns + "/SendTestEmail", Form(("id", cart.Id.ToString()), ("testEmail", "admin@yourstore.com")));
+            var cartEmail = _host.All<QueuedEmail>().Single(e => e.Body.StartsWith("In your cart"));
+            Assert.Contains("Smart Phone", cartEmail.Body);
+            Assert.DoesNotContain("Notebook 14", cartEmail.Body);
+
+            var address = new Nop.Core.Domain.Common.Address { Email = "novel.reader@example.com", CreatedOnUtc = DateTime.UtcNow };
+            _host.Insert(address);
+            var order = new Order { OrderGuid = Guid.NewGuid(), StoreId = 1, CustomerId = 1, BillingAddressId = address.Id, OrderStatus = OrderStatus.Complete, CreatedOnUtc = DateTime.UtcNow };
+            _host.Insert(order);
+            _host.Insert(new OrderItem { OrderId = order.Id, ProductId = _host.All<Product>().Single(p => p.Name == "Summer Novel").Id, Quantity = 1 });
+            var notBuyers = AddCampaign(SmartCampaignType.ByNotBuyersOfTheProduct, "Not bought yet", "Notebook 14", "Smart Phone");
+            await _host.PostAsync(Campaigns + "/SendNow", Form(("id", notBuyers.Id.ToString())));
+            Assert.Equal("novel.reader@example.com", _host.All<QueuedEmail>().Single(e => e.Body == "Not bought yet").To);
         }
 
         [Fact]

@@ -117,6 +117,13 @@ namespace Plugins.Tests
             });
             var edited = Records().First();
             Assert.Equal(("orderdetails_page_bottom", "fb_like/other", false), (edited.Widget, edited.SocialSetting, edited.LimitedToStores));
+            var refused = await _host.PostAsync("/Admin/SocialWidgetAdmin/Edit", new Dictionary<string, string>
+            {
+                ["Id"] = created.Id.ToString(), ["Widget"] = "", ["WidgetFile"] = "Other.cshtml", ["save"] = ""
+            });
+            Assert.Contains("Choose a widget zone.", refused);
+            Assert.Contains("value=\"Other.cshtml\"", refused);
+            Assert.Equal("Widget.cshtml", Records().First().WidgetFile);
 
             await _host.PostAsync($"/Admin/SocialWidgetAdmin/Delete/{created.Id}", new Dictionary<string, string>());
             Assert.Equal(2, Records().Count);

@@ -171,6 +171,25 @@ namespace Plugins.Tests
                 new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" }));
             Assert.DoesNotContain("MAPPED", await _host.GetAsync("/summer-novel"));
 
+            var color = new SpecificationAttribute { Name = "Color" };
+            _host.Insert(color);
+            var (red, blue) = (new SpecificationAttributeOption { SpecificationAttributeId = color.Id, Name = "Red" }, new SpecificationAttributeOption { SpecificationAttributeId = color.Id, Name = "Blue" });
+            _host.Insert(red);
+            _host.Insert(blue);
+            foreach (var option in new[] { red, blue })
+                _host.Insert(new ProductSpecificationAttribute { ProductId = _host.All<Product>().Single(p => p.Name == "Notebook 14").Id, SpecificationAttributeOptionId = option.Id });
+            await CreateStickerAsync("notred", ("TextMessage", "NOT RED"));
+            await _host.PostAsync(Admin + "ConditionEditPopup", new Dictionary<string, string>
+            {
+                ["SticketId"] = Sticker("notred").Id.ToString(), ["Id"] = "0", ["ConditionGroupId"] = "1", ["ConditionTypeId"] = "2",
+                ["ConditionPropertyId"] = color.Id.ToString(), ["ConditionOperatorId"] = "1", ["ConditionValueId"] = red.Id.ToString(), ["save"] = ""
+            });
+            Assert.DoesNotContain("NOT RED", await _host.GetAsync("/notebook-14"));
+            Assert.Contains("NOT RED", await _host.GetAsync("/smart-phone"));
+            var notRed = await _host.GetAsync("/stickers/virtualcategory/notred");
+            Assert.DoesNotContain("Notebook 14", notRed);
+            Assert.Contains("Smart Phone", notRed);
+
             var gallery = await _host.PostAsync(Admin + "PictureGaleryList", new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" });
             Assert.Contains("sticker_hot.png", gallery);
             await _host.GetAsync($"{Admin}AddPictureFromGalery?stickerId={sticker.Id}&pictureFileName=sticker_hot.png");

@@ -303,6 +303,7 @@ namespace Plugins.Tests
             home = await _host.GetAsync("/");
 
             Assert.Contains("Only 7 left", Box(home, "notebook-14"));
+            Assert.DoesNotContain("<div<div", home);
             Assert.Contains("Only 7 left", await _host.GetAsync("/notebook-14"));
             Assert.DoesNotContain("Cheap", Box(home, "notebook-14"));
             Assert.Contains("Cheap", Box(home, "smart-phone"));

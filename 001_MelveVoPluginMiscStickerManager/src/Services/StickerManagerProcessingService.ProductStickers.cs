@@ -372,7 +372,7 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
                             }
                             if (stickerCondition.ConditionTypeId == (int)StickerConditionType.SpecificationAttribute)
                             {
-                                var onSale = false;
+                                var onSale = stickerCondition.ConditionOperatorId == (int)StickerConditionOperator.IsNot;
                                 var specificationAttributes = await _specificationAttributeService.GetProductSpecificationAttributesAsync(productId, 0, null, null, 0);
                                 foreach (var specificationAttribute in specificationAttributes)
                                 {
@@ -382,9 +382,9 @@ namespace MelveVo.Plugin.Misc.StickerManager.Services
                                         onSale = true;
                                         break;
                                     }
-                                    else if (stickerCondition.ConditionOperatorId == (int)StickerConditionOperator.IsNot && !equal)
+                                    else if (stickerCondition.ConditionOperatorId == (int)StickerConditionOperator.IsNot && equal)
                                     {
-                                        onSale = true;
+                                        onSale = false;
                                         break;
                                     }
                                 }

@@ -570,7 +570,7 @@ public partial class StickerManagerProcessingService : IStickerManagerProcessing
 
                 if (stickerCondition.ConditionTypeId == (int)StickerConditionType.ProductSpecificationAttribute)
                 {
-                    var containAttribute = false;
+                    var containAttribute = stickerCondition.ConditionOperatorId == (int)StickerConditionOperatorType.IsNotEqualTo;
                     foreach (var sa in await _specificationAttributeService.GetProductSpecificationAttributesAsync(product.Id))
                     {
                         var containAttributeOption = sa.SpecificationAttributeOptionId ==
@@ -583,9 +583,9 @@ public partial class StickerManagerProcessingService : IStickerManagerProcessing
                         }
 
                         if (stickerCondition.ConditionOperatorId == (int)StickerConditionOperatorType.IsNotEqualTo &&
-                            !containAttributeOption)
+                            containAttributeOption)
                         {
-                            containAttribute = true;
+                            containAttribute = false;
                             break;
                         }
                     }

@@ -572,18 +572,10 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
 
 
             var commandText = 
-                "DELETE FROM TierPrice" +
+                "DELETE FROM TierPrice " +
                 "WHERE Id NOT IN (" +
-                "("+
-                "SELECT tp.Id FROM tierprice AS tp" +
-                "WHERE EXISTS(" +
-                "SELECT 1 FROM tierprice AS tp" +
-                "WHERE tp.quantity = 1 AND tp.storeid = 0 AND tp.customerrolid = 0)" +
-                "OR" +
-                "(" +
-                "SELECT tp.Id FROM tierprice AS tp" +
-                "WHERE tp.quantity > 0" +
-                "GROUP BY tp.Productid, tp.Quantity, tp.StoreId, tp.CustomerRoleId" +
+                "SELECT MIN(tp.Id) FROM TierPrice AS tp " +
+                "GROUP BY tp.ProductId, tp.Quantity, tp.StoreId, tp.CustomerRoleId" +
                 ")";
             if (EngineContext.Current.Resolve<INopDataProvider>() is Nop.Data.DataProviders.MsSqlNopDataProvider)
                 EngineContext.Current.Resolve<IDbContext>().ExecuteSqlCommand(commandText);

@@ -20,14 +20,14 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
 
         #region Methods
         [HttpPost]
-        public virtual IActionResult RunTask(string typetask)
+        public virtual IActionResult RunTask(string typetask, string taskkey)
         {
             if (_asyncRunner.IsRunning())
                 return NoContent();
             if (string.IsNullOrWhiteSpace(typetask))
                 return NoContent();
 
-            _asyncRunner.RunTaskSync(typetask);
+            _asyncRunner.RunTaskSync(typetask, taskkey);
             return NoContent();
         }
         #endregion

@@ -23,6 +23,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
         private UpdateCondition _updatecondition;
 
         private bool _finished = false;
+        private string _taskkey;
 
         private void FileCheckResult(string filecontent)
         {
@@ -65,6 +66,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
         {
             var url = $"{GetHost().TrimEnd('/')}/plugins/MelveVo.PriceManager/RunTask/";
             postData.Add("typetask", typetask);
+            postData.Add("taskkey", _taskkey = Guid.NewGuid().ToString());
 
             try
             {
@@ -156,8 +158,11 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
             _finished = false;
         }
 
-        public virtual void RunTaskSync(string typeimport)
+        public virtual void RunTaskSync(string typeimport, string taskkey)
         {
+            if (_taskkey == null || taskkey != _taskkey)
+                return;
+
             string filecontent = "";
             if (!typeimport.Equals("Update", StringComparison.InvariantCultureIgnoreCase))
             {

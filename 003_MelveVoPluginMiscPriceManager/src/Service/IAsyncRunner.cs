@@ -8,6 +8,6 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
         void RunTaskSimpleImportAsync(SimpleImportCondition condition, string impotrFileData);
         void RunTaskImportAsync(ImportCondition condition, string impotrFileData);
         void RunTaskUpdateAsync(UpdateCondition condition);
-        void RunTaskSync(string typetask);
+        void RunTaskSync(string typetask, string taskkey);
     }
 }

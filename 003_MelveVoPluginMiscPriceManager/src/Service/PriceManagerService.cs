@@ -1580,6 +1580,10 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                                 continue;
                             }
                         }
+                        else
+                        {
+                            continue;
+                        }
                         break;
                 }
 

@@ -33,7 +33,7 @@ public class CsvFileWriter : StreamWriter
 
             try
             {
-                if (!string.IsNullOrEmpty(value) && (value.IndexOfAny(new char[] { '"', ',' }) != -1))
+                if (!string.IsNullOrEmpty(value) && (value.IndexOfAny(new char[] { '"', ',', '\r', '\n' }) != -1))
                 {
                     builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
                 }

@@ -138,7 +138,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Data
             #endregion
 
             if (!string.IsNullOrWhiteSpace(sql))
-                await ExecuteScript(sql);
+                await ExecuteSqlFile(sql);
 
             await UninstallData();
         }

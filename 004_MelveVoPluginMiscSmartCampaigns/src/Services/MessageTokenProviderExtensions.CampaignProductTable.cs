@@ -168,13 +168,10 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 }
 
                 //reviews
-                if (catalogSettings.ShowProductReviewsPerStore)
-                {
-                    productData.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
-                    var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, productId: product.Id, storeId: storeId);
-                    productData.RatingSum = productReviews.Sum(pr => pr.Rating);
-                    productData.TotalReviews = productReviews.Count(pr => pr.StoreId == storeId);
-                }
+                productData.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
+                var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, productId: product.Id, storeId: catalogSettings.ShowProductReviewsPerStore ? storeId : 0);
+                productData.RatingSum = productReviews.Sum(pr => pr.Rating);
+                productData.TotalReviews = productReviews.Count;
 
                 productDataList.Add(productData);
             }

@@ -190,7 +190,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                                 productIdsInSmartCampaign = (await smartCampaignService.GetSmartCampaignProductBySmartCampaignIdAsync(smartCampaign.Id)).Select(p=>p.ProductId).ToList();
                             foreach (var shoppingCartItem in productQuery)
                             {
-                                if (smartCampaign.ForAllProduct || !productIdsInSmartCampaign.Contains(shoppingCartItem.ProductId))
+                                if (smartCampaign.ForAllProduct || productIdsInSmartCampaign.Contains(shoppingCartItem.ProductId))
                                 { 
                                     if(!productIds.Contains(shoppingCartItem.ProductId))
                                         productIds.Add(shoppingCartItem.ProductId);

@@ -56,7 +56,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
             {
                 if (_enableExtensiveLogging)
                     _ = sb.AppendLine($"GDPR consent definition {smartCampaign.RequiredGdprConsentId} no longer exists. Gate omitted (failing open).");
-                return false;
+                return true;
             }
 
             bool? acceptedValue = null;

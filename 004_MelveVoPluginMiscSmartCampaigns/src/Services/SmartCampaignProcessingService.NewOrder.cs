@@ -131,6 +131,9 @@ public partial class SmartCampaignProcessingService : ISmartCampaignProcessingSe
                 if (orAndCondition && !cnahgedAndResult)
                     break;
             }
+
+            if (orAndCondition)
+                isValid = cnahgedAndResult;
         }        
         resultLog.AppendLine($"isValid = {isValid}");
 

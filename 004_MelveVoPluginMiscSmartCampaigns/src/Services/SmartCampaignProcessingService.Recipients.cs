@@ -143,6 +143,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                     break;
 
                 case SmartCampaignType.ByNotBuyersOfTheProduct:
+                    countProducts = 1;
                     var products = smartCampaignProducts.Select(s => s.ProductId).Distinct().ToList();
 
                     var ordersByNotBuyersOfTheProduct = await GetOrdersQuery(store.Id, null,

@@ -401,8 +401,8 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                         if (!string.IsNullOrEmpty(customCustomerAttributesString) && !string.IsNullOrWhiteSpace(requirement.RequirementProperty))
                         {
-                            var attributeParser = EngineContext.Current.Resolve<IAttributeParser<CheckoutAttribute, CheckoutAttributeValue>>();
-                            var attributeService = EngineContext.Current.Resolve<IAttributeService<CheckoutAttribute, CheckoutAttributeValue>>();
+                            var attributeParser = EngineContext.Current.Resolve<IAttributeParser<CustomerAttribute, CustomerAttributeValue>>();
+                            var attributeService = EngineContext.Current.Resolve<IAttributeService<CustomerAttribute, CustomerAttributeValue>>();
 
                             var attrId = 0;
 

@@ -431,7 +431,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Components
                             divSmallBlock.Append(@"<div" + sticker.PictureSmallDiv + @">");
                             if (!string.IsNullOrWhiteSpace(sticker.TextMessage))
                             {
-                                divSmallBlock.Append(@"<div");
+                                divSmallBlock.Append(@"<div>");
                                 divSmallBlock.Append(@"<div" + sticker.TextSmallDiv + @">" + sticker.TextMessage + @"</div>");
                                 divSmallBlock.Append(@"</div>");
                             }
@@ -452,7 +452,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Components
                             divBigBlock.Append(@"<div" + sticker.PictureBigDiv + @">");
                             if (!string.IsNullOrWhiteSpace(sticker.TextMessage))
                             {
-                                divBigBlock.Append(@"<div");
+                                divBigBlock.Append(@"<div>");
                                 divBigBlock.Append(@"<div" + sticker.TextBigDiv + @">" + sticker.TextMessage + @"</div>");
                                 divBigBlock.Append(@"</div>");
                             }

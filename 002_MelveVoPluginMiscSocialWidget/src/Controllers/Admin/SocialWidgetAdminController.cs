@@ -450,7 +450,7 @@ namespace MelveVo.Plugin.Misc.SocialWidget.Controllers.Admin
 
             PrepareSocialListAndRoutePaths(model);
 
-            return RedirectToAction("Edit", new { id = model.Id });
+            return View(DoViewName("Edit"), model);
         }
 
         [HttpPost]

@@ -724,6 +724,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
         /// </summary>
         /// <param name="id">ID of the article product</param>
         /// <returns></returns>
+        [HttpPost]
         public IActionResult ProductDelete(int id)
         {
             //validate permission
@@ -903,6 +904,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             return Json(gridModel);
         }
 
+        [HttpPost]
         public IActionResult ArticleCategoryDelete(int id)
         {
             //validate permission
@@ -985,6 +987,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             return Json(gridModel);
         }
 
+        [HttpPost]
         public IActionResult ArticleManufacturerDelete(int id)
         {
             //validate permission
@@ -1068,6 +1071,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             return Json(gridModel);
         }
 
+        [HttpPost]
         public IActionResult ArticleGroupDelete(int id)
         {
             //validate permission
@@ -1179,6 +1183,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             return Json(gridModel);
         }
 
+        [HttpPost]
         public IActionResult CommentDelete(int id)
         {
             //validate permission

@@ -542,6 +542,7 @@ namespace MelveVo.Plugin.Misc.Articles.Controllers.Admin
             return new NullJsonResult();
         }
 
+        [HttpPost]
         public IActionResult ArticleDelete(int id)
         {
             //permission validation
