@@ -230,14 +230,15 @@ namespace Plugins.Tests
             Assert.Equal("Hello new@example.com", email.Body);
         }
     
-        private void AddOrderTotalRequirement(SmartCampaign campaign, string minimum)
+        private void AddRequirement(SmartCampaign campaign, string value, string category = nameof(RequirementCategory.Order),
+            string property = nameof(OrderTotalOperators.OrderTotal), string requirementOperator = SmartCampaignRequirement.GREATER_THEN_OPERATOR)
         {
             var root = new SmartCampaignRequirement { SmartCampaignId = campaign.Id, IsGroup = true, RequirementCategory = "Root", InteractionType = GroupInteractionType.And };
             _host.Insert(root);
             _host.Insert(new SmartCampaignRequirement
             {
-                SmartCampaignId = campaign.Id, ParentId = root.Id, RequirementCategory = nameof(RequirementCategory.Order),
-                RequirementProperty = nameof(OrderTotalOperators.OrderTotal), RequirementOperator = SmartCampaignRequirement.GREATER_THEN_OPERATOR, RequirementValue = minimum
+                SmartCampaignId = campaign.Id, ParentId = root.Id, RequirementCategory = category,
+                RequirementProperty = property, RequirementOperator = requirementOperator, RequirementValue = value
             });
         }
 
@@ -248,8 +249,8 @@ namespace Plugins.Tests
             met.SendViaInterval = 2;
             met.SendViaIntervalTypeId = (int)IntervalTypeAdjustment.Days;
             _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<SmartCampaign>>().UpdateAsync(met).GetAwaiter().GetResult(); return 0; });
-            AddOrderTotalRequirement(met, "1000");
-            AddOrderTotalRequirement(AddCampaign(SmartCampaignType.AfterOrderPlaced), "2000");
+            AddRequirement(met, "1000");
+            AddRequirement(AddCampaign(SmartCampaignType.AfterOrderPlaced), "2000");
             var bothProducts = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Both products", "Notebook 14", "Summer Novel");
             AddCampaign(SmartCampaignType.AfterOrderPlaced, "Three products", "Notebook 14", "Summer Novel", "Smart Phone");
             var deletedConsent = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Deleted consent");
@@ -270,13 +271,7 @@ namespace Plugins.Tests
             admin.CustomCustomerAttributesXML = $"<Attributes><Attribute ID=\"{level.Id}\"><AttributeValue><Value>Gold</Value></AttributeValue></Attribute></Attributes>";
             _host.Use(s => { s.GetRequiredService<Nop.Data.IRepository<Customer>>().UpdateAsync(admin).GetAwaiter().GetResult(); return 0; });
             var gold = AddCampaign(SmartCampaignType.AfterOrderPlaced, "Gold level");
-            var root = new SmartCampaignRequirement { SmartCampaignId = gold.Id, IsGroup = true, RequirementCategory = "Root", InteractionType = GroupInteractionType.And };
-            _host.Insert(root);
-            _host.Insert(new SmartCampaignRequirement
-            {
-                SmartCampaignId = gold.Id, ParentId = root.Id, RequirementCategory = nameof(RequirementCategory.CustomerAttributes),
-                RequirementProperty = level.Id.ToString(), RequirementOperator = SmartCampaignRequirement.EQUALS_OPERATOR, RequirementValue = "Gold"
-            });
+            AddRequirement(gold, "Gold", nameof(RequirementCategory.CustomerAttributes), level.Id.ToString(), SmartCampaignRequirement.EQUALS_OPERATOR);
 
             await PublishAsync(new OrderPlacedEvent(_host.All<Order>().Single()));
 

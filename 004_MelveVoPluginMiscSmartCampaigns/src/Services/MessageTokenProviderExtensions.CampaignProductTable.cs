@@ -168,10 +168,12 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
                 }
 
                 //reviews
-                productData.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
-                var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, productId: product.Id, storeId: catalogSettings.ShowProductReviewsPerStore ? storeId : 0);
-                productData.RatingSum = productReviews.Sum(pr => pr.Rating);
-                productData.TotalReviews = productReviews.Count;
+                {
+                    productData.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
+                    var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, productId: product.Id, storeId: catalogSettings.ShowProductReviewsPerStore ? storeId : 0);
+                    productData.RatingSum = productReviews.Sum(pr => pr.Rating);
+                    productData.TotalReviews = productReviews.Count;
+                }
 
                 productDataList.Add(productData);
             }

@@ -192,10 +192,12 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                 #region Get Review Sum
 
-                tableRow.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
-                var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, storeId: catalogSettings.ShowProductReviewsPerStore ? store.Id : 0, productId: product.Id);
-                tableRow.RatingSum = productReviews.Sum(pr => pr.Rating);
-                tableRow.TotalReviews = productReviews.Count(pr => pr.IsApproved);
+                {
+                    tableRow.ShowProductReviewsPerStore = catalogSettings.ShowProductReviewsPerStore;
+                    var productReviews = await productReviewService.GetAllProductReviewsAsync(approved: true, storeId: catalogSettings.ShowProductReviewsPerStore ? store.Id : 0, productId: product.Id);
+                    tableRow.RatingSum = productReviews.Sum(pr => pr.Rating);
+                    tableRow.TotalReviews = productReviews.Count(pr => pr.IsApproved);
+                }
 
                 #endregion
 
