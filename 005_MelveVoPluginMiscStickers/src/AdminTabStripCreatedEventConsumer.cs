@@ -66,7 +66,7 @@ namespace MelveVo.Plugin.Misc.Stickers
             if (dataId == 0)
                 return;
 
-            var linkText = EngineContext.Current.Resolve<ILocalizationService>().GetResource("Admin.Header.AdminArea");
+            var linkText = System.Web.HttpUtility.JavaScriptStringEncode(EngineContext.Current.Resolve<ILocalizationService>().GetResource("Admin.Header.AdminArea"));
             var link = $"/Admin/{dataRowName}/Edit/{dataId}";
             var stickersTabName = "stickers-tab";
             var orderCustomLink = $"<a id=\"{stickersTabName}\" href=\"{link}\">{linkText}</a>";

@@ -36,6 +36,8 @@ namespace MelveVo.Plugin.Misc.Articles
         #region Constants
 
         private const string WIDGET_ZONES_CACHE_KEY = "MelveVo.Articles.ArticleRead.Widget.storeid-{0}";
+        //the body of the privacy topic the plugin creates, so uninstalling deletes that topic only
+        private const string PrivacyTopicBody = "You should configure you private policy here or at <a href=\"/Admin/Topic/List\">Admin / Content management / Topics</a> topic with \"SystemName\" = \"PrivacyInfo\"";
 
         #endregion
 
@@ -411,7 +413,7 @@ namespace MelveVo.Plugin.Misc.Articles
                     Published = true,
                     Title = "",
                     TopicTemplateId = topicTemplateID,
-                    Body = "You should configure you private policy here or at <a href=\"/Admin/Topic/List\">Admin / Content management / Topics</a> topic with \"SystemName\" = \"PrivacyInfo\""
+                    Body = PrivacyTopicBody
                 };
                 topicService.InsertTopic(topic);
             }
@@ -454,7 +456,7 @@ namespace MelveVo.Plugin.Misc.Articles
             // Topic
             var topicService = EngineContext.Current.Resolve<ITopicService>();
             var topic = topicService.GetTopicBySystemName("PrivacyInfo");
-            if (topic != null)
+            if (topic != null && topic.Body == PrivacyTopicBody)
             {
                 topicService.DeleteTopic(topic);
             }

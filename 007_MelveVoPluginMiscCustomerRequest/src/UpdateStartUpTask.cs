@@ -28,10 +28,10 @@ namespace MelveVo.Plugin.Misc.CustomerRequests
                 return;
             }
 
+            objContext.Update(209);
+
             settings.Version = 209;
             settingService.SaveSetting(settings);
-
-            objContext.Update(settings.Version);
         }
 
         public int Order => 100;

@@ -43,6 +43,14 @@ namespace Plugins.Tests
             Assert.Equal("ArticlePage", Assert.Single(Rows<ArticleTemplate>()).ViewPath);
             Assert.Single(Rows<MessageTemplate>(), t => t.Name == "Articles.ArticleCommentStoreOwnerNotification");
             Assert.Contains(Rows<Nop.Core.Domain.Logging.ActivityLogType>(), t => t.SystemKeyword == "PublicStore.AddArticleComment" && t.Enabled);
+            //the store's own privacy topic in place of the one the plugin made
+            _host.Use(s =>
+            {
+                var topics = s.GetRequiredService<Nop.Core.Data.IRepository<Nop.Core.Domain.Topics.Topic>>();
+                topics.Delete(topics.Table.Single(t => t.SystemName == "PrivacyInfo"));
+                topics.Insert(new Nop.Core.Domain.Topics.Topic { SystemName = "PrivacyInfo", Body = "Our policy", Published = true });
+                return 0;
+            });
 
             await _host.PostAsync("/Admin/Plugin/Uninstall", new Dictionary<string, string> { ["systemName"] = "MelveVo-Articles" });
 
@@ -50,6 +58,7 @@ namespace Plugins.Tests
             Assert.DoesNotContain("MelveVo-Articles", _host.Setting("widgetsettings.activewidgetsystemnames") ?? "");
             Assert.DoesNotContain(Rows<MessageTemplate>(), t => t.Name == "Articles.ArticleCommentStoreOwnerNotification");
             Assert.ThrowsAny<Exception>(() => Rows<Article>());
+            Assert.Equal("Our policy", Rows<Nop.Core.Domain.Topics.Topic>().Single(t => t.SystemName == "PrivacyInfo").Body);
         }
 
         [Fact]
@@ -373,6 +382,7 @@ namespace Plugins.Tests
             Assert.Contains("href=\"/first-news\"", byTitle);
             Assert.Contains("href=\"/second-news\"", byTitle);
             Assert.Contains("<title>Search articles</title>", byTitle);
+            Assert.Contains("article-short\">Text of First news", byTitle);
             var adv = Value(await _host.GetAsync("/articles/search/"), "adv");
             Assert.DoesNotContain("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?adv={adv}&q=news&cid={news.Id}&isc=false"));
             Assert.Contains("href=\"/second-news\"", await _host.GetAsync($"/articles/search/?adv={adv}&q=news&cid={news.Id}&isc=true&isc=false"));
@@ -396,6 +406,7 @@ namespace Plugins.Tests
             Assert.DoesNotContain("<item>", await _host.GetAsync("/articles/rss/1"));
             await _host.PostAsync("/Admin/ArticlesSettings/Configure", new Dictionary<string, string> { ["Enabled"] = "true", ["ShowHeaderRssUrl"] = "true" });
             var feed = await _host.GetAsync("/articles/rss/1");
+            Assert.Contains("rel=\"alternate\" type=\"application/rss+xml\" title=", await _host.GetAsync("/"));
             Assert.Contains("<title>First news</title>", feed);
             var link = System.Text.RegularExpressions.Regex.Match(feed, "<item>.*?<link>([^<]*)</link>", System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
             Assert.StartsWith("http://localhost/", link);

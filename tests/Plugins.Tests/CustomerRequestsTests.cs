@@ -192,6 +192,13 @@ namespace Plugins.Tests
             await _host.PostAsync("/Admin/RequestType/CategoryAdd", new Dictionary<string, string> { ["Id"] = categoryType.ToString(), ["AddRequestTypeCategory.CategoryId"] = "1" });
             Assert.Contains(FormUrl(categoryType, 0), await _host.GetAsync("/computers"));
             Assert.DoesNotContain(FormUrl(categoryType, 0), await _host.GetAsync("/books"));
+            var laptops = new Nop.Core.Domain.Catalog.Category { Name = "Laptops", ParentCategoryId = 1 };
+            _host.Insert(laptops);
+            var novel = _host.All<Nop.Core.Domain.Catalog.Product>().Single(p => p.Name == "Summer Novel").Id;
+            _host.Insert(new Nop.Core.Domain.Catalog.ProductCategory { ProductId = novel, CategoryId = laptops.Id });
+            var subcategoryType = await CreateRequestTypeAsync("Ask about the computer books", "productdetails_before_pictures");
+            await _host.PostAsync("/Admin/RequestType/CategoryAdd", new Dictionary<string, string> { ["Id"] = subcategoryType.ToString(), ["AddRequestTypeCategory.CategoryId"] = "1" });
+            Assert.Contains(FormUrl(subcategoryType, novel), await _host.GetAsync("/summer-novel"));
 
             var priceType = await CreateRequestTypeAsync("Ask for a bulk price", "productdetails_before_pictures");
             await _host.PostAsync("/Admin/RequestType/ConditionPopup", new Dictionary<string, string>

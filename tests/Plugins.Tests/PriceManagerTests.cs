@@ -143,15 +143,25 @@ namespace Plugins.Tests
             var response = await PostAsync("ImportPriceFromFile", new Dictionary<string, string>
             {
                 ["ImportProductKey"] = "Sku", ["SkipHeaderLine"] = "true", ["UpdatePrice"] = "true", ["UpdateOldPrice"] = "true", ["UpdateTiersPrice"] = "true"
-            }, ("importcsvfile", "ProductSku,Price,Cost,OldPrice,TierPrices\nNB-14,1150.5,0,1300,[5:1100;10:1050:3]\nNB-14-RED,1275,0,0,\nNO-SUCH,1,0,1,\n"));
+            }, ("importcsvfile", "ProductSku,Price,Cost,OldPrice,TierPrices\nBK-1,24,0,\nNB-14,1150.5,0,1300,[5:1100;10:1050:3;2:1190:0:0::31/12/2026]\nNB-14-RED,1275,0,0,\nNO-SUCH,1,0,1,\n"));
 
             Assert.Contains("The import has started", await response.Content.ReadAsStringAsync());
             await Until(() => _host.All<ProductAttributeCombination>().Single().OverriddenPrice == 1275m);
             notebook = Product("Notebook 14");
             Assert.Equal((1150.5m, 1300m, true), (notebook.Price, notebook.OldPrice, notebook.HasTierPrices));
-            Assert.Equal(new[] { (5, 1100m, (int?)null), (10, 1050m, 3) },
-                _host.All<TierPrice>().Select(t => (t.Quantity, t.Price, t.CustomerRoleId)).OrderBy(t => t.Quantity));
+            Assert.Equal(new[] { (2, 1190m, (int?)null, (DateTime?)null, (DateTime?)new DateTime(2026, 12, 31)), (5, 1100m, null, null, null), (10, 1050m, 3, null, null) },
+                _host.All<TierPrice>().Select(t => (t.Quantity, t.Price, t.CustomerRoleId, t.StartDateTimeUtc, t.EndDateTimeUtc)).OrderBy(t => t.Quantity));
             Assert.Equal(new[] { 650m, 25m }, new[] { Product("Smart Phone").Price, Product("Summer Novel").Price });
+
+            //an upload while a task runs is not taken
+            var runner = _host.Use(s => s.GetRequiredService<MelveVo.Plugin.Misc.PriceManager.Service.IAsyncRunner>());
+            var finished = typeof(MelveVo.Plugin.Misc.PriceManager.Service.AsyncRunner).GetField("_finished", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            finished.SetValue(runner, true);
+            var refused = await (await PostAsync("ImportPriceFromFile", new Dictionary<string, string> { ["ImportProductKey"] = "Sku", ["UpdatePrice"] = "true" },
+                ("importcsvfile", "PH-1,600\n"))).Content.ReadAsStringAsync();
+            finished.SetValue(runner, false);
+            Assert.DoesNotContain("The import has started", refused);
+            Assert.Contains("A background task is running", refused);
         }
     
 

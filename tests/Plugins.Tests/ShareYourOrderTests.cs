@@ -148,6 +148,8 @@ namespace Plugins.Tests
         {
             await SaveAsync(("MinOrderTotalAmount", "5000"));
             Assert.Equal("", await _host.GetAsync("/ShareYourOrder/ShareOrderIFrame?orderId=1"));
+            Assert.Contains("Invalid order 1", await LoadCouponAsync(1));
+            Assert.Empty(_host.All<Discount>());
 
             await SaveAsync();
             _host.Insert(new Order { CustomerId = 999, StoreId = 1, OrderTotal = 10, CustomerCurrencyCode = "USD", CreatedOnUtc = DateTime.UtcNow });

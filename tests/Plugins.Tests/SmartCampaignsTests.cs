@@ -476,6 +476,10 @@ namespace Plugins.Tests
             var cartEmail = _host.All<QueuedEmail>().Single(e => e.Body.StartsWith("In your cart"));
             Assert.Contains("Smart Phone", cartEmail.Body);
             Assert.DoesNotContain("Notebook 14", cartEmail.Body);
+            var fans = await CreateCampaignAsync("Computer fans", SmartCampaignType.ByManualEmailList);
+            AddRequirement(fans, _host.All<Category>().Single(c => c.Name == "Computers").Id.ToString(), nameof(RequirementCategory.Product), nameof(ProductOperators.Category), SmartCampaignRequirement.EQUALS_OPERATOR);
+            await _host.PostAsync(Campaigns + "/SendToManualList", Form(("id", fans.Id.ToString()), ("manualEmailList", "three@example.com; admin@yourstore.com")));
+            Assert.Equal(["admin@yourstore.com"], _host.All<MessageQueue>().Where(m => m.SmartCampaignId == fans.Id).Select(m => m.Email));
 
             var address = new Nop.Core.Domain.Common.Address { Email = "novel.reader@example.com", CreatedOnUtc = DateTime.UtcNow };
             _host.Insert(address);

@@ -154,6 +154,11 @@ namespace Plugins.Tests
             Assert.Contains("\"category\":\"Books\"", categories);
             Assert.Contains("MAPPED", await _host.GetAsync("/summer-novel"));
             Assert.DoesNotContain("MAPPED", await _host.GetAsync("/notebook-14"));
+            var empty = new Category { Name = "Empty" };
+            _host.Insert(empty);
+            await CreateStickerAsync("emptied");
+            await _host.PostAsync(Admin + "CategoryInsert", new Dictionary<string, string> { ["StickerId"] = Sticker("emptied").Id.ToString(), ["CategoryId"] = empty.Id.ToString(), ["Published"] = "true" });
+            Assert.DoesNotContain("Notebook 14", await _host.GetAsync("/stickers/virtualcategory/emptied"));
 
             var properties = await _host.PostAsync(Admin + "GetConditionProperties", new Dictionary<string, string> { ["conditionTypeId"] = "1" });
             Assert.Contains("{\"id\":3,\"name\":\"Price\"}", properties);
@@ -192,6 +197,9 @@ namespace Plugins.Tests
 
             var gallery = await _host.PostAsync(Admin + "PictureGaleryList", new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "0", ["Length"] = "15" });
             Assert.Contains("sticker_hot.png", gallery);
+            var secondPage = System.Text.Json.JsonDocument.Parse(await _host.PostAsync(Admin + "PictureGaleryList",
+                new Dictionary<string, string> { ["StickerId"] = sticker.Id.ToString(), ["Start"] = "1", ["Length"] = "1" })).RootElement;
+            Assert.Equal((2, 1), (secondPage.GetProperty("recordsTotal").GetInt32(), secondPage.GetProperty("data").GetArrayLength()));
             await _host.GetAsync($"{Admin}AddPictureFromGalery?stickerId={sticker.Id}&pictureFileName=sticker_hot.png");
             Assert.True(Sticker("mapped").PictureId > 0);
         }

@@ -235,6 +235,11 @@ namespace Plugins.Tests
 
             await PostAsync(Admin + "StickerConditionDelete", ("id", condition.Id.ToString()));
             Assert.Empty(Service(s => s.GetStickerConditionsByStickerId(int.Parse(id))));
+
+            await PostAsync(Admin + "ConditionEditPopup", ("StickerId", id), ("Id", "0"), ("ConditionGroupId", "1"), ("ConditionTypeId", "1"),
+                ("ConditionPropertyId", "14"), ("ConditionOperatorId", "1"), ("ConditionValue", "false"), ("save", ""));
+            var vendor = Assert.Single(Service(s => s.GetStickerConditionsByStickerId(int.Parse(id))));
+            Assert.Contains("<option selected=\"selected\" value=\"false\">", await _host.GetAsync($"{Admin}ConditionEditPopup?stickerConditionId={vendor.Id}&stickerId={id}"));
         }
 
         [Fact]
@@ -269,7 +274,17 @@ namespace Plugins.Tests
                 settings.SaveSetting(new Nop.Core.Domain.Cms.WidgetSettings { ActiveWidgetSystemNames = new List<string> { "Misc.Stickers" } });
                 return 0;
             });
-            Assert.Contains("AdminTabStripContent?entitygroup=Manufacturers", await _host.GetAsync("/Admin/Manufacturer/Edit/" + hp));
+            _host.Use(s =>
+            {
+                var resources = s.GetRequiredService<Nop.Core.Data.IRepository<LocaleStringResource>>();
+                var caption = resources.Table.Single(r => r.ResourceName == "Admin.Header.AdminArea");
+                caption.ResourceValue = "Shop's admin";
+                resources.Update(caption);
+                return 0;
+            });
+            var edit = await _host.GetAsync("/Admin/Manufacturer/Edit/" + hp);
+            Assert.Contains("AdminTabStripContent?entitygroup=Manufacturers", edit);
+            Assert.Contains($"append('<a id=\"stickers-tab\" href=\"/Admin/Manufacturer/Edit/{hp}\">Shop\\u0027s admin</a>')", edit);
             Assert.Contains("manufacturers-stickers-formcontent", await _host.GetAsync(Admin + $"AdminTabStripContent?entitygroup=Manufacturers&entityid={hp}"));
             Assert.Contains("stickers-grid", await _host.GetAsync(Admin + $"StickerAddPopup?entitygroup=Manufacturers&entityid={hp}"));
 

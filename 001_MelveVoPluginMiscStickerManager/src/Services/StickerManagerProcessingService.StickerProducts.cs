@@ -67,7 +67,7 @@ public partial class StickerManagerProcessingService : IStickerManagerProcessing
             select p;
 
 
-        if (productIds.Any())
+        if (stickerRecord.HasProducts || stickerRecord.HasCategories || stickerRecord.HasManufacturers)
         {
             query = query.Where(p => productIds.Contains(p.Id));
         }

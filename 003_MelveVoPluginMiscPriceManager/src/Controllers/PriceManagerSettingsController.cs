@@ -754,6 +754,8 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
                         };
                         _asyncRunner.RunTaskImportAsync(ImpConditions, textfromcsv);
                     }
+                    else
+                        return RedirectToAction("Configure", "PriceManagerSettings", new { area = AreaNames.Admin });
 
                     if (TaskReport.ItemUpdated > 0)
                     {
@@ -825,6 +827,8 @@ namespace MelveVo.Plugin.Misc.PriceManager.Controllers
                         };
                         _asyncRunner.RunTaskSimpleImportAsync(SimImpConditions, textfromcsv);
                     }
+                    else
+                        return RedirectToAction("Configure", "PriceManagerSettings", new { area = AreaNames.Admin });
 
                     if (TaskReport.ItemUpdated > 0)
                     {

@@ -74,6 +74,15 @@ namespace MelveVo.Plugin.Misc.PriceManager.Core
                 if (pos < row.LineText.Length)
                     pos++;
             }
+            //a line ending with the separator has an empty last field
+            if (row.LineText[row.LineText.Length - 1] == ',')
+            {
+                if (rows < row.Count)
+                    row[rows] = "";
+                else
+                    row.Add("");
+                rows++;
+            }
             while (row.Count > rows)
                 row.RemoveAt(rows);
 

@@ -174,7 +174,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                             decimal price=0;
                             DateTime? startdate = null, enddate = null;
 
-                            var tierstrarray = tierstr.Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
+                            var tierstrarray = tierstr.Split(new char[] {':'});
 
                             var countelement = tierstrarray.Count();
                             if (countelement >= 2)

@@ -464,7 +464,7 @@ namespace MelveVo.Plugin.Misc.SmartCampaigns.Services
 
                                 products = (await _productService.GetProductsByIdsAsync(orderItems.Select(o => o.ProductId).ToArray())).ToList();
                             }
-                            else
+                            else if (customer != null)
                             {
                                 var cart = await _shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, storeId);
 

@@ -83,7 +83,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
             //always set culture id
             //it's required for correct URL generation
             //when a store is load balanced
-            var addLinkTemplate = "<link href=\"{0}\" rel=\"alternate\" type=\"application/rss+xml =\" title=\"{1}: News\" />";
+            var addLinkTemplate = "<link href=\"{0}\" rel=\"alternate\" type=\"application/rss+xml\" title=\"{1}: News\" />";
 
             var url = Url.RouteUrl
                 (

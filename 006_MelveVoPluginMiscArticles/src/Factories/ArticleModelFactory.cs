@@ -144,9 +144,9 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
 
             StringBuilder sb = new StringBuilder(HTMLCode);
 
-            // Remove whitespace
+            // Turn whitespace into plain spaces
             string[] oldList = { " ", "\t", "\n", "\r", "\f", "\v" };
-            string[] newList = { "", "", "", "", "", "" };
+            string[] newList = { " ", " ", " ", " ", " ", " " };
 
             // Using StringBuilder and the replacement method
             for (int i = 0; i < oldList.Length; i++)

@@ -17,9 +17,9 @@ namespace MelveVo.Plugin.Misc.Articles.Services
     public partial class ArticleService
     {
         /// <summary>
-        /// Published articles that the current customer's roles and the current store may see (all of them when showHidden)
+        /// Published articles that the current customer's roles and the store (the current one unless given) may see (all of them when showHidden)
         /// </summary>
-        private List<Article> ReadableArticles(bool showHidden = false)
+        private List<Article> ReadableArticles(bool showHidden = false, int storeId = 0)
         {
             var articles = _articleRepository.Table.Where(a => !a.Deleted && (showHidden || a.Published)).ToList();
             if (showHidden)
@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             var roleIds = _workContext.CurrentCustomer.CustomerRoles.Where(r => r.Active).Select(r => r.Id).ToList();
             var aclRecords = EngineContext.Current.Resolve<Nop.Core.Data.IRepository<AclRecord>>().Table
                 .Where(a => a.EntityName == "Article" && roleIds.Contains(a.CustomerRoleId)).Select(a => a.EntityId).ToList();
-            var storeIds = _storeMappingService.GetALLStoreMappingEntityIds("Article", _storeContext.CurrentStore.Id);
+            var storeIds = _storeMappingService.GetALLStoreMappingEntityIds("Article", storeId > 0 ? storeId : _storeContext.CurrentStore.Id);
             return articles.Where(a => (!a.SubjectToAcl || aclRecords.Contains(a.Id)) && (!a.LimitedToStores || storeIds.Contains(a.Id))).ToList();
         }
 
@@ -74,10 +74,10 @@ namespace MelveVo.Plugin.Misc.Articles.Services
         /// <summary>
         /// Articles whose title (and text, when searchDescriptions) or localized title has the keywords, in the groups given
         /// </summary>
-        private IPagedList<Article> SearchArticlesFromRepositories(IList<int> articleGroupIds, string keywords, bool searchDescriptions,
+        private IPagedList<Article> SearchArticlesFromRepositories(IList<int> articleGroupIds, int storeId, string keywords, bool searchDescriptions,
             int languageId, ArticleSortingEnum orderBy, bool showHidden, int pageIndex, int pageSize)
         {
-            var articles = ReadableArticles(showHidden).AsEnumerable();
+            var articles = ReadableArticles(showHidden, storeId).AsEnumerable();
             if (articleGroupIds != null && articleGroupIds.Count > 0)
             {
                 var mapped = _articleToGroupRepository.Table.Where(m => articleGroupIds.Contains(m.GroupId)).Select(m => m.ArticleId).ToList();

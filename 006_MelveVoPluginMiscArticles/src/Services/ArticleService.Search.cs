@@ -91,7 +91,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
             if (pageSize == int.MaxValue)
                 pageSize--;
             if (!(_dataProvider is Nop.Data.DataProviders.MsSqlNopDataProvider))
-                return SearchArticlesFromRepositories(articleGroupIds, keywords, searchDescriptions, searchLocalizedValue ? languageId : 0, orderBy, showHidden, pageIndex, pageSize);
+                return SearchArticlesFromRepositories(articleGroupIds, storeId, keywords, searchDescriptions, searchLocalizedValue ? languageId : 0, orderBy, showHidden, pageIndex, pageSize);
             //prepare parameters
             var pCommaSeparatedArticleGroupIds = _dataProvider.GetParameter();
             pCommaSeparatedArticleGroupIds.ParameterName = "CommaSeparatedArticleGroupIds";
@@ -115,7 +115,7 @@ namespace MelveVo.Plugin.Misc.Articles.Services
 
             var pStoreID = _dataProvider.GetParameter();
             pStoreID.ParameterName = "StoreId";
-            pStoreID.Value = _storeContext.CurrentStore.Id;
+            pStoreID.Value = storeId;
             pStoreID.DbType = DbType.Int32;
 
             var pKeywords = _dataProvider.GetParameter();

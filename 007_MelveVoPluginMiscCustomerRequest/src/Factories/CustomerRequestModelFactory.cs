@@ -423,7 +423,10 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories
             }
 
             var customer = _workContext.CurrentCustomer;
-            model.EmailAddress = customer.Email;
+            if (string.IsNullOrWhiteSpace(model.EmailAddress))
+            {
+                model.EmailAddress = customer.Email;
+            }
             if (string.IsNullOrWhiteSpace(model.Phone))
             {
                 model.Phone = _genericAttributeService.GetAttribute<string>(customer, NopCustomerDefaults.PhoneAttribute);

@@ -419,7 +419,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Factories
 
             //Set customer info
             var customer = await _workContext.GetCurrentCustomerAsync();
-            model.EmailAddress = customer.Email;
+            model.EmailAddress = (string.IsNullOrWhiteSpace(model.EmailAddress)) ? customer.Email : model.EmailAddress;
 
             model.Phone = (string.IsNullOrWhiteSpace(model.Phone)) ? customer.Phone : model.Phone;
             model.Name = (string.IsNullOrWhiteSpace(model.Name)) ? customer.FirstName + " " + customer.LastName : model.Name;

@@ -121,7 +121,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Services
             //check subcategories
             var category = await _categoryService.GetCategoryByIdAsync(categoryId);
 
-            if (category != null && category.ParentCategoryId != 0)
+            if (category != null)
             {
                 if(mappingIds.Any(c => c == categoryId))
                     return true;

@@ -166,6 +166,9 @@ namespace MelveVo.Plugin.Misc.ShareYourOrder.Controllers
             if (order == null || order.Deleted || (await workContext.GetCurrentCustomerAsync()).Id != order.CustomerId)
                 return Json(new { success = false, message = $"Invalid order {orderid}", target = $"Invalid order {orderid}" });
 
+            if (shareYourOrderSettings.MinOrderTotalAmount > 0 && order.OrderTotal < shareYourOrderSettings.MinOrderTotalAmount)
+                return Json(new { success = false, message = $"Invalid order {orderid}", target = $"Invalid order {orderid}" });
+
             if (!await order.CanOrderShareAsync(networkname))
                 return Json(new { success = false, message = $"Order {orderid} already shares a reward", target = $"Order {orderid} already shares a reward" });
 

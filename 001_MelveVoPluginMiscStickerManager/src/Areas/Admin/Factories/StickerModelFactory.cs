@@ -581,15 +581,16 @@ namespace MelveVo.Plugin.Misc.StickerManager.Areas.Admin.Factories
     public virtual Task<PictureGaleryFileListModel> PreparePictureGaleryFileListModelAsync(
       PictureGaleryFileSearchModel searchModel)
     {
-      PagedList<PictureGaleryFileModel> pictures = new PagedList<PictureGaleryFileModel>((IList<PictureGaleryFileModel>) new List<PictureGaleryFileModel>(), searchModel.Page, searchModel.PageSize);
+      List<PictureGaleryFileModel> files = new List<PictureGaleryFileModel>();
       IUrlHelper urlHelper = this._urlHelperFactory.GetUrlHelper(this._actionContextAccessor.ActionContext);
       foreach (FileInfo file in new DirectoryInfo(this._fileProvider.MapPath(this.GetPictureGalery())).GetFiles())
-        pictures.Add(new PictureGaleryFileModel()
+        files.Add(new PictureGaleryFileModel()
         {
           PictureUrl = urlHelper.Content(this.GetPictureGalery() + file.Name),
           Name = file.Name,
           Size = (file.Length / 1024L).ToString("0.###") + " Kb"
         });
+      PagedList<PictureGaleryFileModel> pictures = new PagedList<PictureGaleryFileModel>((IList<PictureGaleryFileModel>) files, searchModel.Page - 1, searchModel.PageSize);
       return Task.FromResult<PictureGaleryFileListModel>(ModelExtensions.PrepareToGrid<PictureGaleryFileListModel, PictureGaleryFileModel, PictureGaleryFileModel>(new PictureGaleryFileListModel(), (BaseSearchModel) searchModel, (IPagedList<PictureGaleryFileModel>) pictures, (Func<IEnumerable<PictureGaleryFileModel>>) (() => pictures.Select<PictureGaleryFileModel, PictureGaleryFileModel>((Func<PictureGaleryFileModel, PictureGaleryFileModel>) (x => x)))));
     }
 

@@ -602,13 +602,13 @@ namespace MelveVo.Plugin.Misc.Stickers.Areas.Admin.Factories
                         {
                             Text = _localizationService.GetResource("Admin.Catalog.Products.Fields.AdminComment.False"),
                             Value = "false",
-                            Selected = model.ConditionOperatorId == 0
+                            Selected = model.ConditionValue == "false"
                         });
                         model.AvailableConditionValues.Add(new SelectListItem
                         {
                             Text = _localizationService.GetResource("Admin.Catalog.Products.Fields.AdminComment.True"),
                             Value = "true",
-                            Selected = 1 == model.ConditionOperatorId
+                            Selected = "true" == model.ConditionValue
                         });
                         model.ConditionValueComboBox = true;
                         break;
