@@ -341,6 +341,8 @@ namespace Plugins.Tests
             Assert.Contains("<title>First news</title>", head);
             Assert.Equal("First news", ShopHost.Meta(head, "og:title"));
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(page, "<script type=\"application/ld\\+json\">"));
+            var ld = System.Text.RegularExpressions.Regex.Match(page, "<script type=\"application/ld\\+json\">(.*?)</script>", System.Text.RegularExpressions.RegexOptions.Singleline);
+            Assert.Equal("ImageObject", Json(ld.Groups[1].Value).GetProperty("mainEntityOfPage").GetProperty("@type").GetString());
             var print = await _host.GetAsync("/first-news?command=print");
             Assert.Contains("window.print()", print);
             Assert.DoesNotContain("<header>", print);
@@ -451,6 +453,7 @@ namespace Plugins.Tests
 
             var category = await _host.GetAsync("/computers");
             Assert.Contains("class=\"article-menu\"", category);
+            Assert.DoesNotContain("home-page-articles", category);
             Assert.Contains("href=\"/articles", category);
         }
 

@@ -207,6 +207,23 @@ namespace Plugins.Tests
             });
             Assert.Contains(FormUrl(priceType, 1), await _host.GetAsync("/notebook-14"));
             Assert.DoesNotContain(FormUrl(priceType, 3), await _host.GetAsync("/smart-phone"));
+
+            var colour = new Nop.Core.Domain.Catalog.SpecificationAttribute { Name = "Colour" };
+            _host.Insert(colour);
+            var (red, blue) = (new Nop.Core.Domain.Catalog.SpecificationAttributeOption { SpecificationAttributeId = colour.Id, Name = "Red" },
+                new Nop.Core.Domain.Catalog.SpecificationAttributeOption { SpecificationAttributeId = colour.Id, Name = "Blue" });
+            foreach (var option in new[] { red, blue })
+            {
+                _host.Insert(option);
+                _host.Insert(new Nop.Core.Domain.Catalog.ProductSpecificationAttribute { ProductId = 1, SpecificationAttributeOptionId = option.Id });
+            }
+            var notRedType = await CreateRequestTypeAsync("Ask for another colour", "productdetails_before_pictures");
+            await _host.PostAsync("/Admin/RequestType/ConditionPopup", new Dictionary<string, string>
+            {
+                ["RequestTypeId"] = notRedType.ToString(), ["ConditionTypeId"] = "2", ["ConditionOperatorId"] = "1", ["ConditionValueId"] = red.Id.ToString()
+            });
+            Assert.DoesNotContain(FormUrl(notRedType, 1), await _host.GetAsync("/notebook-14"));
+            Assert.Contains(FormUrl(notRedType, 3), await _host.GetAsync("/smart-phone"));
         }
 
         [Fact]

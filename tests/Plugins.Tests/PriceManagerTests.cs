@@ -44,6 +44,14 @@ namespace Plugins.Tests
             }
         }
 
+        /// <summary>Out of stock, but still on sale through backorders.</summary>
+        private void AllowBackorders(string name)
+        {
+            var product = Product(name);
+            (product.ManageInventoryMethod, product.BackorderMode) = (ManageInventoryMethod.ManageStock, BackorderMode.AllowQtyBelow0);
+            Update(product);
+        }
+
         /// <summary>Posts a form of the configure page with its antiforgery token; a file goes up as the named upload.</summary>
         private async Task<HttpResponseMessage> PostAsync(string action, Dictionary<string, string> form, (string Field, string Csv)? file = null)
         {
@@ -130,6 +138,17 @@ namespace Plugins.Tests
             Assert.Equal(new[] { $"{notebook.Id},0,5,1100,0,0,1/3/2026,", $"{notebook.Id},0,10,1000,0,1,," },
                 (await rowPerTier.Content.ReadAsStringAsync()).TrimStart('\uFEFF').TrimEnd().Split(Environment.NewLine));
             Assert.Equal("False", _host.Setting("pricemanagersettings.createheaderline"));
+
+            AllowBackorders("Smart Phone");
+            _host.Insert(new ProductAttributeCombination { ProductId = Product("Smart Phone").Id, Sku = "PH-1-RED", OverriddenPrice = 690m });
+            var forSale = await PostAsync("ExportPriceToFile", new Dictionary<string, string>
+            {
+                ["ExportProductKey"] = "Sku", ["ExportPrice"] = "true", ["ExportTierPrices"] = "true", ["ExportTierPricesFormatId"] = "1",
+                ["ExportProductCombinationPrice"] = "true", ["AvailableForSale"] = "true", ["SearchCategoryId"] = computers
+            });
+            var lines = (await forSale.Content.ReadAsStringAsync()).TrimStart('\uFEFF').TrimEnd().Split(Environment.NewLine);
+            Assert.Contains("PH-1,650,,,,,,", lines);
+            Assert.Contains("PH-1-RED,690,,,,,,", lines);
         }
     
 
@@ -186,25 +205,28 @@ namespace Plugins.Tests
         [Fact]
         public async Task SimpleImportAddsTierPricesRowByRow()
         {
-            var (notebook, phone) = (Product("Notebook 14"), Product("Smart Phone"));
+            var (notebook, phone, novel) = (Product("Notebook 14"), Product("Smart Phone"), Product("Summer Novel"));
             var registered = _host.All<Nop.Core.Domain.Customers.CustomerRole>().Single(r => r.SystemName == "Registered").Id;
 
             await PostAsync("SimpleImportPriceFromFile", new Dictionary<string, string>
             {
                 ["SimpleImportProductKey"] = "Id", ["SimpleImportPriceKey"] = "TiersPrice", ["SimpleImportSkipHeaderLine"] = "true"
-            }, ("simpleimportcsvfile", $"Id,Price,Quantity,Role\n{notebook.Id},1100,5\n{notebook.Id},1000,10,Registered\n\"{phone.Id}\",600,2\n"));
+            }, ("simpleimportcsvfile", $"Id,Price,Quantity,Role\n{notebook.Id},1100,5\n{notebook.Id},1000,10,Registered\n\"{phone.Id}\",600,2\n{novel.Id},[4:20:0:1:1/3/2026:31/12/2026]\n"));
 
-            await Until(() => Product("Smart Phone").HasTierPrices);
+            await Until(() => Product("Smart Phone").HasTierPrices && Product("Summer Novel").HasTierPrices);
             Assert.True(Product("Notebook 14").HasTierPrices);
-            Assert.Equal(new[] { (notebook.Id, 5, 1100m, (int?)null), (notebook.Id, 10, 1000m, registered), (phone.Id, 2, 600m, null) },
-                _host.All<TierPrice>().Select(t => (t.ProductId, t.Quantity, t.Price, t.CustomerRoleId)).OrderBy(t => t.ProductId).ThenBy(t => t.Quantity));
+            Assert.Equal(new[] { (notebook.Id, 5, 1100m, (int?)null, 0), (notebook.Id, 10, 1000m, registered, 0), (novel.Id, 4, 20m, null, 1), (phone.Id, 2, 600m, null, 0) },
+                _host.All<TierPrice>().Select(t => (t.ProductId, t.Quantity, t.Price, t.CustomerRoleId, t.StoreId)).OrderBy(t => t.ProductId).ThenBy(t => t.Quantity));
+            Assert.Equal(new DateTime(2026, 12, 31), _host.All<TierPrice>().Single(t => t.ProductId == novel.Id).EndDateTimeUtc);
         }
 
         [Fact]
         public async Task MassUpdateTakesAPercentageOffTheFilteredProductsWithRounding()
         {
+            AllowBackorders("Smart Phone");
             await PostAsync("MassUpdate", new Dictionary<string, string>
             {
+                ["AvailableForSale"] = "true",
                 ["SearchCategoryId"] = _host.All<Category>().Single(c => c.Name == "Computers").Id.ToString(), ["MassUpdateToPriceKey"] = "Price",
                 ["UsePercentage"] = "true", ["PricePercentage"] = "12.5", ["RoundingXNumberOfDigits"] = "1"
             });

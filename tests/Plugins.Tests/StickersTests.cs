@@ -322,6 +322,16 @@ namespace Plugins.Tests
             Assert.Contains("Only 7 left", await _host.GetAsync("/notebook-14"));
             Assert.DoesNotContain("Cheap", Box(home, "notebook-14"));
             Assert.Contains("Cheap", Box(home, "smart-phone"));
+            //the conditions and the block expire while the product's stickers are still cached
+            var notebook = EntityId<Product>(p => p.Name == "Notebook 14");
+            _host.Use(s =>
+            {
+                var cache = s.GetRequiredService<Nop.Core.Caching.IStaticCacheManager>();
+                cache.RemoveByPrefix("MelveVo.Stickers.Conditions.");
+                cache.RemoveByPrefix($"MelveVo.Stickers.ProductId.{notebook}.Page.");
+                return 0;
+            });
+            Assert.DoesNotContain("Cheap", Box(await _host.GetAsync("/"), "notebook-14"));
             Assert.Contains("Sale -20%", Box(home, "summer-novel"));
             Assert.DoesNotContain("Only", Box(home, "summer-novel"));
             Assert.DoesNotContain("Later", home);

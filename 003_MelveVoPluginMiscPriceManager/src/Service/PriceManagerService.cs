@@ -406,7 +406,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                                     continue;
                                 case BackorderMode.AllowQtyBelow0:
                                 case BackorderMode.AllowQtyBelow0AndNotifyCustomer:
-                                    continue;
+                                    break;
                             }
                         }
                     }
@@ -567,7 +567,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                                         rowcombination.Add("");
 
                                     if (exportCondition.ExportTierPrices)
-                                        rowcombination.Add("");
+                                        rowcombination.AddRange(Enumerable.Repeat("", exportCondition.ExportTierPricesFormatId == 1 ? 6 : 1));
 
                                     if (exportCondition.ExportExtraParameters)
                                     {
@@ -1030,7 +1030,9 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                                     Price = tierPrice.Price,
                                     Quantity = tierPrice.Quantity,
                                     CustomerRoleId = tierPrice.CustomerRoleId,
-                                    StoreId = 0
+                                    StoreId = tierPrice.StoreId,
+                                    StartDateTimeUtc = tierPrice.StartDateTimeUtc,
+                                    EndDateTimeUtc = tierPrice.EndDateTimeUtc
                                 });
                             }
                             continue;
@@ -1507,7 +1509,7 @@ namespace MelveVo.Plugin.Misc.PriceManager.Service
                                     sb.AppendLine("------------- Checked for AvailableForSale with quantity , Quantity went lower than 0, Back order condition allowed Qty below, So price updated");
                                     Log(sb.ToString());
                                 }
-                                continue;
+                                break;
                         }
                     }
                 }

@@ -746,6 +746,7 @@ namespace MelveVo.Plugin.Misc.Stickers.Services
             //iterate all stickers related to the found products
             foreach (StickerRecord stickerRecord in records.ToList()) {
                 var recordconditionKey = string.Format(STICKERS_CONDITIONS_BY_STICKERRECORD_KEY, stickerRecord.Id);
+                _cacheManager.Get(recordconditionKey, () => GetStickerConditionsByStickerId(stickerRecord.Id).ToList(), 60);
                 if (_cacheManager.IsSet(recordconditionKey))
                 {
                     var conditions = _cacheManager.Get(recordconditionKey, () => new List<StickerCondition>());

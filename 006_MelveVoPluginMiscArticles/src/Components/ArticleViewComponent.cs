@@ -244,7 +244,7 @@ namespace MelveVo.Plugin.Misc.Articles.Components
             }
             if (widgetZone == "body_start_html_tag_before")
             {
-                return HomePage();
+                return Request.Path == Url.RouteUrl("HomePage") ? HomePage() : Content("");
             }
 
             if (_articleSettings.Newsline_Enable

@@ -196,20 +196,20 @@ namespace MelveVo.Plugin.Misc.Articles.Factories
             sb.AppendLine(string.Format("\"dateModified\": \"{0}\",", XClean(article.UpdatedOnUtc.ToString("yyyy-MM-dd"), '"')));
             sb.AppendLine(string.Format("\"url\": \"{0}\",", url));
             sb.AppendLine("\"mainEntityOfPage\": {");
-            sb.AppendLine("\"@type\": \"ImageObject\",");
+            sb.AppendLine("\"@type\": \"ImageObject\"");
 
             if (model.PictureModel != null && !string.IsNullOrWhiteSpace(model.PictureModel.FullSizeImageUrl))
-                sb.AppendLine(string.Format("\"url\": \"{0}\"", model.PictureModel.FullSizeImageUrl));
+                sb.AppendLine(string.Format(",\"url\": \"{0}\"", model.PictureModel.FullSizeImageUrl));
             sb.AppendLine("},");
             // publisher
             sb.AppendLine("\"publisher\": {");
             sb.AppendLine("\"@type\": \"Organization\",");
             sb.AppendLine(string.Format("\"name\": \"{0}\",", XClean(_storeContext.CurrentStore.Name, '"')));
             sb.AppendLine("\"logo\": {");
-            sb.AppendLine("\"@type\": \"ImageObject\",");
+            sb.AppendLine("\"@type\": \"ImageObject\"");
             var nopLogoModel = _commonModelFactory.PrepareLogoModel();
             if (nopLogoModel != null && !string.IsNullOrWhiteSpace(nopLogoModel.LogoPath))
-                sb.AppendLine(string.Format("\"url\": \"{0}\"", nopLogoModel.LogoPath));
+                sb.AppendLine(string.Format(",\"url\": \"{0}\"", nopLogoModel.LogoPath));
             sb.AppendLine("}");
             sb.AppendLine("}");
 

@@ -491,7 +491,7 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Services
                                 //product specification attributes
                                 if (condition.ConditionTypeId == 2)
                                 {
-                                    var conditionValue = false;
+                                    var conditionValue = condition.ConditionOperatorId == 1;
 
                                     var specificationAttributes = await _specificationAttributeService.GetProductSpecificationAttributesAsync(productId);
                                     foreach (var item in specificationAttributes)
@@ -504,10 +504,10 @@ namespace MelveVo.Plugin.Misc.CustomerRequests.Services
                                             conditionValue = true;
                                             break;
                                         }
-                                        else if (condition.ConditionOperatorId == 1 && !thisattributeoption)
+                                        else if (condition.ConditionOperatorId == 1 && thisattributeoption)
                                         {
                                             //exclude attr options with not equal
-                                            conditionValue = true;
+                                            conditionValue = false;
                                             break;
                                         }
                                     }
